@@ -1,0 +1,50 @@
+using System;
+using BranoMex.SDK.Pooling;
+
+namespace BranoMex.DataAbstract.Server
+{
+    public class ConnectionPool : CustomObjectPool<IAbstractConnection>
+    {
+        ConnectionDefinition fDefinition;
+
+        IAbstractConnection CreateConnection()
+        {
+            // The extra false argument is what distinguishes pooled connections from the ones the
+            // manager creates directly.
+            return new BaseConnection(ConnectionDefinition.Name, ConnectionDefinition.ConnectionString, false);
+        }
+
+        void DisposeConnection(IAbstractConnection connection)
+        {
+            // Failures while closing or disposing are swallowed so that pool cleanup keeps going.
+            try
+            {
+                if (connection.Connected)
+                    connection.Close();
+                connection.Dispose();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public ConnectionPool(ConnectionDefinition connectionDefinition)
+            : this(connectionDefinition, default(PoolBehavior), -1, -1)
+        {
+        }
+
+        public ConnectionPool(ConnectionDefinition connectionDefinition, PoolBehavior poolBehavior, int maxPoolSize, int waitTimeout)
+            : base(null, null, poolBehavior, 0, maxPoolSize, waitTimeout)
+        {
+            CreateInstance = CreateConnection;
+            DisposeInstance = DisposeConnection;
+            fDefinition = connectionDefinition;
+        }
+
+        public ConnectionDefinition ConnectionDefinition
+        {
+            get { return fDefinition; }
+            private set { fDefinition = value; }
+        }
+    }
+}

@@ -1,0 +1,302 @@
+using System;
+using BranoMex.DataAbstract.Schema;
+using BranoMex.DataAbstract.Collections;
+using BranoMex.DataAbstract.Expressions;
+
+namespace BranoMex.DataAbstract.Server
+{
+    namespace DASQL
+    {
+        /// <summary>
+        /// Date units accepted by the DatePart function in DASQL.
+        /// </summary>
+        public enum DatePartKind
+        {
+            Second,
+            Minute,
+            Hour,
+            Day,
+            Week,
+            Month,
+            Year
+        }
+        
+        /// <summary>
+        /// The Outer variants are kept apart from the bare ones to preserve how the query was
+        /// written, even where the SQL meaning is the same.
+        /// </summary>
+        public enum JoinType
+        {
+            None,
+            Inner,
+            Left,
+            LeftOuter,
+            Right,
+            RightOuter,
+            Full,
+            FullOuter
+        }
+        
+        /// <summary>
+        /// None means no ASC or DESC was written, which differs from an explicit Asc.
+        /// </summary>
+        public enum OrderSpecification
+        {
+            None,
+            Asc,
+            Desc
+        }
+        
+        public enum QueryType
+        {
+            Select,
+            Insert,
+            Update,
+            Delete
+        }
+        
+        /// <summary>
+        /// None records that no qualifier was given, separately from an explicit ALL.
+        /// </summary>
+        public enum SelectQualifier
+        {
+            None,
+            All,
+            Distinct
+        }
+        
+        /// <summary>
+        /// The Distinct and All suffixes record the DISTINCT or ALL argument qualifier, and
+        /// CountAll is kept separate from Count.
+        /// </summary>
+        public enum SetFunctionKind
+        {
+            Count,
+            Avg,
+            Max,
+            Min,
+            Sum,
+            CountDistinct,
+            AvgDistinct,
+            MaxDistinct,
+            MinDistinct,
+            SumDistinct,
+            CountAll,
+            AvgAll,
+            MaxAll,
+            MinAll,
+            SumAll
+        }
+        
+        /// <summary>
+        /// Functions that take at most one argument and have no special syntax.
+        /// </summary>
+        public enum SimpleFunctionKind
+        {
+            Lower,
+            Upper,
+            CurrentDate,
+            CurrentTime,
+            CurrentTimeStamp,
+            CharLength,
+            BitLength,
+            OctetLength
+        }
+        
+        /// <summary>
+        /// DASQL lexer tokens. The keyword kinds start at All, and IdentStart marks the boundary
+        /// before them.
+        /// </summary>
+        public enum TokenKind
+        {
+            EOF,
+            Whitespace,
+            Identifier,
+            Parameter,
+            IntNumber,
+            FloatNumber,
+            BitNumber,
+            HexNumber,
+            String,
+            NationalString,
+            IdentifierString,
+            Comment,
+            Comma,
+            MinusSign,
+            Percent,
+            Ampersand,
+            ParenthesisLeft,
+            ParenthesisRight,
+            Asterisk,
+            PlusSign,
+            Period,
+            Solidus,
+            Semicolon,
+            LessThan,
+            Equals,
+            GreaterThan,
+            QuestionMark,
+            Underscore,
+            VerticalBar,
+            BracketLeft,
+            BracketRight,
+            NotEquals,
+            GreaterThanOrEquals,
+            LessThanOrEquals,
+            ConcatenationOperator,
+            DoublePeriod,
+            /// <summary>
+            /// Any logic that tests whether a kind is a keyword by comparing it with IdentStart
+            /// relies on this order, so new keywords must go after it.
+            /// </summary>
+            IdentStart,
+            All,
+            By,
+            Corresponding,
+            From,
+            Into,
+            Set,
+            Union,
+            Where,
+            Except,
+            Intersect,
+            Order,
+            Asc,
+            Desc,
+            Values,
+            Select,
+            Distinct,
+            As,
+            Join,
+            Inner,
+            Natural,
+            Group,
+            Having,
+            Left,
+            Outer,
+            Right,
+            Full,
+            On,
+            And,
+            Or,
+            Not,
+            Exists,
+            Null,
+            Is,
+            Between,
+            Like,
+            In,
+            False,
+            True,
+            Unknown,
+            Cast,
+            Substring,
+            For,
+            CurrentDate,
+            CurrentTime,
+            CurrentTimestamp,
+            Lower,
+            Upper,
+            CharLength,
+            CharacterLength,
+            BitLength,
+            OctetLength,
+            Coalesce,
+            Avg,
+            Sum,
+            Min,
+            Max,
+            Count,
+            Trim,
+            TrimLeft,
+            TrimRight,
+            Leading,
+            Trailing,
+            Both,
+            Insert,
+            Update,
+            Delete,
+            Top,
+            Skip,
+            Over,
+            Case,
+            When,
+            Then,
+            Else,
+            End,
+            Iif,
+            DatePart,
+            Second,
+            Minute,
+            Hour,
+            Day,
+            Week,
+            Month,
+            Year
+        }
+        
+        public enum TrimKind
+        {
+            Both,
+            Left,
+            Right
+        }
+        
+        /// <summary>
+        /// None means no operator. IsNull and IsNotNull sit here as well as in UnaryOperator, so
+        /// both forms can be represented.
+        /// </summary>
+        public enum BinaryOperator
+        {
+            None,
+            Multiply,
+            Divide,
+            Plus,
+            Minus,
+            Concat,
+            Equals,
+            NotEquals,
+            LessThan,
+            GreaterThan,
+            LessOrEqualThan,
+            GreaterOrEqualThan,
+            IsNull,
+            IsNotNull,
+            Like,
+            Between,
+            NotBetween,
+            NotIn,
+            In,
+            And,
+            Or,
+            Mod
+        }
+        
+        /// <summary>
+        /// None means no operator is applied.
+        /// </summary>
+        public enum UnaryOperator
+        {
+            None,
+            Plus,
+            Minus,
+            IsNull,
+            IsNotNull,
+            Exists,
+            Unique,
+            Not
+        }
+        
+        /// <summary>
+        /// SQL literal keywords. Unknown is the third truth value in SQL.
+        /// </summary>
+        public enum ValueType
+        {
+            Null,
+            Default,
+            True,
+            False,
+            Unknown
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using BranoMex.SDK;
+
+namespace BranoMex.DataAbstract.Server {
+	/// <summary>
+	/// Exposes the protected root object of a JSON message so server code can read and fill it
+	/// directly.
+	/// </summary>
+	internal class JSonRestMessageHelper : JsonMessage {
+		public JSonRestMessageHelper() : base() {
+		}
+
+		public JsonObject Root => fRoot;
+	}
+}

@@ -1,0 +1,139 @@
+namespace BranoMex.DataAbstract.Server
+{
+	using System;
+	using System.Globalization;
+
+	/// <summary>
+	/// Emits SQLite SQL for the portable macros. Current date and time come from the engine's 'now'
+	/// clock, not from the server.
+	/// </summary>
+	public class SQLiteMacroProcessor : SqlMacroProcessor
+	{
+		#region protected-methods
+
+		protected override String DateTime(params String[] parameters)
+		{
+			return "DATETIME('now')";
+		}
+
+		protected override String Date(params String[] parameters)
+		{
+			return "DATE('now')";
+		}
+
+		protected override String Time(params String[] parameters)
+		{
+			return "TIME('now')";
+		}
+
+		protected override String DatePart(params String[] parameters)
+		{
+			var expr = parameters[0];
+			var part = parameters[1];
+
+			// Each part name maps to a strftime format code, and SEC and MIN are accepted as short
+			// forms. An unknown part goes into the format string unchanged. For example,
+			// DatePart(d, 'month') gives CAST(strftime('%m', d) AS INTEGER).
+			switch (part.ToUpperInvariant())
+			{
+				case "SEC":
+				case "SECOND": part = "%S"; break;
+				case "MIN":
+				case "MINUTE": part = "%M"; break;
+				case "HOUR": part = "%H"; break;
+				case "DAY": part = "%d"; break;
+				case "WEEK": part = "%W"; break;
+				case "MONTH": part = "%m"; break;
+				case "YEAR": part = "%Y"; break;
+			}
+
+			                 return String.Format("CAST(strftime('{0}', {1}) AS INTEGER)", part, expr);
+		}
+
+		protected override String AddTime(params String[] parameters)
+		{
+			var number = parameters[0];
+			var count = parameters[1];
+			var period = parameters[2].ToUpperInvariant();
+
+			// DATETIME has no week modifier, so weeks are converted to days: AddTime(d, 2, 'week')
+			// gives DATETIME(d, '14 DAY'). Here the count must be integer text, or Convert.ToInt32
+			// throws.
+			if (period == "WEEK")
+			{
+				period = "DAY";
+				count = (Convert.ToInt32(count) * 7).ToString(CultureInfo.InvariantCulture);
+			}
+
+			return String.Format("DATETIME({0}, '{1} {2}')", number, count, period);
+		}
+
+		protected override String Length(params String[] parameters)
+		{
+			return String.Format("LENGTH({0})", parameters[0]);
+		}
+
+		protected override String LowerCase(params String[] parameters)
+		{
+			return String.Format("LOWER({0})", parameters[0]);
+		}
+
+		protected override String UpperCase(params String[] parameters)
+		{
+			return String.Format("UPPER({0})", parameters[0]);
+		}
+
+		/// <summary>
+		/// If no second argument is given, GetTrimChar supplies a quoted single space.
+		/// </summary>
+		protected override String Trim(params String[] parameters)
+		{
+			return String.Format("TRIM({0}, {1})", parameters[0], GetTrimChar(parameters));
+		}
+
+		protected override String TrimLeft(params String[] parameters)
+		{
+			return String.Format("LTRIM({0}, {1})", parameters[0], GetTrimChar(parameters));
+		}
+
+		protected override String TrimRight(params String[] parameters)
+		{
+			return String.Format("RTRIM({0}, {1})", parameters[0], GetTrimChar(parameters));
+		}
+
+		protected override String Copy(params String[] parameters)
+		{
+			return String.Format("SUBSTR({0}, {1}, {2})", parameters[0], parameters[1], parameters[2]);
+		}
+
+		protected override string FormatDate(params string[] parameters)
+		{
+			var result = String.Format("DATEFORMAT('{0}', '%Y-%m-%d')", parameters[0]);
+			// Collapses doubled quotes so that an argument that is already quoted is not wrapped
+			// twice: 'abc' becomes DATEFORMAT('abc', ...).
+			return result.Replace("''", "'");
+		}
+
+		protected override string FormatDateTime(params string[] parameters)
+		{
+			var result = String.Format("DATEFORMAT('{0}', '%Y-%m-%d %H:%i:%s')", parameters[0]);
+			return result.Replace("''", "'");
+		}
+
+		#endregion
+
+		#region public members
+
+		/// <summary>
+		/// Single-quoted string literals and no stored procedure parameter prefix.
+		/// </summary>
+		public SQLiteMacroProcessor() : base("YYYY-MM-DD", "YYYY-MM-DD HH24:MM:SS", false, "")
+		{
+		}
+		public override SqlMacroProcessor GetNewInstance()
+		{
+			return new SQLiteMacroProcessor();
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,9 @@
+namespace BranoMex.SDK.Rodl
+{
+    /// <summary>
+    /// Represents a field in a struct.
+    /// </summary>
+    public class RodlField : RodlTypedEntity
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace BranoMex.SDK.Server {
+  public class ActivateOnStartupAttribute : Attribute {
+  }
+}

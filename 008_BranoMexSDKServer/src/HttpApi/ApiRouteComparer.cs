@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+
+namespace BranoMex.SDK.Server.HttpApi
+{
+	public sealed class ApiRouteComparer : IComparer<IApiRoute>
+	{
+		// E.g. /a/* is less then /a/b
+		public int Compare(IApiRoute x, IApiRoute y)
+		{
+			// Shorter paths sort first, so segment count is compared before content.
+			if (x.RequestPath.Count != y.RequestPath.Count)
+				return x.RequestPath.Count - y.RequestPath.Count;
+
+			for (int i = 0; i < x.RequestPath.Count; i++)
+			{
+				var s1 = x.RequestPath[i];
+				var s2 = y.RequestPath[i];
+
+				if (s1 == s2)
+					continue;
+				if (s1 == "*")
+					return -1;
+				if (s2 == "*")
+					return 1;
+
+				return string.Compare(s1, s2, StringComparison.Ordinal);
+			}
+			// Equal paths fall back to the request method so GET and POST on one path stay
+			// distinct.
+			return (int)x.RequestMethod - (int)y.RequestMethod;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace BranoMex.SDK.Server
+{
+  /// <summary>
+  /// A service that is told when a client starts and stops using it.
+  /// </summary>
+  public interface IActivatableService
+  {
+    bool IsActive { get; }
+
+    void Activate(Guid clientId, bool enforceSessionCheck, string[] roles);
+    void Deactivate(Guid clientId);
+  }
+}

@@ -1,0 +1,12 @@
+using System.Net.Sockets;
+
+namespace BranoMex.SDK.Server
+{
+  /// <summary>
+  /// A network channel backed by a socket connection.
+  /// </summary>
+  public interface IIpServerChannelInfo : INetworkServerChannelInfo
+  {
+    Connection Connection { get; }
+  }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace BranoMex.SDK.Server {
+  public interface ISelectiveEventTargets : IEventTargets {
+    bool IsValidRecipient(Guid clientId);
+  }
+}

@@ -1,0 +1,10 @@
+namespace BranoMex.SDK.Server
+{
+  /// <summary>
+  /// Information about the channel a call arrived on.
+  /// </summary>
+  public interface IServerChannelInfo : IChannel
+  {
+    ServerChannel ServerChannel { get; }
+  }
+}

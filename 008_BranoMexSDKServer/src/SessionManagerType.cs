@@ -1,0 +1,12 @@
+namespace BranoMex.SDK.Server
+{
+  /// <summary>
+  /// Where sessions are kept.
+  /// </summary>
+  public enum SessionManagerType
+  {
+    Memory,
+    Olympia,
+    Custom,
+  }
+}
