@@ -15,7 +15,7 @@ namespace BranoMex.Common
 
     protected ROException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     public ROException(string message) : base(message) { }
-    public ROException(string message, object[] args) : base(string.Format(message, args)) { }
+    public ROException(string message, params object[] args) : base(string.Format(message, args)) { }
 
     #endregion
   }

@@ -169,26 +169,35 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.Char:
                     case BranoMex.DataAbstract.Schema.DataType.WChar:
                     case BranoMex.DataAbstract.Schema.DataType.WideString:
+                    case BranoMex.DataAbstract.Schema.DataType.WideMemo:
+                    case BranoMex.DataAbstract.Schema.DataType.FixedWideChar:
                         return ReadWideString();
                     case BranoMex.DataAbstract.Schema.DataType.AnsiChar:
                     case BranoMex.DataAbstract.Schema.DataType.AnsiString:
                     case BranoMex.DataAbstract.Schema.DataType.String:
+                    case BranoMex.DataAbstract.Schema.DataType.Memo:
+                    case BranoMex.DataAbstract.Schema.DataType.FixedChar:
                         return ReadString();
                     case BranoMex.DataAbstract.Schema.DataType.DateTime:
                         return ReadDateTime();
                     case BranoMex.DataAbstract.Schema.DataType.Double:
+                    case BranoMex.DataAbstract.Schema.DataType.Float:
                         return ReadDouble();
                     case BranoMex.DataAbstract.Schema.DataType.Currency:
                         return ReadCurrency();
                     case BranoMex.DataAbstract.Schema.DataType.Single:
+                    case BranoMex.DataAbstract.Schema.DataType.SingleFloat:
                         return ReadSingle();
                     case BranoMex.DataAbstract.Schema.DataType.Integer:
                     case BranoMex.DataAbstract.Schema.DataType.UInt32:
                     case BranoMex.DataAbstract.Schema.DataType.UInt64:
+                    case BranoMex.DataAbstract.Schema.DataType.AutoInc:
+                    case BranoMex.DataAbstract.Schema.DataType.Word:
                         return ReadInt32();
                     case BranoMex.DataAbstract.Schema.DataType.Byte:
                         return ReadByte();
                     case BranoMex.DataAbstract.Schema.DataType.SByte:
+                    case BranoMex.DataAbstract.Schema.DataType.ShortInt:
                         return ReadSByte();
                     case BranoMex.DataAbstract.Schema.DataType.SmallInt:
                     case BranoMex.DataAbstract.Schema.DataType.UInt16:
@@ -196,6 +205,10 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.Int64:
                     case BranoMex.DataAbstract.Schema.DataType.Int32:
                     case BranoMex.DataAbstract.Schema.DataType.BigInt:
+                    case BranoMex.DataAbstract.Schema.DataType.LargeInt:
+                    case BranoMex.DataAbstract.Schema.DataType.LargeAutoInc:
+                    case BranoMex.DataAbstract.Schema.DataType.Cardinal:
+                    case BranoMex.DataAbstract.Schema.DataType.LargeUInt:
                         return ReadInt64();
                     case BranoMex.DataAbstract.Schema.DataType.Guid:
                         return ReadGuid();

@@ -142,11 +142,15 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.AnsiString:
                     case BranoMex.DataAbstract.Schema.DataType.AnsiChar:
                     case BranoMex.DataAbstract.Schema.DataType.String:
+                    case BranoMex.DataAbstract.Schema.DataType.Memo:
+                    case BranoMex.DataAbstract.Schema.DataType.FixedChar:
                         this.WriteString(Convert.ToString(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Char:
                     case BranoMex.DataAbstract.Schema.DataType.WChar:
                     case BranoMex.DataAbstract.Schema.DataType.WideString:
+                    case BranoMex.DataAbstract.Schema.DataType.WideMemo:
+                    case BranoMex.DataAbstract.Schema.DataType.FixedWideChar:
                         this.WriteWideString(Convert.ToString(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.DateTime:
@@ -162,17 +166,21 @@ using System.Xml;
                         }
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Double:
+                    case BranoMex.DataAbstract.Schema.DataType.Float:
                         this.WriteDouble(Convert.ToDouble(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Currency:
                         this.WriteCurrency(Convert.ToDecimal(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Single:
+                    case BranoMex.DataAbstract.Schema.DataType.SingleFloat:
                         this.WriteSingle(Convert.ToSingle(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Integer:
                     case BranoMex.DataAbstract.Schema.DataType.UInt32:
                     case BranoMex.DataAbstract.Schema.DataType.UInt64:
+                    case BranoMex.DataAbstract.Schema.DataType.AutoInc:
+                    case BranoMex.DataAbstract.Schema.DataType.Word:
                         // Every type in this group is written as 32 bits, so UInt32 and UInt64
                         // values above Int32.MaxValue make Convert throw OverflowException.
                         this.WriteInt32(Convert.ToInt32(value));
@@ -181,6 +189,7 @@ using System.Xml;
                         this.WriteByte(Convert.ToByte(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.SByte:
+                    case BranoMex.DataAbstract.Schema.DataType.ShortInt:
                         this.WriteSByte(Convert.ToSByte(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.SmallInt:
@@ -191,6 +200,10 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.Int64:
                     case BranoMex.DataAbstract.Schema.DataType.Int32:
                     case BranoMex.DataAbstract.Schema.DataType.BigInt:
+                    case BranoMex.DataAbstract.Schema.DataType.LargeInt:
+                    case BranoMex.DataAbstract.Schema.DataType.LargeAutoInc:
+                    case BranoMex.DataAbstract.Schema.DataType.Cardinal:
+                    case BranoMex.DataAbstract.Schema.DataType.LargeUInt:
                         // Int32 is written as 8 bytes here. ReadVariant reads it back with
                         // ReadInt64 to stay aligned.
                         this.WriteInt64(Convert.ToInt64(value));

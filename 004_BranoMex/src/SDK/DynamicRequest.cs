@@ -384,22 +384,4 @@ namespace BranoMex.Common.Pooling
   public delegate TItem CreateInstanceEventHandler<TItem>();
   public delegate void ExposeNonAcquiredInstancesDelegate<TItem>(System.Collections.Generic.LinkedList<TItem> anInstances);
   
-  public enum PoolBehavior 
-  {
-    Wait, 
-    RaiseError,
-    IgnoreAndReturn
-  }
-  
-  public interface IObjectPool<TItem>
-  {
-    int Resize(int aNewSize, 
-    #if !SILVER
-    [System.Runtime.InteropServices.DefaultParameterValueAttribute(true)]
-    #endif                     
-    bool ResetMaxPoolSize);
-    void Clear();
-    TItem AcquireInstance(); 
-    void ReleaseInstance(TItem anItem);  
-  }
 }

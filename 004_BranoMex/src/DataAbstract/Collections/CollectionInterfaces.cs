@@ -1,10 +1,11 @@
-namespace BranoMex.DataAbstract.Collections
+namespace BranoMex.Common.Collections
 {
 	/// <summary>
 	/// Implemented by a collection so an item can tell it which item became the default.
 	/// </summary>
 	public interface IDefaultChangeNotification {
 		void SetDefaultItem(IObjectWithDefault item);
+		bool Changing { get; }
 	}
 
 	public interface INameChangeNotification {

@@ -148,10 +148,10 @@ namespace BranoMex.DataAbstract.Expressions {
                 case BinaryOperator.LessOrEqual:
                     destination.Append(" <= ");
                     break;
-                case BinaryOperator.More:
+                case BinaryOperator.Greater:
                     destination.Append(" > ");
                     break;
-                case BinaryOperator.MoreOrEqual:
+                case BinaryOperator.GreaterOrEqual:
                     destination.Append(" >= ");
                     break;
                 case BinaryOperator.NotEqual:
@@ -169,16 +169,16 @@ namespace BranoMex.DataAbstract.Expressions {
                 case BinaryOperator.In:
                     destination.Append(" in ");
                     break;
-                case BinaryOperator.Add:
+                case BinaryOperator.Addition:
                     destination.Append(" + ");
                     break;
-                case BinaryOperator.Sub:
+                case BinaryOperator.Subtraction:
                     destination.Append(" - ");
                     break;
-                case BinaryOperator.Mul:
+                case BinaryOperator.Multiply:
                     destination.Append(" * ");
                     break;
-                case BinaryOperator.Div:
+                case BinaryOperator.Divide:
                     destination.Append(" / ");
                     break;
                 case BinaryOperator.NotIn:
@@ -187,10 +187,10 @@ namespace BranoMex.DataAbstract.Expressions {
                 case BinaryOperator.NotLike:
                     destination.Append(" not like ");
                     break;
-                case BinaryOperator.Mod:
+                case BinaryOperator.Modulo:
                     destination.Append(" % ");
                     break;
-                case BinaryOperator.Concatentation:
+                case BinaryOperator.Concat:
                     destination.Append(" || ");
                     break;
             }

@@ -222,7 +222,7 @@ namespace BranoMex.DataAbstract.Expressions
 
             // The type field is a string, e.g. {"type":"field",...}; anything but an object is
             // rejected before it is cast.
-            if (node.Type != JsonObjectType.jtObject)
+            if (node.Type != JsonObjectType.Object)
                 throw new DAWhereParseXmlException("Unsupported type. Expected Json Object.");
 
             var jsonNode = node as JsonObject;
@@ -231,7 +231,7 @@ namespace BranoMex.DataAbstract.Expressions
             if (jsonBaseObject == null)
                 throw new DAWhereParseXmlException("type tag is not found.");
 
-            if (jsonBaseObject.Type != JsonObjectType.jtString)
+            if (jsonBaseObject.Type != JsonObjectType.String)
                 throw new DAWhereParseXmlException("Unsupported value for type tag.");
 
             WhereExpression result = CreateExpression((jsonBaseObject as JsonString).Value);
@@ -356,7 +356,7 @@ namespace BranoMex.DataAbstract.Expressions
 
             // The wrapper must be {"type":"query.where","expression":{...}}, the same shape
             // ToJsonString writes.
-            if (objectType.Type != JsonObjectType.jtString || (objectType as JsonString).Value != DYN_WHERE_TYPE_VALUE)
+            if (objectType.Type != JsonObjectType.String || (objectType as JsonString).Value != DYN_WHERE_TYPE_VALUE)
                 throw new BranoMex.DataAbstract.Expressions.DAWhereParseJsonException("Invalid value of json node for where queries.");            
 
             objectType = node.FindTextItem(DYN_WHERE_EXPRESSION);
@@ -364,7 +364,7 @@ namespace BranoMex.DataAbstract.Expressions
             if (objectType == null)
                 throw new DAWhereParseJsonException("expressiontag is not found.");
 
-            if (objectType.Type != JsonObjectType.jtObject)
+            if (objectType.Type != JsonObjectType.Object)
                 throw new DAWhereParseJsonException("Invalid value of expression tag.");
           
             return ParseExpression(objectType as JsonObject);

@@ -15,43 +15,43 @@ namespace BranoMex.DataAbstract.Expressions
             
             switch (expression.Kind)
             {
-                case WhereKind.BinaryExpression:
+                case WhereKind.Binary:
                     return VisitBinary(expression as BinaryExpression);
 
-                case WhereKind.ConstantExpression:
+                case WhereKind.Constant:
                     return VisitConstant(expression as ConstantExpression);
 
-                case WhereKind.FieldExpression:
+                case WhereKind.Field:
                     return VisitField(expression as FieldExpression);
 
-                case WhereKind.ListExpression:
+                case WhereKind.List:
                     return VisitList(expression as ListExpression);
 
-                case WhereKind.MacroExpression:
+                case WhereKind.Macro:
                     return VisitMacro(expression as MacroExpression);
 
-                case WhereKind.NullExpression:
+                case WhereKind.Null:
                     return VisitNull(expression as NullExpression);
 
-                case WhereKind.ParameterExpression:
+                case WhereKind.Parameter:
                     return VisitParameter(expression as ParameterExpression);
 
-                case WhereKind.UnaryExpression:
+                case WhereKind.Unary:
                     return VisitUnary(expression as UnaryExpression);
 
-                case WhereKind.BetweenExpression:
+                case WhereKind.Between:
                     return VisitBetween(expression as BetweenExpression);
 
-                case WhereKind.DatetimenowExpression:
+                case WhereKind.DateTimeNow:
                     return VisitDateTimeNow(expression as DateTimeNowExpression);
 
-                case WhereKind.DatetimetodayExpression:
+                case WhereKind.DateTimeToday:
                     return VisitDateTimeToday(expression as DateTimeTodayExpression);
 
-                case WhereKind.DatetimepartExpression:
+                case WhereKind.DateTimePart:
                     return VisitDateTimePart(expression as DateTimePartExpression);
 
-                case WhereKind.FunctionCallExpression:
+                case WhereKind.FunctionCall:
                     return VisitFunctionCall(expression as FunctionCallExpression);
             }
 

@@ -25,7 +25,7 @@ using BranoMex.DataAbstract.Compat;
 using Microsoft.CSharp.RuntimeBinder;
 #endif
 
-namespace BranoMex.DataAbstract.Json
+namespace BranoMex.Common.Json
 {
 	public interface IJsonSerializable {
 		void LoadFromJson(string json);

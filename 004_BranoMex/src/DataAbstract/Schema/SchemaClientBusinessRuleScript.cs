@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using BranoMex.DataAbstract.Collections;
 using BranoMex.DataAbstract.Xml;
+using BranoMex.Common.Collections;
+using BranoMex.Common.Xml;
 
 namespace BranoMex.DataAbstract.Schema
 {

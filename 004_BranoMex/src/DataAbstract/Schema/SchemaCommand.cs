@@ -1,6 +1,8 @@
 using System;
 using BranoMex.DataAbstract.Collections;
 using BranoMex.DataAbstract.Xml;
+using BranoMex.Common.Collections;
+using BranoMex.Common.Xml;
 
 namespace BranoMex.DataAbstract.Schema
 {

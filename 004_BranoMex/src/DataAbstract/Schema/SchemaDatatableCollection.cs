@@ -1,5 +1,7 @@
 using BranoMex.DataAbstract.Collections;
 using BranoMex.DataAbstract.Xml;
+using BranoMex.Common.Collections;
+using BranoMex.Common.Xml;
 
 namespace BranoMex.DataAbstract.Schema
 {

@@ -1,4 +1,6 @@
 using System;
+using BranoMex.Common.Collections;
+using BranoMex.Common.Xml;
 using System.Collections.Generic;
 
 using System.Text;
@@ -149,16 +151,16 @@ namespace BranoMex.DataAbstract.Schema
       // the text starts directly with " ON (".
       switch (fJoinType)
       {
-        case JoinTypes.jtCross:
+        case JoinTypes.Cross:
           xResult.Append(" CROSS JOIN");
           break;
-        case JoinTypes.jtInner:
+        case JoinTypes.Inner:
           xResult.Append(" INNER JOIN");
           break;
-        case JoinTypes.jtLeftOuter:
+        case JoinTypes.LeftOuter:
           xResult.Append(" OUTER JOIN");
           break;
-        case JoinTypes.jtRightOuter:
+        case JoinTypes.RightOuter:
           xResult.Append(" RIGHT OUTER JOIN");
           break;
       }

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using BranoMex.DataAbstract.Json;
 
-namespace BranoMex.DataAbstract.Xml
+namespace BranoMex.Common.Xml
 {
 	/// <summary>
 	/// Choices of text serialization format.

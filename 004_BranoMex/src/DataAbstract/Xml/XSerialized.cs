@@ -17,7 +17,7 @@ using BranoMex.DataAbstract.Collections;
 using BranoMex.DataAbstract.Compat;
 #endif
 
-namespace BranoMex.DataAbstract.Xml
+namespace BranoMex.Common.Xml
 {
 	public interface IXmlSerializable {
 		void LoadFromXml(XmlNode xml);

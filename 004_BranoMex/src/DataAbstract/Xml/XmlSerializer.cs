@@ -11,7 +11,7 @@ using System.Drawing.Design;
 #endif
 
 #if !(CF || SILVERLIGHT || NETFX_CORE || BUILDING_TRIAL)
-namespace BranoMex.DataAbstract.Xml {
+namespace BranoMex.Common.Xml {
   public class XmlSerializableAggregateObject : IXmlSerializable {
     private readonly object fContainer;
     public XmlSerializableAggregateObject(object container) {
