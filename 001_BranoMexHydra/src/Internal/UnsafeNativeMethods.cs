@@ -8,6 +8,11 @@ namespace BranoMex.Hydra.Internal
     /// </summary>
     public static class UnsafeNativeMethods
     {
+        /// <summary>
+        /// GetDialogCode result: the window wants all character input (WM_GETDLGCODE).
+        /// </summary>
+        public const int DLGC_WANTCHARS = 0x0080;
+
         [DllImport("user32.dll", CharSet = CharSet.Auto, BestFitMapping = false)]
         public static extern IntPtr GetParent(HandleRef hWnd);
 
@@ -27,6 +32,6 @@ namespace BranoMex.Hydra.Internal
         /// wParam and lParam are declared as int, so only values that fit in 32 bits can be passed.
         /// </summary>
         [DllImport("user32.dll", BestFitMapping = false)]
-        public static extern int SendMessage(IntPtr hWnd, uint Msg, int wParam, int lParam);
+        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, int wParam, int lParam);
     }
 }
