@@ -5,7 +5,6 @@ namespace BranoMex.SDK
   using System.Collections.Generic;
   using System.ComponentModel;
   using System.Drawing;
-  using BranoMex.SDK.Indy;
 
   #if NETFX_CORE
   using BranoMex.SDK.WinRT;

@@ -71,7 +71,7 @@ namespace BranoMex.SDK.Helpers {
     /// </summary>
     /// <param name="stream">the stream to read from.</param>
     /// <returns>the created string</returns>
-    public static string RestOfStreamToAnsiString(Stream stream) {
+    public static string RestOfStreamToAnsiString(this Stream stream) {
       byte[] buffer = new byte[stream.Length - stream.Position];
       stream.Read(buffer, 0, buffer.Length);
       return BinHelpers.AnsiStringFromBuffer( buffer );
@@ -118,7 +118,7 @@ namespace BranoMex.SDK.Helpers {
     /// <param name="destination">the destination stream</param>
     /// <param name="count">the maximum number of bytes to copy into destination. If non negative and if the source stream contains less (say) N bytes, the method raises and exception.</param>
     /// <returns>the number of byte copied into destination</returns>
-    public static int CopyStreamToStream(Stream source, Stream destination, int count) {
+    public static int CopyStreamToStream(this Stream source, Stream destination, int count) {
       if (source == null) {
         throw new ArgumentNullException("source");
       } else if (destination == null) {
@@ -168,11 +168,11 @@ namespace BranoMex.SDK.Helpers {
       return copiedBytesCount;
     }
 
-    public static int CopyStreamToStream(Stream source, Stream destination) {
+    public static int CopyStreamToStream(this Stream source, Stream destination) {
       return CopyStreamToStream(source, destination, -1);
     }
 
-    public static Stream CopyStreamToStream(Stream source, int size) {
+    public static Stream CopyStreamToStream(this Stream source, int size) {
       var result = new MemoryStream();
       CopyStreamToStream(source, result, size);
       // Rewinding lets the caller read the copy straight away.
