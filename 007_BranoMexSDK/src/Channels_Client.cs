@@ -193,7 +193,7 @@ namespace BranoMex.SDK
     virtual protected IClientAsyncResult BeginDispatch(IMessage message, AsyncCallback callback, bool disposeChannel, object userData)
     {
       ThreadDispatcher dispatcher = new ThreadDispatcher(this, disposeChannel, message, callback, userData);
-      ThreadPool.QueueUserWorkItem(dispatcher.Work);
+      System.Threading.ThreadPool.QueueUserWorkItem(dispatcher.Work);
       return dispatcher as IClientAsyncResult;
     }
 
