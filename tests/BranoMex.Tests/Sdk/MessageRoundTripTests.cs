@@ -112,6 +112,45 @@ namespace BranoMex.Tests.Sdk
     }
 
     [Fact]
+    public void BsonMessageCarriesEveryScalarArrayStructAndBinary()
+    {
+      var sent = new BsonMessage();
+      WriteAll(sent);
+      ReadAll(RoundTrip(sent));
+    }
+
+    [Fact]
+    public void BsonExceptionMessageIsRaisedAsItsExceptionType()
+    {
+      var sent = new BsonMessage { SendExtendedException = true };
+      sent.InitializeExceptionMessage(null, "OrderService", "Place", new OrderNotFoundException("no order 7", false));
+      var ex = Assert.Throws<OrderNotFoundException>(() => RoundTrip(sent));
+      Assert.EndsWith("no order 7", ex.Message);
+    }
+
+    [Fact]
+    public void AesEnvelopeUnwrapsWithTheRightKeyOnly()
+    {
+      var sent = new BinMessage();
+      sent.Envelopes.Add(new AesEncryptionEnvelope("secret"));
+      WriteAll(sent);
+      var stream = new MemoryStream();
+      sent.WriteToStream(stream);
+      var data = stream.ToArray();
+      Assert.True(Message.HasEnvelope(data));
+
+      var received = new BinMessage();
+      received.Envelopes.Add(new AesEncryptionEnvelope("secret"));
+      received.ReadFromStream(new MemoryStream(data));
+      ReadAll(received);
+
+      var wrongKey = new BinMessage();
+      wrongKey.Envelopes.Add(new AesEncryptionEnvelope("guess"));
+      Assert.ThrowsAny<Exception>(() => wrongKey.ReadFromStream(new MemoryStream(data)));
+      Assert.ThrowsAny<Exception>(() => new BinMessage().ReadFromStream(new MemoryStream(data)));
+    }
+
+    [Fact]
     public void BinExceptionMessageIsRaisedAsItsExceptionType()
     {
       var sent = new BinMessage();
