@@ -3,24 +3,6 @@ using System.Windows.Forms;
 
 namespace BranoMex.SDK.Rodl.Base
 {
-	public enum ValidationErrorType
-	{
-		IdNotSpecified,
-		NameNotSpecified,
-		NameNotValid,
-		NameNotUnique,
-		ElementNameNotUnique,
-		ElementNameExistsInAncestor,
-		DataTypeNotSpecified,
-		DataTypeNotValid,
-		AncestorTypeNotValid,
-		RodlStructIsNested,
-		RodlEntityCircularReference,
-		ElementsListIsEmpty,
-		OperationsListIsEmpty,
-		RodlUsedFileDoesNotExist
-	}
-
 	/// <summary>
 	/// Pairs an error kind with the entity it was raised for, so a view can point back at the
 	/// offending item.

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace BranoMex.SDK.Rodl.Base
+namespace BranoMex.SDK.Rodl
 {
 	public abstract class RodlServiceEntity : RodlComplexEntity
 	{

@@ -1,8 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using BranoMex.SDK.Json;
 
-namespace BranoMex.SDK.Rodl.Base
+namespace BranoMex.SDK.Rodl
 {
 	public abstract class RodlStructEntity : RodlComplexEntity
 	{
@@ -41,6 +42,30 @@ namespace BranoMex.SDK.Rodl.Base
 
 
 		#endregion properties
+
+		public override void LoadFromJson(JsonObject node)
+		{
+			Name = LoadStringFromJson(node, "Name");
+			EntityID = LoadGuidFromJson(node, "ID");
+			AncestorName = LoadStringFromJson(node, "Ancestor");
+			Abstract = LoadBooleanFromJson(node, "Abstract", def_Abstract);
+			DontApplyCodeGen = LoadBooleanFromJson(node, "DontCodeGen", def_DontApplyCodeGen);
+			FromUsedRodlId = LoadGuidFromJson(node, "FromUsedRodlID");
+			LoadAttributesFromJson(node);
+			Items.LoadFromJson(node, "Elements", null);
+		}
+
+		public override void SaveToJson(JsonObject node, bool flattenUsedRODLs)
+		{
+			SaveStringToJson(node, "Name", Name);
+			SaveGuidToJson(node, "ID", EntityID);
+			SaveStringToJson(node, "Ancestor", AncestorName);
+			if (Abstract) SaveBooleanToJson(node, "Abstract", Abstract);
+			if (DontApplyCodeGen) SaveBooleanToJson(node, "DontCodeGen", DontApplyCodeGen);
+			if (IsFromUsedRodl) SaveGuidToJson(node, "FromUsedRodlID", FromUsedRodlId);
+			SaveAttributesToJson(node);
+			Items.SaveToJson(node, "Elements", flattenUsedRODLs);
+		}
 
 		public override void Validate(IList<ValidationError> errors, bool skipWarnings)
 		{
