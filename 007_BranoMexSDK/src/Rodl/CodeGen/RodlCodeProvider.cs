@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.CodeDom;
 
-using BranoMex.SDK.CodeGen;
-using BranoMex.SDK.Server;
 
 namespace BranoMex.SDK.Rodl.CodeGen
 {

@@ -4,7 +4,6 @@ namespace BranoMex.SDK.Rodl.CodeGen
     using System.CodeDom;
     using System.ComponentModel;
 
-    using BranoMex.SDK.CodeGen;
 
     /// <summary>
     /// Builds server-side skeleton classes for the services of a RODL library. The class names,
@@ -200,6 +199,9 @@ namespace BranoMex.SDK.Rodl.CodeGen
                                 new CodeTypeReference("I" + service.Name));
 
                             type.Members.Add(method);
+                            // The skeleton throws until it is filled in, which also lets it compile
+                            // with a return value and out parameters.
+                            method.Statements.Add(new CodeThrowExceptionStatement(new CodeObjectCreateExpression(typeof(NotImplementedException))));
 
 							if (item.Items != null)
 							{
@@ -211,22 +213,22 @@ namespace BranoMex.SDK.Rodl.CodeGen
 									// stub.
 									switch (parameter.ParamFlag)
 									{
-										case RodlParameter.Flags.In:
+										case ParamFlags.In:
 											parameterDeclaration.Direction = FieldDirection.In;
 											method.Parameters.Add(parameterDeclaration);
 											break;
-										case RodlParameter.Flags.InOut:
+										case ParamFlags.InOut:
 											parameterDeclaration.Direction = FieldDirection.Ref;
 											method.Parameters.Add(parameterDeclaration);
 											break;
-										case RodlParameter.Flags.Out:
+										case ParamFlags.Out:
 											parameterDeclaration.Direction = FieldDirection.Out;
 											method.Parameters.Add(parameterDeclaration);
 											break;
 										// A Result parameter sets the return type and is not added
 										// to the signature. With none, the stub returns void. If
 										// several are present, the last one wins.
-										case RodlParameter.Flags.Result:
+										case ParamFlags.Result:
 											method.ReturnType = parameterType;
 											break;
 									}
