@@ -13,9 +13,6 @@ using BranoMex.Common.Designtime;
 
 namespace BranoMex.SDK
 {
-  public enum ParameterDirection
-  { In, InOut, Out, Result } 
-  
   [DesignerSerializer("BranoMex.SDK.Designtime.DynamicRequestParametersSerializer, BranoMex.DataAbstract.DesignTime, Version=6.0.39.777, Culture=neutral, PublicKeyToken=3df3cad1b7aa5098", 
                       "System.ComponentModel.Design.Serialization.CodeDomSerializer, System.Design, Version=1.0.5000.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
   public class DynamicRequestParameterCollection : NamedObjectCollection<DynamicRequestParameter>

@@ -56,4 +56,8 @@ namespace BranoMex.SDK
         Wrap,
         Unwrap
     }
+
+  public enum ParameterDirection
+  { In, InOut, Out, Result,
+    Input = In, InputOutput = InOut, pdIn = In, pdInOut = InOut, pdOut = Out, pdResult = Result }
 }
