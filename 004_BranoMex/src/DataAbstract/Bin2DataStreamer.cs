@@ -13,6 +13,7 @@ namespace BranoMex.DataAbstract
     using BranoMex.DataAbstract.Schema;
     using BranoMex.DataAbstract.Collections;
     using BranoMex.DataAbstract.Xml;
+    using BranoMex.Common.Xml;
     using BranoMex.SDK.Helpers;
     using System.Globalization;
     #endregion

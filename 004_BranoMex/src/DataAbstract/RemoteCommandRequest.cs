@@ -121,7 +121,7 @@ namespace BranoMex.DataAbstract
         /// <summary>
         /// This method is used to make sure the ExecuteCall has been properly setup.
         /// </summary>
-        public override void Validate()
+        protected override void Validate()
         {
             // perform default validations
             base.Validate();
@@ -142,7 +142,7 @@ namespace BranoMex.DataAbstract
         /// <summary>
         /// This method will setup the execute call with the standard ExecuteCommand.
         /// </summary>
-        public override void SetupDefaultRequest()
+        public new void SetupDefaultRequest()
         {
             // Create standard set of parameters
             Parameters.Clear();

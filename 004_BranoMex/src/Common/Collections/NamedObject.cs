@@ -31,6 +31,7 @@ namespace BranoMex.Common.Collections
       }
     }
 
+    [XmlSkip]
     internal INameChangeNotification NameChangeNotification
     {
       get { return fNotification; }

@@ -8,6 +8,7 @@ using BranoMex.Common;
 using BranoMex.Common.Xml;
 using BranoMex.SDK;
 using BranoMex.SDK.Helpers;
+using BranoMex.SDK.Json;
 
 // ReSharper disable ForCanBeConvertedToForeach
 
@@ -438,7 +439,7 @@ namespace BranoMex.Common.Json
                                             // is missing, because the fallback type is null.
                                             if (propertyValue is IList list)
                                             {
-                                                var collectionAttributes = DataAbstract.TypeHelpers.GetCustomAttributes<BaseXmlAttribute>(propertyValue.GetType(), true);
+                                                var collectionAttributes = BranoMex.SDK.TypeHelpers.GetCustomAttributes<BaseXmlAttribute>(propertyValue.GetType(), true);
                                                 var listAttribute = GetlistOptionsAttribute(collectionAttributes);
                                                 for (var i = 0; i < ((JsonArray)valueToken).Count; i++)
                                                 {

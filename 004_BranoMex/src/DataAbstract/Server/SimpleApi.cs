@@ -2,22 +2,7 @@ using System;
 using System.Reflection;
 using BranoMex.SDK;
 using BranoMex.SDK.Types;
-using BranoMex.SDK.Server;
 namespace BranoMex.DataAbstract.Server {
-  /// <summary>
-  /// Lets the SDK build SimpleFieldInfo instances by name during deserialization without reflection
-  /// on a constructor; only the class name is kept out of renaming, not its members.
-  /// </summary>
-  [Obfuscation(Exclude=true, ApplyToMembers=false)]
-  public class SimpleFieldInfo_Activator : BranoMex.SDK.ITypeActivator
-  {
-    public SimpleFieldInfo_Activator() {}
-    public Object CreateInstance()
-    {
-      return new SimpleFieldInfo();
-    }
-  }
-  
   #region Request Info Type
   /// <summary>
   /// Request describing one table read: either raw SQL or a table name with a Where clause, plus

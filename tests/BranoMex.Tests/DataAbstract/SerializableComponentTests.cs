@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using BranoMex.Common;
+using BranoMex.Common.Xml;
+using Xunit;
+
+namespace BranoMex.Tests.DataAbstract
+{
+  public class SerializableComponentTests
+  {
+    public enum Mode { Off, Slow, Fast }
+
+    public class Endpoint
+    {
+      public string Host { get; set; }
+      public int Port { get; set; }
+    }
+
+    [XmlListOptions(typeof(Endpoint))]
+    public class EndpointList : List<Endpoint> { }
+
+    [XmlRename("Settings")]
+    public class Settings : SerializableComponent
+    {
+      public string Title { get; set; }
+      public int Retries { get; set; }
+      [DefaultValue(true)]
+      public bool Enabled { get; set; } = true;
+      public Mode Mode { get; set; }
+      [XmlSkip]
+      public string Secret { get; set; }
+      public Endpoint Primary { get; } = new Endpoint();
+      public EndpointList Backups { get; } = new EndpointList();
+    }
+
+    static Settings Make()
+    {
+      var settings = new Settings { Title = "Main", Retries = 3, Enabled = false, Mode = Mode.Fast, Secret = "x" };
+      settings.Primary.Host = "127.0.0.1";
+      settings.Primary.Port = 8099;
+      settings.Backups.Add(new Endpoint { Host = "b1", Port = 1 });
+      settings.Backups.Add(new Endpoint { Host = "b2", Port = 2 });
+      return settings;
+    }
+
+    static void AssertLoaded(Settings loaded)
+    {
+      Assert.Equal("Main", loaded.Title);
+      Assert.Equal(3, loaded.Retries);
+      Assert.False(loaded.Enabled);
+      Assert.Equal(Mode.Fast, loaded.Mode);
+      Assert.Null(loaded.Secret);
+      Assert.Equal(8099, loaded.Primary.Port);
+      Assert.Equal(new[] { "b1", "b2" }, loaded.Backups.ConvertAll(b => b.Host).ToArray());
+      Assert.Equal(2, loaded.Backups[1].Port);
+    }
+
+    [Theory]
+    [InlineData(SerializableFormat.Xml, "<Settings")]
+    [InlineData(SerializableFormat.Json, "{")]
+    public void ComponentIsSavedAndLoadedBack(SerializableFormat format, string start)
+    {
+      var settings = Make();
+      settings.FileFormat = format;
+      string text = settings.SaveToString().TrimStart('\uFEFF');
+      Assert.Contains(start, text);
+      Assert.DoesNotContain("Secret", text);
+
+      var loaded = new Settings();
+      loaded.LoadFromString(text);
+      Assert.Equal(format, loaded.FileFormat);
+      AssertLoaded(loaded);
+    }
+
+    [Fact]
+    public void UnknownFormatIsRefused()
+    {
+      Assert.Throws<BranoMex.SDK.Exceptions.SerializerException>(() => new Settings().LoadFromString("Title=Main"));
+    }
+  }
+}
