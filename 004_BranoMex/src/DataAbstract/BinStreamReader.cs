@@ -123,7 +123,7 @@ internal class BinStreamReader : DataStream
         {
             // The extended value is a fixed 10-byte payload after the tag.
             case BinValueType.Extended:
-                return BinDataConverter.ExtendedAsBytesToDouble(this.Reader.ReadBytes(10));
+                return Delphi.DelphiStreamBase.ExtendedAsBytesToDouble(this.Reader.ReadBytes(10));
             
             case BinValueType.Double:
                 return this.Reader.ReadDouble();
@@ -141,7 +141,7 @@ internal class BinStreamReader : DataStream
         switch (this.ReadTypeId())
         {
             case BinValueType.Extended:
-                return (float)BinDataConverter.ExtendedAsBytesToDouble(this.Reader.ReadBytes(10));
+                return (float)Delphi.DelphiStreamBase.ExtendedAsBytesToDouble(this.Reader.ReadBytes(10));
             
             case BinValueType.Double:
                 return (float)this.Reader.ReadDouble();

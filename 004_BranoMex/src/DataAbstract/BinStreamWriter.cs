@@ -103,7 +103,7 @@ internal class BinStreamWriter : DataStream
     {
         // Doubles are written as a 10-byte extended value under the Extended tag, which ReadDouble
         // reads back as exactly 10 bytes.
-        var lBytes = BinDataConverter.DoubleToBytesInExtendedFormat(value);
+        var lBytes = Delphi.DelphiStreamBase.DoubleToBytesInExtendedFormat(value);
         this.WriteTypeId(BinValueType.Extended);
         this.Writer.Write(lBytes);
     }

@@ -13,6 +13,7 @@ using BranoMex.DataAbstract.Server;
 
 namespace BranoMex.DataAbstract
 {
+	[LicenseProvider(typeof(ROLicenseProvider))]
 	[ToolboxBitmap(typeof(RemoteDataAdapter), "Glyphs.RemoteDataAdapter.bmp")]
 	public class RemoteDataAdapter : DataAdapter, IBaseRemoteDataAdapter
 	{
