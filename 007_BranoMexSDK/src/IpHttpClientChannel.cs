@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Net;
 
 using BranoMex.SDK.Rodl;
+using BranoMex.InternetPack;
 using BranoMex.SDK.Exceptions;
 using BranoMex.SDK.Http;
 

@@ -5,6 +5,7 @@ using System.IO;
 using BranoMex.SDK.Exceptions;
 using BranoMex.SDK.Helpers;
 using BranoMex.SDK.Rodl;
+using BranoMex.InternetPack;
 
 namespace BranoMex.SDK
 {

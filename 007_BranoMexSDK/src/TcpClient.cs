@@ -2,6 +2,7 @@ using System.ComponentModel;
 using BranoMex.SDK;
 
 using BranoMex.SDK.Helpers;
+using BranoMex.InternetPack;
 
 
 namespace BranoMex.SDK

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Net;
 using BranoMex.SDK.Helpers;
-using BranoMex.SDK.Server;
 using BranoMex.SDK.Rodl;
 using System.Drawing;
 

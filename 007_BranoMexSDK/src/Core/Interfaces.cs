@@ -67,3 +67,12 @@ namespace BranoMex.SDK
         void QueueItem(ThreadPoolCallback callback);
     }
 }
+
+namespace BranoMex.SDK
+{
+    /// <summary>A channel that can run over TLS, with its TLS settings.</summary>
+    public interface ISecureConnectionChannel
+    {
+        BranoMex.InternetPack.SslConnectionFactory SslOptions { get; }
+    }
+}
