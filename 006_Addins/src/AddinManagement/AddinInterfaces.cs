@@ -20,6 +20,13 @@ namespace AddinManagement
     string Summary { get; }
   }
 
+  /// <summary>
+  /// A folder among the items a template produces; it carries no bytes.
+  /// </summary>
+  public interface IFolderItem : IProductInfo
+  {
+  }
+
   public interface IProductIconInfo : IProductInfo
   {
     /// <summary>

@@ -10,8 +10,8 @@ namespace AddinManagement {
 	/// process.
 	/// </summary>
 	public static class ApplicationInfo {
-		static string _title = BranoMex.Everwood.Properties.Resources.GetProductName();
-		static string _description = BranoMex.Everwood.Properties.Resources.GetDescription();
+		static string _title = BranoMex.Everwood.Properties.Resources.GetProductName;
+		static string _description = BranoMex.Everwood.Properties.Resources.GetDescription;
 
 		public static string GetAssemblyVersion() {
 			var version = typeof(BranoMex.Everwood.IdeServices).Assembly.GetName().Version;

@@ -57,8 +57,8 @@ namespace AddinManagement
             // The shared key is loaded first, then the key for the application name, then the key
             // for its version. Add-ins register in that order.
             LoadAddinsFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Load");
-            LoadAddinsFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Load\\" + BranoMex.Everwood.IdeServices.Instance().ApplicationName());
-            LoadAddinsFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Load\\" + BranoMex.Everwood.IdeServices.Instance().ApplicationVersion());
+            LoadAddinsFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Load\\" + BranoMex.Everwood.IdeServices.Instance.ApplicationName);
+            LoadAddinsFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Load\\" + BranoMex.Everwood.IdeServices.Instance.ApplicationVersion);
         }
 
         private static void RetryTimerTick(object sender, EventArgs e)
@@ -87,8 +87,8 @@ namespace AddinManagement
             try
             {
                 InstallFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Install");
-                InstallFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Install\\" + BranoMex.Everwood.IdeServices.Instance().ApplicationName());
-                InstallFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Install\\" + BranoMex.Everwood.IdeServices.Instance().ApplicationVersion());
+                InstallFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Install\\" + BranoMex.Everwood.IdeServices.Instance.ApplicationName);
+                InstallFromKey("Software\\BranoMex\\Everwood\\Assemblies\\Install\\" + BranoMex.Everwood.IdeServices.Instance.ApplicationVersion);
             }
             catch
             {
@@ -116,7 +116,7 @@ namespace AddinManagement
                     BranoMex.Everwood.StatusForm sf = new BranoMex.Everwood.StatusForm();
                     try
                     {
-                        sf.ShowStatus(null, WelcomeText.InstallingNewComponentsInto(BranoMex.Everwood.IdeServices.Instance().ApplicationVersion()));
+                        sf.ShowStatus(null, WelcomeText.InstallingNewComponentsInto(BranoMex.Everwood.IdeServices.Instance.ApplicationVersion));
                         for (int i = 0; i < valueNames.Length; i++)
                         {
                             string path = valueNames[i];
@@ -215,8 +215,8 @@ namespace AddinManagement
 
         public static void InstallComponents(System.Reflection.Assembly assembly, String target)
         {
-            BranoMex.Everwood.IdeServices.Instance().ShowMessage(WelcomeText.InstallingFor(target));
-            BranoMex.Everwood.IdeServices.Instance().AddAssemblyTab(assembly, target);
+            BranoMex.Everwood.IdeServices.Instance.ShowMessage(WelcomeText.InstallingFor(target));
+            BranoMex.Everwood.IdeServices.Instance.AddAssemblyTab(assembly, target);
             Type[] types = assembly.GetExportedTypes();
             if (types != null)
             {

@@ -41,7 +41,7 @@ namespace AddinManagement
 			LoadWelcomeProducts();
 			// Skipped when no IDE services instance exists, so then every product keeps its loaded
 			// flags.
-			if (IdeServices.Instance() != null) LoadShownProducts(IdeServices.Instance().ApplicationName());
+			if (IdeServices.Instance != null) LoadShownProducts(IdeServices.Instance.ApplicationName);
 			CollectVisibleProducts();
 		}
 

@@ -397,7 +397,7 @@ namespace AddinManagement
             if (propInfo != null) icon = propInfo.GetValue(_wizardInstance, null) as Stream;
             if (icon == null)
             {
-                var embedIcon = WizardResources.WizardIcon;
+                var embedIcon = WizardResources.WizardIcon();
                 icon = new MemoryStream();
                 embedIcon.Save(icon);
             }
@@ -409,7 +409,7 @@ namespace AddinManagement
             string value = null;
             var propInfo = _wizardType.GetProperty("WizardTitle", typeof(string));
             if (propInfo != null) value = propInfo.GetValue(_wizardInstance, null) as string;
-            if (string.IsNullOrEmpty(value)) value = WizardResources.WizardTitle;
+            if (string.IsNullOrEmpty(value)) value = WizardResources.WizardTitle();
             return value;
         }
 
@@ -420,7 +420,7 @@ namespace AddinManagement
             if (propInfo != null) pic = propInfo.GetValue(_wizardInstance, null) as Stream;
             if (pic == null)
             {
-                var embedPic = WizardResources.WizardSidebar;
+                var embedPic = WizardResources.WizardSidebar();
                 pic = new MemoryStream();
                 embedPic.Save(pic, System.Drawing.Imaging.ImageFormat.Bmp);
             }

@@ -92,8 +92,8 @@ namespace Addins
             // The palette is filled before any Install hook runs. Exceptions from the IdeServices
             // calls are not caught here; only the Install hooks are guarded.
             if (aLogMessageDelegate != null)
-                aLogMessageDelegate(Captions.bo(aTargetName));
-            IdeServices.Instance.ShowStartupMessage(Captions.bo(aTargetName));
+                aLogMessageDelegate(AddinManagement.WelcomeText.InstallingFor(aTargetName));
+            IdeServices.Instance.ShowStartupMessage(AddinManagement.WelcomeText.InstallingFor(aTargetName));
             IdeServices.Instance.InstallAssemblyIntoPalette(aAssembly, aTargetName, aLogMessageDelegate);
 			
             foreach (Type type in aAssembly.GetExportedTypes())
@@ -184,7 +184,7 @@ namespace Addins
             }
             catch (Exception x)
             {
-                MessageBox.Show(Captions.bp(x.Message), "Everwood Addin Manager");
+                MessageBox.Show(AddinManagement.WelcomeText.ErrorInstallingComponentAssemblies(x.Message), "Everwood Addin Manager");
             }
         }
 

@@ -159,7 +159,7 @@ public class AddinManager {
 		string[] aNames = aReg.GetValueNames();
 		// No status window is shown when the key has no values.
 		if (aNames.Length > 0) {
-		  StatusForm aStatus = new StatusForm();
+		  Status.StatusForm aStatus = new Status.StatusForm();
 		  try {
 			aStatus.ShowMe(null, Strings.Instance.InstallingNewComponentsInto(IdeServices.GlobalIdeServices.IdeNameEx));
 			for (int i = 0; i < aNames.Length; i++) {
@@ -360,58 +360,12 @@ public class Notifications {
 
   public
   static void OnProjectOpened(string aFilename) {
-	SampleInfo.RunSampleInfo(aFilename);
+	SampleInfo.SampleInfo.RunSampleInfo(aFilename);
   }
 
 }
 #endregion Notifications
 
-#region SampleInfo
-[EverwoodAddin]
-public class SampleInfo {
-
-  public
-  static void RunSampleInfo(string aProjectFilename) {
-	// For example, "C:\p\App.csproj" becomes "C:\p\App.sample.html".
-	string aInfoFilename = Path.ChangeExtension(aProjectFilename, ".sample.html");
-	ShowSampleFile(aInfoFilename);
-  }
-
-  public
-  static void ShowSampleFile(string aFilename) {
-	// When the page does not exist, nothing is shown.
-	if (File.Exists(aFilename)) {
-	  Form aForm = new SampleInfoForm(aFilename);
-	  aForm.Show();
-	}
-  }
-
-  public
-  static void OnOpenHtml(Object aSender, MenuEventArgs e) {
-	// Data must be a string, or the cast throws.
-	ShowSampleFile((string)e.MenuItem.Data);
-  }
-
-  public
-  static void Register() {
-	RegistryKey aKey = Registry.CurrentUser.OpenSubKey(@"Software\BranoMex\Everwood\Samples\" + IdeServices.GlobalIdeServices.IdeNameEx);
-	if (aKey != null) {
-	  string[] aNames = aKey.GetValueNames();
-	  if (aNames.Length > 0) {
-		IMenuServices aServices = IdeServices.GlobalIdeServices.MenuServices;
-		// The Samples menu is added only when the key holds at least one value.
-		IMenuItem aItem = aServices.AddMenuItem("EverwoodHelpSamples", "Samples", 20, null, aServices.HelpMenuItem, MenuPosition.InsertAsLastChild);
-		for (int i = 0; i < aNames.Length; i++) {
-		  // Value names become the captions. Items are named by index, and the value data goes
-		  // into Data for OnOpenHtml.
-		  IMenuItem aSubItem = aServices.AddMenuItem("EverwoodHelpSamples" + i.ToString(), aNames[i], -1, new MenuEventHandler(OnOpenHtml), aItem, MenuPosition.InsertAsLastChild);
-		  aSubItem.Data = aKey.GetValue(aNames[i]);
-		}
-	  }
-	}
-  }
-}
-#endregion SampleInfo
 
 #region Strings
 public class Strings {

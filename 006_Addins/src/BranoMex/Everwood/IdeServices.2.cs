@@ -3,24 +3,13 @@ namespace BranoMex.Everwood;
 using System;
 using System.Reflection;
 
-public abstract class IdeServices {
+public abstract partial class IdeServices {
     bool splashOnly;
     static AddinManagement.LicenseManager activation = null;
-    static IdeServices _instance;
-    string templateResource;
-
-    public IdeServices() {
-        // A second instance throws, so Instance always returns the first host object created, or
-        // null before any exists.
-        if (_instance != null) throw new Exception("BranoMex.Everwood.IdeServices singleton already instantiated.");
-        _instance = this;
-    }
-
-    public static IdeServices Instance { get { return _instance; } }
 
     public void SetSplashOnly() => splashOnly = true;
 
-    public string PendingFolder { get { return templateResource; } set { templateResource = value; } }
+    public string PendingFolder { get { return fSampleFolderToLaunch; } set { fSampleFolderToLaunch = value; } }
     
     public abstract bool TryOpenFolder(string aFolderName);
     public abstract void AddAssemblyTab(Assembly aAssembly, string aTabName);
@@ -48,11 +37,11 @@ public abstract class IdeServices {
     /// non-empty once the form returns.
     /// </summary>
     public void ShowWelcome([System.Runtime.InteropServices.DefaultParameterValue(false)] bool aShowAlways) {
-        templateResource = null; // reset in case form is used more then once
+        fSampleFolderToLaunch = null; // reset in case form is used more then once
 
-        WelcomeForm.ShowForm(aShowAlways);
+        WelcomeForm.ShowIfNeeded(aShowAlways);
 
-        if (!string.IsNullOrEmpty(templateResource)) TryOpenFolder(templateResource);
+        if (!string.IsNullOrEmpty(fSampleFolderToLaunch)) TryOpenFolder(fSampleFolderToLaunch);
     }
 
     public void InitializeAssemblies() {

@@ -20,7 +20,7 @@ namespace BranoMex.Everwood
     /// </summary>
     [Obfuscation(Exclude = true, ApplyToMembers = false)]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public abstract class IdeServices 
+    public abstract partial class IdeServices 
     {
         /// <summary>
         /// Shared by all three licence methods. It is created lazily inside the lock, so only one
@@ -57,7 +57,7 @@ namespace BranoMex.Everwood
             // a value set through SampleFolderToLaunch during ShouldShow is acted on.
             fSampleFolderToLaunch = null;
 
-            WelcomeForm.ShouldShow(aShowAlways);
+            WelcomeForm.ShowIfNeeded(aShowAlways);
 
             if (!String.IsNullOrEmpty(fSampleFolderToLaunch)) {
                 OpenProjectOrSolutionFromFolder(fSampleFolderToLaunch);
@@ -225,6 +225,10 @@ namespace BranoMex.Everwood
         /// Null until a subclass has been constructed.
         /// </summary>
         public static IdeServices Instance { get { return fInstance; } }
+        /// <summary>
+        /// The host's services for the classic add-ins (AddinManager, SampleInfo, Welcome); set by the host.
+        /// </summary>
+        public static IIdeServices GlobalIdeServices { get; set; }
         /// <summary>
         /// Every capability defaults to false, and a subclass overrides only the ones its IDE
         /// supports.

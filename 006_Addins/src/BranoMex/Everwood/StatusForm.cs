@@ -124,6 +124,8 @@ public class StatusForm : System.Windows.Forms.Form
         {
         // A non-empty list means a status is already showing; Lock cannot be nested.
         if (TaskWindowList.Count != 0) throw new Exception("Already showed!");
+        // user32 and kernel32 exist only on Windows; elsewhere (Mono) the other windows stay enabled.
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
                 
         TaskActiveWindow = ActiveWindow; 
         try {
@@ -139,7 +141,7 @@ public class StatusForm : System.Windows.Forms.Form
 
     public void ShowStatus(IWin32Window iParent, string aCaption)
         {
-        if (iParent != null) SetParent(this.Handle, iParent.Handle);
+        if (iParent != null && Environment.OSVersion.Platform == PlatformID.Win32NT) SetParent(this.Handle, iParent.Handle);
         this.lbl_Caption.Text = aCaption;
         // Width is fitted to the caption plus an 8-pixel margin, e.g. Left 60 and Width 200 give
         // 268.

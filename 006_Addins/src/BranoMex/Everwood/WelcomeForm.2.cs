@@ -118,7 +118,7 @@ namespace BranoMex.Everwood {
                 foreach (ProductInfo aProduct in this.lProducts) {
                     // A product without an icon adds no height here, matching OnPaint, so it takes
                     // no space and can never be clicked.
-                    y += aProduct.Icon?.Height ?? 0;
+                    y += aProduct.Icon()?.Height ?? 0;
                 }
             }
 
@@ -152,27 +152,27 @@ namespace BranoMex.Everwood {
 
             if (lProducts != null) {
                 foreach (ProductInfo aInfo in this.lProducts) {
-                    if (aInfo.Icon != null) {
-                        e.Graphics.DrawImage(aInfo.Icon, new Point(x + WelcomeForm.PRODUCT_X, curTop));
+                    if (aInfo.Icon() != null) {
+                        e.Graphics.DrawImage(aInfo.Icon(), new Point(x + WelcomeForm.PRODUCT_X, curTop));
                     }
                     //Draw a drop shadow
-                    e.Graphics.DrawImage(this.fProductShadow, new Point(x + WelcomeForm.PRODUCT_X + (aInfo.Icon?.Width ?? 0) - 1, curTop));
+                    e.Graphics.DrawImage(this.fProductShadow, new Point(x + WelcomeForm.PRODUCT_X + (aInfo.Icon()?.Width ?? 0) - 1, curTop));
 
                     // Hit-testing in OnMouseClick and WelcomeForm_MouseMove reads Rank, so a
                     // product's clickable strip only follows its drawn position once a paint has
                     // run.
-                    aInfo.Rank = curTop;
-                    curTop = curTop + (aInfo.Icon?.Height ?? 0);
+                    aInfo.Rank(curTop);
+                    curTop = curTop + (aInfo.Icon()?.Height ?? 0);
 
-                    if (aInfo.IsPreview) {
+                    if (aInfo.IsPreview()) {
                         // The beta badge sits 10 px in from the icon's top-right corner; curTop
                         // has already moved past the icon, so the icon height is subtracted back.
-                        e.Graphics.DrawImage(this.fBeta, new Point(x + WelcomeForm.PRODUCT_X + (aInfo.Icon?.Width ?? 0) - this.fBeta.Width - 10, curTop - (aInfo.Icon?.Height ?? 0) + 10));
+                        e.Graphics.DrawImage(this.fBeta, new Point(x + WelcomeForm.PRODUCT_X + (aInfo.Icon()?.Width ?? 0) - this.fBeta.Width - 10, curTop - (aInfo.Icon()?.Height ?? 0) + 10));
                     }
 
-                    if (aInfo.ShowSamples || !String.IsNullOrEmpty(aInfo.WikiUrl2)) {
+                    if (aInfo.ShowSamples() || !String.IsNullOrEmpty(aInfo.WikiUrl2())) {
                         // The info badge sits 10 px in from the icon's bottom-right corner.
-                        e.Graphics.DrawImage(this.fInfoBadge, new Point(x + WelcomeForm.PRODUCT_X + (aInfo.Icon?.Width ?? 0) - this.fInfoBadge.Width - 10, curTop - this.fInfoBadge.Height - 10));
+                        e.Graphics.DrawImage(this.fInfoBadge, new Point(x + WelcomeForm.PRODUCT_X + (aInfo.Icon()?.Width ?? 0) - this.fInfoBadge.Width - 10, curTop - this.fInfoBadge.Height - 10));
                     }
                 }
             }
@@ -202,19 +202,19 @@ namespace BranoMex.Everwood {
                 foreach (ProductInfo aInfo in this.lProducts) {
                     // Both bounds are strict, so a click on a product's top row lands on neither
                     // that product nor the one above it.
-                    if (e.Location.Y > aInfo.Rank && e.Location.Y < (aInfo.Rank + (aInfo.Icon?.Height ?? 0))) {
-                        if (aInfo.ShowSamples) {
+                    if (e.Location.Y > aInfo.Rank() && e.Location.Y < (aInfo.Rank() + (aInfo.Icon()?.Height ?? 0))) {
+                        if (aInfo.ShowSamples()) {
                             //Show the product details and if we abort, close the form and set the return value to true
                             if (new WelcomeProductInfoForm(aInfo).ShowDialog() == DialogResult.Abort) {
                                 this.fDontShowAgain_Save();
                                 this.DialogResult = DialogResult.OK;
                                 this.Close();
                             }
-                        } else if (!String.IsNullOrEmpty(aInfo.WikiUrl2)) {
+                        } else if (!String.IsNullOrEmpty(aInfo.WikiUrl2())) {
                             //Just Show!
                             ProcessStartInfo aPSInfo = new ProcessStartInfo();
                             aPSInfo.UseShellExecute = true;
-                            aPSInfo.FileName = aInfo.WikiUrl2;
+                            aPSInfo.FileName = aInfo.WikiUrl2();
                             Process.Start(aPSInfo);
                         }
                         // Only the first product under the pointer handles the click.
@@ -260,7 +260,7 @@ namespace BranoMex.Everwood {
         private void WelcomeForm_MouseMove(object sender, MouseEventArgs e) {
             // The hand cursor covers everything from the first product's top to the bottom of the
             // info band.
-            if (this.lProducts?.Count > 0 && e.Location.Y > this.lProducts[0].Rank &&
+            if (this.lProducts?.Count > 0 && e.Location.Y > this.lProducts[0].Rank() &&
                 e.Location.Y < (lInfoBandY + this.ep.Height)) {
                 this.Cursor = Cursors.Hand;
             } else {

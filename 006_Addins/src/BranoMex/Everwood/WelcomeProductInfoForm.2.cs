@@ -28,11 +28,11 @@ namespace BranoMex.Everwood
     private void init(ProductInfo aWelcomeProduct)
     {
       this.fWelcomeProduct = aWelcomeProduct;
-      this.pnl_Top.BackgroundImage = aWelcomeProduct.Icon;
+      this.pnl_Top.BackgroundImage = aWelcomeProduct.Icon();
       this.pnl_Top.BackgroundImageLayout = ImageLayout.Stretch;
-      this.pnl_Top.Height = aWelcomeProduct.Icon.Height;
-      this.Text = WelcomeText.WelcomeTo(aWelcomeProduct.DisplayName);
-      if (aWelcomeProduct.VideoUrl != null)
+      this.pnl_Top.Height = aWelcomeProduct.Icon().Height;
+      this.Text = WelcomeText.WelcomeTo(aWelcomeProduct.DisplayName());
+      if (aWelcomeProduct.VideoUrl() != null)
       {
         this.lbl_NoVideo.Visible = false;
       }
@@ -44,9 +44,9 @@ namespace BranoMex.Everwood
         this.lbl_Video2.Enabled = false;
       }
 
-      if (aWelcomeProduct.WikiUrl2 != null)
+      if (aWelcomeProduct.WikiUrl2() != null)
       {
-        string link = aWelcomeProduct.WikiUrl2;
+        string link = aWelcomeProduct.WikiUrl2();
         int index = link.IndexOf('/', 10);
         if (index > 0)
         {
@@ -62,15 +62,15 @@ namespace BranoMex.Everwood
       // from the designer text.
       this.lbl_DevCenterLink.LinkArea = new System.Windows.Forms.LinkArea(0, this.lbl_DevCenterLink.Text.Length);
 
-      this.lbl_Samples.Text = this.lbl_Samples.Text.Replace("%PRODUCT%", aWelcomeProduct.DisplayName);
-      this.lbl_Video.Text = this.lbl_Video.Text.Replace("%PRODUCT%", aWelcomeProduct.DisplayName);
-      this.lbl_DevCenter.Text = this.lbl_DevCenter.Text.Replace("%PRODUCT%", aWelcomeProduct.DisplayName);
+      this.lbl_Samples.Text = this.lbl_Samples.Text.Replace("%PRODUCT%", aWelcomeProduct.DisplayName());
+      this.lbl_Video.Text = this.lbl_Video.Text.Replace("%PRODUCT%", aWelcomeProduct.DisplayName());
+      this.lbl_DevCenter.Text = this.lbl_DevCenter.Text.Replace("%PRODUCT%", aWelcomeProduct.DisplayName());
 
       bool samplesExisting = true;
 
       if ((IdeServices.Instance != null) && (IdeServices.Instance.HasWelcomeScreen))
       {
-        RegistryKey key = aWelcomeProduct.RegistryKey.OpenSubKey("Samples for .NET");
+        RegistryKey key = aWelcomeProduct.RegistryKey().OpenSubKey("Samples for .NET");
         if (key != null)
         {
           string name = (string)key.GetValue("Folder");
@@ -83,9 +83,9 @@ namespace BranoMex.Everwood
               case "By Language":
               case "By Category":
                 if (structure == "By Language")
-                  this.lbl_Language.Text = WelcomeText.WelcomeLanguage + ":";
+                  this.lbl_Language.Text = WelcomeText.WelcomeLanguage() + ":";
                 else
-                  this.lbl_Language.Text = WelcomeText.WelcomeCategory + ":";
+                  this.lbl_Language.Text = WelcomeText.WelcomeCategory() + ":";
                 string[] directories = Directory.GetDirectories(name);
                 if (directories != null)
                 {
@@ -110,7 +110,7 @@ namespace BranoMex.Everwood
                 samplesExisting = false;
                 break;
               default:
-                this.cb_Languages.Items.Add(new FileEntry(name, WelcomeText.WelcomeNetSample));
+                this.cb_Languages.Items.Add(new FileEntry(name, WelcomeText.WelcomeNetSample()));
                 break;
             }
 
@@ -140,7 +140,7 @@ namespace BranoMex.Everwood
 
       if ((IdeServices.Instance != null) && (IdeServices.Instance.SupportsFolders))
       {
-        RegistryKey key = aWelcomeProduct.RegistryKey.OpenSubKey("Samples for Delphi");
+        RegistryKey key = aWelcomeProduct.RegistryKey().OpenSubKey("Samples for Delphi");
         if (key != null)
         {
           string name = (string)key.GetValue("Folder");
@@ -245,7 +245,7 @@ namespace BranoMex.Everwood
     {
       ProcessStartInfo startInfo = new ProcessStartInfo();
       startInfo.UseShellExecute = true;
-      startInfo.FileName = this.fWelcomeProduct.VideoUrl;
+      startInfo.FileName = this.fWelcomeProduct.VideoUrl();
       Process.Start(startInfo);
     }
 
@@ -256,21 +256,21 @@ namespace BranoMex.Everwood
      
             // The partner wiki URL is replaced by a language path on each click; this overwrites
             // the product's stored URL.
-            if ((fWelcomeProduct.WikiUrl2 ?? "").Contains("http://wiki.partner.example"))
+            if ((fWelcomeProduct.WikiUrl2() ?? "").Contains("http://wiki.partner.example"))
             {
                 string lang = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName.ToUpperInvariant();
                 if (lang == "DE")
-                    fWelcomeProduct.WikiUrl2 = "http://wiki.partner.example/de";
+                    fWelcomeProduct.WikiUrl2("http://wiki.partner.example/de");
                 else if (lang == "FR")
-                    fWelcomeProduct.WikiUrl2 = "http://wiki.partner.example/fr";
+                    fWelcomeProduct.WikiUrl2("http://wiki.partner.example/fr");
                 else if (Array.IndexOf(new[] { "JP", "JA" }, lang, 0, 2) > -1)
-                    fWelcomeProduct.WikiUrl2 = "http://wiki.partner.example/ja";
+                    fWelcomeProduct.WikiUrl2("http://wiki.partner.example/ja");
                 else
-                    fWelcomeProduct.WikiUrl2 = "http://wiki.partner.example/en";
+                    fWelcomeProduct.WikiUrl2("http://wiki.partner.example/en");
             }
 
 
-            startInfo.FileName = fWelcomeProduct.WikiUrl2 ?? "http://wiki.vendor.example";
+            startInfo.FileName = fWelcomeProduct.WikiUrl2() ?? "http://wiki.vendor.example";
       Process.Start(startInfo);
     }
 

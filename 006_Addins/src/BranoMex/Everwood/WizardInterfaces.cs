@@ -46,3 +46,16 @@ public interface IPaletteServices {
 #endregion IPaletteServices
 
 } // BranoMex.Everwood
+
+namespace BranoMex.Everwood {
+#region IProject, ISourceFile
+/// <summary>
+/// The host's project and source file, as IFileServices hands them out; no member of them is used here.
+/// </summary>
+public interface IProject {
+}
+
+public interface ISourceFile {
+}
+#endregion IProject, ISourceFile
+} // BranoMex.Everwood

@@ -140,6 +140,8 @@ namespace BranoMex.Everwood.Status
     // Only one list of disabled windows is held at a time; a second pass before re-enabling
     // throws.
     if(TaskWindowList.Count != 0) throw new Exception("Already showed!");
+    // user32 and kernel32 exist only on Windows; elsewhere (Mono) the other windows stay enabled.
+    if(Environment.OSVersion.Platform != PlatformID.Win32NT) return;
     this.TaskActiveWindow = ActiveWindow;
     try 
     {
@@ -155,7 +157,7 @@ namespace BranoMex.Everwood.Status
 
    public void ShowMe(IWin32Window iParent, string aCaption)
    {
-    if(iParent != null) SetParent(this.Handle, iParent.Handle);
+    if(iParent != null && Environment.OSVersion.Platform == PlatformID.Win32NT) SetParent(this.Handle, iParent.Handle);
     lbl_Caption.Text = aCaption;
     // The form is widened to fit the caption plus 8 pixels, e.g. 65 + 216 + 8 = 289.
     Width = lbl_Caption.Left + lbl_Caption.Width + 8;
