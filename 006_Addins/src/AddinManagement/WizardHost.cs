@@ -252,13 +252,12 @@ namespace AddinManagement
                         // Find length of the part to replace.
                         int oldChunkLength = idxEndIf + 11 - idxStart;
 
-                        // Take trailing newlines into account.
-                        if (idxEndIf + 11 < maxLen-2 && source.IndexOf(Environment.NewLine, idxEndIf + 11, StringComparison.Ordinal) == idxEndIf + 11)
-                            oldChunkLength += 2;
+                        // Take the trailing newline (CRLF or LF) into account.
+                        oldChunkLength += Addins.TemplatePreprocessor.LineBreakLength(source, idxEndIf + 11);
 
-                        if (!string.IsNullOrEmpty(substitution) && substitution.IndexOf(Environment.NewLine, StringComparison.Ordinal) == 0)
+                        if (!string.IsNullOrEmpty(substitution))
                             // Trim newline from substitution if we removed part of the previous line.
-                            substitution = substitution.Substring(2);
+                            substitution = substitution.Substring(Addins.TemplatePreprocessor.LineBreakLength(substitution, 0));
 
                         // Replace is applied to every matching occurrence in the text, so
                         // identical blocks later in the file are resolved in the same pass.
