@@ -23,7 +23,9 @@ namespace AddinManagement
 
 		readonly IEnumerable<ProductInfo> orderedProducts;
 
-		readonly Dictionary<string, ProductInfo> products = new Dictionary<string, ProductInfo>();
+		// Keyed by registry key name, which the registry compares without case (Mono's also hands
+		// the names back in lower case), so the Show and Hide For lists match them the same way.
+		readonly Dictionary<string, ProductInfo> products = new Dictionary<string, ProductInfo>(StringComparer.OrdinalIgnoreCase);
 
 		readonly List<ProductInfo> hiddenProducts = new List<ProductInfo>();
 		readonly List<ProductInfo> visibleProducts = new List<ProductInfo>();

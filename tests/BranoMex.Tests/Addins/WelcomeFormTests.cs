@@ -1,0 +1,104 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AddinManagement;
+using BranoMex.Everwood;
+using Microsoft.Win32;
+using Xunit;
+
+namespace BranoMex.Tests.Addins
+{
+    [Collection("Everwood IDE")]
+    public class WelcomeFormTests
+    {
+        const string Product = "EverwoodTestProduct";
+        const string Products = @"Software\BranoMex\Everwood\Welcome\Products\";
+
+        static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+        }
+
+        static T Open<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().Single();
+        }
+
+        /// <summary>
+        /// Runs the step once the next modal loop is running.
+        /// </summary>
+        static void WhenShown(Action step)
+        {
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += (s, e) => { timer.Stop(); timer.Dispose(); step(); };
+            timer.Start();
+        }
+
+        [Fact]
+        public void TheWelcomeFormListsTheStoresProductsAndOpensTheSamplePickedInItsInfoForm()
+        {
+            var ide = IdeFixture.Ide;
+            string folder = IdeFixture.NewFolder();
+            string image = Path.Combine(folder, "product.png");
+            using (var bitmap = new Bitmap(598, 60))
+                bitmap.Save(image);
+            string samples = Path.Combine(folder, "Samples");
+            Directory.CreateDirectory(Path.Combine(samples, "Hello World"));
+            Directory.CreateDirectory(Path.Combine(samples, "_old"));
+
+            Registry.CurrentUser.DeleteSubKeyTree(Products + Product, false);
+            using (var key = Registry.CurrentUser.CreateSubKey(Products + Product))
+            {
+                key.SetValue("Image", image);
+                key.SetValue("Display Name", "Test Product");
+                key.SetValue("Installed Version", "1.0.1.5");
+                key.SetValue("Order", "1");
+                key.SetValue("Video URL", "http://video.example/intro");
+                using (var sampleKey = key.CreateSubKey("Samples for .NET"))
+                    sampleKey.SetValue("Folder", samples);
+            }
+            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\BranoMex\Everwood\Welcome\Show\" + ide.ApplicationName))
+                key.SetValue(Product, "");
+            try
+            {
+                string[] listed = null, languages = null, sampleNames = null;
+                string infoTitle = null, samplesText = null;
+                WhenShown(() =>
+                {
+                    var welcome = Open<WelcomeForm>();
+                    listed = ((System.Collections.Generic.List<ProductInfo>)welcome.GetType().GetField("lProducts", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(welcome)).Select(p => p.DisplayName()).ToArray();
+                    WhenShown(() =>
+                    {
+                        var info = Open<WelcomeProductInfoForm>();
+                        infoTitle = info.Text;
+                        samplesText = info.Controls.Find("lbl_Samples", true).Single().Text;
+                        languages = ((ComboBox)info.Controls.Find("cb_Languages", true).Single()).Items.Cast<object>().Select(i => i.ToString()).ToArray();
+                        var list = (ListBox)info.Controls.Find("lb_Samples", true).Single();
+                        sampleNames = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+                        list.SelectedIndex = 0;
+                        Call(info, "lb_Samples_DoubleClick", list, EventArgs.Empty);
+                    });
+                    // A click on the product's strip opens its info form.
+                    Call(welcome, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 20, ((ProductInfo)ProductManager.Instance().ProductsByName()[Product]).Rank() + 5, 0));
+                });
+
+                ide.ShowWelcomeForm(true);
+
+                Assert.Equal(new[] { "Test Product" }, listed);
+                Assert.Equal("Welcome to Test Product", infoTitle);
+                Assert.Equal("Select a sample application from the list below to get started with Test Product", samplesText);
+                Assert.Equal(new[] { ".NET Samples" }, languages);
+                Assert.Equal(new[] { "Hello World" }, sampleNames);
+                Assert.Equal(Path.Combine(samples, "Hello World"), ide.OpenedFolders.Last());
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(Products + Product, false);
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\BranoMex\Everwood\Welcome\Show\" + ide.ApplicationName, false);
+            }
+        }
+    }
+}
