@@ -45,7 +45,7 @@ namespace Addins
             try
             {
                 lStatus.ShowStatus(null, AddinManagement.WelcomeText.InstallingNewComponentsInto(IdeServices.Instance.IdeNameEx));
-                lBatch.InstallBatchEntries((aIndex, aCount) => Application.DoEvents(), IdeServices.Instance.ShowStartupMessage);
+                lBatch.InstallBatchEntries((aIndex, aCount) => Application.DoEvents(), null);
             }
             finally
             {

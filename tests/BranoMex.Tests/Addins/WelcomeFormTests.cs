@@ -16,6 +16,7 @@ namespace BranoMex.Tests.Addins
     {
         const string Product = "EverwoodTestProduct";
         const string Products = @"Software\BranoMex\Everwood\Welcome\Products\";
+        const string Shown = @"Software\BranoMex\Everwood\Welcome\Show\";
 
         static object Call(object target, string method, params object[] args)
         {
@@ -37,10 +38,12 @@ namespace BranoMex.Tests.Addins
             timer.Start();
         }
 
-        [Fact]
-        public void TheWelcomeFormListsTheStoresProductsAndOpensTheSamplePickedInItsInfoForm()
+        /// <summary>
+        /// The product store's data as a product's installer leaves it: the product, its image and
+        /// .NET samples, shown for the given IDE. Returns the samples folder.
+        /// </summary>
+        static string AddProduct(string aShowFor)
         {
-            var ide = IdeFixture.Ide;
             string folder = IdeFixture.NewFolder();
             string image = Path.Combine(folder, "product.png");
             using (var bitmap = new Bitmap(598, 60))
@@ -60,8 +63,22 @@ namespace BranoMex.Tests.Addins
                 using (var sampleKey = key.CreateSubKey("Samples for .NET"))
                     sampleKey.SetValue("Folder", samples);
             }
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\BranoMex\Everwood\Welcome\Show\" + ide.ApplicationName))
+            using (var key = Registry.CurrentUser.CreateSubKey(Shown + aShowFor))
                 key.SetValue(Product, "");
+            return samples;
+        }
+
+        static void RemoveProduct(string aShowFor)
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(Products + Product, false);
+            Registry.CurrentUser.DeleteSubKeyTree(Shown + aShowFor, false);
+        }
+
+        [Fact]
+        public void TheWelcomeFormListsTheStoresProductsAndOpensTheSamplePickedInItsInfoForm()
+        {
+            var ide = IdeFixture.Ide;
+            string samples = AddProduct(ide.ApplicationName);
             try
             {
                 string[] listed = null, languages = null, sampleNames = null;
@@ -96,8 +113,48 @@ namespace BranoMex.Tests.Addins
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(Products + Product, false);
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\BranoMex\Everwood\Welcome\Show\" + ide.ApplicationName, false);
+                RemoveProduct(ide.ApplicationName);
+            }
+        }
+
+        [Fact]
+        public void TheClassicWelcomeFormListsTheShownProductsAndOpensTheSamplePickedInItsInfoForm()
+        {
+            var ide = IdeFixture.Ide;
+            string samples = AddProduct(ide.IdeNameEx);
+            try
+            {
+                string[] languages = null, sampleNames = null;
+                string infoTitle = null;
+                WhenShown(() =>
+                {
+                    var welcome = Open<BranoMex.Everwood.Welcome.WelcomeForm>();
+                    var product = (BranoMex.Everwood.Welcome.WelcomeProduct)((System.Collections.ArrayList)welcome.GetType().GetField("fProducts", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(welcome))[0];
+                    WhenShown(() =>
+                    {
+                        var info = Open<BranoMex.Everwood.Welcome.WelcomeProductInfoForm>();
+                        infoTitle = info.Text;
+                        languages = ((ComboBox)info.Controls.Find("cb_Languages", true).Single()).Items.Cast<object>().Select(i => i.ToString()).ToArray();
+                        var list = (ListBox)info.Controls.Find("lb_Samples", true).Single();
+                        sampleNames = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+                        list.SelectedIndex = Array.IndexOf(sampleNames, "Hello World");
+                        Call(info, "lb_Samples_DoubleClick", list, EventArgs.Empty);
+                    });
+                    // A click on the product's panel opens its info form.
+                    Call(welcome, "PanelClick", product.Panel, EventArgs.Empty);
+                });
+
+                Assert.True(BranoMex.Everwood.Welcome.WelcomeForm.Execute());
+
+                Assert.Equal("Welcome to Test Product", infoTitle);
+                Assert.Equal(new[] { ".NET Samples" }, languages);
+                // The classic form lists every sample folder, "_old" ones too.
+                Assert.Equal(new[] { "Hello World", "_old" }, sampleNames.OrderBy(n => n, StringComparer.Ordinal));
+                Assert.Equal(Path.Combine(samples, "Hello World"), ide.OpenedFolders.Last());
+            }
+            finally
+            {
+                RemoveProduct(ide.IdeNameEx);
             }
         }
     }
