@@ -204,7 +204,7 @@ namespace AddinManagement
                                 }
                                 catch (Exception e)
                                 {
-                                    MessageBox.Show(String.Format("There was a problem initializing Everwood addin '{0}':\n\n({1}) {2}\n\n{3}", type.Name, e.InnerException.GetType().FullName, e.InnerException.Message, e.InnerException.StackTrace.ToString()), "Everwood Addin Manager");
+                                    MessageBox.Show(String.Format("There was a problem initializing Everwood addin '{0}':\n\n({1}) {2}\n\n{3}", type.Name, (e.InnerException ?? e).GetType().FullName, (e.InnerException ?? e).Message, (e.InnerException ?? e).StackTrace), "Everwood Addin Manager");
                                 }
                             }
                         }
@@ -242,7 +242,7 @@ namespace AddinManagement
                                 }
                                 catch (Exception e)
                                 {
-                                    MessageBox.Show(String.Format("There was a problem installing Everwood component assembly '{0}':\n\n({1}) {2}\n\n{3}", type.Name, e.InnerException.GetType().FullName, e.InnerException.Message, e.InnerException.StackTrace.ToString()), "Everwood Addin Manager");
+                                    MessageBox.Show(String.Format("There was a problem installing Everwood component assembly '{0}':\n\n({1}) {2}\n\n{3}", type.Name, (e.InnerException ?? e).GetType().FullName, (e.InnerException ?? e).Message, (e.InnerException ?? e).StackTrace), "Everwood Addin Manager");
                                 }
                             }
                         }

@@ -69,9 +69,12 @@ namespace AddinManagement {
 
 		protected override void OnRemoveComplete(int index, object value) {
 			base.OnRemoveComplete(index, value);
-			// After a removal the owner jumps to the index the removed page held, which may equal
-			// Count when the last page was removed.
-			owner.PageIndex = index;
+			// After a removal the owner shows the page that moved into the removed slot, or the new
+			// last page when the last one was removed.
+			if (index < InnerList.Count)
+				owner.PageIndex = index;
+			else
+				owner.PageIndex = InnerList.Count - 1;
 		}
 
 		protected override void OnInsertComplete(int index, object value) {

@@ -49,7 +49,7 @@ public class AddinManager {
 			  aType.InvokeMember("Register", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public, null, null, null);
 			} catch (Exception e) {
 			  MessageBox.Show(String.Format("There was a problem initializing Everwood addin '{0}':\n\n({1}) {2}\n\n{3}",
-				aType.Name, e.InnerException.GetType().FullName, e.InnerException.Message, e.InnerException.StackTrace.ToString()
+				aType.Name, (e.InnerException ?? e).GetType().FullName, (e.InnerException ?? e).Message, (e.InnerException ?? e).StackTrace
 				), "Everwood Addin Manager");
 			}
 		  }
@@ -71,7 +71,7 @@ public class AddinManager {
 			  aType.InvokeMember("Install", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public, null, null, null);
 			} catch (Exception e) {
 			  MessageBox.Show(String.Format("There was a problem installing Everwood component assembly '{0}':\n\n({1}) {2}\n\n{3}",
-				aType.Name, e.InnerException.GetType().FullName, e.InnerException.Message, e.InnerException.StackTrace.ToString()
+				aType.Name, (e.InnerException ?? e).GetType().FullName, (e.InnerException ?? e).Message, (e.InnerException ?? e).StackTrace
 				), "Everwood Addin Manager");
 			}
 		  }
