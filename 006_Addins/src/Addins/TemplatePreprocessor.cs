@@ -160,21 +160,13 @@ namespace Addins
                     result = string.Empty;
                 
                 // The span covers the whole block up to the ENDIF marker. It also swallows the
-                // line break right after it, where the 2 matches Environment.NewLine on Windows,
-                // so no blank line is left behind.
-                int whole = (endifPos + TL_ENDIF.Length) - (ifPos);
-
-                if (endifPos + TL_ENDIF.Length <= sourceStringLength - 2)
-                {
-                    if (sourceString.IndexOf(Environment.NewLine, endifPos + TL_ENDIF.Length, StringComparison.Ordinal) == endifPos + TL_ENDIF.Length)
-                        whole += 2;
-                }
+                // line break (CRLF or LF) right after it, so no blank line is left behind.
+                int whole = (endifPos + TL_ENDIF.Length) - (ifPos) + LineBreakLength(sourceString, endifPos + TL_ENDIF.Length);
 
                 // Drops the line break that ended the header line, so the kept branch starts on
                 // the IF's own line.
                 if (!string.IsNullOrEmpty(result))
-                    if (result.IndexOf(Environment.NewLine, StringComparison.Ordinal) == 0)
-                        result = result.Substring(2);
+                    result = result.Substring(LineBreakLength(result, 0));
 
                 // Every identical copy of this block text is replaced. Identical blocks evaluate
                 // the same way, so they get the same result.
@@ -225,17 +217,10 @@ namespace Addins
                 string loopArg = source.ToString(loopArgStart, loopArgEnd - loopArgStart);
                 string loopItemDefinition = source.ToString(loopArgEnd + TL_POSTFIX.Length, endloopPos - loopArgEnd - TL_POSTFIX.Length);
 
-                int whole = endloopPos + TL_ENDLOOP.Length - pos;
-
-                if (endloopPos + TL_ENDLOOP.Length <= sourceStringLength - 2)
-                {
-                    if (sourceString.IndexOf(Environment.NewLine, endloopPos + TL_ENDLOOP.Length, StringComparison.Ordinal) == endloopPos + TL_ENDLOOP.Length)
-                        whole += 2;
-                }
+                int whole = endloopPos + TL_ENDLOOP.Length - pos + LineBreakLength(sourceString, endloopPos + TL_ENDLOOP.Length);
 
                 if (!string.IsNullOrEmpty(loopItemDefinition))
-                    if (loopItemDefinition.IndexOf(Environment.NewLine, StringComparison.Ordinal) == 0)
-                        loopItemDefinition = loopItemDefinition.Substring(2);
+                    loopItemDefinition = loopItemDefinition.Substring(LineBreakLength(loopItemDefinition, 0));
 
                 StringBuilder result = new StringBuilder(1024);
                 
@@ -296,6 +281,19 @@ namespace Addins
                     source.ToString(pos, identifierEndPos - pos + 1 + TL_POSTFIX.Length),
                     simplified, pos, sourceString.Length - pos);
             }
+        }
+
+        /// <summary>
+        /// Length of the line break starting at position: 2 for CRLF, 1 for LF, 0 for none.
+        /// Templates come with either, whatever the platform's own line break.
+        /// </summary>
+        internal static int LineBreakLength(string text, int position)
+        {
+            if (position < text.Length && text[position] == '\n')
+                return 1;
+            if (position + 1 < text.Length && text[position] == '\r' && text[position + 1] == '\n')
+                return 2;
+            return 0;
         }
 
         private TemplatePreprocessor(HashSet<string> defines, IDictionary<string, string> replacements)
