@@ -1,3 +1,5 @@
+using BranoMex.InternetPack;
+
 namespace BranoMex.SDK
 {
 	public interface IAsyncWorker

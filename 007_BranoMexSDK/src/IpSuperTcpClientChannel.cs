@@ -2,6 +2,7 @@ namespace BranoMex.SDK
 {
     using BranoMex.SDK.Exceptions;
     using BranoMex.SDK.Rodl;
+    using BranoMex.InternetPack;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
