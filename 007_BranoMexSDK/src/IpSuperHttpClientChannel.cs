@@ -1,4 +1,6 @@
 using System;
+using BranoMex.InternetPack;
+using BranoMex.SDK.Http;
 using BranoMex.SDK.SuperHttp;
 using System.ComponentModel;
 using System.Drawing;

@@ -1,4 +1,5 @@
 using System;
+using BranoMex.InternetPack;
 using System.Security.Cryptography.X509Certificates;
 using BranoMex.SDK.Http;
 namespace BranoMex.SDK.SuperHttp
