@@ -1,4 +1,5 @@
 using System;
+using BranoMex.InternetPack;
 
 namespace BranoMex.SDK {
   /// <summary>

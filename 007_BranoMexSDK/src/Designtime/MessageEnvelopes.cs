@@ -4,7 +4,6 @@ using System.ComponentModel.Design.Serialization;
 using System.ComponentModel.Design;
 using System.CodeDom;
 using BranoMex.SDK.Rodl;
-using BranoMex.InternetPack.Messaging;
 
 namespace BranoMex.SDK.Designtime
 {
