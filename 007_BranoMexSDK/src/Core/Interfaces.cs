@@ -16,6 +16,12 @@ namespace BranoMex.SDK
     {
     }
 
+    /// <summary>A channel that can fetch the RODL of the server it talks to.</summary>
+    public interface IRodlAccess
+    {
+        BranoMex.SDK.Rodl.RodlLibrary RetrieveRodl();
+    }
+
     /// <summary>Marker for channels that can run several requests at once.</summary>
     public interface IMultiThreadAwareChannel
     {

@@ -78,6 +78,15 @@ namespace BranoMex.SDK.Helpers {
     }
 
     /// <summary>
+    /// Reads what is left of the stream as UTF-8 text; works on streams that cannot seek or tell
+    /// their length, such as a request's input.
+    /// </summary>
+    public static string StreamToString(Stream stream) {
+      using (var reader = new StreamReader(stream, System.Text.Encoding.UTF8, false, BUFFER_SIZE, true))
+        return reader.ReadToEnd();
+    }
+
+    /// <summary>
     /// Writes an ansi encoded string to the provided stream.
     /// </summary>
     /// <param name="value">the string to be converted ("ansi encoded")</param>

@@ -52,12 +52,6 @@ namespace BranoMex.SDK.Rodl
 		pfResult = Result
 	}
 
-	/// <summary>A channel that can fetch the RODL of the server it talks to.</summary>
-	public interface IRodlAccess
-	{
-		RodlLibrary RetrieveRodl();
-	}
-
 	/// <summary>A role a service or operation requires (or, with Not, refuses).</summary>
 	public class RodlRole
 	{

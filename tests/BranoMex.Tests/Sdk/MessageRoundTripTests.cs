@@ -48,6 +48,7 @@ namespace BranoMex.Tests.Sdk
       m.Write("arr", new[] { 1, 2, 3 }, typeof(int[]), StreamingFormat.Default);
       m.Write("p", new Point3 { X = 5, Name = "five", When = When }, typeof(Point3), StreamingFormat.Default);
       m.Write("bin", new Binary(new byte[] { 0, 1, 255 }), typeof(Binary), StreamingFormat.Default);
+      m.Write("xs", new XsDateTime { DateTime = When, TimeZoneOffset = 60 }, typeof(XsDateTime), StreamingFormat.Default);
       m.FinalizeMessage();
     }
 
@@ -75,6 +76,8 @@ namespace BranoMex.Tests.Sdk
       var p = (Point3)m.Read("p", typeof(Point3), StreamingFormat.Default);
       Assert.Equal(5, p.X); Assert.Equal("five", p.Name); Assert.Equal(When, p.When);
       Assert.Equal(new byte[] { 0, 1, 255 }, ((Binary)m.Read("bin", typeof(Binary), StreamingFormat.Default)).ToArray());
+      var xs = (XsDateTime)m.Read("xs", typeof(XsDateTime), StreamingFormat.Default);
+      Assert.Equal(When, xs.DateTime); Assert.Equal(60, xs.TimeZoneOffset);
     }
 
     static T RoundTrip<T>(T sent) where T : IMessage, new()
