@@ -26,8 +26,8 @@ namespace BranoMex.Tests.Addins
                     {
                         foreach (var key in new[] { @"Assemblies\Load\", @"Assemblies\Install\", @"Welcome\Show\", @"Samples\" })
                         {
-                            Registry.CurrentUser.DeleteSubKeyTree(@"Software\BranoMex\Everwood\" + key + IdeName, false);
-                            Registry.CurrentUser.DeleteSubKeyTree(@"Software\BranoMex\Everwood\" + key + IdeName + " 1", false);
+                            ClearValues(@"Software\BranoMex\Everwood\" + key + IdeName);
+                            ClearValues(@"Software\BranoMex\Everwood\" + key + IdeName + " 1");
                         }
                         fIde = new StandInIde(IdeName, TextWriter.Null);
                         IdeServices.GlobalIdeServices = fIde;
@@ -35,6 +35,18 @@ namespace BranoMex.Tests.Addins
                     return fIde;
                 }
             }
+        }
+
+        /// <summary>
+        /// Values are taken out rather than keys deleted: Mono's registry can fail on a key that is
+        /// deleted and made again in one process.
+        /// </summary>
+        public static void ClearValues(string keyName)
+        {
+            using (var key = Registry.CurrentUser.OpenSubKey(keyName, true))
+                if (key != null)
+                    foreach (var name in key.GetValueNames())
+                        key.DeleteValue(name);
         }
 
         public static string NewFolder()

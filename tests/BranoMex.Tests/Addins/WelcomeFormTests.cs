@@ -14,7 +14,8 @@ namespace BranoMex.Tests.Addins
     [Collection("Everwood IDE")]
     public class WelcomeFormTests
     {
-        const string Product = "EverwoodTestProduct";
+        // A new product key each time: Mono's registry can go wrong on a key made again in one process.
+        readonly string Product = "EverwoodTestProduct" + Guid.NewGuid().ToString("N");
         const string Products = @"Software\BranoMex\Everwood\Welcome\Products\";
         const string Shown = @"Software\BranoMex\Everwood\Welcome\Show\";
 
@@ -42,7 +43,7 @@ namespace BranoMex.Tests.Addins
         /// The product store's data as a product's installer leaves it: the product, its image and
         /// .NET samples, shown for the given IDE. Returns the samples folder.
         /// </summary>
-        static string AddProduct(string aShowFor)
+        string AddProduct(string aShowFor)
         {
             string folder = IdeFixture.NewFolder();
             string image = Path.Combine(folder, "product.png");
@@ -52,7 +53,6 @@ namespace BranoMex.Tests.Addins
             Directory.CreateDirectory(Path.Combine(samples, "Hello World"));
             Directory.CreateDirectory(Path.Combine(samples, "_old"));
 
-            Registry.CurrentUser.DeleteSubKeyTree(Products + Product, false);
             using (var key = Registry.CurrentUser.CreateSubKey(Products + Product))
             {
                 key.SetValue("Image", image);
@@ -68,10 +68,10 @@ namespace BranoMex.Tests.Addins
             return samples;
         }
 
-        static void RemoveProduct(string aShowFor)
+        void RemoveProduct(string aShowFor)
         {
+            IdeFixture.ClearValues(Shown + aShowFor);
             Registry.CurrentUser.DeleteSubKeyTree(Products + Product, false);
-            Registry.CurrentUser.DeleteSubKeyTree(Shown + aShowFor, false);
         }
 
         [Fact]
