@@ -143,17 +143,23 @@ namespace BranoMex.SDK.ZeroConf
 				addresses = null;
 				return res;
 			}
-			// Timeout gives kDNSServiceErr_Timeout and leaves the host unresolved.
+			// Timeout gives kDNSServiceErr_Timeout and leaves the host unresolved. A processed
+			// message need not be the resolve reply, so the wait goes on until the reply came.
+			DateTime deadline = DateTime.UtcNow + seconds;
 			TimeSpan currTimeout = seconds;
-			if (!BlockWatchSocket(currTimeout))
+			while (lHostTarget == null)
 			{
-				base.Stop();
-				fullDomainName = null;
-				hostTarget = null;
-				port = 0;
-				txtRecord = null;
-				addresses = null;
-				return DNSServiceErrorType.kDNSServiceErr_Timeout;
+				if (currTimeout <= TimeSpan.Zero || !BlockWatchSocket(currTimeout))
+				{
+					base.Stop();
+					fullDomainName = null;
+					hostTarget = null;
+					port = 0;
+					txtRecord = null;
+					addresses = null;
+					return DNSServiceErrorType.kDNSServiceErr_Timeout;
+				}
+				currTimeout = deadline - DateTime.UtcNow;
 			}
 			// The native session ends before the host lookup, which can block for a long time.
 			base.Stop();

@@ -1,0 +1,7 @@
+namespace BranoMex.SDK.ZeroConf.Internal
+{
+	public enum ZeroConfEngine
+	{
+		ROZeroConfHub
+	}
+}
