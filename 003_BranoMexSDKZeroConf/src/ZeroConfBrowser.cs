@@ -253,9 +253,9 @@ namespace BranoMex.SDK.ZeroConf {
       if (this._synchronizeObject != null && this._synchronizeObject.InvokeRequired) {
         // A local copy is captured for the marshalled delegate.
         Exception error1 = error;
-        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Start error: /r/n" + error1.Message)))), (object[]) null);
+        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Start error: \r\n" + error1.Message)))), (object[]) null);
       } else {
-        errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Start error: /r/n" + error.Message)));
+        errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Start error: \r\n" + error.Message)));
       }
     }
     protected override void Dispose(bool disposing) {
