@@ -97,5 +97,16 @@ namespace BranoMex.Tests.ZeroConf
         Assert.Equal("1", System.Text.Encoding.UTF8.GetString(service.TxtRecord["txtvers"]));
       }
     }
+
+    [Fact]
+    public void ResolvingAServiceThatIsNotThereTimesOutUnresolved()
+    {
+      ZeroConfService service = new ZeroConfService("local.", "bm-nobody-" + Guid.NewGuid().ToString("N").Substring(0, 8), "_bmzctest._tcp.");
+      DateTime start = DateTime.UtcNow;
+      Assert.False(service.TryResolve(TimeSpan.FromSeconds(1)));
+      Assert.InRange(DateTime.UtcNow - start, TimeSpan.FromSeconds(0.9), TimeSpan.FromSeconds(5));
+      Assert.False(service.Resolved);
+      Assert.Null(service.HostTarget);
+    }
   }
 }
