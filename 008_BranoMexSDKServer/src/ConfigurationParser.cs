@@ -75,6 +75,11 @@ namespace BranoMex.SDK.Server
 
             public ISslOptionsConfiguration SslOptions { get; private set; }
 
+            public ISecurityConfiguration Security
+            {
+                get { return new SecurityConfiguration(SslOptions.UseTLS, SslOptions.CertificateFileName, SslOptions.CertificateSubject, SslOptions.CertificateThumbprint, null); }
+            }
+
             public IList<IServerMessageConfiguration> ServerMessages { get; private set; }
 
             public ISessionManagerConfiguration SessionManager { get; private set; }

@@ -6,27 +6,12 @@ namespace BranoMex.SDK.Server
     /// </summary>
     internal sealed class DefaultMessageConfiguration : IServerMessageConfiguration
     {
-        public ServerMessageType MessageType
-        {
-            get { return ServerMessageType.Bin; }
-        }
-        public string AesPassword
-        {
-            get { return string.Empty; }
-        }
-        public int MaxMessageSize
-        {
-            // 5242880 = 5 × 1024 × 1024, which is also the maxMessageSize default of
-            // ServerMessageElement.
-            get { return 5242880; }
-        }
-        public bool WrapResult
-        {
-            get { return false; }
-        }
-        public SoapMode SoapMode
-        {
-            get { return SoapMode.DocumentLiteral; }
-        }
+        public ServerMessageType MessageType { get; set; } = ServerMessageType.Bin;
+        public string AesPassword { get; set; } = string.Empty;
+        // 5242880 = 5 × 1024 × 1024, which is also the maxMessageSize default of
+        // ServerMessageElement.
+        public int MaxMessageSize { get; set; } = 5242880;
+        public bool JsonWrapResult { get; set; } = false;
+        public SoapMode SoapMode { get; set; } = SoapMode.DocumentLiteral;
     }
 }

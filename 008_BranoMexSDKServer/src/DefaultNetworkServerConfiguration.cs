@@ -36,6 +36,11 @@ namespace BranoMex.SDK.Server
             get { return fSslOptions; }
         }
 
+        public ISecurityConfiguration Security
+        {
+            get { return new SecurityConfiguration(fSslOptions.UseTLS, fSslOptions.CertificateFileName, fSslOptions.CertificateSubject, fSslOptions.CertificateThumbprint, null); }
+        }
+
         public System.Collections.Generic.IList<IServerMessageConfiguration> ServerMessages
         {
             get { return fMessages; }

@@ -8,33 +8,12 @@ namespace BranoMex.SDK.Server
     /// </summary>
     internal sealed class DefaultServerChannelConfiguration : IServerChannelConfiguration
     {
-        public ServerChannelType ChannelType
-        {
-            get { return ServerChannelType.Http; }
-        }
-        public int Port
-        {
-            get { return 8099; }
-        }
-        public bool EnableZeroConfSupport
-        {
-            get { return false; }
-        }
-        public bool SendClientAccessPolicyXml
-        {
-            get { return true; }
-        }
-        public bool SendCORSHeader
-        {
-            get { return true; }
-        }
-        public string NamedPipePath
-        {
-            get { return String.Empty; }
-        }
-        public string NamedPipeServer
-        {
-            get { return String.Empty; }
-        }
+        public ServerChannelType ChannelType { get; set; } = ServerChannelType.Http;
+        public int Port { get; set; } = 8099;
+        public bool EnableZeroConf { get; set; } = false;
+        public bool SendClientAccessPolicyXml { get; set; } = true;
+        public bool SendCORSHeader { get; set; } = true;
+        public string NamedPipePath { get; set; } = String.Empty;
+        public string NamedPipeServer { get; set; } = String.Empty;
     }
 }

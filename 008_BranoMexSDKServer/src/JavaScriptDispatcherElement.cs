@@ -40,7 +40,7 @@ namespace BranoMex.SDK.Server
         }
 
         [ConfigurationProperty(PROPERTY_NAME_SERVE_FILES, IsRequired = false, DefaultValue = false)]
-        public bool ServeFilesFromFolder
+        public bool ServeFiles
         {
             get { return (bool)this[PROPERTY_NAME_SERVE_FILES]; }
             set { this[PROPERTY_NAME_SERVE_FILES] = value; }
@@ -58,7 +58,7 @@ namespace BranoMex.SDK.Server
         /// explicitly sets it to false.
         /// </summary>
         [ConfigurationProperty(PROPERTY_NAME_SERVE_RO_JS, IsRequired = false, DefaultValue = true)]
-        public bool ServeROJavaScript
+        public bool ServeROJS
         {
             get { return (bool)this[PROPERTY_NAME_SERVE_RO_JS]; }
             set { this[PROPERTY_NAME_SERVE_RO_JS] = value; }

@@ -682,13 +682,13 @@ namespace BranoMex.SDK.Server
       {
         // Each listening transport gets the configured port; the plain HTTP variants also get an
         // allow-all client access policy and the configured cross-origin header.
-        case ServerChannelType.HttpIndy:
+        case ServerChannelType.Http:
           channel = new IpHttpServerChannel();
           ((IpHttpServerChannel)channel).Port = configuration.Port;
           ((IpHttpServerChannel)channel).SendClientAccessPolicyXml = ClientAccessPolicyType.AllowAll;
           ((IpHttpServerChannel)channel).SendCrossOriginHeader = configuration.SendCORSHeader;
           break;
-        case ServerChannelType.SuperHttpIndy:
+        case ServerChannelType.SuperHttp:
           var superHTTPChannel = new IpSuperHttpServerChannel();
           superHTTPChannel.Port = configuration.Port;
           superHTTPChannel.ServePlainHttpRequests = true;
@@ -696,17 +696,17 @@ namespace BranoMex.SDK.Server
           superHTTPChannel.SendCrossOriginHeader = configuration.SendCORSHeader;
           channel = superHTTPChannel;
           break;
-        case ServerChannelType.TcpIndy:
+        case ServerChannelType.Tcp:
           var tcpIndyServerChannel = new IpTcpServerChannel();
           tcpIndyServerChannel.Port = configuration.Port;
           channel = tcpIndyServerChannel;
           break;
-        case ServerChannelType.SuperTcpIndy:
+        case ServerChannelType.SuperTcp:
           var superTcpServerChannel = new IpSuperTcpServerChannel();
           superTcpServerChannel.Port = configuration.Port;
           channel = superTcpServerChannel;
           break;
-        case ServerChannelType.HttpSys:
+        case ServerChannelType.SysHttp:
           var httpSysServerChannel = new HttpSysServerChannel();
           // HTTP.sys channels listen on every host name ("*") through a binding instead of a Port
           // property.
@@ -715,7 +715,7 @@ namespace BranoMex.SDK.Server
           httpSysServerChannel.SendCrossOriginHeader = configuration.SendCORSHeader;
           channel = httpSysServerChannel;
           break;
-        case ServerChannelType.SuperHttpSys:
+        case ServerChannelType.SysSuperHttp:
           var httpSysSuperHttpServerChannel = new HttpSysSuperHttpServerChannel();
           httpSysSuperHttpServerChannel.Bindings.Add(new HttpSysBinding("*", configuration.Port, false));
           httpSysSuperHttpServerChannel.SendClientAccessPolicyXml = ClientAccessPolicyType.AllowAll;
@@ -779,15 +779,15 @@ namespace BranoMex.SDK.Server
           }
           message = binMessage;
           break;
-        case ServerMessageType.Soap:
+        case ServerMessageType.SOAP:
           var soapMessage = new SoapMessage();
           soapMessage.SoapMode = configuration.SoapMode;
           message = soapMessage;
           break;
-        case ServerMessageType.Post:
+        case ServerMessageType.POST:
           message = new PostMessage();
           break;
-        case ServerMessageType.Json:
+        case ServerMessageType.JSON:
           var jsonMessage = new JsonMessage();
           jsonMessage.WrapResult = configuration.JsonWrapResult;
           message = jsonMessage;

@@ -23,6 +23,7 @@ namespace BranoMex.SDK.Server
             // A missing or unrecognised type falls back to Http instead of failing, so a misspelt
             // channel type silently selects HTTP.
             get { return EnumParser.Parse<ServerChannelType>(Type, ServerChannelType.Http); }
+            set { Type = value.ToString(); }
         }
 
         /// <summary>
@@ -49,7 +50,7 @@ namespace BranoMex.SDK.Server
         }
 
         [ConfigurationProperty(PROPERTY_NAME_CAP_ZEROCONF_SUPPORT, IsRequired = false, DefaultValue = false)]
-        public bool EnableZeroConfSupport
+        public bool EnableZeroConf
         {
             get { return (bool)this[PROPERTY_NAME_CAP_ZEROCONF_SUPPORT]; }
             set { this[PROPERTY_NAME_CAP_ZEROCONF_SUPPORT] = value; }

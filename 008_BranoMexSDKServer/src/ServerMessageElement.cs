@@ -18,6 +18,7 @@ namespace BranoMex.SDK.Server
         {
             // Unknown type names fall back to Bin, so a misspelt format silently becomes binary.
             get { return EnumParser.Parse<ServerMessageType>(Type, ServerMessageType.Bin); }
+            set { Type = value.ToString(); }
         }
 
         [ConfigurationProperty(PROPERTY_NAME_TYPE, IsRequired = true, IsKey = true)]
@@ -46,7 +47,7 @@ namespace BranoMex.SDK.Server
         }
         
         [ConfigurationProperty(PROPERTY_NAME_WRAP_RESULT, IsRequired = false, DefaultValue = false)]
-        public bool WrapResult
+        public bool JsonWrapResult
         {
             get { return (bool)this[PROPERTY_NAME_WRAP_RESULT]; }
             set { this[PROPERTY_NAME_WRAP_RESULT] = value; }
@@ -59,6 +60,7 @@ namespace BranoMex.SDK.Server
         public SoapMode SoapMode
         {
             get { return EnumParser.Parse<SoapMode>(Mode, SoapMode.DocumentLiteral); }
+            set { Mode = value.ToString(); }
         }
 
         [ConfigurationProperty(PROPERTY_NAME_MODE, IsRequired = false, DefaultValue = "DocumentLiteral")]

@@ -19,6 +19,7 @@ namespace BranoMex.SDK.Server
         {
             // Unrecognised manager names fall back to Memory.
             get { return EnumParser.Parse<SessionManagerType>(Type, SessionManagerType.Memory); }
+            set { Type = value.ToString(); }
         }
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace BranoMex.SDK.Server
         /// Guid on every read, this value stays the same between reads.
         /// </summary>
         [ConfigurationProperty(PROPERTY_NAME_OLYMPIA_ID, IsRequired = false)]
-        public Guid ApplicationId
+        public Guid OlympiaApplicationId
         {
             get { return (Guid)this[PROPERTY_NAME_OLYMPIA_ID]; }
             set { this[PROPERTY_NAME_OLYMPIA_ID] = value; }

@@ -1,0 +1,11 @@
+namespace BranoMex.SDK.Server
+{
+  /// <summary>
+  /// How a SOAP message is laid out; the ServerMessage element's soapMode setting.
+  /// </summary>
+  public enum SoapMode
+  {
+    Auto,
+    DocumentLiteral,
+  }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Reflection;
+using BranoMex.SDK.Server;
+
+[assembly: AssemblyTitle("BranoMex.Server")]
+[assembly: AssemblyDescription("Back end application server")]
+[assembly: AssemblyVersion("1.0.0.0")]
+
+namespace BranoMex.Server
+{
+  /// <summary>
+  /// The program's start: everything is done by ApplicationServer. Service classes the server
+  /// hosts (for example Data Abstract services with their schema) live beside this file.
+  /// </summary>
+  public static class Program
+  {
+    [STAThread]
+    public static int Main(string[] args)
+    {
+      return new ApplicationServer("BranoMex.Server").Run(args);
+    }
+  }
+}
