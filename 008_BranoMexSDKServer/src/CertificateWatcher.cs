@@ -50,7 +50,7 @@ namespace BranoMex.SDK.Server
         // A file name takes precedence; the store is searched by subject only when no file name is
         // given. Any load failure yields null and the tick is skipped.
         return string.IsNullOrEmpty(_filename)
-          ? CertificateLoader.LoadFromStore(CertificateFindType.FindBySubjectName, _subject, _store)
+          ? CertificateLoader.LoadFromStore(CertificateFindType.BySubject, _subject, _store)
           : CertificateLoader.LoadFromFile(_filename, null);
       }
       catch (Exception) { return null; }

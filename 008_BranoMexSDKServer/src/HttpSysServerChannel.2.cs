@@ -32,6 +32,12 @@ namespace BranoMex.SDK.Server
       /// </summary>
       /// <param name="serverChannel">Internal</param> 
       /// <param name="context">Internal</param> 
+      private readonly HttpListenerContext fContext;
+      private bool fAreCredentialsDecoded;
+      private string fAuthUsername;
+      private string fAuthPassword;
+      private ResponseHeader fResponse;
+
       public HttpSysServerChannelInfo(ServerChannel serverChannel, HttpListenerContext context)
           : base(serverChannel)
       {
@@ -62,6 +68,7 @@ namespace BranoMex.SDK.Server
         // HttpHelpers.
         var header = Request.Request.Headers["Authorization"];
         HttpHelpers.DecodeBasicAuthCredentials(header, out fAuthUsername, out fAuthPassword);
+        fAreCredentialsDecoded = true;
       }
 
       /// <summary>
@@ -222,32 +229,6 @@ namespace BranoMex.SDK.Server
         }
       }
 
-      [Obsolete("Access HTTP code using the HttpCode property")]
-      int IHttpResponse.Code
-      { // IHttpResponse
-        get
-        {
-          return this.fContext.Response.StatusCode;
-        }
-        set
-        {
-          this.fContext.Response.StatusCode = value;
-        }
-      }
-
-      [Obsolete("Access HTTP status using the HttpCode property")]
-      string IHttpResponse.Status
-      { // IHttpResponse
-        get
-        {
-          return this.fContext.Response.StatusDescription;
-        }
-        set
-        {
-          this.fContext.Response.StatusDescription = value;
-        }
-      }
-
       System.Net.HttpStatusCode IHttpResponse.HttpCode
       { // IHttpResponse
         get
@@ -276,6 +257,8 @@ namespace BranoMex.SDK.Server
       }
       private partial class ResponseHeader : IHttpHeader
       {
+        private readonly HttpListenerContext fContext;
+
         public ResponseHeader(HttpListenerContext context)
         {
           fContext = context;

@@ -9,7 +9,7 @@ namespace BranoMex.SDK.Server
   {
     bool IsActive { get; }
 
-    void Activate(Guid clientId, bool enforceSessionCheck, string[] roles);
+    void Activate(Guid clientId, bool enforceSessionCheck, string[] roles = null);
     void Deactivate(Guid clientId);
   }
 }

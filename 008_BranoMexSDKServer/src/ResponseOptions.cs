@@ -6,6 +6,9 @@ namespace BranoMex.SDK.Server
   public enum ResponseOptions
   {
     roDefault,
-    roNoResponse
+    roNoResponse,
+    // Names the 005 invokers use: the instance is freed after the reply, as by default.
+    FreeInstance = roDefault,
+    None = roDefault
   }
 }

@@ -126,7 +126,7 @@ namespace BranoMex.SDK.Server
 
         public IROEventSink GetEventSink(Type eventSink)
         {
-            return GetEventSink(eventSink, null);
+            return GetEventSink(eventSink, (IEventTargets)null);
         }
 
         public IROEventSink GetEventSink(Type eventSink, IEventTargets eventTargets)
@@ -161,17 +161,17 @@ namespace BranoMex.SDK.Server
 
         public void SubscribeClientEventSink(Type eventSink)
         {
-            global::BranoMex.SDK.Server.EventSinkManager.SubscribeEventTarget(fSessionID, eventSink);
+            global::BranoMex.SDK.Server.EventSinkManager.AddSubscriber(fSessionID, eventSink);
         }
 
         public void UnsubscribeClientEventSink(Type eventSink)
         {
-            global::BranoMex.SDK.Server.EventSinkManager.UnsubscribeEventTarget(fSessionID, eventSink);
+            global::BranoMex.SDK.Server.EventSinkManager.RemoveSubscriber(fSessionID, eventSink);
         }
 
         public void UnsubscribeClientEventSink()
         {
-            global::BranoMex.SDK.Server.EventSinkManager.UnsubscribeAllTargets(fSessionID);
+            global::BranoMex.SDK.Server.EventSinkManager.RemoveSubscriberFromAll(fSessionID);
         }
         #endregion
 

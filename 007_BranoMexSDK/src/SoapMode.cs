@@ -1,4 +1,4 @@
-namespace BranoMex.SDK.Server
+namespace BranoMex.SDK
 {
   /// <summary>
   /// How a SOAP message is laid out; the ServerMessage element's soapMode setting.

@@ -1,0 +1,168 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Reflection;
+using BranoMex.SDK.Exceptions;
+using BranoMex.SDK.Helpers;
+
+namespace BranoMex.SDK.Server
+{
+  /// <summary>
+  /// Base of every server channel: opens and closes the transport (DoOpen/DoClose), keeps the
+  /// message dispatchers, and hands each request message to its service through Dispatch.
+  /// </summary>
+  [ToolboxBitmap(typeof(ServerChannel), "Glyphs.ServerChannel.bmp")]
+  public abstract class ServerChannel : Channel, IServerChannel
+  {
+    private readonly MessageDispatchers fDispatchers = new MessageDispatchers();
+    private bool fActive;
+
+    #region Properties
+
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+    public MessageDispatchers Dispatchers
+    {
+      get { return fDispatchers; }
+    }
+
+    [DefaultValue(false)]
+    public bool Active
+    {
+      get { return fActive; }
+      set
+      {
+        if (value)
+          Open();
+        else
+          Close();
+      }
+    }
+
+    #endregion
+
+    #region Events
+
+    public event EventHandler AfterOpen;
+    public event EventHandler BeforeClose;
+    public event OnConnectedHandler OnConnected;
+    public event OnConnectedHandler OnDisconnected;
+
+    public void TriggerOnConnected(IServerChannelInfo info, Guid clientId)
+    {
+      var handler = OnConnected;
+      if (handler != null)
+        handler(this, info, clientId);
+    }
+
+    public void TriggerOnDisconnected(IServerChannelInfo info, Guid clientId)
+    {
+      var handler = OnDisconnected;
+      if (handler != null)
+        handler(this, info, clientId);
+    }
+
+    #endregion
+
+    #region Open and close
+
+    public void Open()
+    {
+      if (fActive)
+        return;
+      DoOpen();
+      fActive = true;
+      var handler = AfterOpen;
+      if (handler != null)
+        handler(this, EventArgs.Empty);
+    }
+
+    public void Close()
+    {
+      if (!fActive)
+        return;
+      var handler = BeforeClose;
+      if (handler != null)
+        handler(this, EventArgs.Empty);
+      try
+      {
+        DoClose();
+      }
+      finally
+      {
+        fActive = false;
+      }
+    }
+
+    protected abstract void DoOpen();
+    protected abstract void DoClose();
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+        Close();
+      base.Dispose(disposing);
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Calls the service method the request message names and leaves the reply in the same
+    /// message: the result written by the invoker, or the exception (unknown service or method,
+    /// missing session, or what the method threw) for the client to raise.
+    /// </summary>
+    public ResponseOptions Dispatch(IMessage message, IServerChannelInfo channelInfo)
+    {
+      var responseOptions = ResponseOptions.roDefault;
+      var serviceName = message.InterfaceName;
+      var methodName = message.MessageName;
+      var clientId = message.ClientID;
+      ServiceInfo service = null;
+      IROService instance = null;
+      try
+      {
+        service = Engine.ServiceManager.FindService(serviceName);
+        if (service == null)
+          throw new ServerSetupException(String.Format("Unknown service '{0}'.", serviceName));
+        var invoker = service.GetMethodInvoker(methodName);
+        if (invoker == null)
+          throw new ServiceUnknownMethodException(String.Format("Unknown method '{0}' of service '{1}'.", methodName, serviceName));
+
+        instance = service.ClassFactory.AcquireInstance(clientId);
+        var activatable = instance as IActivatableService;
+        if (activatable != null)
+          activatable.Activate(clientId, TypeHelpers.IsAttributeDefined(service.ServiceType, typeof(ServiceRequiresLoginAttribute)), null);
+        try
+        {
+          var channelAware = instance as IChannelAwareService;
+          if (channelAware != null)
+            channelAware.OnServiceActivated(channelInfo);
+          var messageAware = instance as IMessageAwareService;
+          if (messageAware != null)
+            messageAware.OnServiceActivated(message);
+
+          invoker(instance, message, channelInfo, out responseOptions);
+        }
+        finally
+        {
+          if (activatable != null && activatable.IsActive)
+            activatable.Deactivate(clientId);
+        }
+      }
+      catch (Exception ex)
+      {
+        var exception = (ex is TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
+        var serviceEvents = instance as IServiceEvents;
+        if (serviceEvents != null)
+          serviceEvents.OnServiceMethodException(serviceName, methodName, exception);
+        message.InitializeExceptionMessage(channelInfo, serviceName, methodName, exception);
+        responseOptions = ResponseOptions.roDefault;
+      }
+      finally
+      {
+        if (instance != null)
+          service.ClassFactory.ReleaseInstance(clientId, instance);
+      }
+      return responseOptions;
+    }
+  }
+}
