@@ -134,12 +134,12 @@ namespace BranoMex.SDK.Server
                 lock (_metadataSyncRoot)
                 {
                     _metadataCache.Seek(0, SeekOrigin.Begin);
-                    tempMetadataCache = _metadataCache.CopyStreamToStream();
+                    tempMetadataCache = StreamHelpers.CopyStreamToStream(_metadataCache);
                 }
                 response.ContentType = _metadataContentType;
                 // The private copy is written outside the lock, so a slow client does not block
                 // other metadata requests.
-                tempMetadataCache.CopyStreamToStream(responseData);
+                StreamHelpers.CopyStreamToStream(tempMetadataCache, responseData);
 
                 return;
             }
@@ -164,7 +164,7 @@ namespace BranoMex.SDK.Server
             // The serializer leaves the position at the end, so the stream is rewound before it is
             // sent.
             metadataCache.Seek(0, SeekOrigin.Begin);
-            metadataCache.CopyStreamToStream(responseData);
+            StreamHelpers.CopyStreamToStream(metadataCache, responseData);
 
             // The content type is stored before the stream is published, because the cached path
             // reads the content type only once _metadataCache is non-null.

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using BranoMex.SDK.Exceptions;
 using BranoMex.SDK.Helpers;
+using BranoMex.SDK.Rodl;
 
 namespace BranoMex.SDK.Server
 {

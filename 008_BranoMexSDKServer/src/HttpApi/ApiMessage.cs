@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using BranoMex.SDK.Helpers;
+using BranoMex.SDK.Json;
 using BranoMex.SDK.Types;
 using System.Text;
 using System.Globalization;
@@ -577,6 +578,163 @@ namespace BranoMex.SDK.Server.HttpApi
 
 		#endregion
 
+
+		#region Nullable values and parameter mapping (IMessage)
+
+		// A value given in the path, query or headers is read as its plain type; otherwise the
+		// JSON body gives it, where null stays null.
+
+		bool IMessage.CanRemapParameters()
+		{
+			return ((IMessage)_internalMessage).CanRemapParameters();
+		}
+
+		void IMessage.RemapParameters(string[] parameters)
+		{
+			((IMessage)_internalMessage).RemapParameters(parameters);
+		}
+
+		void IMessage.CheckForOutputParameters()
+		{
+			((IMessage)_internalMessage).CheckForOutputParameters();
+		}
+
+		public void WriteNullableInt32(string name, int? value)
+		{
+			_internalMessage.WriteNullableInt32(name, value);
+		}
+
+		public int? ReadNullableInt32(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadInt32(name);
+			}
+
+			return _internalMessage.ReadNullableInt32(name);
+		}
+
+		public void WriteNullableInt64(string name, long? value)
+		{
+			_internalMessage.WriteNullableInt64(name, value);
+		}
+
+		public long? ReadNullableInt64(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadInt64(name);
+			}
+
+			return _internalMessage.ReadNullableInt64(name);
+		}
+
+		public void WriteNullableBoolean(string name, bool? value)
+		{
+			_internalMessage.WriteNullableBoolean(name, value);
+		}
+
+		public bool? ReadNullableBoolean(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadBoolean(name);
+			}
+
+			return _internalMessage.ReadNullableBoolean(name);
+		}
+
+		public void WriteNullableDateTime(string name, DateTime? value)
+		{
+			_internalMessage.WriteNullableDateTime(name, value);
+		}
+
+		public DateTime? ReadNullableDateTime(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadDateTime(name);
+			}
+
+			return _internalMessage.ReadNullableDateTime(name);
+		}
+
+		public void WriteNullableDecimal(string name, decimal? value)
+		{
+			_internalMessage.WriteNullableDecimal(name, value);
+		}
+
+		public decimal? ReadNullableDecimal(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadDecimal(name);
+			}
+
+			return _internalMessage.ReadNullableDecimal(name);
+		}
+
+		public void WriteNullableDouble(string name, double? value)
+		{
+			_internalMessage.WriteNullableDouble(name, value);
+		}
+
+		public double? ReadNullableDouble(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadDouble(name);
+			}
+
+			return _internalMessage.ReadNullableDouble(name);
+		}
+
+		public void WriteNullableCurrency(string name, decimal? value)
+		{
+			_internalMessage.WriteNullableCurrency(name, value);
+		}
+
+		public decimal? ReadNullableCurrency(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadCurrency(name);
+			}
+
+			return _internalMessage.ReadNullableCurrency(name);
+		}
+
+		public void WriteNullableGuid(string name, Guid? value)
+		{
+			_internalMessage.WriteNullableGuid(name, value);
+		}
+
+		public Guid? ReadNullableGuid(string name)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadGuid(name);
+			}
+
+			return _internalMessage.ReadNullableGuid(name);
+		}
+
+		public void WriteNullableEnum(string name, Enum value)
+		{
+			_internalMessage.WriteNullableEnum(name, value);
+		}
+
+		public Enum ReadNullableEnum(string name, Type type)
+		{
+			if (_requestParameters.ContainsKey(name))
+			{
+				return ReadEnum(name, type);
+			}
+
+			return _internalMessage.ReadNullableEnum(name, type);
+		}
+
+		#endregion
 
 		#region value converter
 

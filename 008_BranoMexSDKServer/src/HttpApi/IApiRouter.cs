@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BranoMex.SDK.Implementation;
 using BranoMex.SDK.Rodl;
 
 namespace BranoMex.SDK.Server.HttpApi

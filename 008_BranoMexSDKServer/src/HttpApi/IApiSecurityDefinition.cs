@@ -1,4 +1,3 @@
-using BranoMex.SDK.Server.Web;
 
 namespace BranoMex.SDK.Server.HttpApi
 {

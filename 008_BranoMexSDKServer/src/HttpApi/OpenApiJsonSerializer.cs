@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using BranoMex.SDK.Exceptions;
+using BranoMex.SDK.Json;
 
 namespace BranoMex.SDK.Server.HttpApi
 {
