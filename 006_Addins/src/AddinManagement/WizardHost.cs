@@ -252,13 +252,12 @@ namespace AddinManagement
                         // Find length of the part to replace.
                         int oldChunkLength = idxEndIf + 11 - idxStart;
 
-                        // Take trailing newlines into account.
-                        if (idxEndIf + 11 < maxLen-2 && source.IndexOf(Environment.NewLine, idxEndIf + 11, StringComparison.Ordinal) == idxEndIf + 11)
-                            oldChunkLength += 2;
+                        // Take the trailing newline (CRLF or LF) into account.
+                        oldChunkLength += Addins.TemplatePreprocessor.LineBreakLength(source, idxEndIf + 11);
 
-                        if (!string.IsNullOrEmpty(substitution) && substitution.IndexOf(Environment.NewLine, StringComparison.Ordinal) == 0)
+                        if (!string.IsNullOrEmpty(substitution))
                             // Trim newline from substitution if we removed part of the previous line.
-                            substitution = substitution.Substring(2);
+                            substitution = substitution.Substring(Addins.TemplatePreprocessor.LineBreakLength(substitution, 0));
 
                         // Replace is applied to every matching occurrence in the text, so
                         // identical blocks later in the file are resolved in the same pass.
@@ -397,7 +396,7 @@ namespace AddinManagement
             if (propInfo != null) icon = propInfo.GetValue(_wizardInstance, null) as Stream;
             if (icon == null)
             {
-                var embedIcon = WizardResources.WizardIcon;
+                var embedIcon = WizardResources.WizardIcon();
                 icon = new MemoryStream();
                 embedIcon.Save(icon);
             }
@@ -409,7 +408,7 @@ namespace AddinManagement
             string value = null;
             var propInfo = _wizardType.GetProperty("WizardTitle", typeof(string));
             if (propInfo != null) value = propInfo.GetValue(_wizardInstance, null) as string;
-            if (string.IsNullOrEmpty(value)) value = WizardResources.WizardTitle;
+            if (string.IsNullOrEmpty(value)) value = WizardResources.WizardTitle();
             return value;
         }
 
@@ -420,7 +419,7 @@ namespace AddinManagement
             if (propInfo != null) pic = propInfo.GetValue(_wizardInstance, null) as Stream;
             if (pic == null)
             {
-                var embedPic = WizardResources.WizardSidebar;
+                var embedPic = WizardResources.WizardSidebar();
                 pic = new MemoryStream();
                 embedPic.Save(pic, System.Drawing.Imaging.ImageFormat.Bmp);
             }
