@@ -550,7 +550,9 @@ namespace BranoMex.SDK.Server
       securityOptions.CertificateFileName = CertificateFileName;
       securityOptions.CertificateSubject = CertificateSubject;
       securityOptions.CertificateThumbprint = CertificateThumbprint;
-      securityOptions.CertificateStore = CertificateStore;
+      // The configuration names the store as text ("My", "Root"...); the socket library takes its
+      // StoreName.
+      if (!string.IsNullOrEmpty(CertificateStore)) { securityOptions.CertificateStore = (StoreName)Enum.Parse(typeof(StoreName), CertificateStore, true); }
       // The certificate is loaded only when TLS is enabled, so the watcher below gets a null
       // certificate otherwise and does not start.
       if (securityOptions.Enabled) { securityOptions.LoadCertificate(); }
