@@ -1,4 +1,5 @@
 using System.Net;
+using BranoMex.InternetPack;
 
 namespace BranoMex.SDK.Server
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
+using BranoMex.InternetPack;
 
 namespace BranoMex.SDK.Server
 {
