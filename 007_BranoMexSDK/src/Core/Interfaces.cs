@@ -16,6 +16,12 @@ namespace BranoMex.SDK
     {
     }
 
+    /// <summary>A channel that can fetch the RODL of the server it talks to.</summary>
+    public interface IRodlAccess
+    {
+        BranoMex.SDK.Rodl.RodlLibrary RetrieveRodl();
+    }
+
     /// <summary>Marker for channels that can run several requests at once.</summary>
     public interface IMultiThreadAwareChannel
     {
@@ -65,5 +71,14 @@ namespace BranoMex.SDK
     public interface IThreadPool : IDisposable
     {
         void QueueItem(ThreadPoolCallback callback);
+    }
+}
+
+namespace BranoMex.SDK
+{
+    /// <summary>A channel that can run over TLS, with its TLS settings.</summary>
+    public interface ISecureConnectionChannel
+    {
+        BranoMex.InternetPack.SslConnectionFactory SslOptions { get; }
     }
 }
