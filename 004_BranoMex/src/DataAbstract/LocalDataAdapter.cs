@@ -9,6 +9,7 @@ using System.Drawing;
 using System.Data.Common;
 using System.Reflection;
 
+using BranoMex.SDK;
 using BranoMex.SDK.Types;
 using BranoMex.Common.Collections;
 
@@ -223,6 +224,15 @@ namespace BranoMex.DataAbstract {
     protected override void CheckReferences() {
     }
 
+    protected override void CheckAdapterSettings() {
+      ValidateSettings();
+    }
+
+    protected override int InternalExecuteCommand(string commandName, DataParameter[] inputParameters, out DataParameter[] outputParameters) {
+      ValidateSettings();
+      return ServiceInstance.ExecuteCommandEx(commandName, inputParameters, out outputParameters);
+    }
+
     protected override void InternalFillSchema(DataSet dataset, Binary schema, string[] tableNames) {
       throw new NotSupportedException();
     }
@@ -232,7 +242,7 @@ namespace BranoMex.DataAbstract {
 
       // The update runs inside the critical section so the status is reset even when UpdateData
       // throws.
-      EnterCriticalSection(RemoteAdapterStatus.Updating);
+      EnterCriticalSection(DataAdapterStatus.Updating);
       try {
         NamedObjectCollection<Delta> deltasCollection = new NamedObjectCollection<Delta>();
         // A null deltas array sends an empty collection.
@@ -356,7 +366,7 @@ namespace BranoMex.DataAbstract {
         fApplySchema = applySchema;
       }
 
-      protected override DataForAppend DoBeginWriteDataReader(SchemaDataTable tableSchema, string[] fieldNames, int maxRecords, bool includeSchema) {
+      protected override DataForAppend InternalBeginWriteDataReader(SchemaDataTable tableSchema, string[] fieldNames, int maxRecords, bool includeSchema) {
         List<FieldInfo> fieldsList = new List<FieldInfo>();
         int i = -1;
         if (tableSchema.Fields != null)
@@ -390,43 +400,43 @@ namespace BranoMex.DataAbstract {
         return data;
       }
 
-      protected override int DoEndWriteDataReader(DataForAppend data) {
+      protected override int InternalEndWriteDataReader(DataForAppend data) {
         return default(int);
       }
 
-      protected override IDataReader DoGetDataReader(StreamElementInfo element) {
+      protected override IDataReader InternalGetDataReader(StreamElementInfo element) {
         throw new NotSupportedException();
       }
 
-      protected override void DoFinalizeStreamer() {
+      protected override void InternalFinalizeStreamer() {
       }
 
-      protected override void DoInitializeStreamer(object source, StreamerInitialization mode) {
+      protected override void InternalInitializeStreamer(System.IO.Stream source, StreamerInitialization mode) {
       }
 
-      protected override void DoReadDataTable(StreamElementInfo element, DataTable destination, bool applySchema, bool loadRecords) {
+      protected override void InternalReadDataTable(StreamElementInfo element, DataTable destination, bool applySchema, bool loadRecords) {
         throw new NotSupportedException();
       }
 
-      protected override SchemaDataTable DoReadDataTableSchema(string tableName) {
+      protected override SchemaDataTable InternalReadDataTableSchema(string tableName) {
         throw new NotSupportedException();
       }
 
-      protected override void DoReadDelta(StreamElementInfo element, Delta destination) {
+      protected override void InternalReadDelta(StreamElementInfo element, Delta destination) {
         throw new NotSupportedException();
       }
 
-      protected override void DoWriteDataReader(IDataReader dataReader, SchemaDataTable tableSchema, string[] fieldNames, int maxRecords, bool includeSchema, SchemaColumnMappingCollection columnMappings) {
-        DataForAppend da = DoBeginWriteDataReader(tableSchema, fieldNames, maxRecords, includeSchema);
-        DoWriteDataReaderData(dataReader, columnMappings, da, -1);
-        DoEndWriteDataReader(da);
+      protected override void InternalWriteDataReader(IDataReader dataReader, SchemaDataTable tableSchema, string[] fieldNames, int maxRecords, bool includeSchema, SchemaColumnMappingCollection columnMappings) {
+        DataForAppend da = InternalBeginWriteDataReader(tableSchema, fieldNames, maxRecords, includeSchema);
+        InternalWriteDataReaderData(dataReader, columnMappings, da, -1);
+        InternalEndWriteDataReader(da);
       }
 
-      protected override void DoWriteDataReader(IDataReader dataReader, SchemaDataTable tableSchema, int maxRecords, bool includeSchema) {
-        DoWriteDataReader(dataReader, tableSchema, null, maxRecords, includeSchema, null);
+      protected override void InternalWriteDataReader(IDataReader dataReader, SchemaDataTable tableSchema, int maxRecords, bool includeSchema) {
+        InternalWriteDataReader(dataReader, tableSchema, null, maxRecords, includeSchema, null);
       }
 
-      protected override int DoWriteDataReaderData(IDataReader dataReader, SchemaColumnMappingCollection columnMappings, DataForAppend data, int unionSourceIndex) {
+      protected override int InternalWriteDataReaderData(IDataReader dataReader, SchemaColumnMappingCollection columnMappings, DataForAppend data, int unionSourceIndex) {
         DataForAppend da = data;
         int recordCount = da.RecordCount;
         int maxRowCount = da.MaxRowCount;
@@ -509,7 +519,7 @@ namespace BranoMex.DataAbstract {
               values[i] = null;
             for (int fIndex = 0; fIndex != (fieldsInfo?.Length ?? 0); ++fIndex) {
               FieldInfo fi = fieldsInfo[fIndex];
-              if (fi.FieldDataType == SchemaFieldType.Unknown)
+              if (fi.FieldDataType == DataType.Unknown)
                 continue;
               // values is indexed by position in fieldsInfo, so fieldsInfo order must match the
               // destination column order; MapToFieldIndex is the reader column, and -1 here (no
@@ -532,11 +542,11 @@ namespace BranoMex.DataAbstract {
         return recordCount;
       }
 
-      protected override void DoWriteDataTableSchema(SchemaDataTable tableSchema, string[] fieldNames) {
+      protected override void InternalWriteDataTableSchema(SchemaDataTable tableSchema, string[] fieldNames) {
         throw new NotSupportedException();
       }
 
-      protected override void DoWriteDelta(Delta delta, bool dynamicSelect) {
+      protected override void InternalWriteDelta(Delta delta, bool dynamicSelect) {
         throw new NotSupportedException();
       }
 

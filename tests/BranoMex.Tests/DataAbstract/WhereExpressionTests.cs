@@ -16,8 +16,12 @@ namespace BranoMex.Tests.DataAbstract
       var notIn = new UnaryExpression(new BinaryExpression(new FieldExpression("Id"), new ListExpression(1, 2, 3), BinaryOperator.In), UnaryOperator.Not);
       var macro = new BinaryExpression(new FieldExpression("Created"), new MacroExpression("Date", new WhereExpression[] { new ConstantExpression(2, DataType.Integer) }), BinaryOperator.LessOrEqual);
       var nullName = new BinaryExpression(new FieldExpression("Name"), new NullExpression(), BinaryOperator.NotEqual);
+      var thisYear = new BinaryExpression(new DateTimePartExpression(new FieldExpression("Orders", "Created"), DateTimePart.Year),
+        new DateTimePartExpression(new DateTimeNowExpression(), DateTimePart.Year), BinaryOperator.Equal);
+      var beforeToday = new BinaryExpression(new FieldExpression("Created"), new DateTimeTodayExpression(), BinaryOperator.Less);
       return WhereExpression.Combine(WhereExpression.Combine(byId, byName), WhereExpression.Combine(
-        WhereExpression.Combine(inRange, notIn, BinaryOperator.Or), WhereExpression.Combine(macro, nullName)));
+        WhereExpression.Combine(inRange, notIn, BinaryOperator.Or), WhereExpression.Combine(WhereExpression.Combine(macro, nullName),
+        WhereExpression.Combine(thisYear, beforeToday))));
     }
 
     [Fact]
