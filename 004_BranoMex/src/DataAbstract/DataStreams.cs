@@ -27,6 +27,7 @@ namespace BranoMex.DataAbstract
     public enum StreamType {
         Binary,
         String,
+        SimpleData,
     }
 
 	public enum StreamerInitialization { 

@@ -14,7 +14,8 @@ namespace BranoMex.DataAbstract.Schema {
 		SQL, 
 		StoredProcedure,
 		AutoSQL,
-		Join
+		Join,
+		Table
 	}
 
 	/// <summary>
@@ -30,7 +31,9 @@ namespace BranoMex.DataAbstract.Schema {
 		Memo,
 		OraBlob,
 		OraClob,
-		Timestamp
+		Timestamp,
+		BlobReference,
+		None = Unknown
 	}
 
 	/// <summary>

@@ -27,6 +27,8 @@ namespace BranoMex.DataAbstract.Server
     [Remotable]
     public enum SimpleDataType
     {
-        String, Integer, Double, DateTime, Int64, Currency, Guid, Binary, Boolean
+        String, Integer, Double, DateTime, Int64, Currency, Guid, Binary, Boolean,
+        // Other spellings the server uses for the same wire values.
+        Float = Double, LargeInt = Int64, Decimal = Currency, Blob = Binary, ByteArray = Binary
     }
 }
