@@ -52,8 +52,8 @@ namespace BranoMex.DataAbstract
     public override void SetupDefaultRequest()
     {
       Parameters.Clear();
-      OutgoingFilterParameter = Parameters.Add("aFilter", "String", ParameterDirection.In, "").Name;
-      IncomingSchemaParameter = Parameters.Add("Result", "String", ParameterDirection.Result).Name;
+      OutgoingFilterParameter = Parameters.Add("aFilter", "Utf8String", ParameterDirection.In, "").Name;
+      IncomingSchemaParameter = Parameters.Add("Result", "Utf8String", ParameterDirection.Result).Name;
       MethodName = "GetSchema";
     }
 
@@ -77,7 +77,7 @@ namespace BranoMex.DataAbstract
     public override void SetupDefaultRequest()
     {
       Parameters.Clear();
-      OutgoingTableNamesParameter = Parameters.Add("aTableNameArray", "StringArray", ParameterDirection.In).Name;
+      OutgoingTableNamesParameter = Parameters.Add("aTableNameArray", "Utf8StringArray", ParameterDirection.In).Name;
       Parameters.Add("aTableRequestInfoArray", "TableRequestInfoArray", ParameterDirection.In);
       IncomingDataParameter = Parameters.Add("Result", "Binary", ParameterDirection.Result).Name;
       MethodName = "GetData";
