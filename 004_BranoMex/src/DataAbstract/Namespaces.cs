@@ -1,10 +1,8 @@
-// Namespaces that files of this assembly import but that hold no type here (or none yet): declared
+// Namespaces that files of this assembly import but that hold no type here: declared
 // so those using directives resolve, in the way Utils/*.cs declare BranoMex.DataAbstract.Utils.
 namespace BranoMex.DataAbstract.Mapping { }
 namespace BranoMex.DataAbstract.Parsing { }
 namespace BranoMex.DataAbstract.Json { }
-namespace BranoMex.DataAbstract.Server { }
-namespace BranoMex.DataAbstract.Expressions { }
 namespace BranoMex.DataAbstract.Threading { }
 namespace BranoMex.DataAbstract.Script { }
 namespace BranoMex.DataAbstract.Schema.EventArguments { }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BranoMex.Tests.DataAbstract
 {
-  public class DelphiStreamTests
+  public class ValueStreamTests
   {
     [Fact]
     public void TaggedValuesAreWrittenAndReadBack()
