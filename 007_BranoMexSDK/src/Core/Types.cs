@@ -219,6 +219,7 @@ namespace BranoMex.SDK
                 case "currency":
                 case "decimal": return typeof(decimal);
                 case "guid": return typeof(Guid);
+                case "string":
                 case "widestring":
                 case "ansistring":
                 case "utf8string": return typeof(string);
@@ -237,7 +238,15 @@ namespace BranoMex.SDK
                 case "nullableint64": return typeof(long?);
                 case "nullableboolean": return typeof(bool?);
             }
-            return FindType(name) ?? Type.GetType(name, false);
+            Type result = FindType(name) ?? Type.GetType(name, false);
+            // RODL names an array after its element: "Utf8StringArray" is a Utf8String[].
+            if (result == null && name.Length > 5 && name.EndsWith("Array", StringComparison.Ordinal))
+            {
+                Type element = FindAnyType(name.Substring(0, name.Length - 5));
+                if (element != null)
+                    result = element.MakeArrayType();
+            }
+            return result;
         }
 
         /// <summary>Registers the activator that creates instances of the given type.</summary>
