@@ -69,30 +69,87 @@ namespace BranoMex.Tests.Server
     }
 
     [Fact]
-    public void OpensItsWindowUnderX()
+    public void OpensItsWindowUnderXAndStopsAndStartsTheServerFromIt()
     {
       var port = ServerTestHelpers.FreePort();
       var exe = ServerTestHelpers.CopyProgram(ServerTestHelpers.Config("SysHttp", port));
-      var display = ":" + (100 + port % 400);
-      using (var xvfb = Process.Start(new ProcessStartInfo("Xvfb", display + " -nolisten tcp") { UseShellExecute = false }))
+      Process xvfb = null;
+      if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
       {
-        var info = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardError = true };
-        info.EnvironmentVariables["DISPLAY"] = display;
-        using (var process = Process.Start(info))
+        var display = ":" + (100 + port % 400);
+        xvfb = Process.Start(new ProcessStartInfo("Xvfb", display + " -nolisten tcp") { UseShellExecute = false });
+        Environment.SetEnvironmentVariable("DISPLAY", display);
+      }
+      try
+      {
+        // The exe runs in an application domain of its own (its entry assembly, its app.config),
+        // while the window's tray menu is clicked from here.
+        var domain = AppDomain.CreateDomain("server", null, new AppDomainSetup
         {
-          try
-          {
-            // The window starts the server as it opens.
-            HttpStatusCode status;
-            var page = ServerTestHelpers.Get("http://127.0.0.1:" + port + "/", out status, 30);
-            Assert.Equal(HttpStatusCode.OK, status);
-            Assert.False(process.HasExited);
-          }
-          finally
-          {
-            ServerTestHelpers.Kill(process);
-            ServerTestHelpers.Kill(xvfb);
-          }
+          ApplicationBase = Path.GetDirectoryName(exe),
+          ConfigurationFile = exe + ".config",
+        });
+        try
+        {
+          var window = (WindowDriver)domain.CreateInstanceFromAndUnwrap(new Uri(typeof(WindowDriver).Assembly.CodeBase).LocalPath, typeof(WindowDriver).FullName);
+          var states = window.Run(exe, "http://127.0.0.1:" + port + "/");
+          Assert.Equal("window open, serving; stopped, not serving; started, serving; closed with 0", states);
+        }
+        finally
+        {
+          AppDomain.Unload(domain);
+        }
+      }
+      finally
+      {
+        if (xvfb != null)
+        {
+          Environment.SetEnvironmentVariable("DISPLAY", null);
+          ServerTestHelpers.Kill(xvfb);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Runs the exe's Main in its domain and, once the window is open, clicks its start/stop
+    /// menu item twice and closes it, noting whether the server answers each time.
+    /// </summary>
+    public class WindowDriver : MarshalByRefObject
+    {
+      public string Run(string exe, string url)
+      {
+        var states = new System.Collections.Generic.List<string>();
+        var driver = new System.Threading.Thread(() =>
+        {
+          for (int i = 0; i < 300 && System.Windows.Forms.Application.OpenForms.Count == 0; i++)
+            System.Threading.Thread.Sleep(100);
+          var form = System.Windows.Forms.Application.OpenForms[0];
+          var click = typeof(BranoMex.SDK.Forms.ServerBaseForm).GetMethod("ServerControlMenuItem_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+          states.Add("window open, " + Serving(url));
+          form.Invoke((Action)(() => click.Invoke(form, new object[] { null, EventArgs.Empty })));
+          states.Add("stopped, " + Serving(url));
+          form.Invoke((Action)(() => click.Invoke(form, new object[] { null, EventArgs.Empty })));
+          states.Add("started, " + Serving(url));
+          form.Invoke((Action)form.Close);
+        });
+        driver.Start();
+        var exitCode = AppDomain.CurrentDomain.ExecuteAssembly(exe, new string[0]);
+        driver.Join();
+        states.Add("closed with " + exitCode);
+        return String.Join("; ", states.ToArray());
+      }
+
+      private static string Serving(string url)
+      {
+        try
+        {
+          HttpStatusCode status;
+          ServerTestHelpers.Get(url, out status);
+          return status == HttpStatusCode.OK ? "serving" : "answering " + status;
+        }
+        catch (WebException)
+        {
+          return "not serving";
         }
       }
     }
