@@ -19,6 +19,8 @@ namespace BranoMex.Tests.Server
   {
     public int Sum(int a, int b)
     {
+      if (a < 0)
+        throw new ArgumentOutOfRangeException("a", "Only positive numbers are summed.");
       return a + b;
     }
   }

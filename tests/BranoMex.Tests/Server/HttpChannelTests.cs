@@ -56,11 +56,11 @@ namespace BranoMex.Tests.Server
       fServer.Stop();
     }
 
-    private IMessage Call(IMessage message, string service)
+    private IMessage Call(IMessage message, string service, int a = 2)
     {
       var channel = new WinInetHttpClientChannel { TargetUrl = fUrl + message.DefaultDispatcherName };
       message.InitializeRequestMessage(channel, "CalcLibrary", service, "Sum");
-      message.WriteInt32("A", 2);
+      message.WriteInt32("A", a);
       message.WriteInt32("B", 3);
       message.FinalizeMessage();
       channel.Dispatch(message);
@@ -80,6 +80,13 @@ namespace BranoMex.Tests.Server
       var ex = Assert.ThrowsAny<Exception>(() => Call(new BinMessage(), "NoSuchService"));
       Assert.IsAssignableFrom<ServerSetupException>(ex);
       Assert.Contains("NoSuchService", ex.Message);
+    }
+
+    [Fact]
+    public void ExceptionOfTheServiceMethodReachesTheClient()
+    {
+      var ex = Assert.ThrowsAny<Exception>(() => Call(new BinMessage(), "CalcService", -1));
+      Assert.Contains("Only positive numbers are summed.", ex.Message);
     }
 
     [Fact]
