@@ -10,7 +10,8 @@ namespace BranoMex.Tests.Server
 {
   /// <summary>
   /// A NetworkServer over HTTP called by 007's client channel and messages, as a client program
-  /// calls the server; once on HttpListener (SysHttp), once on the socket library (Http).
+  /// calls the server; once on HttpListener (SysHttp) with the HttpWebRequest client, once on the socket
+  /// library (Http) with the socket client.
   /// </summary>
   public abstract class HttpChannelTests : IDisposable
   {
@@ -51,6 +52,8 @@ namespace BranoMex.Tests.Server
       fUrl = "http://127.0.0.1:" + port + "/";
     }
 
+    protected abstract ClientChannel CreateClientChannel(string url);
+
     public void Dispose()
     {
       fServer.Stop();
@@ -58,7 +61,7 @@ namespace BranoMex.Tests.Server
 
     private IMessage Call(IMessage message, string service, int a = 2)
     {
-      var channel = new WinInetHttpClientChannel { TargetUrl = fUrl + message.DefaultDispatcherName };
+      var channel = CreateClientChannel(fUrl + message.DefaultDispatcherName);
       message.InitializeRequestMessage(channel, "CalcLibrary", service, "Sum");
       message.WriteInt32("A", a);
       message.WriteInt32("B", 3);
@@ -107,7 +110,7 @@ namespace BranoMex.Tests.Server
       var served = ServerTestHelpers.Get(fUrl + "rodl", out status);
       Assert.True(status == HttpStatusCode.OK, served);
 
-      var channel = new WinInetHttpClientChannel { TargetUrl = fUrl + "bin" };
+      var channel = CreateClientChannel(fUrl + "bin");
       var rodl = ((IRodlAccess)channel).RetrieveRodl();
       Assert.NotNull(rodl.Services.FindEntity("CalcService"));
 
@@ -129,10 +132,20 @@ namespace BranoMex.Tests.Server
   public class HttpSysChannelTests : HttpChannelTests
   {
     public HttpSysChannelTests() : base(ServerChannelType.SysHttp) { }
+
+    protected override ClientChannel CreateClientChannel(string url)
+    {
+      return new WinInetHttpClientChannel { TargetUrl = url };
+    }
   }
 
   public class IpHttpChannelTests : HttpChannelTests
   {
     public IpHttpChannelTests() : base(ServerChannelType.Http) { }
+
+    protected override ClientChannel CreateClientChannel(string url)
+    {
+      return new IpHttpClientChannel { TargetUrl = url };
+    }
   }
 }
