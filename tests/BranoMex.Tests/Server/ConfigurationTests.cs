@@ -24,7 +24,9 @@ namespace BranoMex.Tests.Server
       var section = (ServerConfigurationSection)config.GetSection("ServerConfiguration");
       var parserType = typeof(ServerConfigurationSection).Assembly.GetType("BranoMex.SDK.Server.ConfigurationParser");
       var parser = Activator.CreateInstance(parserType, true);
-      return (INetworkServerConfiguration)parserType.GetMethod("Parse").Invoke(parser, new object[] { section });
+      var result = (INetworkServerConfiguration)parserType.GetMethod("Parse").Invoke(parser, new object[] { section });
+      File.Delete(file);
+      return result;
     }
 
     [Fact]

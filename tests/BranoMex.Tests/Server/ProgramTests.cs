@@ -9,12 +9,38 @@ namespace BranoMex.Tests.Server
   /// <summary>
   /// The start exe run as a user runs it: mono BranoMex.Server.exe [switches].
   /// </summary>
-  public class ProgramTests
+  public class ProgramTests : IDisposable
   {
+    private readonly System.Collections.Generic.List<string> fCopies = new System.Collections.Generic.List<string>();
+
+    private string CopyProgram(string config)
+    {
+      var exe = ServerTestHelpers.CopyProgram(config);
+      fCopies.Add(Path.GetDirectoryName(exe));
+      return exe;
+    }
+
+    public void Dispose()
+    {
+      foreach (var copy in fCopies)
+      {
+        try
+        {
+          Directory.Delete(copy, true);
+        }
+        catch (IOException)
+        {
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
+      }
+    }
+
     [Fact]
     public void ShowsHelp()
     {
-      var exe = ServerTestHelpers.CopyProgram(null);
+      var exe = CopyProgram(null);
       using (var process = ServerTestHelpers.Start("mono", "\"" + exe + "\" /help"))
       {
         var output = process.StandardOutput.ReadToEnd();
@@ -29,7 +55,7 @@ namespace BranoMex.Tests.Server
     [Fact]
     public void InstallNeedsWindows()
     {
-      var exe = ServerTestHelpers.CopyProgram(null);
+      var exe = CopyProgram(null);
       using (var process = ServerTestHelpers.Start("mono", "\"" + exe + "\" /install /quiet"))
       {
         var output = process.StandardOutput.ReadToEnd();
@@ -43,7 +69,7 @@ namespace BranoMex.Tests.Server
     public void RunsInConsoleOnItsPortUntilEnter()
     {
       var port = ServerTestHelpers.FreePort();
-      var exe = ServerTestHelpers.CopyProgram(ServerTestHelpers.Config("SysHttp", port));
+      var exe = CopyProgram(ServerTestHelpers.Config("SysHttp", port));
       using (var process = ServerTestHelpers.Start("mono", "\"" + exe + "\" /cli", true))
       {
         try
@@ -72,7 +98,7 @@ namespace BranoMex.Tests.Server
     public void OpensItsWindowUnderXAndStopsAndStartsTheServerFromIt()
     {
       var port = ServerTestHelpers.FreePort();
-      var exe = ServerTestHelpers.CopyProgram(ServerTestHelpers.Config("SysHttp", port));
+      var exe = CopyProgram(ServerTestHelpers.Config("SysHttp", port));
       Process xvfb = null;
       if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
       {
@@ -158,7 +184,7 @@ namespace BranoMex.Tests.Server
     public void RunsUnderMonoService()
     {
       var port = ServerTestHelpers.FreePort();
-      var exe = ServerTestHelpers.CopyProgram(ServerTestHelpers.Config("SysHttp", port));
+      var exe = CopyProgram(ServerTestHelpers.Config("SysHttp", port));
       var dir = Path.GetDirectoryName(exe);
       var lockFile = Path.Combine(dir, "service.lock");
       using (var process = ServerTestHelpers.Start("mono-service", "-d:\"" + dir + "\" -l:\"" + lockFile + "\" \"" + exe + "\""))
