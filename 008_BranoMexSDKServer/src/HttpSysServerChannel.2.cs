@@ -27,17 +27,17 @@ namespace BranoMex.SDK.Server
     /// </summary>
     public partial class HttpSysServerChannelInfo : ServerChannelInfo, IHttpRequest, IHttpHeader, IHttpResponse, INetworkServerChannelInfo
     {
-      /// <summary>
-      /// Internal
-      /// </summary>
-      /// <param name="serverChannel">Internal</param> 
-      /// <param name="context">Internal</param> 
       private readonly HttpListenerContext fContext;
       private bool fAreCredentialsDecoded;
       private string fAuthUsername;
       private string fAuthPassword;
       private ResponseHeader fResponse;
 
+      /// <summary>
+      /// Internal
+      /// </summary>
+      /// <param name="serverChannel">Internal</param> 
+      /// <param name="context">Internal</param> 
       public HttpSysServerChannelInfo(ServerChannel serverChannel, HttpListenerContext context)
           : base(serverChannel)
       {
