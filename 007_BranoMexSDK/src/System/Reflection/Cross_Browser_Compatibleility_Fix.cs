@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 
 using BranoMex.SDK;
     
+#if SILVERLIGHT // the framework has these; Silverlight lacked them
 namespace System.Reflection {
     /// <summary>
     /// AllowMultiple lets several of these attributes sit on one target, each with its own Exclude
@@ -40,6 +41,8 @@ namespace System.Reflection {
 
     } }
 
+#endif
+
 namespace BranoMex.SDK {
     public class InvalidClientIdHandlerArgs : EventArgs {
         private bool fReconnect;
@@ -74,14 +77,6 @@ namespace BranoMex.SDK {
         }
 
     }
-
-  public class SuperChannelTooLargeException : SuperChannelException
-  {
-    public SuperChannelTooLargeException(string message) : base (message)
-    {
-      // nothing more to do
-    }
-  }
 
     public class SoapFaultArgs : EventArgs
     {
@@ -131,6 +126,17 @@ namespace BranoMex.SDK {
     }
 }
 
+namespace BranoMex.SDK.Exceptions {
+  public class SuperChannelTooLargeException : SuperChannelException
+  {
+    public SuperChannelTooLargeException(string message) : base (message)
+    {
+      // nothing more to do
+    }
+  }
+}
+
+#if SILVERLIGHT // the framework has these; Silverlight lacked them
 namespace System.Security.Cryptography {
 
     [ComVisible(true)]
@@ -159,3 +165,4 @@ namespace System.Security.Cryptography {
         }
     }
 }
+#endif
