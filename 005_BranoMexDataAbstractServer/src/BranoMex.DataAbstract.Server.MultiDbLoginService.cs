@@ -17,7 +17,7 @@ namespace BranoMex.DataAbstract.Server {
 	/// </summary>
 	[AbstractAttribute()]
 	[ServiceAttribute(Name="MultiDbLoginService", InvokerClass=typeof(MultiDbLoginService_Invoker))]
-	[ClassFactories.StandardClassFactoryAttribute()]
+	[BranoMex.SDK.Server.ClassFactories.StandardClassFactoryAttribute()]
 	[Obsolete()]
 	public class MultiDbLoginService : BranoMex.DataAbstract.Server.BaseLoginService, IMultiDbLoginService {
 		

@@ -18,7 +18,7 @@ namespace BranoMex.DataAbstract.Server {
 	/// </summary>
 	[AbstractAttribute()]
 	[ServiceAttribute(Name="MultiDbLoginServiceV5", InvokerClass=typeof(MultiDbLoginServiceV5_Invoker))]
-	[ClassFactories.StandardClassFactoryAttribute()]
+	[BranoMex.SDK.Server.ClassFactories.StandardClassFactoryAttribute()]
 	[Obsolete()]
 	public class MultiDbLoginServiceV5 : BranoMex.DataAbstract.Server.MultiDbLoginService, IMultiDbLoginServiceV5 {
 		
@@ -53,7 +53,7 @@ namespace BranoMex.DataAbstract.Server {
 		/// Names of every connection definition known to Engine.ConnectionManager.
 		/// </summary>
 		public virtual string[] GetConnectionNames() {
-			return Engine.ConnectionManager.ConnectionDefinitions.GetNames();
+			return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(Engine.ConnectionManager.ConnectionDefinitions, d => d.Name));
 		}
 		
 		/// <summary>
@@ -62,7 +62,7 @@ namespace BranoMex.DataAbstract.Server {
 		public virtual string GetDefaultConnectionName() {
 			ConnectionDefinitionCollection tdm2 = Engine.ConnectionManager.ConnectionDefinitions;
 			if ((tdm2.DefaultItem != null)) {
-				return tdm2.DefaultItem.Name;
+				return ((ConnectionDefinition)tdm2.DefaultItem).Name;
 			}
 			else {
 				return String.Empty;

@@ -16,7 +16,7 @@ namespace BranoMex.DataAbstract.Server {
 	/// </summary>
 	[AbstractAttribute()]
 	[ServiceAttribute(Name="SimpleDataAbstractService", InvokerClass=typeof(SimpleDataAbstractService_Invoker), ActivatorClass=typeof(SimpleDataAbstractService_Activator))]
-	[ClassFactories.StandardClassFactoryAttribute()]
+	[BranoMex.SDK.Server.ClassFactories.StandardClassFactoryAttribute()]
 	[Obsolete()]
 	public class SimpleDataAbstractService : BranoMex.DataAbstract.Server.DataAbstractService, ISimpleDataAbstractService {
 		

@@ -15,7 +15,7 @@ namespace BranoMex.DataAbstract.Server {
 	
 	[AbstractAttribute()]
 	[ServiceAttribute(Name="SimpleLoginService", InvokerClass=typeof(SimpleLoginService_Invoker))]
-	[ClassFactories.StandardClassFactoryAttribute()]
+	[BranoMex.SDK.Server.ClassFactories.StandardClassFactoryAttribute()]
 	[Obsolete()]
 	public class SimpleLoginService : BranoMex.DataAbstract.Server.BaseLoginService, ISimpleLoginService {
 		

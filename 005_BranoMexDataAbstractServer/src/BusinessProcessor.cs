@@ -727,7 +727,7 @@ namespace BranoMex.DataAbstract.Server
                     if (schemaParameter.Direction == SDK.ParameterDirection.InputOutput)
                         continue;
 
-                    String paramName = connection.DataProviderInfo.ParameterNameSymbol + schemaParameter.Name.ClearIdentifier(false);
+                    String paramName = connection.DataProviderInfo.ParameterNameSymbol + StringHelpers.ClearIdentifier(schemaParameter.Name, false);
                     IDataParameter ADOParameter = (IDataParameter)command.Parameters[paramName];
                     String columnName;
                     ParamMappingType paramMapping;

@@ -1,6 +1,6 @@
 using BranoMex.Common.Collections;
 using BranoMex.Common.Xml;
-using BranoMex.SDK.Pooling;
+using BranoMex.Common.Pooling;
 
 namespace BranoMex.DataAbstract.Server
 {

@@ -8,14 +8,23 @@ using BranoMex.Common;
 using BranoMex.Common.Collections;
 using BranoMex.Common.Xml;
 using BranoMex.SDK.Exceptions;
-using BranoMex.SDK.Pooling;
+using BranoMex.Common.Pooling;
 
 namespace BranoMex.DataAbstract.Server
 {
 
     [XmlRename("Connections")]
-    public class ConnectionManager : XmlSerializableComponent
+    public class ConnectionManager : SerializableComponent
     {
+        /// <summary>
+        /// True while a designer hosts the manager: it then neither registers with the Engine nor
+        /// runs its idle timer.
+        /// </summary>
+        public bool Designing
+        {
+            get { return DesignMode; }
+        }
+
         private const int TIMER_PERIOD_MIN = 60000; //1 minute
         private const int TIMER_PERIOD_MAX = 600000; //10 minutes
 

@@ -1,5 +1,5 @@
 using System;
-using BranoMex.SDK.Pooling;
+using BranoMex.Common.Pooling;
 
 namespace BranoMex.DataAbstract.Server
 {
@@ -34,11 +34,20 @@ namespace BranoMex.DataAbstract.Server
         }
 
         public ConnectionPool(ConnectionDefinition connectionDefinition, PoolBehavior poolBehavior, int maxPoolSize, int waitTimeout)
-            : base(null, null, poolBehavior, 0, maxPoolSize, waitTimeout)
+            : base(null, poolBehavior, 0, maxPoolSize, waitTimeout)
         {
-            CreateInstance = CreateConnection;
-            DisposeInstance = DisposeConnection;
+            CreateInstance += CreateConnection;
             fDefinition = connectionDefinition;
+        }
+
+        /// <summary>
+        /// Takes an acquired connection out of the pool for good and disposes it.
+        /// </summary>
+        public void DropInstance(IAbstractConnection connection)
+        {
+            ReleaseInstance(connection);
+            ExposeNonAcquiredInstances(instances => instances.Remove(connection));
+            DisposeConnection(connection);
         }
 
         public ConnectionDefinition ConnectionDefinition

@@ -85,7 +85,13 @@ namespace BranoMex.DataAbstract.Server
             AvgAll,
             MaxAll,
             MinAll,
-            SumAll
+            SumAll,
+            // the names the query generators use
+            DbAvg = AvgAll,
+            DbCount = CountAll,
+            DbMax = MaxAll,
+            DbMin = MinAll,
+            DbSum = SumAll
         }
         
         /// <summary>
@@ -100,7 +106,8 @@ namespace BranoMex.DataAbstract.Server
             CurrentTimeStamp,
             CharLength,
             BitLength,
-            OctetLength
+            OctetLength,
+            CurrentTimestamp = CurrentTimeStamp
         }
         
         /// <summary>
@@ -232,14 +239,29 @@ namespace BranoMex.DataAbstract.Server
             Day,
             Week,
             Month,
-            Year
+            Year,
+            // spellings the parser uses for the tokens the tokenizer gives
+            DecNumber,
+            RealNumber = FloatNumber,
+            BinString = BitNumber,
+            HexString = HexNumber,
+            Colon = Parameter,
+            Current_Date = CurrentDate,
+            Current_Time = CurrentTime,
+            Current_Timestamp = CurrentTimestamp,
+            Char_Length = CharLength,
+            Bit_Length = BitLength,
+            Octet_Length = OctetLength,
+            Extract = DatePart
         }
         
         public enum TrimKind
         {
             Both,
             Left,
-            Right
+            Right,
+            Leading = Left,
+            Trailing = Right
         }
         
         /// <summary>
@@ -269,7 +291,19 @@ namespace BranoMex.DataAbstract.Server
             In,
             And,
             Or,
-            Mod
+            Mod,
+            // spellings the expression classes and query generators use
+            Add = Plus,
+            Subtract = Minus,
+            Substract = Minus,
+            Equal = Equals,
+            NotEqual = NotEquals,
+            Less = LessThan,
+            Greater = GreaterThan,
+            LessOrEqual = LessOrEqualThan,
+            GreaterOrEqual = GreaterOrEqualThan,
+            Modulo = Mod,
+            Unknown = None
         }
         
         /// <summary>

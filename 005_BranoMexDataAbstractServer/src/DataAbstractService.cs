@@ -8,8 +8,9 @@ using System.Collections.Generic;
 
 using BranoMex.DataAbstract.Schema;
 using BranoMex.DataAbstract.Expressions;
-using BranoMex.DataAbstract.Configuration;
 using BranoMex.DataAbstract.Server.DASQL;
+using BinaryExpression = BranoMex.DataAbstract.Expressions.BinaryExpression;
+using BinaryOperator = BranoMex.DataAbstract.Expressions.BinaryOperator;
 
 using BranoMex.SDK;
 using BranoMex.SDK.Types;
@@ -1829,7 +1830,7 @@ namespace BranoMex.DataAbstract.Server
 
             string name = GetType().Name;
             if (name.EndsWith("_Impl", StringComparison.OrdinalIgnoreCase))
-                name = name.Substring(0, name.Length - 6);
+                name = name.Substring(0, name.Length - 5);
 
             return name;
         }
@@ -3513,7 +3514,7 @@ namespace BranoMex.DataAbstract.Server
 
         int IDataAbstractLocalServiceAccess.ExecuteCommand(string commandName, DataParameter[] parameters)
         {
-            return LocalExecuteCommandEx(commandName, parameters, out _);
+            return this.InternalExecuteCommand(commandName, parameters, out _, true);
         }
 
         int IDataAbstractLocalServiceAccess.ExecuteCommandEx(string commandName, DataParameter[] inputParameters, out DataParameter[] outputParameters)

@@ -60,7 +60,9 @@ namespace BranoMex.DataAbstract.Server
         /// <summary>
         /// This update mode uses <see cref="DataAbstractService"/> to find the matching record in the WHERE clause of the update statement based on only the user defined strings given in the daSchema file.
         /// </summary>
-        WhereUserDefined
+        WhereUserDefined,
+        // the spelling CommandSqlGenerator also accepts: filters on the key, as WhereKeyOnly
+        WhereChangedAll
     }
     /// <summary>
     /// Specifies which column list of the <see cref="Delta"/> object to use inside the service.
@@ -84,6 +86,7 @@ namespace BranoMex.DataAbstract.Server
         /// <summary>
         /// Service will use the fields collection of the DataTable object of <see cref="Delta"/> that consists of all the fields in the dataset.
         /// </summary>
-        AllFields
+        AllFields,
+        ServerRefresh = ServerRefreshedFields
     }
 }

@@ -204,7 +204,7 @@ namespace BranoMex.DataAbstract.Server
 			if (lFactoryType == null)
 				throw new DAConfigurationException(Name + ": Cannot find Provider Factory in the loaded database driver assembly (" + fAssemblyName + ")");
 
-			FieldInfo lFactoryField = lFactoryType == null ? null : lFactoryType.GetField("Instance");
+			System.Reflection.FieldInfo lFactoryField = lFactoryType == null ? null : lFactoryType.GetField("Instance");
 			object lFactoryInstance = lFactoryField == null ? null : lFactoryField.GetValue(null);
 			DbProviderFactory lFactory = lFactoryInstance as DbProviderFactory;
 			if (lFactory != null)

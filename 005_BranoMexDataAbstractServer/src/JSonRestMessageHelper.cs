@@ -1,4 +1,5 @@
 using BranoMex.SDK;
+using BranoMex.SDK.Json;
 
 namespace BranoMex.DataAbstract.Server {
 	/// <summary>
@@ -9,6 +10,6 @@ namespace BranoMex.DataAbstract.Server {
 		public JSonRestMessageHelper() : base() {
 		}
 
-		public JsonObject Root => fRoot;
+		public JsonObject Root => RootObject;
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BranoMex.SDK;
+using BranoMex.SDK.Json;
 using BranoMex.DataAbstract.Schema;
 using BranoMex.SDK.Server;
 using System.Text;

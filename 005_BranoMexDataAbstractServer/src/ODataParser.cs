@@ -90,6 +90,7 @@ namespace BranoMex.DataAbstract.Server
         CommentError,
         StringError,
         CharError,
-        SyntaxError
+        SyntaxError,
+        UnclosedString
     }
 }

@@ -125,7 +125,7 @@ namespace BranoMex.DataAbstract.Server
                     return sid;
                 // The explicitly set manager takes precedence over the engine-wide one. If neither
                 // exists, every pooled id is discarded.
-                var om = this.om ?? Engine.SessionManager;
+                var om = this.om ?? BranoMex.SDK.Server.Engine.SessionManager;
                 var s = om?.GetExistingSession(sid, false);
                 if (s != null)
                 {

@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Runtime.Serialization.Formatters;
 using BranoMex.SDK.Server;
 using BranoMex.DataAbstract;
-using BranoMex.DataAbstract.Server.Sql;
 using BranoMex.DataAbstract.Schema;
 using BranoMex.DataAbstract.Utils;
 

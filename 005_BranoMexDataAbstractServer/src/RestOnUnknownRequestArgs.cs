@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.Serialization.Formatters;
 using BranoMex.SDK.Server;
 using BranoMex.DataAbstract;
-using BranoMex.DataAbstract.Server.Sql;
 using BranoMex.DataAbstract.Schema;
 using BranoMex.DataAbstract.Utils;
 using BranoMex.SDK;

@@ -39,6 +39,22 @@ namespace BranoMex.DataAbstract.Server
 			aSerializer.WriteGenericArray("Rows", (IList)this, StreamingFormat.Utf8String);
 		}
 
+		// The rows carry no attributes, like a plain array.
+		public string GetAttributeName(int index)
+		{
+			return null;
+		}
+
+		public int GetAttributeCount()
+		{
+			return 0;
+		}
+
+		public string GetAttributeValue(int index)
+		{
+			return null;
+		}
+
 		public Type ElementType
 		{
 			get { return typeof(String[]); }

@@ -48,32 +48,32 @@ namespace BranoMex.DataAbstract.Server
 
 				switch (this.fOwner.FieldInfo[i].DataType)
 				{
-					case DataType.Currency:
+					case SimpleDataType.Currency:
 						serializer.WriteCurrency(this.fOwner.FieldInfo[i].Name, decimal.Parse(this.fOwner.Data[this.fIndex][i], NumberFormatInfo.InvariantInfo));
 						break;
-					case DataType.DateTime:
+					case SimpleDataType.DateTime:
 						serializer.WriteDateTime(this.fOwner.FieldInfo[i].Name, DateTimeConverter.ConvertToDateTime(this.fOwner.Data[this.fIndex][i]));
 						break;
-					case DataType.Double:
+					case SimpleDataType.Double:
                         serializer.WriteDouble(this.fOwner.FieldInfo[i].Name, double.Parse(this.fOwner.Data[this.fIndex][i], NumberFormatInfo.InvariantInfo));
 						break;
-					case DataType.Guid:
+					case SimpleDataType.Guid:
                         serializer.WriteGuid(this.fOwner.FieldInfo[i].Name, new Guid(this.fOwner.Data[this.fIndex][i]));
 						break;
-					case DataType.Int64:
+					case SimpleDataType.Int64:
                         // Int64, Integer and Boolean values are parsed with the current culture,
                         // while Currency and Double use invariant formatting.
                         serializer.WriteInt64(this.fOwner.FieldInfo[i].Name, long.Parse(this.fOwner.Data[this.fIndex][i]));
 						break;
-					case DataType.Integer:
+					case SimpleDataType.Integer:
                         serializer.WriteInt32(this.fOwner.FieldInfo[i].Name, int.Parse(this.fOwner.Data[this.fIndex][i]));
 						break;
-					case DataType.Blob:
+					case SimpleDataType.Binary:
 						// Blob cells are expected to hold Base64 text; a malformed value makes
 						// FromBase64String throw.
 						serializer.WriteBinary(this.fOwner.FieldInfo[i].Name, new MemoryStream(Convert.FromBase64String(this.fOwner.Data[this.fIndex][i])));
 						break;
-					case DataType.Boolean:
+					case SimpleDataType.Boolean:
 						serializer.WriteBoolean(this.fOwner.FieldInfo[i].Name, Boolean.Parse(this.fOwner.Data[this.fIndex][i]));
 						break;
 					default:

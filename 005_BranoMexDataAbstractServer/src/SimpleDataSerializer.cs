@@ -6,10 +6,8 @@ using System.IO;
 
 using BranoMex.DataAbstract;
 using BranoMex.DataAbstract.Schema;
-using BranoMex.DataAbstract.SQL;
 
 using ConnectionState = System.Data.ConnectionState;
-using BranoMex.DataAbstract.Query;
 
 namespace BranoMex.DataAbstract.Server
 {
@@ -224,7 +222,7 @@ namespace BranoMex.DataAbstract.Server
           switch (data.TableSchema.Fields[i].DataType)
           {
             case DataType.Blob:
-              destination.FieldInfo[i].DataType = SimpleDataType.Blob;
+              destination.FieldInfo[i].DataType = SimpleDataType.Binary;
               break;
             case DataType.Boolean:
               destination.FieldInfo[i].DataType = SimpleDataType.Boolean;
@@ -234,11 +232,11 @@ namespace BranoMex.DataAbstract.Server
               break;
             case DataType.Float:
             case DataType.SingleFloat:
-              destination.FieldInfo[i].DataType = SimpleDataType.Float;
+              destination.FieldInfo[i].DataType = SimpleDataType.Double;
               break;
             case DataType.Currency:
             case DataType.Decimal:
-              destination.FieldInfo[i].DataType = SimpleDataType.Decimal;
+              destination.FieldInfo[i].DataType = SimpleDataType.Currency;
               break;
             case DataType.Guid:
               destination.FieldInfo[i].DataType = SimpleDataType.Guid;
@@ -255,7 +253,7 @@ namespace BranoMex.DataAbstract.Server
             case DataType.LargeInt:
             case DataType.LargeAutoInc:
             case DataType.LargeUInt:
-              destination.FieldInfo[i].DataType = SimpleDataType.LargeInt;
+              destination.FieldInfo[i].DataType = SimpleDataType.Int64;
               break;
             case DataType.Memo:
             case DataType.WideString:

@@ -33,6 +33,12 @@ namespace BranoMex.DataAbstract.Server
         Integer,
         Real,
         String,
-        Max
+        Int64,
+        Max,
+        // spellings the macro parser reads: the lexer gives Integer and Real
+        Int32 = Integer,
+        Float = Real,
+        // the where parser's name for the ':' before a parameter name
+        CollectionParameter = Colon
     }
 }

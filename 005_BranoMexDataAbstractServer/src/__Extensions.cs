@@ -13,8 +13,8 @@ namespace BranoMex.DataAbstract.Server
         /// </summary>
         public static void RegisterDataAbstract(this IDependencyContainer self)
         {
-            BranoMex.DataAbstract.Engine.Load();
-            self.RegisterSingleton(typeof(BranoMex.DataAbstract.ConnectionManager), BranoMex.DataAbstract.Engine.ConnectionManager);
+            BranoMex.DataAbstract.Server.Engine.Load();
+            self.RegisterSingleton(typeof(BranoMex.DataAbstract.Server.ConnectionManager), BranoMex.DataAbstract.Server.Engine.ConnectionManager);
             self.RegisterSingleton(typeof(ILocalServiceActivator), new LocalServiceActivator());
         }
 

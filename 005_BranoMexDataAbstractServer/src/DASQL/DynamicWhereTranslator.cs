@@ -55,6 +55,17 @@ namespace BranoMex.DataAbstract.Server.DASQL {
       return result;
     }
 
+    Expression TranslateMacro(Expressions.MacroExpression expression) {
+      // A macro call is kept as a function call of the same name and arguments.
+      var result = new CustomFunctionExpression(null);
+      result.Identifier = expression.Name;
+      for (var i = 0; i != expression.Count; i++) {
+        result.Parameters.Add(this.Translate(expression[i]));
+      }
+
+      return result;
+    }
+
     Expression TranslateParameter(Expressions.ParameterExpression expression) {
       var result = new ParameterExpression();
       result.Identifier = expression.ParameterName;
@@ -213,10 +224,10 @@ namespace BranoMex.DataAbstract.Server.DASQL {
 
     static BinaryOperator TranslateOperator(Expressions.BinaryOperator @operator) {
       switch (@operator) {
-        case Expressions.BinaryOperator.Add: return BinaryOperator.Plus;
+        case Expressions.BinaryOperator.Addition: return BinaryOperator.Plus;
         case Expressions.BinaryOperator.And: return BinaryOperator.And;
         case Expressions.BinaryOperator.Divide: return BinaryOperator.Divide;
-        case Expressions.BinaryOperator.Equals: return BinaryOperator.Equals;
+        case Expressions.BinaryOperator.Equal: return BinaryOperator.Equals;
         case Expressions.BinaryOperator.Greater: return BinaryOperator.GreaterThan;
         case Expressions.BinaryOperator.GreaterOrEqual: return BinaryOperator.GreaterOrEqualThan;
         case Expressions.BinaryOperator.In: return BinaryOperator.In;
@@ -227,8 +238,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
         case Expressions.BinaryOperator.NotEqual: return BinaryOperator.NotEquals;
         case Expressions.BinaryOperator.NotIn: return BinaryOperator.NotIn;
         case Expressions.BinaryOperator.Or: return BinaryOperator.Or;
-        case Expressions.BinaryOperator.Subtract: return BinaryOperator.Minus;
-        case Expressions.BinaryOperator.Unknown: return BinaryOperator.None;
+        case Expressions.BinaryOperator.Subtraction: return BinaryOperator.Minus;
         // Unlisted operators fall back to the enum's default value.
         default: return default(BinaryOperator);
       }

@@ -18,6 +18,11 @@ namespace BranoMex.DataAbstract.Server.DASQL
         {
         }
 
+        protected ParsedElement(Tokenizer parser)
+            : this(parser == null ? new SourcePosition(0, 0) : new SourcePosition(parser.Row, parser.Column))
+        {
+        }
+
         protected ParsedElement(SourcePosition position)
         {
             _position = position;

@@ -38,7 +38,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
 		{
 			switch (_statement.StatementType)
 			{
-				case StatementType.Table:
+				case StatementType.AutoSQL:
 					return quoteIdentifier(DbTableName);
 
 				case StatementType.SQL:

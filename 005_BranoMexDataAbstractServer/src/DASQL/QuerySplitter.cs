@@ -64,7 +64,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
         statement = tableSchema.Statements[0];
       }
 
-      return statement.StatementType == StatementType.Table;
+      return statement.StatementType == StatementType.AutoSQL;
     }
   }
 

@@ -208,7 +208,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
    {
     WhereExpression finalWhereExpression;
     if (serverFilter != null && staticWhere != null)
-     finalWhereExpression = WhereExpression.Combine(serverFilter, staticWhere, BinaryOperator.And);
+     finalWhereExpression = WhereExpression.Combine(serverFilter, staticWhere, BranoMex.DataAbstract.Expressions.BinaryOperator.And);
     else
      finalWhereExpression = serverFilter ?? staticWhere;
     // Peek assumes a select scope is open; this is reached only through VisitSelect.

@@ -15,7 +15,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
         /// <summary>
         /// True only for table-type statements that still lack an alias.
         /// </summary>
-        public bool IsAliasRequired => _statement?.StatementType == StatementType.Table && string.IsNullOrEmpty(Alias);
+        public bool IsAliasRequired => _statement?.StatementType == StatementType.AutoSQL && string.IsNullOrEmpty(Alias);
 
         public TableNameReferenceElement(Tokenizer parser, string table)
             : base(parser)

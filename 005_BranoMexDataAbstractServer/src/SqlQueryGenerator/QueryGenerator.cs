@@ -4,6 +4,8 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
     using System.Collections.Generic;
     using System.Text;
     using BranoMex.DataAbstract.Server.DASQL;
+    using TableJoinType = BranoMex.DataAbstract.Server.DASQL.JoinType;
+    using ValueExpressionType = BranoMex.DataAbstract.Server.DASQL.ValueType;
     using Schema;
     using Common;
 
@@ -334,7 +336,7 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
             if (string.Equals(prefix, schemaTableName, StringComparison.OrdinalIgnoreCase))
             {
                 // ok, here we have a table that was originally referenced by its schema name
-                if (table is TableNameReferenceElement tne && tne.Statement.StatementType == StatementType.Table)
+                if (table is TableNameReferenceElement tne && tne.Statement.StatementType == StatementType.AutoSQL)
                 {
                     // For a plain table statement the FROM clause carries the alias, so the alias
                     // is used. If that alias is empty, no prefix is written at all.

@@ -122,14 +122,14 @@ namespace BranoMex.DataAbstract.Schema
                     Visit(expression.Right);
                     _buffer.Append("))");
                     return expression;
-                case BinaryOperator.List:
+                case BinaryOperator.In:
                     _buffer.Append('(');
                     Visit(expression.Left);
                     _buffer.Append(" IN (");
                     Visit(expression.Right);
                     _buffer.Append("))");
                     return expression;
-                case BinaryOperator.NotList:
+                case BinaryOperator.NotIn:
                     _buffer.Append('(');
                     Visit(expression.Left);
                     _buffer.Append(" NOT IN (");
@@ -140,7 +140,7 @@ namespace BranoMex.DataAbstract.Schema
                     // A comparison with NULL is rewritten to IS / IS NOT, since "x = NULL" never
                     // matches in SQL; the null side is always written after the other operand, so
                     // NULL = x becomes "(x IS NULL)".
-                    if (leftNull && expression.Operator == BinaryOperator.Equals)
+                    if (leftNull && expression.Operator == BinaryOperator.Equal)
                     {
                         _buffer.Append('(');
                         Visit(expression.Right);
@@ -150,7 +150,7 @@ namespace BranoMex.DataAbstract.Schema
                         return expression;
                     }
 
-                    if (leftNull && expression.Operator == BinaryOperator.NotEquals)
+                    if (leftNull && expression.Operator == BinaryOperator.NotEqual)
                     {
                         _buffer.Append('(');
                         Visit(expression.Right);
@@ -160,7 +160,7 @@ namespace BranoMex.DataAbstract.Schema
                         return expression;
                     }
 
-                    if (rightNull && expression.Operator == BinaryOperator.Equals)
+                    if (rightNull && expression.Operator == BinaryOperator.Equal)
                     {
                         _buffer.Append('(');
                         Visit(expression.Left);
@@ -170,7 +170,7 @@ namespace BranoMex.DataAbstract.Schema
                         return expression;
                     }
 
-                    if (rightNull && expression.Operator == BinaryOperator.NotEquals)
+                    if (rightNull && expression.Operator == BinaryOperator.NotEqual)
                     {
                         _buffer.Append('(');
                         Visit(expression.Left);
@@ -208,7 +208,7 @@ namespace BranoMex.DataAbstract.Schema
                 case UnaryOperator.Not:
                     _buffer.Append("NOT ");
                     break;
-                case UnaryOperator.Negate:
+                case UnaryOperator.Minus:
                     _buffer.Append("- ");
                     break;
             }
