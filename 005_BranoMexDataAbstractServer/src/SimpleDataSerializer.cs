@@ -222,7 +222,7 @@ namespace BranoMex.DataAbstract.Server
           switch (data.TableSchema.Fields[i].DataType)
           {
             case DataType.Blob:
-              destination.FieldInfo[i].DataType = SimpleDataType.Binary;
+              destination.FieldInfo[i].DataType = SimpleDataType.Blob;
               break;
             case DataType.Boolean:
               destination.FieldInfo[i].DataType = SimpleDataType.Boolean;
@@ -232,11 +232,11 @@ namespace BranoMex.DataAbstract.Server
               break;
             case DataType.Float:
             case DataType.SingleFloat:
-              destination.FieldInfo[i].DataType = SimpleDataType.Double;
+              destination.FieldInfo[i].DataType = SimpleDataType.Float;
               break;
             case DataType.Currency:
             case DataType.Decimal:
-              destination.FieldInfo[i].DataType = SimpleDataType.Currency;
+              destination.FieldInfo[i].DataType = SimpleDataType.Decimal;
               break;
             case DataType.Guid:
               destination.FieldInfo[i].DataType = SimpleDataType.Guid;
@@ -253,7 +253,7 @@ namespace BranoMex.DataAbstract.Server
             case DataType.LargeInt:
             case DataType.LargeAutoInc:
             case DataType.LargeUInt:
-              destination.FieldInfo[i].DataType = SimpleDataType.Int64;
+              destination.FieldInfo[i].DataType = SimpleDataType.LargeInt;
               break;
             case DataType.Memo:
             case DataType.WideString:

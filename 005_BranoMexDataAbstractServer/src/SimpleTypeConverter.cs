@@ -16,7 +16,7 @@ namespace BranoMex.DataAbstract.Server
 			
 			switch (type)
 			{
-				case SimpleDataType.Currency:
+				case SimpleDataType.Decimal:
 					// Decimal and Double use the invariant culture so "1.5" reads the same on
 					// every server locale; the integer and boolean cases use the current culture.
 					return Decimal.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
@@ -32,7 +32,7 @@ namespace BranoMex.DataAbstract.Server
 					return Int32.Parse(value);
 				case SimpleDataType.Boolean:
 					return bool.Parse(value);
-				case SimpleDataType.Binary:
+				case SimpleDataType.ByteArray:
 					// Binary values travel as Base64 text.
 					return Convert.FromBase64String(value);
 				default:

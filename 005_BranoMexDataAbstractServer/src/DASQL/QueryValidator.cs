@@ -78,7 +78,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
     {
      Prefix = table.Alias,
      TableReference = table,
-     SchemaField = new SchemaField("@SourceTable", DataType.Integer, 0, BlobType.Unknown),
+     SchemaField = new SchemaField("@SourceTable", DataType.Integer, 0, BlobType.None),
      Value = new IdentifierExpression { Identifier = "@SourceTable" },
      DatabaseFieldName = "@SourceTable",
     };
@@ -221,7 +221,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
          case SetFunctionKind.Count:
           {
            // It's a SELECT COUNT(*), return int type and SkipField.
-           var schemaField = new SchemaField("COUNT", DataType.Integer, 0, BlobType.Unknown);
+           var schemaField = new SchemaField("COUNT", DataType.Integer, 0, BlobType.None);
            fieldInfo.SchemaField = schemaField;
            fieldInfo.SkipField = true;
           }
