@@ -10,6 +10,9 @@ namespace BranoMex.DataAbstract.Server
     public interface IDataAbstractLocalServiceAccess
     {
         Schema.Schema ServiceSchema { get; }
+
+        // The schema as the service sends it (LocalDataAdapter reads it).
+        string GetSchema(string filter);
         
         void GetData(String[] tableNames, TableRequestInfo[] tableRequests, DataStreamer streamer);
         
