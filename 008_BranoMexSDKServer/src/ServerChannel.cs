@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Drawing;
 using System.Reflection;
 using BranoMex.SDK.Exceptions;
@@ -104,6 +105,55 @@ namespace BranoMex.SDK.Server
     }
 
     #endregion
+
+    /// <summary>
+    /// Answers a request of a channel without paths (TCP, super TCP, named pipe, local): it is read
+    /// with the message of the first enabled dispatcher that knows its format (else the first
+    /// enabled one), and a request of just "RODL" gets the RODL. A client id other than empty is
+    /// the session of the call. Returns the reply, or null when the service sends none.
+    /// </summary>
+    protected Stream DispatchStream(Stream request, IServerChannelInfo channelInfo, Guid clientId)
+    {
+      var body = StreamHelpers.StreamToSeekableStream(request);
+      body.Position = 0;
+      var head = new byte[Math.Min(100, (int)body.Length)];
+      body.Read(head, 0, head.Length);
+      body.Position = 0;
+      var text = System.Text.Encoding.UTF8.GetString(head);
+      if (text == "RODL")
+        return RodlResource.GetSystemRodl();
+
+      MessageDispatcher dispatcher = null;
+      foreach (var item in Dispatchers)
+      {
+        if (!item.Enabled || item.Message == null)
+          continue;
+        if (dispatcher == null)
+          dispatcher = item;
+        if (item.Message.Validate(text))
+        {
+          dispatcher = item;
+          break;
+        }
+      }
+      if (dispatcher == null)
+        throw new ServerSetupException("No message dispatcher is enabled on this channel.");
+
+      if (HasAfterReceiveStream)
+        TriggerAfterReceiveStream(ref body);
+      var message = dispatcher.Message.Clone();
+      message.InitializeRead(channelInfo);
+      message.ReadFromStream(body);
+      if (clientId != Guid.Empty)
+        message.ClientID = clientId;
+      if (Dispatch(message, channelInfo) == ResponseOptions.roNoResponse)
+        return null;
+      var reply = message.GetStream();
+      if (HasBeforeSendStream)
+        TriggerBeforeSendStream(ref reply);
+      reply.Position = 0;
+      return reply;
+    }
 
     /// <summary>
     /// Calls the service method the request message names and leaves the reply in the same

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using BranoMex.SDK.Http;
+using BranoMex.InternetPack.Http;
 
 namespace BranoMex.SDK.Server
 {
@@ -356,7 +357,7 @@ namespace BranoMex.SDK.Server
             }
         }
 
-        protected override object CreateWorker(Server owner)
+        protected override object CreateWorker(BranoMex.InternetPack.Server owner)
         {
             return new SuperTcpServerChannelWorker(owner);
         }

@@ -59,4 +59,85 @@ public class SuperTcpServer : AsyncServer {
       return typeof(SuperTcpServerChannelWorker);
     }
 }
+
+/// <summary>
+/// The super TCP server channel: one persistent connection a client, run by a
+/// SuperTcpServerChannelWorker, that carries the client's requests and the events pushed to it.
+/// </summary>
+public abstract class SuperTcpServerChannel : ServerChannel {
+    private readonly System.Collections.Generic.List<SuperTcpServerChannelWorker> fWorkers = new System.Collections.Generic.List<SuperTcpServerChannelWorker>();
+    private AsyncTcpServer fServer;
+    private ThreadPool fThreadPool;
+
+    protected SuperTcpServerChannel() {
+      MaxPackageSize = 10 * 1024 * 1024;
+    }
+
+    [System.ComponentModel.DefaultValue(8095)]
+    public int Port { get; set; } = 8095;
+
+    /// <summary>The largest request a client may send; a larger one is refused.</summary>
+    [System.ComponentModel.DefaultValue(10 * 1024 * 1024)]
+    public int MaxPackageSize { get; set; }
+
+    [System.ComponentModel.DefaultValue(false)]
+    public bool SkipAck { get; set; }
+
+    /// <summary>Events are sent on the thread that queues them rather than on the ThreadPool.</summary>
+    [System.ComponentModel.DefaultValue(false)]
+    public bool BlockingEvents { get; set; }
+
+    [System.ComponentModel.Browsable(false)]
+    public ThreadPool ThreadPool {
+      get {
+        lock (fWorkers) {
+          if (fThreadPool == null)
+            fThreadPool = new ThreadPool();
+          return fThreadPool;
+        }
+      }
+      set { fThreadPool = value; }
+    }
+
+    protected override void DoOpen() {
+      var server = new AsyncTcpServer(this);
+      server.Port = Port;
+      server.Open();
+      fServer = server;
+    }
+
+    protected override void DoClose() {
+      var server = fServer;
+      fServer = null;
+      if (server != null)
+        server.Close();
+    }
+
+    public void RegisterWorker(SuperTcpServerChannelWorker worker) {
+      lock (fWorkers)
+        fWorkers.Add(worker);
+    }
+
+    public void UnregisterWorker(SuperTcpServerChannelWorker worker) {
+      lock (fWorkers)
+        fWorkers.Remove(worker);
+    }
+
+    /// <summary>True when exactly one open connection belongs to this client.</summary>
+    public bool IsSingleRegisteredWorker(Guid clientId) {
+      int count = 0;
+      lock (fWorkers)
+        foreach (var worker in fWorkers)
+          if (worker.ClientId == clientId)
+            count++;
+      return count == 1;
+    }
+
+    /// <summary>Answers a request package under its own id, in the session of the connection.</summary>
+    public void IncomingData(SuperTcpServerChannelWorker worker, SuperTcpPackage package) {
+      var reply = DispatchStream(new System.IO.MemoryStream(package.Data), worker, worker.ClientId);
+      if (reply != null)
+        worker.SendPackage(package.Id, reply);
+    }
+}
 }

@@ -276,7 +276,7 @@ namespace BranoMex.SDK.Server
 
     #region IIpServerChannelInfo implementation
 
-    public Connection Connection
+    public BranoMex.InternetPack.Connection Connection
     {
       get
       {
