@@ -146,6 +146,7 @@ namespace BranoMex.SDK
       {
         case MessageType.Message:
         case MessageType.Request:
+        case MessageType.Event:
           this.ClientID = this.fBinHeader.ClientID;
           this.InterfaceName = LBinSerializer.ReadAnsiString(null);
           this.MessageName = LBinSerializer.ReadAnsiString(null);
@@ -165,8 +166,11 @@ namespace BranoMex.SDK
           break;
         
         case MessageType.QueryServiceInfo:
-        case MessageType.Event:
+        case MessageType.Poll:
           this.ClientID = this.fBinHeader.ClientID;
+          break;
+
+        case MessageType.PollResponse:
           break;
         
         default:

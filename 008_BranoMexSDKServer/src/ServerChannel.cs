@@ -107,6 +107,40 @@ namespace BranoMex.SDK.Server
     #endregion
 
     /// <summary>
+    /// Answers an EventReceiver's poll: up to MaxMessageCount of the events queued for the
+    /// message's client, each as a Binary "Message_n", with the count and how many are left.
+    /// </summary>
+    private static ResponseOptions ProcessPoll(IMessage message, IServerChannelInfo channelInfo)
+    {
+      var maxCount = message.ReadInt32("MaxMessageCount");
+      var events = new System.Collections.Generic.List<BranoMex.SDK.Types.Binary>();
+      var left = 0;
+      var manager = Engine.MessageQueueManager;
+      var queue = manager != null ? manager.FindMessageQueue(message.ClientID) : null;
+      if (queue != null)
+      {
+        queue.Lock();
+        try
+        {
+          while (events.Count < maxCount && queue.Count > 0)
+            events.Add(new BranoMex.SDK.Types.Binary(StreamHelpers.StreamToBuffer(queue.PopMessage())));
+          left = queue.Count;
+        }
+        finally
+        {
+          queue.Unlock();
+        }
+      }
+      message.InitializeMessageEx(channelInfo, MessageType.PollResponse);
+      message.WriteInt32("MessageCount", events.Count);
+      message.WriteInt32("MessagesLeft", left);
+      for (var i = 0; i < events.Count; i++)
+        message.Write("Message_" + i, events[i], typeof(BranoMex.SDK.Types.Binary), StreamingFormat.Default);
+      message.FinalizeMessage();
+      return ResponseOptions.roDefault;
+    }
+
+    /// <summary>
     /// Answers a request of a channel without paths (TCP, super TCP, named pipe, local): it is read
     /// with the message of the first enabled dispatcher that knows its format (else the first
     /// enabled one), and a request of just "RODL" gets the RODL. A client id other than empty is
@@ -162,6 +196,8 @@ namespace BranoMex.SDK.Server
     /// </summary>
     public ResponseOptions Dispatch(IMessage message, IServerChannelInfo channelInfo)
     {
+      if (message.MessageType == MessageType.Poll)
+        return ProcessPoll(message, channelInfo);
       var responseOptions = ResponseOptions.roDefault;
       var serviceName = message.InterfaceName;
       var methodName = message.MessageName;

@@ -10,6 +10,7 @@ namespace BranoMex.Tests.Channels
   /// The same service call (the Server tests' CalcService) answered over each channel a
   /// NetworkServer is configured for, called by the matching 007 client channel.
   /// </summary>
+  [Collection("Network server")]
   public abstract class ChannelCallTests : IDisposable
   {
     protected readonly NetworkServer Server = new NetworkServer();
@@ -62,6 +63,7 @@ namespace BranoMex.Tests.Channels
     }
   }
 
+  [Collection("Network server")]
   public class TcpChannelCallTests : ChannelCallTests
   {
     public TcpChannelCallTests() : base(ServerChannelType.Tcp) { }
@@ -72,6 +74,7 @@ namespace BranoMex.Tests.Channels
     }
   }
 
+  [Collection("Network server")]
   public class SuperTcpChannelCallTests : ChannelCallTests
   {
     public SuperTcpChannelCallTests() : base(ServerChannelType.SuperTcp) { }
@@ -82,6 +85,7 @@ namespace BranoMex.Tests.Channels
     }
   }
 
+  [Collection("Network server")]
   public class SuperHttpChannelCallTests : ChannelCallTests
   {
     public SuperHttpChannelCallTests() : base(ServerChannelType.SuperHttp) { }
@@ -92,6 +96,7 @@ namespace BranoMex.Tests.Channels
     }
   }
 
+  [Collection("Network server")]
   public class WinInetSuperHttpChannelCallTests : ChannelCallTests
   {
     public WinInetSuperHttpChannelCallTests() : base(ServerChannelType.SuperHttp) { }
@@ -102,6 +107,7 @@ namespace BranoMex.Tests.Channels
     }
   }
 
+  [Collection("Network server")]
   public class NamedPipeChannelCallTests : ChannelCallTests
   {
     public NamedPipeChannelCallTests() : base(ServerChannelType.NamedPipe) { }
@@ -112,6 +118,7 @@ namespace BranoMex.Tests.Channels
     }
   }
 
+  [Collection("Network server")]
   public class LocalChannelCallTests
   {
     [Fact]

@@ -12,6 +12,7 @@ namespace BranoMex.Tests.Server
   /// The ServerConfiguration section of app.config, read the way ApplicationServer reads it
   /// (ConfigurationParser, then NetworkServer.SetupServer), and the defaults without it.
   /// </summary>
+  [Collection("Network server")]
   public class ConfigurationTests
   {
     private static INetworkServerConfiguration Parse(string sectionXml)

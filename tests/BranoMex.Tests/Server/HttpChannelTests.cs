@@ -13,6 +13,7 @@ namespace BranoMex.Tests.Server
   /// calls the server; once on HttpListener (SysHttp) with the HttpWebRequest client, once on the socket
   /// library (Http) with the socket client.
   /// </summary>
+  [Collection("Network server")]
   public abstract class HttpChannelTests : IDisposable
   {
     private readonly NetworkServer fServer = new NetworkServer();
@@ -129,6 +130,7 @@ namespace BranoMex.Tests.Server
     }
   }
 
+  [Collection("Network server")]
   public class HttpSysChannelTests : HttpChannelTests
   {
     public HttpSysChannelTests() : base(ServerChannelType.SysHttp) { }
@@ -139,6 +141,7 @@ namespace BranoMex.Tests.Server
     }
   }
 
+  [Collection("Network server")]
   public class IpHttpChannelTests : HttpChannelTests
   {
     public IpHttpChannelTests() : base(ServerChannelType.Http) { }
