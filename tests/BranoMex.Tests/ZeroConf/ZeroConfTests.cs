@@ -38,9 +38,14 @@ namespace BranoMex.Tests.ZeroConf
 
     private static ZeroConfBrowser Browse(string serverName, EventWaitHandle added, EventWaitHandle removed, List<ZeroConfService> found)
     {
+      return Browse(name => name == serverName, added, removed, found);
+    }
+
+    private static ZeroConfBrowser Browse(Predicate<string> name, EventWaitHandle added, EventWaitHandle removed, List<ZeroConfService> found)
+    {
       ZeroConfBrowser browser = new ZeroConfBrowser { Type = "_bmzctest._tcp." };
-      browser.ServiceAdded += (s, e) => { if (e.Service.Name == serverName) { lock (found) found.Add(e.Service); added.Set(); } };
-      browser.ServiceRemoved += (s, e) => { if (e.Service.Name == serverName) removed.Set(); };
+      browser.ServiceAdded += (s, e) => { if (name(e.Service.Name)) { lock (found) found.Add(e.Service); added.Set(); } };
+      browser.ServiceRemoved += (s, e) => { if (name(e.Service.Name)) removed.Set(); };
       browser.Active = true;
       return browser;
     }
@@ -95,6 +100,39 @@ namespace BranoMex.Tests.ZeroConf
         Assert.Equal("bin, json", System.Text.Encoding.UTF8.GetString(service.TxtRecord["messages"]));
         Assert.Equal("north", System.Text.Encoding.UTF8.GetString(service.TxtRecord["region"]));
         Assert.Equal("1", System.Text.Encoding.UTF8.GetString(service.TxtRecord["txtvers"]));
+      }
+    }
+
+    [Fact]
+    public void ServerStartedWithZeroConfIsFoundByABrowserUntilItStops()
+    {
+      int port = BranoMex.Tests.Server.ServerTestHelpers.FreePort();
+      NetworkServerConfiguration configuration = new NetworkServerConfiguration();
+      configuration.ServerChannel.Port = port;
+      configuration.ServerChannel.EnableZeroConf = true;
+      NetworkServer server = new NetworkServer();
+      server.SetupServer(configuration);
+      ManualResetEvent added = new ManualResetEvent(false), removed = new ManualResetEvent(false);
+      List<ZeroConfService> found = new List<ZeroConfService>();
+      // The server announces itself under the machine's name; the other tests' names start with "bm-".
+      using (ZeroConfBrowser browser = Browse(name => !name.StartsWith("bm-"), added, removed, found))
+      {
+        server.Start();
+        try
+        {
+          Assert.True(added.WaitOne(Wait), "browser did not find the server");
+          // The port travels once the server's channel is an IZeroConfServerChannel.
+          if (server.ServerChannel is IZeroConfServerChannel)
+          {
+            Assert.True(found[0].TryResolve(Wait), "resolve failed");
+            Assert.Equal(port, found[0].Port);
+          }
+        }
+        finally
+        {
+          server.Stop();
+        }
+        Assert.True(removed.WaitOne(Wait), "browser did not see the server go");
       }
     }
 
