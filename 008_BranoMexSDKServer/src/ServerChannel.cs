@@ -177,7 +177,16 @@ namespace BranoMex.SDK.Server
         TriggerAfterReceiveStream(ref body);
       var message = dispatcher.Message.Clone();
       message.InitializeRead(channelInfo);
-      message.ReadFromStream(body);
+      try
+      {
+        message.ReadFromStream(body);
+      }
+      catch (Exception ex)
+      {
+        // A request the message can't take (too large, malformed) is answered with the reason.
+        message.InitializeExceptionMessage(channelInfo, message.InterfaceName, message.MessageName, ex);
+        return message.GetStream();
+      }
       if (clientId != Guid.Empty)
         message.ClientID = clientId;
       if (Dispatch(message, channelInfo) == ResponseOptions.roNoResponse)

@@ -125,9 +125,15 @@ namespace BranoMex.SDK.Server
       return session;
     }
 
+    /// <summary>
+    /// Ends the session; the events still queued for its client go with it.
+    /// </summary>
     public virtual void DestroySession(Guid sessionId)
     {
       InternalDestroySession(sessionId);
+      var queueManager = Engine.MessageQueueManager;
+      if (queueManager != null)
+        queueManager.DestroyMessageQueue(sessionId);
     }
 
     public void DestroySession(ISession session)
