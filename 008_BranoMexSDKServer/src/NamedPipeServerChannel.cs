@@ -107,7 +107,8 @@ namespace BranoMex.SDK.Server
           pipe.Write(buffer, 0, 4);
           pipe.Write(data, 0, data.Length);
           pipe.Flush();
-          pipe.WaitForPipeDrain();
+          // The pipe stays open until the client has read the reply and closed its end.
+          pipe.Read(buffer, 0, 1);
         }
       }
       catch (Exception)
