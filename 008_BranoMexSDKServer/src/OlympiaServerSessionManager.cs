@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using BranoMex.SDK.Types;
 
 namespace BranoMex.SDK.Server
 {
   /// <summary>
   /// Keeps the sessions on an Olympia session server reached through Channel, so that several
-  /// server processes share them. NetworkServer makes it for SessionManager type="Olympia"; the
-  /// talk with the Olympia server comes with the issue of the other session managers, and until
-  /// then every session call fails with NotSupportedException.
+  /// server processes share them; NetworkServer makes it for SessionManager type="Olympia". A
+  /// session is stored there when it is made and saved again when a call releases it changed;
+  /// the Olympia server expires sessions after its timeout. Session and application ids go over
+  /// the wire in the braced "B" Guid format.
   /// </summary>
   public class OlympiaServerSessionManager : SessionManager
   {
@@ -31,43 +34,78 @@ namespace BranoMex.SDK.Server
       get { return false; }
     }
 
+    /// <summary>A proxy of its own a call, so that calls from several threads don't share a message.</summary>
+    private IOlympiaSessionManager Olympia
+    {
+      get { return new OlympiaSessionManager_Proxy(new BinMessage(), Channel); }
+    }
+
+    private string Application
+    {
+      get { return ApplicationId.ToString("B"); }
+    }
+
     protected override int SessionCount
     {
-      get { throw NotAvailable(); }
+      get { return Olympia.GetSessionCount(Application); }
     }
 
     protected override ISession CreateNewSession(Guid sessionId)
     {
-      throw NotAvailable();
+      var session = new OlympiaServerSession(sessionId, true);
+      Olympia.CreateSession(sessionId.ToString("B"), Application, Save(session));
+      TriggerOnSessionCreated(new SessionEventArgs(session));
+      return session;
     }
 
     protected override ISession LocateExistingSession(Guid sessionId, bool updateTime)
     {
-      throw NotAvailable();
+      var olympia = Olympia;
+      var stored = olympia.ReadSession(sessionId.ToString("B"));
+      if (stored == null)
+        return null;
+      var session = new OlympiaServerSession(sessionId, false);
+      session.Created = stored.Created;
+      session.LastAccessed = stored.LastAccessed;
+      if (stored.Data != null)
+      {
+        stored.Data.Position = 0;
+        session.LoadFromStream(stored.Data);
+      }
+      if (updateTime)
+        olympia.TouchSession(sessionId.ToString("B"));
+      return session;
     }
 
     protected override void InternalDestroySession(Guid sessionId)
     {
-      throw NotAvailable();
+      Olympia.DeleteSession(sessionId.ToString("B"));
     }
 
     public override IList<Guid> GetAllSessions()
     {
-      throw NotAvailable();
+      return Olympia.GetAllSessions(Application);
     }
 
+    /// <summary>A session the call changed is saved on the Olympia server.</summary>
     public override void ReleaseSession(ISession session)
     {
-      throw NotAvailable();
+      var stored = session as OlympiaServerSession;
+      if (stored == null || stored.Disposed || !stored.IsChanged)
+        return;
+      Olympia.UpdateSession(stored.SessionID.ToString("B"), Save(stored));
     }
 
     public override void ExpireSessions()
     {
     }
 
-    private static Exception NotAvailable()
+    private static Binary Save(SerializableSession session)
     {
-      return new NotSupportedException("The Olympia session manager is not available in this build; use SessionManager type=\"Memory\".");
+      var data = new Binary();
+      session.SaveToStream(data);
+      data.Position = 0;
+      return data;
     }
   }
 }

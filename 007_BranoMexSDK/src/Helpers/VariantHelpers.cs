@@ -40,6 +40,20 @@ namespace BranoMex.SDK.Helpers
             return value is int || value is long || value is double || value is float || value is short || value is byte;
         }
 
+        /// <summary>As above; with allowComplexTypes the values (and array items) may also be complex types.</summary>
+        public static bool IsValueSupportedAsVariant(object value, bool allowComplexTypes)
+        {
+            if (allowComplexTypes && value is BranoMex.SDK.Types.ComplexType)
+                return true;
+            var array = value as Array;
+            if (array == null || !allowComplexTypes)
+                return IsValueSupportedAsVariant(value);
+            foreach (var item in array)
+                if (!IsValueSupportedAsVariant(item, true))
+                    return false;
+            return true;
+        }
+
         public static object ReadVariantFromStream(Stream stream)
         {
             return new BinSerializer(stream, Encoding.UTF8).ReadVariant(null);

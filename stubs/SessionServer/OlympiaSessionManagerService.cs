@@ -1,0 +1,131 @@
+// Stand-in for the Olympia session server (see Program.cs): its OlympiaSessionManager service, the
+// calls OlympiaServerSessionManager makes, with the invoker the code generator would write.
+using System;
+using System.Linq;
+using BranoMex.SDK;
+using BranoMex.SDK.Server;
+using BranoMex.SDK.Server.ClassFactories;
+using BranoMex.SDK.Types;
+
+namespace SessionServer
+{
+  [Service(Name = "OlympiaSessionManager", InvokerClass = typeof(OlympiaSessionManager_Invoker))]
+  [StandardClassFactory]
+  public class OlympiaSessionManagerService : Service
+  {
+    public bool CreateSession(string sessionId, string applicationId, Binary sessionData)
+    {
+      return SessionStore.Create(sessionId, applicationId, sessionData == null ? new byte[0] : sessionData.ToArray());
+    }
+
+    public OlympiaUserSession ReadSession(string sessionId)
+    {
+      var stored = SessionStore.Read(sessionId);
+      if (stored == null)
+        return null;
+      return new OlympiaUserSession { SessionID = stored.SessionId, Created = stored.Created, LastAccessed = stored.LastAccessed, Data = new Binary(stored.Data) };
+    }
+
+    public void TouchSession(string sessionId)
+    {
+      SessionStore.Touch(sessionId);
+    }
+
+    public void UpdateSession(string sessionId, Binary sessionData)
+    {
+      SessionStore.Update(sessionId, sessionData.ToArray());
+    }
+
+    public bool DeleteSession(string sessionId)
+    {
+      return SessionStore.Delete(sessionId);
+    }
+
+    public int GetSessionCount(string applicationId)
+    {
+      return SessionStore.All(applicationId).Count;
+    }
+
+    public Guid[] GetAllSessions(string applicationId)
+    {
+      return SessionStore.All(applicationId).Select(s => new Guid(s.SessionId)).ToArray();
+    }
+  }
+
+  [Invoker]
+  public class OlympiaSessionManager_Invoker
+  {
+    private const string LIBRARY = "NewLibrary";
+    private const string SERVICE = "OlympiaSessionManager";
+
+    private static OlympiaSessionManagerService Service(IROService instance)
+    {
+      return (OlympiaSessionManagerService)instance;
+    }
+
+    private static void Respond(IMessage message, IServerChannelInfo channelInfo, string name, out ResponseOptions options)
+    {
+      message.FinalizeMessage();
+      options = ResponseOptions.roDefault;
+    }
+
+    public static void Invoke_CreateSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var sessionId = __Message.ReadAnsiString("sessionId");
+      var applicationId = __Message.ReadAnsiString("applicationId");
+      var sessionData = (Binary)__Message.Read("sessionData", typeof(Binary), StreamingFormat.Standard);
+      var result = Service(__Instance).CreateSession(sessionId, applicationId, sessionData);
+      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "CreateSessionResponse");
+      __Message.WriteBoolean("Result", result);
+      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+    }
+
+    public static void Invoke_ReadSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var result = Service(__Instance).ReadSession(__Message.ReadAnsiString("sessionId"));
+      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "ReadSessionResponse");
+      __Message.Write("Result", result, typeof(OlympiaUserSession), StreamingFormat.Standard);
+      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+    }
+
+    public static void Invoke_TouchSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      Service(__Instance).TouchSession(__Message.ReadAnsiString("sessionId"));
+      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "TouchSessionResponse");
+      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+    }
+
+    public static void Invoke_UpdateSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var sessionId = __Message.ReadAnsiString("sessionId");
+      var sessionData = (Binary)__Message.Read("sessionData", typeof(Binary), StreamingFormat.Standard);
+      Service(__Instance).UpdateSession(sessionId, sessionData);
+      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "UpdateSessionResponse");
+      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+    }
+
+    public static void Invoke_DeleteSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var result = Service(__Instance).DeleteSession(__Message.ReadAnsiString("sessionId"));
+      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "DeleteSessionResponse");
+      __Message.WriteBoolean("Result", result);
+      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+    }
+
+    public static void Invoke_GetSessionCount(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var result = Service(__Instance).GetSessionCount(__Message.ReadAnsiString("applicationId"));
+      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "GetSessionCountResponse");
+      __Message.WriteInt32("Result", result);
+      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+    }
+
+    public static void Invoke_GetAllSessions(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var result = Service(__Instance).GetAllSessions(__Message.ReadAnsiString("applicationId"));
+      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "GetAllSessionsResponse");
+      __Message.Write("Result", result, typeof(Guid[]), StreamingFormat.Standard);
+      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+    }
+  }
+}

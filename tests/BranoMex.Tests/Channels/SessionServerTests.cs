@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BranoMex.SDK;
+using BranoMex.SDK.Server;
+using BranoMex.Tests.Server;
+using Xunit;
+
+namespace BranoMex.Tests.Channels
+{
+  /// <summary>
+  /// Two session managers (as two application servers would have) share their sessions through the
+  /// session server stand-in running as its own process; the sessions expire after its timeout.
+  /// </summary>
+  [Collection("Network server")]
+  public class SessionServerTests : IDisposable
+  {
+    private const int TIMEOUT = 2;
+    private readonly int fPort = ServerTestHelpers.FreePort();
+    private readonly Process fSessionServer;
+
+    public SessionServerTests()
+    {
+      var exe = FindSessionServer(new Uri(typeof(SessionServerTests).Assembly.CodeBase).LocalPath);
+      fSessionServer = ServerTestHelpers.Start("mono", "\"" + exe + "\" " + fPort + " " + TIMEOUT, true);
+      Assert.Contains("running", fSessionServer.StandardOutput.ReadLine());
+    }
+
+    public void Dispose()
+    {
+      ServerTestHelpers.Kill(fSessionServer);
+      fSessionServer.Dispose();
+    }
+
+    private static string FindSessionServer(string start)
+    {
+      for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+      {
+        var bin = Path.Combine(dir.FullName, "stubs", "SessionServer", "bin");
+        if (Directory.Exists(bin))
+          return Directory.GetFiles(bin, "SessionServer.exe", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
+      }
+      throw new FileNotFoundException("SessionServer.exe");
+    }
+
+    private IpSuperTcpClientChannel Channel()
+    {
+      return new IpSuperTcpClientChannel { Hostname = "127.0.0.1", Port = fPort };
+    }
+
+    [Fact]
+    public void OlympiaSessionMadeByOneServerIsSeenByAnotherAndExpires()
+    {
+      var application = Guid.NewGuid();
+      using (var firstChannel = Channel())
+      using (var secondChannel = Channel())
+      using (var first = new OlympiaServerSessionManager { ApplicationId = application, Channel = firstChannel })
+      using (var second = new OlympiaServerSessionManager { ApplicationId = application, Channel = secondChannel })
+      {
+        var id = Guid.NewGuid();
+        var session = first.GetSession(id);
+        session["user"] = "ann";
+        first.ReleaseSession(session);
+
+        var seen = second.GetExistingSession(id, false);
+        Assert.NotNull(seen);
+        Assert.Equal("ann", seen["user"]);
+        Assert.Equal(new[] { id }, second.GetAllSessions());
+
+        Thread.Sleep((TIMEOUT + 2) * 1000);
+        Assert.Null(second.GetExistingSession(id, false));
+        Assert.Empty(first.GetAllSessions());
+      }
+    }
+  }
+}
