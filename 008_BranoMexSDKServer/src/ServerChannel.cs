@@ -12,7 +12,7 @@ namespace BranoMex.SDK.Server
   /// message dispatchers, and hands each request message to its service through Dispatch.
   /// </summary>
   [ToolboxBitmap(typeof(ServerChannel), "Glyphs.ServerChannel.bmp")]
-  public abstract class ServerChannel : Channel, IServerChannel
+  public abstract class ServerChannel : Channel, IServerChannel, IZeroConfServerChannel
   {
     private readonly MessageDispatchers fDispatchers = new MessageDispatchers();
     private bool fActive;
@@ -101,6 +101,49 @@ namespace BranoMex.SDK.Server
       if (disposing)
         Close();
       base.Dispose(disposing);
+    }
+
+    #endregion
+
+    #region IZeroConfServerChannel
+
+    // What a ZeroConf registration announces of this channel. Not every channel type has a Port
+    // or TLS settings (NetworkServer sets the port the same way); those announce 0 and off.
+    int IZeroConfServerChannel.Port
+    {
+      get
+      {
+        var property = GetType().GetProperty("Port", BindingFlags.Instance | BindingFlags.Public);
+        return property == null ? 0 : Convert.ToInt32(property.GetValue(this, null));
+      }
+    }
+
+    string IZeroConfServerChannel.ChannelType
+    {
+      get { return GetType().Name; }
+    }
+
+    bool IZeroConfServerChannel.IsTlsEnabled
+    {
+      get
+      {
+        var secure = this as ISecureConnectionChannel;
+        return secure != null && secure.SslOptions != null && secure.SslOptions.Enabled;
+      }
+    }
+
+    System.Collections.Generic.IEnumerable<string> IZeroConfServerChannel.Messages
+    {
+      get
+      {
+        foreach (MessageDispatcher dispatcher in fDispatchers)
+          yield return dispatcher.Name;
+      }
+    }
+
+    System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, string>> IZeroConfServerChannel.CustomParameters
+    {
+      get { return null; }
     }
 
     #endregion

@@ -12,6 +12,7 @@ namespace BranoMex.Server
   /// The program's start: everything is done by ApplicationServer. Service classes the server
   /// hosts (for example Data Abstract services with their schema) live beside this file.
   /// </summary>
+  [BranoMex.SDK.ZeroConf.ZeroConfServiceType("_bmserver._tcp")] // what the server announces with enableZeroConf on
   public static class Program
   {
     [STAThread]

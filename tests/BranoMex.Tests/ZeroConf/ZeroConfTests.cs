@@ -121,12 +121,8 @@ namespace BranoMex.Tests.ZeroConf
         try
         {
           Assert.True(added.WaitOne(Wait), "browser did not find the server");
-          // The port travels once the server's channel is an IZeroConfServerChannel.
-          if (server.ServerChannel is IZeroConfServerChannel)
-          {
-            Assert.True(found[0].TryResolve(Wait), "resolve failed");
-            Assert.Equal(port, found[0].Port);
-          }
+          Assert.True(found[0].TryResolve(Wait), "resolve failed");
+          Assert.Equal(port, found[0].Port);
         }
         finally
         {
