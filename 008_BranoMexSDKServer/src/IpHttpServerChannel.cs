@@ -23,6 +23,7 @@ namespace BranoMex.SDK.Server
   {
     private const int DEFAULT_PORT = 8099;
     private readonly SslConnectionFactory fSslOptions = new SslConnectionFactory();
+    private readonly System.Collections.Generic.List<Connection> fConnections = new System.Collections.Generic.List<Connection>();
     private TcpListener fListener;
 
     public IpHttpServerChannel()
@@ -53,6 +54,13 @@ namespace BranoMex.SDK.Server
       fListener = null;
       if (listener != null)
         listener.Stop();
+
+      // Kept-alive connections are closed too, so no request is taken after the channel closed.
+      Connection[] connections;
+      lock (fConnections)
+        connections = fConnections.ToArray();
+      foreach (var connection in connections)
+        connection.Close();
     }
 
     private void ConnectionAccepted(IAsyncResult result)
@@ -83,6 +91,8 @@ namespace BranoMex.SDK.Server
 
     private void ServeConnection(Connection connection)
     {
+      lock (fConnections)
+        fConnections.Add(connection);
       try
       {
         if (fSslOptions.Enabled)
@@ -119,6 +129,8 @@ namespace BranoMex.SDK.Server
       }
       finally
       {
+        lock (fConnections)
+          fConnections.Remove(connection);
         connection.Close();
       }
     }
