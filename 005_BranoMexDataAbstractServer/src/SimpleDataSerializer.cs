@@ -6,10 +6,8 @@ using System.IO;
 
 using BranoMex.DataAbstract;
 using BranoMex.DataAbstract.Schema;
-using BranoMex.DataAbstract.SQL;
 
 using ConnectionState = System.Data.ConnectionState;
-using BranoMex.DataAbstract.Query;
 
 namespace BranoMex.DataAbstract.Server
 {
