@@ -129,15 +129,6 @@ namespace BranoMex.Tests.Server
     }
   }
 
-  // The calls make the services' activators, compiled at run time (SimpleContainer), so they run
-  // after the parallel tests: the Hydra licence provider, looking through every loaded assembly,
-  // stops with a message box at a dynamic one.
-  [CollectionDefinition("Server calls", DisableParallelization = true)]
-  public class ServerCallsCollection
-  {
-  }
-
-  [Collection("Server calls")]
   public class HttpSysChannelTests : HttpChannelTests
   {
     public HttpSysChannelTests() : base(ServerChannelType.SysHttp) { }
@@ -148,7 +139,6 @@ namespace BranoMex.Tests.Server
     }
   }
 
-  [Collection("Server calls")]
   public class IpHttpChannelTests : HttpChannelTests
   {
     public IpHttpChannelTests() : base(ServerChannelType.Http) { }
