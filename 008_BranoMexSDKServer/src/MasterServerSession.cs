@@ -39,6 +39,12 @@ namespace BranoMex.SDK.Server
 			}
 		}
 
+		public void Remove(string name)
+		{
+			if (fValues != null)
+				fValues.Remove(name);
+		}
+
 		ReadOnlyCollection<String> ISession.Names
 		{
 			get 

@@ -20,6 +20,11 @@ namespace BranoMex.SDK.Server
 		/// <summary>
 		/// The master server handles expiry, so no local timer is needed.
 		/// </summary>
+		public override bool IsOutOfProcess
+		{
+			get {return true;}
+		}
+
 		protected override bool NeedsSessionTimeoutTimer 
 		{
 			get {return false;}

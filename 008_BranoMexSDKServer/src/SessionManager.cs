@@ -68,6 +68,11 @@ namespace BranoMex.SDK.Server
     public event SessionEventHandler OnSessionCreated;
     public event SessionEventHandler OnSessionExpired;
 
+    protected void TriggerOnSessionCreated(ISession session)
+    {
+      TriggerOnSessionCreated(new SessionEventArgs(session));
+    }
+
     protected void TriggerOnSessionCreated(SessionEventArgs e)
     {
       var handler = OnSessionCreated;
@@ -87,9 +92,27 @@ namespace BranoMex.SDK.Server
     #region What each manager keeps its own way
 
     protected abstract ISession CreateNewSession(Guid sessionId);
-    protected abstract ISession LocateExistingSession(Guid sessionId, bool updateTime);
-    protected abstract void InternalDestroySession(Guid sessionId);
-    public abstract IList<Guid> GetAllSessions();
+    /// <summary>The older managers (MasterServerSessionManager) find a session by its id alone.</summary>
+    protected virtual ISession LocateExistingSession(Guid sessionId, bool updateTime)
+    {
+      return LocateExistingSession(sessionId);
+    }
+
+    protected virtual ISession LocateExistingSession(Guid sessionId)
+    {
+      return null;
+    }
+
+    /// <summary>A manager that overrides DestroySession needs none.</summary>
+    protected virtual void InternalDestroySession(Guid sessionId)
+    {
+    }
+
+    /// <summary>Empty for a manager whose store can't list its sessions.</summary>
+    public virtual IList<Guid> GetAllSessions()
+    {
+      return new Guid[0];
+    }
     public abstract void ReleaseSession(ISession session);
     public abstract void ExpireSessions();
 

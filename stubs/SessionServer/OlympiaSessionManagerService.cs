@@ -65,7 +65,7 @@ namespace SessionServer
 
     private static void Respond(IMessage message, IServerChannelInfo channelInfo, string name, out ResponseOptions options)
     {
-      message.FinalizeMessage();
+      message.InitializeResponseMessage(channelInfo, LIBRARY, SERVICE, name);
       options = ResponseOptions.roDefault;
     }
 
@@ -75,24 +75,24 @@ namespace SessionServer
       var applicationId = __Message.ReadAnsiString("applicationId");
       var sessionData = (Binary)__Message.Read("sessionData", typeof(Binary), StreamingFormat.Standard);
       var result = Service(__Instance).CreateSession(sessionId, applicationId, sessionData);
-      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "CreateSessionResponse");
+      Respond(__Message, __ServerChannelInfo, "CreateSessionResponse", out __oResponseOptions);
       __Message.WriteBoolean("Result", result);
-      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+      __Message.FinalizeMessage();
     }
 
     public static void Invoke_ReadSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
     {
       var result = Service(__Instance).ReadSession(__Message.ReadAnsiString("sessionId"));
-      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "ReadSessionResponse");
+      Respond(__Message, __ServerChannelInfo, "ReadSessionResponse", out __oResponseOptions);
       __Message.Write("Result", result, typeof(OlympiaUserSession), StreamingFormat.Standard);
-      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+      __Message.FinalizeMessage();
     }
 
     public static void Invoke_TouchSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
     {
       Service(__Instance).TouchSession(__Message.ReadAnsiString("sessionId"));
-      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "TouchSessionResponse");
-      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+      Respond(__Message, __ServerChannelInfo, "TouchSessionResponse", out __oResponseOptions);
+      __Message.FinalizeMessage();
     }
 
     public static void Invoke_UpdateSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
@@ -100,32 +100,32 @@ namespace SessionServer
       var sessionId = __Message.ReadAnsiString("sessionId");
       var sessionData = (Binary)__Message.Read("sessionData", typeof(Binary), StreamingFormat.Standard);
       Service(__Instance).UpdateSession(sessionId, sessionData);
-      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "UpdateSessionResponse");
-      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+      Respond(__Message, __ServerChannelInfo, "UpdateSessionResponse", out __oResponseOptions);
+      __Message.FinalizeMessage();
     }
 
     public static void Invoke_DeleteSession(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
     {
       var result = Service(__Instance).DeleteSession(__Message.ReadAnsiString("sessionId"));
-      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "DeleteSessionResponse");
+      Respond(__Message, __ServerChannelInfo, "DeleteSessionResponse", out __oResponseOptions);
       __Message.WriteBoolean("Result", result);
-      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+      __Message.FinalizeMessage();
     }
 
     public static void Invoke_GetSessionCount(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
     {
       var result = Service(__Instance).GetSessionCount(__Message.ReadAnsiString("applicationId"));
-      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "GetSessionCountResponse");
+      Respond(__Message, __ServerChannelInfo, "GetSessionCountResponse", out __oResponseOptions);
       __Message.WriteInt32("Result", result);
-      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+      __Message.FinalizeMessage();
     }
 
     public static void Invoke_GetAllSessions(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
     {
       var result = Service(__Instance).GetAllSessions(__Message.ReadAnsiString("applicationId"));
-      __Message.InitializeResponseMessage(__ServerChannelInfo, LIBRARY, SERVICE, "GetAllSessionsResponse");
+      Respond(__Message, __ServerChannelInfo, "GetAllSessionsResponse", out __oResponseOptions);
       __Message.Write("Result", result, typeof(Guid[]), StreamingFormat.Standard);
-      Respond(__Message, __ServerChannelInfo, null, out __oResponseOptions);
+      __Message.FinalizeMessage();
     }
   }
 }

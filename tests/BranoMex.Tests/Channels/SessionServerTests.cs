@@ -74,5 +74,27 @@ namespace BranoMex.Tests.Channels
         Assert.Empty(first.GetAllSessions());
       }
     }
+
+    [Fact]
+    public void MasterServerSessionMadeByOneServerIsSeenByAnotherAndExpires()
+    {
+      using (var firstChannel = Channel())
+      using (var secondChannel = Channel())
+      using (var first = new MasterServerSessionManager { Timeout = TIMEOUT, Channel = firstChannel })
+      using (var second = new MasterServerSessionManager { Timeout = TIMEOUT, Channel = secondChannel })
+      {
+        var id = Guid.NewGuid();
+        var session = first.GetSession(id);
+        session["user"] = "bob";
+        first.ReleaseSession(session);
+
+        var seen = second.GetExistingSession(id, false);
+        Assert.NotNull(seen);
+        Assert.Equal("bob", seen["user"]);
+
+        Thread.Sleep((TIMEOUT + 2) * 1000);
+        Assert.Null(second.GetExistingSession(id, false));
+      }
+    }
   }
 }
