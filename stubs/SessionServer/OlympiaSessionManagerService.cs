@@ -1,5 +1,6 @@
 // Stand-in for the Olympia session server (see Program.cs): its OlympiaSessionManager service, the
-// calls OlympiaServerSessionManager makes, with the invoker the code generator would write.
+// calls OlympiaServerSessionManager and OlympiaMessageQueueManager make, with the invoker the code
+// generator would write.
 using System;
 using System.Linq;
 using BranoMex.SDK;
@@ -49,6 +50,23 @@ namespace SessionServer
     public Guid[] GetAllSessions(string applicationId)
     {
       return SessionStore.All(applicationId).Select(s => new Guid(s.SessionId)).ToArray();
+    }
+
+    public void StoreMessageEx(string sourceId, Guid[] destinationId, Binary data)
+    {
+      MessageStore.Store(destinationId, data.ToArray());
+    }
+
+    public void GetMessagesEx(string sessionId, out Guid[] eventId, out Binary[] eventData)
+    {
+      var messages = MessageStore.Read(sessionId);
+      eventId = messages.Select(m => m.Key).ToArray();
+      eventData = messages.Select(m => new Binary(m.Value)).ToArray();
+    }
+
+    public void RemoveEventMessage(string sessionId, Guid[] eventId)
+    {
+      MessageStore.Remove(sessionId, eventId);
     }
   }
 
@@ -125,6 +143,36 @@ namespace SessionServer
       var result = Service(__Instance).GetAllSessions(__Message.ReadAnsiString("applicationId"));
       Respond(__Message, __ServerChannelInfo, "GetAllSessionsResponse", out __oResponseOptions);
       __Message.Write("Result", result, typeof(Guid[]), StreamingFormat.Standard);
+      __Message.FinalizeMessage();
+    }
+
+    public static void Invoke_StoreMessageEx(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var sourceId = __Message.ReadAnsiString("sourceId");
+      var destinationId = (Guid[])__Message.Read("destinationId", typeof(Guid[]), StreamingFormat.Standard);
+      var data = (Binary)__Message.Read("data", typeof(Binary), StreamingFormat.Standard);
+      Service(__Instance).StoreMessageEx(sourceId, destinationId, data);
+      Respond(__Message, __ServerChannelInfo, "StoreMessageExResponse", out __oResponseOptions);
+      __Message.FinalizeMessage();
+    }
+
+    public static void Invoke_GetMessagesEx(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      Guid[] eventId;
+      Binary[] eventData;
+      Service(__Instance).GetMessagesEx(__Message.ReadAnsiString("sessionId"), out eventId, out eventData);
+      Respond(__Message, __ServerChannelInfo, "GetMessagesExResponse", out __oResponseOptions);
+      __Message.Write("eventId", eventId, typeof(Guid[]), StreamingFormat.Standard);
+      __Message.Write("eventData", eventData, typeof(Binary[]), StreamingFormat.Standard);
+      __Message.FinalizeMessage();
+    }
+
+    public static void Invoke_RemoveEventMessage(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)
+    {
+      var sessionId = __Message.ReadAnsiString("sessionId");
+      var eventId = (Guid[])__Message.Read("eventId", typeof(Guid[]), StreamingFormat.Standard);
+      Service(__Instance).RemoveEventMessage(sessionId, eventId);
+      Respond(__Message, __ServerChannelInfo, "RemoveEventMessageResponse", out __oResponseOptions);
       __Message.FinalizeMessage();
     }
   }

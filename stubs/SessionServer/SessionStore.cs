@@ -89,4 +89,42 @@ namespace SessionServer
       }
     }
   }
+
+  /// <summary>The events waiting for each session, oldest first, under ids of their own.</summary>
+  public static class MessageStore
+  {
+    private static readonly Dictionary<string, List<KeyValuePair<Guid, byte[]>>> fMessages = new Dictionary<string, List<KeyValuePair<Guid, byte[]>>>(StringComparer.OrdinalIgnoreCase);
+
+    public static void Store(Guid[] destinations, byte[] data)
+    {
+      lock (fMessages)
+        foreach (var destination in destinations)
+        {
+          List<KeyValuePair<Guid, byte[]>> list;
+          var key = destination.ToString("B");
+          if (!fMessages.TryGetValue(key, out list))
+            fMessages.Add(key, list = new List<KeyValuePair<Guid, byte[]>>());
+          list.Add(new KeyValuePair<Guid, byte[]>(Guid.NewGuid(), data));
+        }
+    }
+
+    public static List<KeyValuePair<Guid, byte[]>> Read(string sessionId)
+    {
+      lock (fMessages)
+      {
+        List<KeyValuePair<Guid, byte[]>> list;
+        return fMessages.TryGetValue(sessionId, out list) ? new List<KeyValuePair<Guid, byte[]>>(list) : new List<KeyValuePair<Guid, byte[]>>();
+      }
+    }
+
+    public static void Remove(string sessionId, Guid[] eventIds)
+    {
+      lock (fMessages)
+      {
+        List<KeyValuePair<Guid, byte[]>> list;
+        if (fMessages.TryGetValue(sessionId, out list))
+          list.RemoveAll(m => eventIds.Contains(m.Key));
+      }
+    }
+  }
 }

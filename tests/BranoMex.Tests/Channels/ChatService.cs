@@ -65,6 +65,7 @@ namespace BranoMex.Tests.Channels
   {
     public void Subscribe()
     {
+      Session["subscribed"] = true;
       SubscribeClientEventSink(typeof(IChatEvents));
     }
 

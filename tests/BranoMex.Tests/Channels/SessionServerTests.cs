@@ -96,5 +96,57 @@ namespace BranoMex.Tests.Channels
         Assert.Null(second.GetExistingSession(id, false));
       }
     }
+
+    [Fact]
+    public void ServerConfiguredForOlympiaKeepsSessionsAndEventQueuesThere()
+    {
+      var application = Guid.NewGuid();
+      var port = ServerTestHelpers.FreePort();
+      var configuration = new NetworkServerConfiguration();
+      configuration.ServerChannel.ChannelType = ServerChannelType.SuperTcp;
+      configuration.ServerChannel.Port = port;
+      configuration.SessionManager.ManagerType = SessionManagerType.Olympia;
+      configuration.SessionManager.OlympiaHost = "127.0.0.1";
+      configuration.SessionManager.OlympiaPort = fPort;
+      configuration.SessionManager.OlympiaApplicationId = application;
+      var server = new NetworkServer();
+      server.SetupServer(configuration);
+      server.Start();
+      var listenerId = Guid.NewGuid();
+      var speakerId = Guid.NewGuid();
+      var listening = new IpSuperTcpClientChannel { Hostname = "127.0.0.1", Port = port, ClientID = listenerId };
+      var speaking = new IpSuperTcpClientChannel { Hostname = "127.0.0.1", Port = port, ClientID = speakerId };
+      try
+      {
+        var listener = new ChatListener();
+        var receiver = new EventReceiver { Channel = listening, Message = new BinMessage { ClientID = listenerId } };
+        receiver.RegisterEventHandler(listener, typeof(IChatEvents));
+        Call(listening, listenerId, "Subscribe", null);
+        Call(speaking, speakerId, "Say", "through olympia");
+        Assert.True(listener.Arrived.WaitOne(15000), "no event arrived");
+        Assert.Contains("through olympia", listener.Received);
+
+        // Another server's manager sees the session the call made.
+        using (var channel = Channel())
+        using (var other = new OlympiaServerSessionManager { ApplicationId = application, Channel = channel })
+          Assert.Equal(true, other.GetExistingSession(listenerId, false)["subscribed"]);
+      }
+      finally
+      {
+        listening.Dispose();
+        speaking.Dispose();
+        server.Stop();
+      }
+    }
+
+    private static void Call(ClientChannel channel, Guid clientId, string method, string text)
+    {
+      var message = new BinMessage { ClientID = clientId };
+      message.InitializeRequestMessage(channel, "ChatLibrary", "ChatService", method);
+      if (text != null)
+        message.WriteUtf8String("text", text);
+      message.FinalizeMessage();
+      channel.Dispatch(message);
+    }
   }
 }
