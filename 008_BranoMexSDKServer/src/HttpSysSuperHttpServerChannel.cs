@@ -1,15 +1,26 @@
 using System;
 using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using BranoMex.InternetPack.Http;
+using BranoMex.SDK.Helpers;
 
 namespace BranoMex.SDK.Server
 {
   /// <summary>
-  /// A long-poll HTTP server channel with server push, on HttpListener. NetworkServer makes it for the configuration's channel type; its transport comes with
-  /// the issue of the other channels, and until then opening it fails with NotSupportedException.
+  /// A long-poll HTTP server channel with server push (the peer of the super HTTP clients), on
+  /// System.Net.HttpListener: every POST is a super HTTP request, answered whenever
+  /// SuperHttpServerChannel sends its response; other requests are served as by
+  /// HttpSysServerChannel.
   /// </summary>
-  public class HttpSysSuperHttpServerChannel : HttpServerChannel
+  [ToolboxBitmap(typeof(ServerChannel), "Glyphs.HttpSysSuperHttpServerChannel.bmp")]
+  [ServerChannel]
+  [DefaultClientChannel(typeof(IpSuperHttpClientChannel))]
+  public class HttpSysSuperHttpServerChannel : SuperHttpServerChannel
   {
     private readonly System.Collections.Generic.List<HttpSysBinding> fBindings = new System.Collections.Generic.List<HttpSysBinding>();
+    private HttpListener fListener;
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
     public System.Collections.Generic.List<HttpSysBinding> Bindings
@@ -17,13 +28,98 @@ namespace BranoMex.SDK.Server
       get { return fBindings; }
     }
 
-    protected override void DoOpen()
+    protected override void OpenHttpChannel()
     {
-      throw new NotSupportedException("The HttpSysSuperHttpServerChannel transport is not available in this build; use the SysHttp or Http channel.");
+      var listener = new HttpListener();
+      foreach (var binding in fBindings)
+        listener.Prefixes.Add(binding.Prefix);
+      listener.Start();
+      fListener = listener;
+      listener.BeginGetContext(RequestReceived, listener);
     }
 
-    protected override void DoClose()
+    protected override void CloseHttpChannel()
     {
+      var listener = fListener;
+      fListener = null;
+      if (listener != null)
+        listener.Close();
+    }
+
+    protected override void SendResponse(IServerChannelInfo channelInfo, byte[] data, HttpHeaders headers, SuperHttpServerResponse userData)
+    {
+      var response = ((HttpSysServerChannel.HttpSysServerChannelInfo)channelInfo).Request.Response;
+      try
+      {
+        response.ContentType = "application/octet-stream";
+        response.ContentLength64 = data.Length;
+        response.OutputStream.Write(data, 0, data.Length);
+      }
+      catch (Exception)
+      {
+        // The client went away.
+      }
+      finally
+      {
+        try
+        {
+          response.Close();
+        }
+        catch (Exception)
+        {
+        }
+      }
+    }
+
+    private void RequestReceived(IAsyncResult result)
+    {
+      var listener = (HttpListener)result.AsyncState;
+      HttpListenerContext context;
+      try
+      {
+        context = listener.EndGetContext(result);
+      }
+      catch (Exception)
+      {
+        // The listener was closed.
+        return;
+      }
+      try
+      {
+        listener.BeginGetContext(RequestReceived, listener);
+      }
+      catch (Exception)
+      {
+      }
+
+      var info = new HttpSysServerChannel.HttpSysServerChannelInfo(this, context);
+      if (context.Request.HttpMethod == "POST")
+      {
+        ProcessRequest(info, null, context.Request.Url.AbsolutePath, StreamHelpers.StreamToBuffer(StreamHelpers.StreamToSeekableStream(context.Request.InputStream)), null);
+        return;
+      }
+      try
+      {
+        using (var output = new MemoryStream())
+        {
+          ProcessHttpRequest(info, info, info, context.Request.InputStream, output);
+          context.Response.ContentLength64 = output.Length;
+          output.WriteTo(context.Response.OutputStream);
+        }
+      }
+      catch (Exception)
+      {
+      }
+      finally
+      {
+        try
+        {
+          context.Response.Close();
+        }
+        catch (Exception)
+        {
+        }
+      }
     }
   }
 }

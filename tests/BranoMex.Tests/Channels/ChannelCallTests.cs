@@ -108,6 +108,17 @@ namespace BranoMex.Tests.Channels
   }
 
   [Collection("Network server")]
+  public class HttpSysSuperHttpChannelCallTests : ChannelCallTests
+  {
+    public HttpSysSuperHttpChannelCallTests() : base(ServerChannelType.SysSuperHttp) { }
+
+    protected override ClientChannel CreateClientChannel()
+    {
+      return new IpSuperHttpClientChannel { TargetUrl = "http://127.0.0.1:" + Port + "/bin" };
+    }
+  }
+
+  [Collection("Network server")]
   public class NamedPipeChannelCallTests : ChannelCallTests
   {
     public NamedPipeChannelCallTests() : base(ServerChannelType.NamedPipe) { }

@@ -28,6 +28,7 @@ namespace BranoMex.Tests.Channels
     [InlineData("Tcp")]
     [InlineData("SuperTcp")]
     [InlineData("SuperHttp")]
+    [InlineData("SysSuperHttp")]
     [InlineData("NamedPipe")]
     public void ProgramAnswersACallOverTheConfiguredChannel(string channelType)
     {
@@ -46,7 +47,8 @@ namespace BranoMex.Tests.Channels
             {
               case "Tcp": channel = new IpTcpClientChannel { Hostname = "127.0.0.1", Port = port }; break;
               case "SuperTcp": channel = new IpSuperTcpClientChannel { Hostname = "127.0.0.1", Port = port }; break;
-              case "SuperHttp": channel = new IpSuperHttpClientChannel { TargetUrl = "http://127.0.0.1:" + port + "/bin" }; break;
+              case "SuperHttp":
+              case "SysSuperHttp": channel = new IpSuperHttpClientChannel { TargetUrl = "http://127.0.0.1:" + port + "/bin" }; break;
               default: channel = new NamedPipeClientChannel { Path = pipe }; break;
             }
             using (channel)
