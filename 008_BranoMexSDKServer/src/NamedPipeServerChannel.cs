@@ -57,28 +57,50 @@ namespace BranoMex.SDK.Server
 
     private void Listen()
     {
+      NamedPipeServerStream pipe = null;
       while (fListening)
       {
-        NamedPipeServerStream pipe;
         try
         {
-          pipe = new NamedPipeServerStream(Path, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+          if (pipe == null)
+            pipe = NewPipe();
           pipe.WaitForConnection();
         }
         catch (Exception)
         {
+          if (pipe != null)
+            pipe.Dispose();
+          pipe = null;
           if (!fListening)
             return;
           Thread.Sleep(100);
           continue;
         }
+        var connected = pipe;
         if (!fListening)
         {
-          pipe.Dispose();
+          connected.Dispose();
           return;
         }
-        System.Threading.ThreadPool.QueueUserWorkItem(s => ServeConnection(pipe));
+        // The next instance is made before this one can end, so that the pipe name never stops
+        // listening while a client connects.
+        try
+        {
+          pipe = NewPipe();
+        }
+        catch (Exception)
+        {
+          pipe = null;
+        }
+        System.Threading.ThreadPool.QueueUserWorkItem(s => ServeConnection(connected));
       }
+      if (pipe != null)
+        pipe.Dispose();
+    }
+
+    private NamedPipeServerStream NewPipe()
+    {
+      return new NamedPipeServerStream(Path, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
     }
 
     private void ServeConnection(NamedPipeServerStream pipe)
