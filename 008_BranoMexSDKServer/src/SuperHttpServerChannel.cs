@@ -245,7 +245,10 @@ namespace BranoMex.SDK.Server
     private void ExpireWaitingConnections(object state)
     {
       var limit = DateTime.UtcNow.Ticks - TimeSpan.FromMilliseconds(WaitTimeout).Ticks;
+      // A client that has not talked for three waits is gone; its events stay in its queue.
+      var goneLimit = DateTime.UtcNow.Ticks - TimeSpan.FromMilliseconds(3 * (long)WaitTimeout).Ticks;
       var expired = new List<IServerChannelInfo>();
+      var gone = new List<SuperHttpServerConnection>();
       lock (fConnections)
       {
         foreach (var connection in fConnections.Values)
@@ -254,9 +257,15 @@ namespace BranoMex.SDK.Server
           {
             while (connection.WaitingConnections.Count > 0 && connection.WaitingConnections.Peek().Timeout < limit)
               expired.Add(connection.WaitingConnections.Dequeue().Channel);
+            if (connection.WaitingConnections.Count == 0 && connection.LastTalk < goneLimit)
+              gone.Add(connection);
           }
         }
+        foreach (var connection in gone)
+          fConnections.Remove(connection.ConnectionId);
       }
+      foreach (var connection in gone)
+        UnregisterConnection(connection);
       foreach (var channelInfo in expired)
       {
         try
