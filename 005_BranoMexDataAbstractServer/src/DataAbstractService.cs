@@ -3806,9 +3806,9 @@ namespace BranoMex.DataAbstract.Server
                 {
                     rows[t] = new SimpleDeltaChange();
 
-                    // Only a Resolved change reports no error. Any other status reports its
+                    // An Applied or Resolved change reports no error. Any other status reports its
                     // message, or "Error" when there is none.
-                    if (d[t].Status == ChangeStatus.Resolved)
+                    if (d[t].Status == ChangeStatus.Applied || d[t].Status == ChangeStatus.Resolved)
                         rows[t].Error = null;
                     else
                         rows[t].Error = d[t].Message ?? "Error";
