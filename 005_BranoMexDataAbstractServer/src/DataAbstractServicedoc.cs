@@ -4,8 +4,6 @@ namespace BranoMex.DataAbstract.Server
 {
     public delegate void ConnectionOperationEventHandler(DataAbstractService sender, BranoMex.DataAbstract.Server.ConnectionOperationEventArgs e);
 
-    public delegate Boolean CustomMacroCallback(String name, String originalName, ref String value);
-
     public delegate void DataAbstractServiceAfterGetSchemaEventHandler(DataAbstractService sender, DataAbstractServiceAfterGetSchemaEventArgs e);
 
     public delegate void DataAbstractServiceEventHandler(DataAbstractService sender, DataAbstractServiceEventArgs e);

@@ -5,6 +5,12 @@ namespace BranoMex.DataAbstract.Server
     using System.Text;
 
     /// <summary>
+    /// Return true when the handler resolved the token and appended its text to res; false makes
+    /// the caller report an unknown identifier.
+    /// </summary>
+    public delegate bool CustomMacroCallback(string tokenName, string originalToken, ref string res);
+
+    /// <summary>
     /// Expands braced macro expressions inside SQL text by tokenizing each one and replacing
     /// identifiers with registered procedures, variables or the custom handler.
     /// </summary>

@@ -11,7 +11,7 @@ namespace BranoMex.DataAbstract.Server
 
         protected override string DateTime(string[] parameters)
         {
-            return string.Format("CURRENT_TIMESTAMP(12)");
+            return string.Format("CURRENT_TIMESTAMP(6)");
         }
 
         protected override string Date(string[] parameters)
