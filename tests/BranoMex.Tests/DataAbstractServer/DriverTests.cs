@@ -74,8 +74,4 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.Equal(expected, profile.MacroProcessor.Eval("SELECT {UpperCase(name)}, {DateTime()}, {DatePart(d, year)} FROM t WHERE {Length(name)} > 3 AND c = {'it''s'}"));
     }
   }
-
-  /// <summary>Data Abstract tests run one at a time: they load the process-wide configuration.</summary>
-  [CollectionDefinition("Data Abstract program")]
-  public class DataAbstractCollection { }
 }

@@ -1,0 +1,178 @@
+// Not in the build yet: these tests need the program's SampleService, which waits for
+// DataAbstractService in the build (004's LocalDataAdapter and SchemaSQLStatement.GeneratorName,
+// see README). Remove this #if and its #endif when they are there.
+#if DATA_ABSTRACT_SERVICE
+using System;
+using System.Data;
+using System.Linq;
+using BranoMex.Common.Collections;
+using BranoMex.DataAbstract;
+using BranoMex.DataAbstract.Expressions;
+using BranoMex.DataAbstract.Schema;
+using BranoMex.DataAbstract.Server;
+using BranoMex.SDK.Types;
+using Xunit;
+
+namespace BranoMex.Tests.DataAbstractServer
+{
+  /// <summary>
+  /// The sample service of the running program, called as a client program calls it (007's
+  /// channel and message, 004's proxies and streamer), on each database.
+  /// </summary>
+  [Collection("Data Abstract program")]
+  public class DataServiceTests
+  {
+    private readonly SampleProgram fProgram;
+
+    public DataServiceTests(SampleProgram program)
+    {
+      fProgram = program;
+    }
+
+    private static DataTable Read(Binary data, string table)
+    {
+      var result = new DataTable();
+      new Bin2DataStreamer().ReadDataTable(data, table, result, true);
+      return result;
+    }
+
+    private static WhereExpression Equal(string field, object value, DataType type)
+    {
+      return new BinaryExpression(new FieldExpression(field), new ConstantExpression(value, type), BinaryOperator.Equal);
+    }
+
+    [Theory]
+    [InlineData("PostgreSQL")]
+    [InlineData("MariaDB")]
+    public void LogsInAndGetsSchemaAndData(string connection)
+    {
+      Assert.False(fProgram.Login(connection, "wrong").LoggedIn);
+      var client = fProgram.Login(connection);
+      Assert.True(client.LoggedIn);
+      var service = client.Service;
+
+      var schema = new ServiceSchema();
+      new BranoMex.Common.Xml.AdvancedXmlSerializer().DeserializeXml(schema, service.GetSchema(""));
+      Assert.NotNull(schema.FindDataset("Orders"));
+      Assert.Empty(schema.DataTables["Orders"].Statements);
+
+      var data = service.GetData(new[] { "Customers", "Orders", "CityOrders" }, new TableRequestInfo[] {
+        new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1, WhereClause = Equal("city", "Praha", DataType.String).ToXmlNode() },
+        new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = 2 },
+        new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1, Parameters = new[] { new DataParameter("City", "Praha") } } });
+      Assert.Equal(new[] { "Beta Works" }, Read(data, "Customers").Rows.Cast<DataRow>().Select(r => (string)r["name"]).Distinct());
+      Assert.Equal(2, Read(data, "Orders").Rows.Count);
+      Assert.All(Read(data, "CityOrders").Rows.Cast<DataRow>(), r => Assert.Equal("Beta Works", r["name"]));
+    }
+
+    [Fact]
+    public void RefusesDataWithoutLogin()
+    {
+      var client = new SampleProgram.Client(new BranoMex.SDK.IpHttpClientChannel { TargetUrl = "http://127.0.0.1:" + fProgram.Port + "/bin" }, new BranoMex.SDK.BinMessage());
+      Assert.ThrowsAny<Exception>(() => client.Service.GetSchema(""));
+    }
+
+    [Theory]
+    [InlineData("PostgreSQL")]
+    [InlineData("MariaDB")]
+    public void AppliesDeltaAndReportsTheFailedChange(string connection)
+    {
+      var service = fProgram.Login(connection).Service;
+      var schema = new ServiceSchema();
+      new BranoMex.Common.Xml.AdvancedXmlSerializer().DeserializeXml(schema, service.GetSchema(""));
+      string name = "Delta " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+      // a row to update and one to delete, then one change of each kind and one that breaks NOT NULL
+      var setup = new Delta(schema.DataTables["Customers"]);
+      for (int i = 1; i <= 2; i++)
+      {
+        var change = setup.Add(i);
+        change.Type = ChangeType.Insert;
+        change.NewValues["id"] = -i; change.NewValues["name"] = name + i; change.NewValues["city"] = "Ostrava";
+      }
+      setup = Update(service, schema, setup);
+      int[] ids = setup.Select(c => Convert.ToInt32(c.NewValues["id"])).ToArray();
+      Assert.All(ids, id => Assert.True(id > 0));
+      Assert.All(setup, c => Assert.NotNull(c.NewValues["created"]));
+
+      var delta = new Delta(schema.DataTables["Customers"]);
+      var insert = delta.Add(1); insert.Type = ChangeType.Insert;
+      insert.NewValues["id"] = -1; insert.NewValues["name"] = name + "3"; insert.NewValues["city"] = "Plzen";
+      var update = delta.Add(2); update.Type = ChangeType.Update;
+      update.OldValues["id"] = ids[0]; update.NewValues["id"] = ids[0]; update.OldValues["name"] = name + "1"; update.NewValues["name"] = name + "1"; update.OldValues["city"] = "Ostrava"; update.NewValues["city"] = "Zlin";
+      var bad = delta.Add(3); bad.Type = ChangeType.Insert;
+      bad.NewValues["id"] = -2; bad.NewValues["name"] = null; bad.NewValues["city"] = "Nowhere";
+      var delete = delta.Add(4); delete.Type = ChangeType.Delete;
+      delete.OldValues["id"] = ids[1]; delete.OldValues["name"] = name + "2"; delete.OldValues["city"] = "Ostrava";
+      var result = Update(service, schema, delta);
+
+      var failed = result.Single(c => c.Status == ChangeStatus.Failed || c.Status == ChangeStatus.Errored);
+      Assert.Equal("Nowhere", failed.NewValues["city"]);
+      Assert.Contains("name", failed.Message);
+      var rows = Read(service.GetData(new[] { "Customers" }, new TableRequestInfo[] { new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1 } }), "Customers")
+        .Rows.Cast<DataRow>().Where(r => ((string)r["name"]).StartsWith(name)).ToDictionary(r => (string)r["name"], r => (string)r["city"]);
+      Assert.Equal("Zlin", rows[name + "1"]);
+      Assert.False(rows.ContainsKey(name + "2"));
+      Assert.Equal("Plzen", rows[name + "3"]);
+    }
+
+    private static Delta Update(DataAbstractService_Proxy service, ServiceSchema schema, Delta delta)
+    {
+      var streamer = new Bin2DataStreamer();
+      var request = new Binary();
+      streamer.InitializeStreamer(request, StreamerInitialization.Write);
+      streamer.WriteDelta(delta);
+      streamer.FinalizeStreamer();
+      var answer = service.UpdateData(request);
+      var result = new Delta(schema.DataTables[delta.Name]);
+      streamer.InitializeStreamer(answer, StreamerInitialization.Read);
+      streamer.ReadDelta(result);
+      streamer.FinalizeStreamer();
+      return result;
+    }
+
+    [Theory]
+    [InlineData("PostgreSQL")]
+    [InlineData("MariaDB")]
+    public void ExecutesCommandAndGivesTableAndCommandSchema(string connection)
+    {
+      var service = fProgram.Login(connection).Service;
+      Assert.Equal(0, service.ExecuteCommand("RaiseAmount", new[] { new DataParameter("Delta", 0m), new DataParameter("CustomerId", -1) }));
+      Assert.True(service.ExecuteCommand("RaiseAmount", new[] { new DataParameter("Delta", 0m), new DataParameter("CustomerId", 1) }) >= 2);
+      Assert.Contains("customer_id", service.GetTableSchema(new[] { "Orders" }));
+      Assert.Contains("CustomerId", service.GetCommandSchema(new[] { "RaiseAmount" }));
+    }
+
+    [Theory]
+    [InlineData("PostgreSQL")]
+    [InlineData("MariaDB")]
+    public void RunsDASqlOverSchemaTablesAndRefusesOthers(string connection)
+    {
+      var service = fProgram.Login(connection).Service;
+      Func<string, Binary> query = sql => service.GetData(new[] { "Joined" }, new TableRequestInfo[] { new TableRequestInfoV6 { Sql = sql, IncludeSchema = true, MaxRecords = -1 } });
+      var rows = Read(query("SELECT c.name, o.amount FROM Customers c INNER JOIN Orders o ON o.customer_id = c.id WHERE c.city = 'Brno' AND o.id <= 4 ORDER BY o.amount"), "Joined")
+        .Rows.Cast<DataRow>().ToList();
+      Assert.Equal(new[] { "Gamma Foods", "Alpha Trading", "Alpha Trading" }, rows.Select(r => (string)r["name"]));
+      Assert.ThrowsAny<Exception>(() => query("SELECT login FROM users"));
+      Assert.ThrowsAny<Exception>(() => query("SELECT c.password FROM Customers c"));
+    }
+
+    [Theory]
+    [InlineData("PostgreSQL")]
+    [InlineData("MariaDB")]
+    public void GetsAndUpdatesThroughTheSimpleApi(string connection)
+    {
+      var client = fProgram.Login(connection);
+      var service = new SimpleDataAbstractService_Proxy(client.Message, client.Channel, "SampleService");
+      string name = "Simple " + Guid.NewGuid().ToString("N").Substring(0, 8);
+      var result = service.SimpleUpdateData(new[] { new SimpleDelta { TableName = "Customers", Fields = new[] { "id", "name", "city" },
+        Rows = new[] { new SimpleDeltaChange { Mode = SimpleDataMode.Insert, NewValues = new[] { "-1", name, "Kolin" } } } } });
+      Assert.Null(result?.SelectMany(d => d.Rows).FirstOrDefault(r => !string.IsNullOrEmpty(r.Error))?.Error);
+
+      var data = service.SimpleGetData(new[] { new SimpleRequestInfo { Table = "Customers", MaxRecords = -1, IncludeSchema = true } }).Single();
+      int nameIndex = Array.FindIndex(data.FieldInfo, f => f.Name == "name");
+      Assert.Contains(data.Data, row => row[nameIndex] == name);
+    }
+  }
+}
+#endif
