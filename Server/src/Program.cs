@@ -12,12 +12,20 @@ namespace BranoMex.Server
   /// The program's start: everything is done by ApplicationServer. Service classes the server
   /// hosts (for example Data Abstract services with their schema) live beside this file.
   /// </summary>
-  public static class Program
+  public static partial class Program
   {
     [STAThread]
     public static int Main(string[] args)
     {
-      return new ApplicationServer("BranoMex.Server").Run(args);
+      var server = new ApplicationServer("BranoMex.Server");
+      SetupDataAbstract(server);
+      return server.Run(args);
     }
+
+    /// <summary>
+    /// Data Abstract's part of the start (SampleStart.cs); while that file is out of the build,
+    /// this call is left out too.
+    /// </summary>
+    static partial void SetupDataAbstract(ApplicationServer server);
   }
 }

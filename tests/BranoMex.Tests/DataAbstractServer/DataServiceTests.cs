@@ -4,6 +4,9 @@
 #if DATA_ABSTRACT_SERVICE
 using System;
 using System.Data;
+using System.IO;
+using System.Net;
+using System.Text;
 using System.Linq;
 using BranoMex.Common.Collections;
 using BranoMex.DataAbstract;
@@ -155,6 +158,49 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.Equal(new[] { "Gamma Foods", "Alpha Trading", "Alpha Trading" }, rows.Select(r => (string)r["name"]));
       Assert.ThrowsAny<Exception>(() => query("SELECT login FROM users"));
       Assert.ThrowsAny<Exception>(() => query("SELECT c.password FROM Customers c"));
+    }
+
+    private string Rest(string method, string path, string body, string password, out HttpStatusCode status)
+    {
+      var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + fProgram.Port + "/rest/" + path);
+      request.Method = method;
+      request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("demo:" + password));
+      if (body != null)
+      {
+        request.ContentType = "application/json";
+        using (var writer = new StreamWriter(request.GetRequestStream()))
+          writer.Write(body);
+      }
+      HttpWebResponse response;
+      try { response = (HttpWebResponse)request.GetResponse(); }
+      catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+      using (response)
+      using (var reader = new StreamReader(response.GetResponseStream()))
+      {
+        status = response.StatusCode;
+        return reader.ReadToEnd();
+      }
+    }
+
+    [Fact]
+    public void ServesTablesOverRest()
+    {
+      HttpStatusCode status;
+      Rest("GET", "Customers", null, "wrong", out status);
+      Assert.Equal(HttpStatusCode.Unauthorized, status);
+      Assert.Contains("\"Beta Works\"", Rest("GET", "Customers", null, "demo", out status));
+      Assert.Equal(HttpStatusCode.OK, status);
+
+      string name = "Rest " + Guid.NewGuid().ToString("N").Substring(0, 8);
+      string inserted = Rest("POST", "Customers", "{\"name\":\"" + name + "\",\"city\":\"Jihlava\"}", "demo", out status);
+      Assert.Equal(HttpStatusCode.OK, status);
+      string id = System.Text.RegularExpressions.Regex.Match(inserted, "\"id\":\"?(\\d+)").Groups[1].Value;
+      Rest("PUT", "Customers/" + id, "{\"name\":\"" + name + "\",\"city\":\"Trebic\"}", "demo", out status);
+      Assert.Equal(HttpStatusCode.OK, status);
+      Assert.Contains("\"name\":\"" + name + "\",\"city\":\"Trebic\"", Rest("GET", "Customers", null, "demo", out status));
+      Rest("DELETE", "Customers/" + id, null, "demo", out status);
+      Assert.Equal(HttpStatusCode.OK, status);
+      Assert.DoesNotContain(name, Rest("GET", "Customers", null, "demo", out status));
     }
 
     [Theory]
