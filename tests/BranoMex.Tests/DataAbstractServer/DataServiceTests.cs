@@ -50,6 +50,9 @@ namespace BranoMex.Tests.DataAbstractServer
     public void LogsInAndGetsSchemaAndData(string connection)
     {
       Assert.False(fProgram.Login(connection, "wrong").LoggedIn);
+      var login = new MultiDbLoginServiceV5_Proxy(new BranoMex.SDK.BinMessage(), new BranoMex.SDK.IpHttpClientChannel { TargetUrl = "http://127.0.0.1:" + fProgram.Port + "/bin" }, "SampleLoginService");
+      Assert.Equal(new[] { "PostgreSQL", "MariaDB" }, login.GetConnectionNames());
+      Assert.Equal("PostgreSQL", login.GetDefaultConnectionName());
       var client = fProgram.Login(connection);
       Assert.True(client.LoggedIn);
       var service = client.Service;

@@ -19,8 +19,9 @@ using Engine = BranoMex.DataAbstract.Server.Engine;
 namespace BranoMex.Tests.DataAbstractServer
 {
   /// <summary>
-  /// The program's sample service acquired in this process through the Data Abstract engine, as a
-  /// server's own code or business rule calls it, next to the same service over the channel.
+  /// The program's sample service acquired in this process through the local service activator that
+  /// the Data Abstract registration puts in the container, as a server's own code calls it, next to
+  /// the same service over the channel.
   /// </summary>
   [Collection("Data Abstract program")]
   public class LocalAccessTests
@@ -52,7 +53,10 @@ namespace BranoMex.Tests.DataAbstractServer
       BranoMex.SDK.Server.Engine.SessionManager.GetSession(sessionId)["Connection"] = "MariaDB";
       var request = new TableRequestInfo[] { new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1, Parameters = new[] { new DataParameter("City", "Brno") } } };
 
-      var service = (IDataAbstractLocalServiceAccess)Engine.AcquireLocalService("SampleService", sessionId);
+      var container = new SimpleContainer();
+      container.RegisterDataAbstract();
+      var activator = (ILocalServiceActivator)container.GetInstance(typeof(ILocalServiceActivator));
+      var service = (IDataAbstractLocalServiceAccess)activator.AcquireService("SampleService", sessionId);
       var local = new Binary();
       try
       {
@@ -63,7 +67,7 @@ namespace BranoMex.Tests.DataAbstractServer
       }
       finally
       {
-        Engine.ReleaseLocalService(service, sessionId);
+        activator.ReleaseService(service, sessionId);
       }
 
       var client = fProgram.Login("MariaDB");
