@@ -200,7 +200,7 @@ namespace BranoMex.Tests.DataAbstractServer
       string id = System.Text.RegularExpressions.Regex.Match(inserted, "\"id\":\"?(\\d+)").Groups[1].Value;
       Rest("PUT", "Customers/" + id, "{\"name\":\"" + name + "\",\"city\":\"Trebic\"}", "demo", out status);
       Assert.Equal(HttpStatusCode.OK, status);
-      Assert.Contains("\"name\":\"" + name + "\",\"city\":\"Trebic\"", Rest("GET", "Customers", null, "demo", out status));
+      Assert.Contains("\"name\":\"" + name + "\",\"city\":\"Trebic\"", Rest("GET", "Customers/" + id, null, "demo", out status));
       Rest("DELETE", "Customers/" + id, null, "demo", out status);
       Assert.Equal(HttpStatusCode.OK, status);
       Assert.DoesNotContain(name, Rest("GET", "Customers", null, "demo", out status));

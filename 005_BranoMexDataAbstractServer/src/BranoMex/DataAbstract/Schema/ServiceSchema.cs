@@ -125,7 +125,10 @@ namespace BranoMex.DataAbstract.Schema
 
       WhereExpression whereExpression = where == null ? null : WhereExpression.FromXmlNode(where);
       if (whereExpression != null)
+      {
         ValidateDynamicWhere(table, whereExpression);
+        new ConstantTyper(table).Type(whereExpression);
+      }
       string dynamicWhere = whereExpression == null ? "" : new WhereSQLGenerator(connection).GenerateSql(whereExpression);
 
       command = connection.NewCommand(sql, CommandType.Text, table.Parameters, dynamicWhere);
@@ -210,6 +213,37 @@ namespace BranoMex.DataAbstract.Schema
       {
         fFields.Add(expression);
         return expression;
+      }
+    }
+
+    /// <summary>
+    /// Gives a text constant compared with a field the field's type (a where written as text, such
+    /// as "id='2'", binds 2 as a number; PostgreSQL compares no integer with text).
+    /// </summary>
+    private class ConstantTyper : WhereVisitor
+    {
+      private readonly SchemaDataTable fTable;
+      public ConstantTyper(SchemaDataTable table) { fTable = table; }
+      public void Type(WhereExpression expression) { Visit(expression); }
+
+      protected override WhereExpression VisitBinary(BinaryExpression expression)
+      {
+        Convert(expression.Left as FieldExpression, expression.Right as ConstantExpression);
+        Convert(expression.Right as FieldExpression, expression.Left as ConstantExpression);
+        return base.VisitBinary(expression);
+      }
+
+      private void Convert(FieldExpression field, ConstantExpression constant)
+      {
+        SchemaField schemaField = field == null ? null : fTable.Fields.FindItem(field.FieldName);
+        if (schemaField == null || !(constant?.Value is string))
+          return;
+        Type type = FieldUtils.DataTypeToType(schemaField.DataType);
+        if (type != null && type != typeof(string) && typeof(IConvertible).IsAssignableFrom(type))
+        {
+          constant.Value = System.Convert.ChangeType(constant.Value, type, System.Globalization.CultureInfo.InvariantCulture);
+          constant.Type = schemaField.DataType;
+        }
       }
     }
 
