@@ -251,10 +251,11 @@ namespace BranoMex.DataAbstract.Server.DASQL
 						case '\r':
 						case '\u00A0':
 							kind = TokenKind.Whitespace;
-							ix = s + 1;
+							ix = s;
 							// Non-breaking space can start whitespace but only the four ASCII
-							// whitespace chars continue it.
-							while (data[ix] == '\t' || data[ix] == '\n' || data[ix] == '\r' || data[ix] == ' ')
+							// whitespace chars continue it. The first char is scanned too, so a line
+							// break that starts the run is counted.
+							while (ix == s || data[ix] == '\t' || data[ix] == '\n' || data[ix] == '\r' || data[ix] == ' ')
 							{
 								// CR LF counts as one line break; a lone CR or LF also counts.
 								if (data[ix] == '\r')

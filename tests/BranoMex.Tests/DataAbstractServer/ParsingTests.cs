@@ -1,0 +1,48 @@
+using System;
+using BranoMex.DataAbstract;
+using BranoMex.DataAbstract.Expressions;
+using BranoMex.DataAbstract.Server;
+using SQLParser = BranoMex.DataAbstract.Server.DASQL.SQLParser;
+using SelectQuery = BranoMex.DataAbstract.Server.DASQL.SelectQuery;
+using Xunit;
+
+namespace BranoMex.Tests.DataAbstractServer
+{
+  /// <summary>
+  /// The texts clients send the server: login strings, where clauses written as text (the simple
+  /// API and REST) and DA-SQL.
+  /// </summary>
+  public class ParsingTests
+  {
+    [Fact]
+    public void LoginStringTakesEachSpellingOfItsKeys()
+    {
+      var login = new LoginStringParser("UserID=demo;Pwd=secret;Connection Name=MariaDB;Other=1");
+      Assert.Equal("demo", login.Username);
+      Assert.Equal("secret", login.Password);
+      Assert.Equal("MariaDB", login.Connection);
+      Assert.Equal(new[] { "Connection Name", "Other" }, login.GetValues(true).Keys);
+    }
+
+    [Fact]
+    public void WhereTextBecomesAnExpressionTree()
+    {
+      var where = (BinaryExpression)WhereParser.Parse("(id = '2') AND (city <> 'Brno')");
+      Assert.Equal(BinaryOperator.And, where.Operator);
+      var key = (BinaryExpression)where.Left;
+      Assert.Equal("id", ((FieldExpression)key.Left).FieldName);
+      Assert.Equal("2", ((ConstantExpression)key.Right).Value);
+      Assert.Equal(BinaryOperator.NotEqual, ((BinaryExpression)where.Right).Operator);
+    }
+
+    [Fact]
+    public void DASqlIsParsedAndWrittenBackOrRefusedWithItsPosition()
+    {
+      var query = (SelectQuery)SQLParser.Parse("SELECT c.name FROM Customers c WHERE c.city = 'Brno' ORDER BY c.name");
+      Assert.Contains("ORDER BY", query.ToString());
+      var error = Assert.Throws<SqlParserException>(() => SQLParser.Parse("SELECT name\nFROM WHERE x = 1"));
+      Assert.Equal(2, error.Row);
+      Assert.Equal(6, error.Column);
+    }
+  }
+}
