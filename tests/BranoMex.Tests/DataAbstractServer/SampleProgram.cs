@@ -94,9 +94,10 @@ namespace BranoMex.Tests.DataAbstractServer
   }
 
   /// <summary>
-  /// One program for all Data Abstract tests; they also run one at a time, since the in-process
-  /// ones load the process-wide configuration and connections.
+  /// One program for all Data Abstract tests; they run one at a time and apart from the other
+  /// tests, since the in-process ones load the process-wide configuration, connections and
+  /// session manager.
   /// </summary>
-  [CollectionDefinition("Data Abstract program")]
+  [CollectionDefinition("Data Abstract program", DisableParallelization = true)]
   public class SampleProgramCollection : ICollectionFixture<SampleProgram> { }
 }
