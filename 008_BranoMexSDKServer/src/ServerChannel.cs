@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Drawing;
 using System.Reflection;
 using BranoMex.SDK.Exceptions;
@@ -149,12 +150,106 @@ namespace BranoMex.SDK.Server
     #endregion
 
     /// <summary>
+    /// Answers an EventReceiver's poll: up to MaxMessageCount of the events queued for the
+    /// message's client, each as a Binary "Message_n", with the count and how many are left.
+    /// </summary>
+    private static ResponseOptions ProcessPoll(IMessage message, IServerChannelInfo channelInfo)
+    {
+      var maxCount = message.ReadInt32("MaxMessageCount");
+      var events = new System.Collections.Generic.List<BranoMex.SDK.Types.Binary>();
+      var left = 0;
+      var manager = Engine.MessageQueueManager;
+      var queue = manager != null ? manager.FindMessageQueue(message.ClientID) : null;
+      if (queue != null)
+      {
+        queue.Lock();
+        try
+        {
+          while (events.Count < maxCount && queue.Count > 0)
+            events.Add(new BranoMex.SDK.Types.Binary(StreamHelpers.StreamToBuffer(queue.PopMessage())));
+          left = queue.Count;
+        }
+        finally
+        {
+          queue.Unlock();
+        }
+      }
+      message.InitializeMessageEx(channelInfo, MessageType.PollResponse);
+      message.WriteInt32("MessageCount", events.Count);
+      message.WriteInt32("MessagesLeft", left);
+      for (var i = 0; i < events.Count; i++)
+        message.Write("Message_" + i, events[i], typeof(BranoMex.SDK.Types.Binary), StreamingFormat.Default);
+      message.FinalizeMessage();
+      return ResponseOptions.roDefault;
+    }
+
+    /// <summary>
+    /// Answers a request of a channel without paths (TCP, super TCP, named pipe, local): it is read
+    /// with the message of the first enabled dispatcher that knows its format (else the first
+    /// enabled one), and a request of just "RODL" gets the RODL. A client id other than empty is
+    /// the session of the call. Returns the reply, or null when the service sends none.
+    /// </summary>
+    protected Stream DispatchStream(Stream request, IServerChannelInfo channelInfo, Guid clientId)
+    {
+      var body = StreamHelpers.StreamToSeekableStream(request);
+      body.Position = 0;
+      var head = new byte[Math.Min(100, (int)body.Length)];
+      body.Read(head, 0, head.Length);
+      body.Position = 0;
+      var text = System.Text.Encoding.UTF8.GetString(head);
+      if (text == "RODL")
+        return RodlResource.GetSystemRodl();
+
+      MessageDispatcher dispatcher = null;
+      foreach (var item in Dispatchers)
+      {
+        if (!item.Enabled || item.Message == null)
+          continue;
+        if (dispatcher == null)
+          dispatcher = item;
+        if (item.Message.Validate(text))
+        {
+          dispatcher = item;
+          break;
+        }
+      }
+      if (dispatcher == null)
+        throw new ServerSetupException("No message dispatcher is enabled on this channel.");
+
+      if (HasAfterReceiveStream)
+        TriggerAfterReceiveStream(ref body);
+      var message = dispatcher.Message.Clone();
+      message.InitializeRead(channelInfo);
+      try
+      {
+        message.ReadFromStream(body);
+      }
+      catch (Exception ex)
+      {
+        // A request the message can't take (too large, malformed) is answered with the reason.
+        message.InitializeExceptionMessage(channelInfo, message.InterfaceName, message.MessageName, ex);
+        return message.GetStream();
+      }
+      if (clientId != Guid.Empty)
+        message.ClientID = clientId;
+      if (Dispatch(message, channelInfo) == ResponseOptions.roNoResponse)
+        return null;
+      var reply = message.GetStream();
+      if (HasBeforeSendStream)
+        TriggerBeforeSendStream(ref reply);
+      reply.Position = 0;
+      return reply;
+    }
+
+    /// <summary>
     /// Calls the service method the request message names and leaves the reply in the same
     /// message: the result written by the invoker, or the exception (unknown service or method,
     /// missing session, or what the method threw) for the client to raise.
     /// </summary>
     public ResponseOptions Dispatch(IMessage message, IServerChannelInfo channelInfo)
     {
+      if (message.MessageType == MessageType.Poll)
+        return ProcessPoll(message, channelInfo);
       var responseOptions = ResponseOptions.roDefault;
       var serviceName = message.InterfaceName;
       var methodName = message.MessageName;
