@@ -132,7 +132,9 @@ namespace BranoMex.SDK.Server
         {
           response.HttpCode = HttpStatusCode.OK;
           response.ContentType = HttpContentTypes.HTML;
-          extendedDispatcher.Process(channelInfo, request, response, requestData, responseData);
+          // The extended dispatchers read the body as a whole (HttpApi's JSON body), so it is
+          // handed on seekable.
+          extendedDispatcher.Process(channelInfo, request, response, StreamHelpers.StreamToSeekableStream(requestData), responseData);
           return;
         }
 

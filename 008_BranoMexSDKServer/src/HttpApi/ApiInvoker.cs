@@ -162,8 +162,16 @@ namespace BranoMex.SDK.Server.HttpApi
             var sessionId = sessionInfo.SessionId;
 
             var service = serviceInfo.ClassFactory.AcquireInstance(sessionId);
+            var activatable = service as IActivatableService;
             try
             {
+                // As for a message call: the session (and login, where the service asks for it)
+                // is checked here; a missing one gives SessionNotFoundException, answered as 401.
+                if (activatable != null)
+                {
+                    activatable.Activate(sessionId, TypeHelpers.IsAttributeDefined(serviceInfo.ServiceType, typeof(ServiceRequiresLoginAttribute)), null);
+                }
+
                 var channelService = service as IChannelAwareService;
                 if (channelService != null)
                 {
@@ -213,6 +221,10 @@ namespace BranoMex.SDK.Server.HttpApi
             }
             finally
             {
+                if (activatable != null && activatable.IsActive)
+                {
+                    activatable.Deactivate(sessionId);
+                }
                 // The instance is always released, including when activation or the method throws.
                 serviceInfo.ClassFactory.ReleaseInstance(sessionId, service);
             }

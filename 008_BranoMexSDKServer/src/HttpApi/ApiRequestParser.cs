@@ -59,6 +59,14 @@ namespace BranoMex.SDK.Server.HttpApi
 				throw new ApiRequestException(ExceptionIncorrectApiRequestPath);
 			}
 
+            // Some channels give the path with its query string (ASP.NET, the socket channel); the
+            // query's values are read from IHttpRequest.QueryString.
+            var queryStart = path.IndexOf('?');
+            if (queryStart > -1)
+            {
+                path = path.Substring(0, queryStart);
+            }
+
             if (path.StartsWith("/"))
             {
                 path = path.Substring(1);
