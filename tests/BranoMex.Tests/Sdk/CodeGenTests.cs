@@ -33,13 +33,10 @@ namespace BranoMex.Tests.Sdk
       var results = Compile(new[] { sdk }, intf);
       Assert.Empty(results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
 
-      // The invoker and skeleton build on the server assembly (008); only names that 008 does
-      // not hold yet may be missing, nothing from this SDK.
+      // The invoker and skeleton build on the server assembly (008).
       string server = typeof(BranoMex.SDK.Server.ServerMessageType).Assembly.Location;
       results = Compile(new[] { sdk, server }, intf, invk, impl);
-      Assert.Empty(results.Errors.Cast<CompilerError>()
-        .Where(e => !e.IsWarning && !(e.ErrorNumber == "CS0234" && e.ErrorText.Contains("BranoMex.SDK.Server")) && e.ErrorNumber != "CS0246" && e.ErrorNumber != "CS0115")
-        .Select(e => e.ToString()));
+      Assert.Empty(results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
     }
   }
 }
