@@ -52,6 +52,32 @@ namespace BranoMex.SDK.Server
       request.Answered.Set();
     }
 
+    /// <summary>A body one of the channel's messages knows as its own (a plain HTTP client's request).</summary>
+    private bool IsPlainMessage(byte[] body)
+    {
+      var text = System.Text.Encoding.UTF8.GetString(body, 0, Math.Min(100, body.Length));
+      foreach (var dispatcher in Dispatchers)
+        if (dispatcher.Enabled && dispatcher.Message != null && dispatcher.Message.Validate(text))
+          return true;
+      return false;
+    }
+
+    /// <summary>With ServePlainHttpRequests a POST that is no super HTTP request (a plain HTTP client's message) is answered as by the HTTP channel.</summary>
+    protected override void ProcessUnknownHttpRequest(IServerChannelInfo channelInfo, HttpHeaders headers, string path, byte[] data)
+    {
+      if (!ServePlainHttpRequests)
+      {
+        base.ProcessUnknownHttpRequest(channelInfo, headers, path, data);
+        return;
+      }
+      var info = (SuperHttpRequestInfo)channelInfo;
+      using (var output = new MemoryStream())
+      {
+        ProcessHttpRequest(info, info, info, new MemoryStream(data), output);
+        SendResponse(info, output.ToArray(), headers, null);
+      }
+    }
+
     private void ServeConnection(Connection connection)
     {
       try
@@ -66,12 +92,13 @@ namespace BranoMex.SDK.Server
             break;
           var info = new SuperHttpRequestInfo(this, connection, requestHeaders);
           byte[] output;
-          if (requestHeaders.RequestType == "POST")
+          if (requestHeaders.RequestType == "POST" && !(ServePlainHttpRequests && IsPlainMessage(body)))
           {
             ProcessRequest(info, requestHeaders, requestHeaders.RequestPath, body, null);
             info.Answered.WaitOne();
             output = info.Reply ?? new byte[0];
-            info.ResponseHeaders.ContentType = "application/octet-stream";
+            if (String.IsNullOrEmpty(info.ResponseHeaders.ContentType))
+              info.ResponseHeaders.ContentType = "application/octet-stream";
           }
           else if (ServePlainHttpRequests)
           {

@@ -96,6 +96,18 @@ namespace BranoMex.Tests.Channels
     }
   }
 
+  /// <summary>A plain HTTP client's messages are served by the super HTTP channel too.</summary>
+  [Collection("Network server")]
+  public class PlainHttpOnSuperHttpChannelCallTests : ChannelCallTests
+  {
+    public PlainHttpOnSuperHttpChannelCallTests() : base(ServerChannelType.SuperHttp) { }
+
+    protected override ClientChannel CreateClientChannel()
+    {
+      return new IpHttpClientChannel { TargetUrl = "http://127.0.0.1:" + Port + "/bin" };
+    }
+  }
+
   [Collection("Network server")]
   public class WinInetSuperHttpChannelCallTests : ChannelCallTests
   {
