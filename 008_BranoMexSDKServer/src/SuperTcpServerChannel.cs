@@ -111,6 +111,12 @@ public abstract class SuperTcpServerChannel : ServerChannel {
       fServer = null;
       if (server != null)
         server.Close();
+      lock (fWorkers)
+      {
+        if (fThreadPool != null)
+          fThreadPool.Dispose();
+        fThreadPool = null;
+      }
     }
 
     public void RegisterWorker(SuperTcpServerChannelWorker worker) {

@@ -28,6 +28,8 @@ namespace BranoMex.Tests.Channels
 
     public void Dispose()
     {
+      foreach (var receiver in fReceivers)
+        receiver.Dispose();
       fServer.Stop();
     }
 
@@ -43,10 +45,13 @@ namespace BranoMex.Tests.Channels
       channel.Dispatch(message);
     }
 
-    private static ChatListener Listen(ClientChannel channel, Guid clientId)
+    private readonly System.Collections.Generic.List<EventReceiver> fReceivers = new System.Collections.Generic.List<EventReceiver>();
+
+    private ChatListener Listen(ClientChannel channel, Guid clientId)
     {
       var listener = new ChatListener();
       var receiver = new EventReceiver { Channel = channel, Message = new BinMessage { ClientID = clientId }, MinimumPollInterval = 100 };
+      fReceivers.Add(receiver);
       receiver.RegisterEventHandler(listener, typeof(IChatEvents));
       Call(channel, clientId, "Subscribe");
       return listener;
