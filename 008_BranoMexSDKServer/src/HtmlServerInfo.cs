@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using BranoMex.SDK.Rodl;
 
 namespace BranoMex.SDK.Server
 {
@@ -35,6 +36,27 @@ namespace BranoMex.SDK.Server
       }
       html.Append("</ul>\n");
       html.AppendFormat("<p><a href=\"{0}rodl\">RODL</a></p>\n", root);
+      html.Append("</body></html>\n");
+      return html.ToString();
+    }
+
+    /// <summary>
+    /// The "doc" page: the services of the RODL (the assembly's, or the server's whole RODL)
+    /// with their operations and documentation.
+    /// </summary>
+    public static string GetServerDocumentation(Assembly assembly)
+    {
+      var library = new RodlLibrary(assembly != null ? new RodlResource(assembly).GetRodl() : RodlResource.GetSystemRodl());
+      var html = new StringBuilder();
+      html.AppendFormat("<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>{0}</title></head><body>\n", WebUtility.HtmlEncode(library.Name));
+      html.AppendFormat("<h1>{0}</h1>\n<p>{1}</p>\n", WebUtility.HtmlEncode(library.Name), WebUtility.HtmlEncode(library.Documentation ?? ""));
+      foreach (RodlService service in library.Services)
+      {
+        html.AppendFormat("<h2>{0}</h2>\n<p>{1}</p>\n<ul>\n", WebUtility.HtmlEncode(service.Name), WebUtility.HtmlEncode(service.Documentation ?? ""));
+        foreach (RodlOperation operation in service.DefaultInterface.Items)
+          html.AppendFormat("<li>{0}: {1}</li>\n", WebUtility.HtmlEncode(operation.Name), WebUtility.HtmlEncode(operation.Documentation ?? ""));
+        html.Append("</ul>\n");
+      }
       html.Append("</body></html>\n");
       return html.ToString();
     }

@@ -1,4 +1,5 @@
 using System.Web;
+using BranoMex.SDK.Server.Web;
 
 namespace BranoMex.SDK.Server
 {
@@ -155,7 +156,7 @@ namespace BranoMex.SDK.Server
 
             // User name and password come from the request's Authorization header through the
             // shared Basic-auth decoder.
-            HttpServerChannel.DecodeBasicAuthCredentials(_context.Request.Headers["Authorization"], out _authUsername, out _authPassword);
+            BranoMex.SDK.Helpers.HttpHelpers.DecodeBasicAuthCredentials(_context.Request.Headers["Authorization"], out _authUsername, out _authPassword);
         }
 
         public bool UsesAuthentication

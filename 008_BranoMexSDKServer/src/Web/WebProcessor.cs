@@ -9,10 +9,10 @@ using System.Configuration; // ReferenceAdded System.Configuration
 using System.CodeDom;
 using BranoMex.SDK.Types;
 using BranoMex.SDK.Helpers;
+using BranoMex.SDK.Exceptions;
 using System.Drawing.Imaging;
 
 using BranoMex.InternetPack.Http;
-using BranoMex.InternetPack.Http.Headers;
 using System.Runtime.InteropServices;
 
 namespace BranoMex.SDK.Server.Web {
@@ -38,7 +38,7 @@ namespace BranoMex.SDK.Server.Web {
       }
     }
 
-    public event OnAdjustRodlHandler OnAdjustRodl;
+    public event OnAdjustWebRodlHandler OnAdjustRodl;
     /// <summary>
     /// The stream is rewound before the handler runs so it reads from the start. It is rewound
     /// again afterwards because the handler may have read it or swapped in a new stream through the
@@ -51,7 +51,7 @@ namespace BranoMex.SDK.Server.Web {
       if (rodlStream != null) rodlStream.Seek(0, SeekOrigin.Begin);
     }
 
-    public event OnAdjustRodlHandler OnGetRodl;
+    public event OnAdjustWebRodlHandler OnGetRodl;
     protected virtual void TriggerOnGetRodl(System.Web.HttpContext request, ref Stream rodlStream) {
       if (OnGetRodl == null) return;
       if (rodlStream != null) rodlStream.Seek(0, SeekOrigin.Begin);
@@ -59,7 +59,7 @@ namespace BranoMex.SDK.Server.Web {
       if (rodlStream != null) rodlStream.Seek(0, SeekOrigin.Begin);
     }
 
-    public event OnAdjustRodlHandler OnAdjustConvertedRodl;
+    public event OnAdjustWebRodlHandler OnAdjustConvertedRodl;
     protected virtual void TriggerOnAdjustConvertedRodl(System.Web.HttpContext request, ref Stream rodlStream) {
       if (OnAdjustConvertedRodl == null) return;
       if (rodlStream != null) rodlStream.Seek(0, SeekOrigin.Begin);
@@ -132,11 +132,12 @@ namespace BranoMex.SDK.Server.Web {
         return;
       }
 
-      var args = new CustomCrossOriginEventArgs();
+      var args = new CustomCrossOriginEventArgs(HttpContext.Current != null ? HttpContext.Current.Request.Headers[HttpCorsConstants.HEADER_ORIGIN] : null, HttpCorsConstants.DEFAULT_ALLOWED_ORIGIN,
+        HttpCorsConstants.DEFAULT_ALLOWED_METHODS, HttpCorsConstants.DEFAULT_ALLOWED_HEADERS, HttpCorsConstants.DEFAULT_MAX_AGE);
 
       TriggerOnCustomCrossOrigin(args);
 
-      response.AppendHeader("Access-Control-Allow-Origin", args.AllowOrigin);
+      response.AppendHeader("Access-Control-Allow-Origin", args.AllowedOrigin);
     }
 
     private bool HandleCrossOriginPermissionsRequest(System.Web.HttpRequest request, System.Web.HttpResponse response) {
@@ -223,7 +224,7 @@ namespace BranoMex.SDK.Server.Web {
             context.Response.ContentType = "text/html";
 
             var xChannelInfo = new WebChannelInfo(this, context);
-            xCustomDispatcher.Process(xChannelInfo, xChannelInfo, xRequestStream, xResponseStream);
+            xCustomDispatcher.Process(xChannelInfo, xChannelInfo, xChannelInfo, xRequestStream, xResponseStream);
 
             if (this.HasBeforeSendStream) {
               this.TriggerBeforeSendStream(ref xResponseStream);
@@ -267,12 +268,12 @@ namespace BranoMex.SDK.Server.Web {
             return;
           }
           
-          var xServiceFactory = ServiceManager.FindService(xServiceName);
+          var xServiceFactory = Engine.ServiceManager.FindService(xServiceName);
           if (xServiceFactory != null) {
 
             // Instances are acquired under Guid.Empty. The finally block always releases them,
             // even if copying the content throws.
-            var xInstance = xServiceFactory.AcquireInstance(Guid.Empty);
+            var xInstance = xServiceFactory.ClassFactory.AcquireInstance(Guid.Empty);
 
             try {
               if (xInstance is IServiceHttpInfo) {
@@ -288,7 +289,7 @@ namespace BranoMex.SDK.Server.Web {
                 }
               }
             } finally {
-              xServiceFactory.ReleaseInstance(Guid.Empty, xInstance);
+              xServiceFactory.ClassFactory.ReleaseInstance(Guid.Empty, xInstance);
             }
             return;
           }

@@ -21,7 +21,7 @@ namespace BranoMex.Tests.HttpApi
     {
       fFolder = Path.GetDirectoryName(ServerTestHelpers.CopyProgram(null));
       var exe = Path.Combine(fFolder, "ServiceHost.exe");
-      Compile(exe);
+      Compile(exe, fFolder);
       File.WriteAllText(exe + ".config", config);
       if (prepareFolder != null)
         prepareFolder(fFolder);
@@ -39,13 +39,17 @@ namespace BranoMex.Tests.HttpApi
       get { return fFolder; }
     }
 
-    private void Compile(string exe)
+    /// <summary>
+    /// Compiles ServiceHost.Program.cs with its RODL into output (an exe, or a library for a web
+    /// application's bin folder) against the SDK assemblies of the folder given.
+    /// </summary>
+    public static void Compile(string output, string sdkFolder)
     {
-      var sourceDirectory = FindSourceDirectory();
+      var sourceDirectory = SourceDirectory("HttpApi");
       var source = Path.Combine(sourceDirectory, "ServiceHost.Program.cs");
-      var parameters = new CompilerParameters(new[] { "System.dll", Path.Combine(fFolder, "BranoMex.SDK.dll"), Path.Combine(fFolder, "BranoMex.SDK.Server.dll") }, exe)
+      var parameters = new CompilerParameters(new[] { "System.dll", Path.Combine(sdkFolder, "BranoMex.SDK.dll"), Path.Combine(sdkFolder, "BranoMex.SDK.Server.dll") }, output)
       {
-        GenerateExecutable = true,
+        GenerateExecutable = output.EndsWith(".exe", StringComparison.OrdinalIgnoreCase),
         CompilerOptions = "/define:SERVICE_HOST",
       };
       parameters.EmbeddedResources.Add(Path.Combine(sourceDirectory, "ServiceHost.rodl"));
@@ -57,12 +61,13 @@ namespace BranoMex.Tests.HttpApi
       }
     }
 
-    private static string FindSourceDirectory()
+    /// <summary>The test sources' folder of an area (the files the tests copy or compile).</summary>
+    public static string SourceDirectory(string area)
     {
       for (var dir = new DirectoryInfo(new Uri(typeof(ServiceHost).Assembly.CodeBase).LocalPath); dir != null; dir = dir.Parent)
       {
         if (File.Exists(Path.Combine(dir.FullName, "BranoMex.slnx")))
-          return Path.Combine(dir.FullName, "tests", "BranoMex.Tests", "HttpApi");
+          return Path.Combine(dir.FullName, "tests", "BranoMex.Tests", area);
       }
       throw new DirectoryNotFoundException("BranoMex.slnx");
     }
