@@ -64,8 +64,9 @@ public class SuperTcpServer : AsyncServer {
 /// The super TCP server channel: one persistent connection a client, run by a
 /// SuperTcpServerChannelWorker, that carries the client's requests and the events pushed to it.
 /// </summary>
-public abstract class SuperTcpServerChannel : ServerChannel {
+public abstract class SuperTcpServerChannel : ServerChannel, ISecureConnectionChannel {
     private readonly System.Collections.Generic.List<SuperTcpServerChannelWorker> fWorkers = new System.Collections.Generic.List<SuperTcpServerChannelWorker>();
+    private readonly BranoMex.InternetPack.SslConnectionFactory fSslOptions = new BranoMex.InternetPack.SslConnectionFactory();
     private AsyncTcpServer fServer;
     private ThreadPool fThreadPool;
 
@@ -87,6 +88,12 @@ public abstract class SuperTcpServerChannel : ServerChannel {
     [System.ComponentModel.DefaultValue(false)]
     public bool BlockingEvents { get; set; }
 
+    /// <summary>TLS of the channel (supertcps): the listening server takes this same object.</summary>
+    [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Content)]
+    public BranoMex.InternetPack.SslConnectionFactory SslOptions {
+      get { return fSslOptions; }
+    }
+
     [System.ComponentModel.Browsable(false)]
     public ThreadPool ThreadPool {
       get {
@@ -102,6 +109,7 @@ public abstract class SuperTcpServerChannel : ServerChannel {
     protected override void DoOpen() {
       var server = new AsyncTcpServer(this);
       server.Port = Port;
+      server.SslOptions = fSslOptions;
       server.Open();
       fServer = server;
     }

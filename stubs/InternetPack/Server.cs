@@ -9,13 +9,16 @@ namespace BranoMex.InternetPack
 {
     /// <summary>
     /// Listens on Port (every address) while Active; each accepted socket becomes a Connection
-    /// passed to HandleConnection on a thread of its own.
+    /// (TLS when SslOptions is enabled) passed to HandleConnection on a thread of its own.
     /// </summary>
     public abstract class Server : Component
     {
         private TcpListener fListener;
 
         public int Port { get; set; }
+
+        /// <summary>TLS of the accepted connections: when Enabled, each speaks TLS with its certificate.</summary>
+        public SslConnectionFactory SslOptions { get; set; } = new SslConnectionFactory();
 
         public bool Active
         {
@@ -72,7 +75,10 @@ namespace BranoMex.InternetPack
             socket.NoDelay = true;
             try
             {
-                HandleConnection(new Connection(socket));
+                var connection = new Connection(socket);
+                if (SslOptions != null && SslOptions.Enabled)
+                    connection.ReplaceStream(SslOptions.AuthenticateAsServer(connection));
+                HandleConnection(connection);
             }
             catch (Exception)
             {

@@ -12,8 +12,9 @@ using Xunit;
 namespace BranoMex.Tests.Tls
 {
   /// <summary>
-  /// https: 007's client channel talks TLS to the server's socket HTTP channel, with the
-  /// certificate of a file named in app.config, and with a file the certificate watcher reloads.
+  /// https and supertcps: 007's client channels talk TLS to the server's socket HTTP and super TCP
+  /// channels, with the certificate of a file named in app.config, and with a file the
+  /// certificate watcher reloads.
   /// </summary>
   public class TlsTests : IDisposable
   {
@@ -64,10 +65,15 @@ namespace BranoMex.Tests.Tls
     /// <summary>Calls the service over https and returns the thumbprint the server showed.</summary>
     private static string CallOverHttps(int port, string service, string library)
     {
-      string seen = null;
       // A connection of its own each call, so each call sees the certificate the server has now.
       var channel = new IpHttpClientChannel { TargetUrl = "https://127.0.0.1:" + port + "/bin", KeepAlive = false, UseConnectionPooling = false };
-      channel.SslOptions.ValidateRemoteCertificate += (sender, e) =>
+      return Call(channel, channel.SslOptions, service, library);
+    }
+
+    private static string Call(ClientChannel channel, BranoMex.InternetPack.SslConnectionFactory ssl, string service, string library)
+    {
+      string seen = null;
+      ssl.ValidateRemoteCertificate += (sender, e) =>
       {
         seen = new X509Certificate2(e.Certificate).Thumbprint;
         e.Cancel = false;
@@ -89,6 +95,16 @@ namespace BranoMex.Tests.Tls
       var port = ServerTestHelpers.FreePort();
       using (new ServiceHost(ServiceHost.Config("Http", port, "    <SslOptions useTLS=\"true\" certificateFile=\"" + pfx + "\" />")))
         Assert.Equal(Thumbprint(pfx), CallOverHttps(port, "ApiCalcService", "ApiLibrary"));
+    }
+
+    [Fact]
+    public void ProgramServesSuperTcpsWithCertificateFileOfItsConfiguration()
+    {
+      var pfx = MakeCertificate("localhost");
+      var port = ServerTestHelpers.FreePort();
+      using (new ServiceHost(ServiceHost.Config("SuperTcp", port, "    <SslOptions useTLS=\"true\" certificateFile=\"" + pfx + "\" />")))
+      using (var channel = new IpSuperTcpClientChannel { TargetUrl = "supertcps://127.0.0.1:" + port + "/bin" })
+        Assert.Equal(Thumbprint(pfx), Call(channel, channel.SslOptions, "ApiCalcService", "ApiLibrary"));
     }
 
     [Fact]
