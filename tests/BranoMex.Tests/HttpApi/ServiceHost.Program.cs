@@ -37,6 +37,17 @@ namespace BranoMex.Tests.HttpApi
   {
   }
 
+  // A code-first service: attributes only, no RODL entry and no invoker.
+  [Service]
+  public class CodeFirstCalcService : Service
+  {
+    [ApiMethod(HttpApiPath = "codefirst/sum", HttpApiMethod = BranoMex.SDK.Server.HttpApi.ApiRequestMethod.Get)]
+    public int Sum(int a, int b)
+    {
+      return a + b;
+    }
+  }
+
   [Invoker]
   public class ApiCalcService_Invoker
   {
