@@ -17,6 +17,7 @@ namespace BranoMex.SDK.Server
   public abstract class SuperHttpServerChannel : HttpServerChannel
   {
     private const int DEFAULT_WAIT_TIMEOUT = 30000;
+    protected const string DEFAULT_SERVER_NAME = "Remoting SDK for .NET HTTP Server";
     private readonly Dictionary<Guid, SuperHttpServerConnection> fConnections = new Dictionary<Guid, SuperHttpServerConnection>();
     private Timer fTimer;
 
@@ -34,14 +35,21 @@ namespace BranoMex.SDK.Server
     [System.ComponentModel.DefaultValue(DEFAULT_WAIT_TIMEOUT)]
     public int WaitTimeout { get; set; }
 
+    /// <summary>The name the server gives of itself.</summary>
+    [System.ComponentModel.DefaultValue(DEFAULT_SERVER_NAME)]
+    public virtual string ServerName { get; set; } = DEFAULT_SERVER_NAME;
+
     protected abstract void SendResponse(IServerChannelInfo channelInfo, byte[] data, HttpHeaders headers, SuperHttpServerResponse userData);
     protected abstract void OpenHttpChannel();
     protected abstract void CloseHttpChannel();
 
-    /// <summary>A request that is no super HTTP package: refused unless the subclass serves it.</summary>
-    protected virtual void ProcessUnknownHttpRequest(IServerChannelInfo channelInfo, HttpHeaders headers, string path, byte[] data)
+    /// <summary>
+    /// A request that is no super HTTP package: true when the subclass served it; else it is
+    /// answered empty.
+    /// </summary>
+    protected virtual bool ProcessUnknownHttpRequest(IServerChannelInfo channelInfo, HttpHeaders headers, string path, byte[] data)
     {
-      SendResponse(channelInfo, new byte[0], headers, null);
+      return false;
     }
 
     protected override void DoOpen()
@@ -80,7 +88,8 @@ namespace BranoMex.SDK.Server
       }
       if (data.Length < 17 || !SuperHttpPackageKind.IsValidKind(data[16]))
       {
-        ProcessUnknownHttpRequest(channelInfo, headers, path, data);
+        if (!ProcessUnknownHttpRequest(channelInfo, headers, path, data))
+          SendResponse(channelInfo, new byte[0], headers, null);
         return;
       }
 

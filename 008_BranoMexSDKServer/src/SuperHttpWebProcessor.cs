@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using BranoMex.SDK.Http;
+using BranoMex.InternetPack.Http;
 
 namespace BranoMex.SDK.Server
 {

@@ -29,8 +29,8 @@ namespace BranoMex.InternetPack.Http
         private readonly List<HttpHeader> fHeaders = new List<HttpHeader>();
 
         public string FirstHeader { get; set; }
-        public string RequestType { get; private set; }
-        public string RequestPath { get; private set; }
+        public string RequestType { get; set; }
+        public string RequestPath { get; set; }
         public string RequestVersion { get; private set; }
         public int ResponseCode { get; private set; }
         public string ResponseText { get; private set; }

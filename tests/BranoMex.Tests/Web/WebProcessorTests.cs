@@ -11,8 +11,8 @@ using Xunit;
 namespace BranoMex.Tests.Web
 {
   /// <summary>
-  /// The ASP.NET handler (WebProcessor) in an ASP.NET application: server.ashx hands it the
-  /// requests, bin/ holds the SDK and the services. The application runs on Mono's ASP.NET
+  /// The ASP.NET handlers (WebProcessor, SuperHttpWebProcessor) in an ASP.NET application:
+  /// server.ashx and superhttp.ashx hand them the requests, bin/ holds the SDK and the services. The application runs on Mono's ASP.NET
   /// runtime through AspNetHost.Program.cs, which stands in for xsp4 (see there).
   /// </summary>
   public class WebProcessorTests
@@ -27,7 +27,8 @@ namespace BranoMex.Tests.Web
       foreach (var name in new[] { "BranoMex.SDK.dll", "BranoMex.SDK.Server.dll", "BranoMex.InternetPack.dll" })
         File.Copy(Path.Combine(program, name), Path.Combine(bin, name));
       ServiceHost.Compile(Path.Combine(bin, "ServiceHost.dll"), bin);
-      File.Copy(Path.Combine(ServiceHost.SourceDirectory("Web"), "server.ashx"), Path.Combine(site, "server.ashx"));
+      foreach (var handler in new[] { "server.ashx", "superhttp.ashx" })
+        File.Copy(Path.Combine(ServiceHost.SourceDirectory("Web"), handler), Path.Combine(site, handler));
 
       var host = Path.Combine(bin, "AspNetHost.exe");
       var parameters = new CompilerParameters(new[] { "System.dll", "System.Web.dll" }, host) { GenerateExecutable = true, CompilerOptions = "/define:ASPNET_HOST" };
@@ -60,6 +61,18 @@ namespace BranoMex.Tests.Web
         message.FinalizeMessage();
         channel.Dispatch(message);
         Assert.Equal(42, message.ReadInt32("Result"));
+
+        // The same call from a super HTTP client through SuperHttpWebProcessor.
+        using (var superChannel = new IpSuperHttpClientChannel { TargetUrl = "http://127.0.0.1:" + port + "/superhttp.ashx/bin" })
+        {
+          message = new BinMessage();
+          message.InitializeRequestMessage(superChannel, "ApiLibrary", "ApiCalcService", "Sum");
+          message.WriteInt32("a", 30);
+          message.WriteInt32("b", 3);
+          message.FinalizeMessage();
+          superChannel.Dispatch(message);
+          Assert.Equal(33, message.ReadInt32("Result"));
+        }
       }
       finally
       {
