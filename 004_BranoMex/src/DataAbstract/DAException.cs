@@ -54,6 +54,7 @@ namespace BranoMex.DataAbstract
       fChanges = changes;
     }
 
+    [BranoMex.SDK.DontStream]
     public DeltaChange[] Changes
     {
       get { return fChanges; }

@@ -14,8 +14,7 @@ namespace BranoMex.Tests.HttpApi
   /// </summary>
   public class CodeFirstTests
   {
-    // Runs once 008's src/Configuration.cs is in the build, which waits on 004 (see the csproj).
-    [Fact(Skip = "Configuration.Load is not in the build yet: the RODL builder stops at 004's DAUpdatesFailedException.Changes")]
+    [Fact]
     public void CodeFirstServiceIsCallableAndInServedRodl()
     {
       var port = ServerTestHelpers.FreePort();
