@@ -63,19 +63,17 @@ namespace BranoMex.SDK.Server
     }
 
     /// <summary>With ServePlainHttpRequests a POST that is no super HTTP request (a plain HTTP client's message) is answered as by the HTTP channel.</summary>
-    protected override void ProcessUnknownHttpRequest(IServerChannelInfo channelInfo, HttpHeaders headers, string path, byte[] data)
+    protected override bool ProcessUnknownHttpRequest(IServerChannelInfo channelInfo, HttpHeaders headers, string path, byte[] data)
     {
       if (!ServePlainHttpRequests)
-      {
-        base.ProcessUnknownHttpRequest(channelInfo, headers, path, data);
-        return;
-      }
+        return false;
       var info = (SuperHttpRequestInfo)channelInfo;
       using (var output = new MemoryStream())
       {
         ProcessHttpRequest(info, info, info, new MemoryStream(data), output);
         SendResponse(info, output.ToArray(), headers, null);
       }
+      return true;
     }
 
     private void ServeConnection(Connection connection)
