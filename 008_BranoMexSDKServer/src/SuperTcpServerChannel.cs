@@ -119,6 +119,12 @@ public abstract class SuperTcpServerChannel : ServerChannel, ISecureConnectionCh
       fServer = null;
       if (server != null)
         server.Close();
+      lock (fWorkers)
+      {
+        if (fThreadPool != null)
+          fThreadPool.Dispose();
+        fThreadPool = null;
+      }
     }
 
     public void RegisterWorker(SuperTcpServerChannelWorker worker) {

@@ -16,6 +16,7 @@ namespace BranoMex.Tests.Tls
   /// channels, with the certificate of a file named in app.config, and with a file the
   /// certificate watcher reloads.
   /// </summary>
+  [Collection("Network server")]
   public class TlsTests : IDisposable
   {
     private readonly string fFolder = Path.Combine(Path.GetTempPath(), "bmtls-" + Guid.NewGuid().ToString("N"));

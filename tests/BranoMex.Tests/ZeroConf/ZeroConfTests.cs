@@ -16,6 +16,7 @@ namespace BranoMex.Tests.ZeroConf
   /// <summary>
   /// Needs the mDNS daemon (avahi-daemon with libavahi-compat-libdnssd1), which .ci/run starts.
   /// </summary>
+  [Collection("Network server")]
   public class ZeroConfTests
   {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
