@@ -1,7 +1,3 @@
-// Not in the build yet: these tests need the program's SampleService, which waits for
-// DataAbstractService in the build (004's LocalDataAdapter and SchemaSQLStatement.GeneratorName,
-// see README). Remove this #if and its #endif when they are there.
-#if DATA_ABSTRACT_SERVICE
 using System;
 using System.Data;
 using System.IO;
@@ -43,7 +39,7 @@ namespace BranoMex.Tests.DataAbstractServer
     [Fact]
     public void LocalServiceGivesWhatTheChannelGives()
     {
-      Configuration.LoadFromResource();
+      BranoMex.DataAbstract.Server.Configuration.LoadFromResource();
       if (!Engine.IsConnectionManagerRegistered)
         new ConnectionManager(true).LoadFromFile(Path.Combine(fProgram.ProgramDirectory, "BranoMex.Server.daConnections"));
       Assembly.LoadFrom(Path.Combine(fProgram.ProgramDirectory, "BranoMex.Server.exe"));
@@ -77,4 +73,3 @@ namespace BranoMex.Tests.DataAbstractServer
     }
   }
 }
-#endif

@@ -1,7 +1,3 @@
-// Not in the build yet: these tests need the program's SampleService, which waits for
-// DataAbstractService in the build (004's LocalDataAdapter and SchemaSQLStatement.GeneratorName,
-// see README). Remove this #if and its #endif when they are there.
-#if DATA_ABSTRACT_SERVICE
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -86,4 +82,3 @@ namespace BranoMex.Tests.DataAbstractServer
     }
   }
 }
-#endif

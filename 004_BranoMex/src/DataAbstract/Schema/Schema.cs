@@ -165,6 +165,7 @@ namespace BranoMex.DataAbstract.Schema
     /// </summary>
     public void AssignToColumn(DataColumn column)
     {
+      column.ColumnName = Name;
       Type type = FieldUtils.DataTypeToType(fDataType);
       if (column.DataType != type && (column.Table == null || column.Table.Rows.Count == 0))
         column.DataType = type;
@@ -446,6 +447,7 @@ namespace BranoMex.DataAbstract.Schema
     public string SQL { get; set; }
     public StatementType StatementType { get; set; }
     public string TargetTable { get; set; }
+    public string GeneratorName { get; set; }
     public SchemaColumnMappingCollection ColumnMappings { get { return fColumnMappings; } }
 
     public SchemaSQLStatement Clone()
@@ -453,6 +455,7 @@ namespace BranoMex.DataAbstract.Schema
       SchemaSQLStatement result = new SchemaSQLStatement();
       result.Connection = Connection; result.ConnectionType = ConnectionType; result.Default = Default;
       result.SQL = SQL; result.StatementType = StatementType; result.TargetTable = TargetTable;
+      result.GeneratorName = GeneratorName;
       foreach (SchemaColumnMapping mapping in fColumnMappings)
         result.ColumnMappings.Add(mapping.Clone());
       return result;
