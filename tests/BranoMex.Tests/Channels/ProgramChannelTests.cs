@@ -9,8 +9,8 @@ namespace BranoMex.Tests.Channels
 {
   /// <summary>
   /// The start exe run with each channel type in its app.config, and a client in this process
-  /// whose call reaches the program's dispatcher over that channel and comes back answered (the
-  /// program hosts no CalcService, so the answer is the server's exception saying so).
+  /// whose call reaches the program's login service over that channel and comes back answered;
+  /// a service the program does not host comes back as the server's exception saying so.
   /// </summary>
   public class ProgramChannelTests
   {
@@ -53,6 +53,8 @@ namespace BranoMex.Tests.Channels
             }
             using (channel)
             {
+              var login = new BranoMex.DataAbstract.Server.MultiDbLoginServiceV5_Proxy(new BinMessage(), channel, "SampleLoginService");
+              Assert.Equal(new[] { "PostgreSQL", "MariaDB" }, login.GetConnectionNames());
               var ex = Assert.ThrowsAny<Exception>(() => ChannelCallTests.Sum(channel, 2));
               Assert.IsAssignableFrom<ServerSetupException>(ex);
               Assert.Contains("Unknown service 'CalcService'", ex.Message);
