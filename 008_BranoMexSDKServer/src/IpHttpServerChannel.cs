@@ -24,7 +24,7 @@ namespace BranoMex.SDK.Server
     private const int DEFAULT_PORT = 8099;
     private readonly SslConnectionFactory fSslOptions = new SslConnectionFactory();
     private readonly System.Collections.Generic.List<Connection> fConnections = new System.Collections.Generic.List<Connection>();
-    private TcpListener fListener;
+    private HttpServer fServer;
 
     public IpHttpServerChannel()
     {
@@ -42,18 +42,18 @@ namespace BranoMex.SDK.Server
 
     protected override void DoOpen()
     {
-      var listener = new TcpListener(IPAddress.Any, Port);
-      listener.Start();
-      fListener = listener;
-      listener.BeginAcceptSocket(ConnectionAccepted, listener);
+      var server = new HttpServer(this);
+      server.Port = Port;
+      server.Open();
+      fServer = server;
     }
 
     protected override void DoClose()
     {
-      var listener = fListener;
-      fListener = null;
-      if (listener != null)
-        listener.Stop();
+      var server = fServer;
+      fServer = null;
+      if (server != null)
+        server.Close();
 
       // Kept-alive connections are closed too, so no request is taken after the channel closed.
       Connection[] connections;
@@ -61,32 +61,6 @@ namespace BranoMex.SDK.Server
         connections = fConnections.ToArray();
       foreach (var connection in connections)
         connection.Close();
-    }
-
-    private void ConnectionAccepted(IAsyncResult result)
-    {
-      var listener = (TcpListener)result.AsyncState;
-      Socket socket;
-      try
-      {
-        socket = listener.EndAcceptSocket(result);
-      }
-      catch (Exception)
-      {
-        // The listener was stopped.
-        return;
-      }
-
-      // The next connection is awaited at once, so connections are served side by side.
-      try
-      {
-        listener.BeginAcceptSocket(ConnectionAccepted, listener);
-      }
-      catch (Exception)
-      {
-      }
-
-      ServeConnection(new Connection(socket));
     }
 
     private void ServeConnection(Connection connection)
@@ -132,6 +106,21 @@ namespace BranoMex.SDK.Server
         lock (fConnections)
           fConnections.Remove(connection);
         connection.Close();
+      }
+    }
+
+    private class HttpServer : BranoMex.InternetPack.Server
+    {
+      private readonly IpHttpServerChannel fOwner;
+
+      public HttpServer(IpHttpServerChannel owner)
+      {
+        fOwner = owner;
+      }
+
+      protected override void HandleConnection(Connection connection)
+      {
+        fOwner.ServeConnection(connection);
       }
     }
 
