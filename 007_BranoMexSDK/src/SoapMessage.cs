@@ -1,18 +1,15 @@
 using System;
-using System.IO;
 
 namespace BranoMex.SDK
 {
   /// <summary>
-  /// The SOAP message format that the server configuration offers (ServerMessage type). Its
-  /// serializer is not part of this build: making one fails with NotSupportedException, so a
-  /// configuration that asks for it stops the server's setup with that message.
+  /// The SOAP message format that the server configuration offers (ServerMessage type); see
+  /// UnavailableMessage.
   /// </summary>
-  public class SoapMessage : Message
+  public class SoapMessage : UnavailableMessage
   {
-    public SoapMessage()
+    public SoapMessage() : base("SOAP")
     {
-      throw NotAvailable();
     }
 
     public SoapMode SoapMode { get; set; }
@@ -20,41 +17,6 @@ namespace BranoMex.SDK
     public override string DefaultDispatcherName
     {
       get { return "soap"; }
-    }
-
-    public override IMessage Clone()
-    {
-      throw NotAvailable();
-    }
-
-    protected override void InitializeSerializer()
-    {
-      throw NotAvailable();
-    }
-
-    protected override void InternalWriteToStream(Stream stream)
-    {
-      throw NotAvailable();
-    }
-
-    protected override void InternalReadFromStream(Stream stream)
-    {
-      throw NotAvailable();
-    }
-
-    public override Exception ReadException()
-    {
-      throw NotAvailable();
-    }
-
-    public override void WriteException(Exception exception)
-    {
-      throw NotAvailable();
-    }
-
-    private static Exception NotAvailable()
-    {
-      return new NotSupportedException("SOAP messages are not available in this build; use the Bin or JSON message.");
     }
   }
 }

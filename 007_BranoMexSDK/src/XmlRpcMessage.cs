@@ -1,58 +1,20 @@
 using System;
-using System.IO;
 
 namespace BranoMex.SDK
 {
   /// <summary>
-  /// The XML-RPC message format that the server configuration offers (ServerMessage type). Its
-  /// serializer is not part of this build: making one fails with NotSupportedException, so a
-  /// configuration that asks for it stops the server's setup with that message.
+  /// The XML-RPC message format that the server configuration offers (ServerMessage type); see
+  /// UnavailableMessage.
   /// </summary>
-  public class XmlRpcMessage : Message
+  public class XmlRpcMessage : UnavailableMessage
   {
-    public XmlRpcMessage()
+    public XmlRpcMessage() : base("XML-RPC")
     {
-      throw NotAvailable();
     }
 
     public override string DefaultDispatcherName
     {
       get { return "xmlrpc"; }
-    }
-
-    public override IMessage Clone()
-    {
-      throw NotAvailable();
-    }
-
-    protected override void InitializeSerializer()
-    {
-      throw NotAvailable();
-    }
-
-    protected override void InternalWriteToStream(Stream stream)
-    {
-      throw NotAvailable();
-    }
-
-    protected override void InternalReadFromStream(Stream stream)
-    {
-      throw NotAvailable();
-    }
-
-    public override Exception ReadException()
-    {
-      throw NotAvailable();
-    }
-
-    public override void WriteException(Exception exception)
-    {
-      throw NotAvailable();
-    }
-
-    private static Exception NotAvailable()
-    {
-      return new NotSupportedException("XML-RPC messages are not available in this build; use the Bin or JSON message.");
     }
   }
 }
