@@ -32,4 +32,7 @@ CREATE TABLE users (
 INSERT INTO customers (name, city) VALUES ('Alpha Trading', 'Brno'), ('Beta Works', 'Praha'), ('Gamma Foods', 'Brno');
 INSERT INTO orders (customer_id, ordered, amount) VALUES
   (1, '2024-01-10', 120.50), (1, '2024-02-11', 80.00), (2, '2024-02-15', 310.25), (3, '2024-03-01', 45.00);
+CREATE PROCEDURE count_orders(IN CustomerId INTEGER, OUT Total INTEGER)
+  SELECT COUNT(*) INTO Total FROM orders WHERE customer_id = CustomerId;
+
 INSERT INTO users (login, password) VALUES ('demo', 'demo');

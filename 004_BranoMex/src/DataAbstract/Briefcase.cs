@@ -104,15 +104,15 @@ namespace BranoMex.DataAbstract {
         foreach (string tableName in tables ?? new string[0])
         {
             DataTable table;
+            DataTable source = this.FindTable(tableName);
             if (dataset.Tables.Contains(tableName)) {
                 table = dataset.Tables[tableName];
                 // An existing table is emptied first, so its rows are replaced, not appended to.
                 table.Clear();
             } else {
-                table = new DataTable(tableName);
+                table = source.Clone();
                 dataset.Tables.Add(table);
             }
-            DataTable source = this.FindTable(tableName);
             
             // BeginLoadData suspends notifications and index maintenance during the bulk import;
             // EndLoadData in finally always restores them.

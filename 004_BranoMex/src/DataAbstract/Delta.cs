@@ -14,13 +14,17 @@ namespace BranoMex.DataAbstract
     Delete
   }
 
+  /// <summary>
+  /// The server's business processor marks a refused change Errored, and the adapters look for
+  /// Failed: both name the one status.
+  /// </summary>
   public enum ChangeStatus
   {
     Pending,
     Resolved,
     Failed,
     Unchanged,
-    Errored,
+    Errored = Failed,
     Applied
   }
 

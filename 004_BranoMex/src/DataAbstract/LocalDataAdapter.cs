@@ -635,7 +635,7 @@ namespace BranoMex.DataAbstract {
           BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod,
           null,
           null,
-          new object[] { sessionId, serviceName }
+          new object[] { serviceName, sessionId }
         );
       }
       catch (TargetInvocationException e) {
@@ -652,7 +652,7 @@ namespace BranoMex.DataAbstract {
           BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod,
           null,
           null,
-          new object[] { sessionId, service }
+          new object[] { service, sessionId }
         );
       }
       catch (TargetInvocationException e) {

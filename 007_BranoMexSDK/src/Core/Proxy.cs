@@ -87,12 +87,17 @@ namespace BranoMex.SDK
 
         /// <summary>
         /// The message one call uses: a clone when the remote service asks for cloned messages,
-        /// else the shared message.
+        /// else the shared message. Clones carry the shared message's client ID, given once, so
+        /// all calls belong to one session, as DynamicRequest's do.
         /// </summary>
         protected IMessage ___GetMessage()
         {
             if (fRemoteService != null && fRemoteService.CloneMessage)
+            {
+                if (fRemoteService.Message.ClientID == Guid.Empty)
+                    fRemoteService.Message.ClientID = Guid.NewGuid();
                 return fRemoteService.Message.Clone();
+            }
             return __Message;
         }
 

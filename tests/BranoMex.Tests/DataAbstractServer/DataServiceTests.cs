@@ -108,7 +108,7 @@ namespace BranoMex.Tests.DataAbstractServer
       delete.OldValues["id"] = ids[1]; delete.OldValues["name"] = name + "2"; delete.OldValues["city"] = "Ostrava";
       var result = Update(service, schema, delta);
 
-      var failed = result.Single(c => c.Status == ChangeStatus.Failed || c.Status == ChangeStatus.Errored);
+      var failed = result.Single(c => c.Status == ChangeStatus.Failed);
       Assert.Equal("Nowhere", failed.NewValues["city"]);
       Assert.Contains("name", failed.Message);
       var rows = Read(service.GetData(new[] { "Customers" }, new TableRequestInfo[] { new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1 } }), "Customers")

@@ -36,15 +36,21 @@ namespace BranoMex.Tests.DataAbstractServer
       return table.Rows.Cast<DataRow>().Select(r => r["id"] + " " + r["name"] + " " + r["amount"]).OrderBy(n => n).ToArray();
     }
 
-    [Fact]
-    public void LocalServiceGivesWhatTheChannelGives()
+    /// <summary>The Data Abstract configuration, connections and services of the program, in this process.</summary>
+    internal static void LoadProgramInProcess(SampleProgram program)
     {
       BranoMex.DataAbstract.Server.Configuration.LoadFromResource();
       if (!Engine.IsConnectionManagerRegistered)
-        new ConnectionManager(true).LoadFromFile(Path.Combine(fProgram.ProgramDirectory, "BranoMex.Server.daConnections"));
-      Assembly.LoadFrom(Path.Combine(fProgram.ProgramDirectory, "BranoMex.Server.exe"));
+        new ConnectionManager(true).LoadFromFile(Path.Combine(program.ProgramDirectory, "BranoMex.Server.daConnections"));
+      Assembly.LoadFrom(Path.Combine(program.ProgramDirectory, "BranoMex.Server.exe"));
       if (BranoMex.SDK.Server.Engine.SessionManager == null)
         BranoMex.SDK.Server.Engine.SessionManager = new MemorySessionManager();
+    }
+
+    [Fact]
+    public void LocalServiceGivesWhatTheChannelGives()
+    {
+      LoadProgramInProcess(fProgram);
       var sessionId = Guid.NewGuid();
       BranoMex.SDK.Server.Engine.SessionManager.GetSession(sessionId)["Connection"] = "MariaDB";
       var request = new TableRequestInfo[] { new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1, Parameters = new[] { new DataParameter("City", "Brno") } } };
