@@ -232,7 +232,10 @@ namespace BranoMex.SDK.Server
         handler(this, args);
 
       var password = Guid.NewGuid().ToString("N");
-      var certificate = new NetCoreCertificateBuilder(args.HashAlgorithm).Export(args.Subject, args.Issuer, password, true);
+      ICertificateBuilder builder = Type.GetType("System.Security.Cryptography.X509Certificates.CertificateRequest, System.Core") != null
+        ? (ICertificateBuilder)new NetCoreCertificateBuilder(args.HashAlgorithm)
+        : new BouncyCastleCertificateBuilder(args.HashAlgorithm);
+      var certificate = builder.Export(args.Subject, args.Issuer, password, true);
       NetworkServer.SetupConnectionSecurity(new X509Certificate2(certificate, password, X509KeyStorageFlags.Exportable));
     }
 

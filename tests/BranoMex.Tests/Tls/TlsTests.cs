@@ -99,6 +99,14 @@ namespace BranoMex.Tests.Tls
     }
 
     [Fact]
+    public void ProgramServesHttpsWithAGeneratedCertificate()
+    {
+      var port = ServerTestHelpers.FreePort();
+      using (new ServiceHost(ServiceHost.Config("Http", port, "    <SslOptions useTLS=\"true\" generateCertificate=\"true\" />")))
+        Assert.NotNull(CallOverHttps(port, "ApiCalcService", "ApiLibrary"));
+    }
+
+    [Fact]
     public void ProgramServesSuperTcpsWithCertificateFileOfItsConfiguration()
     {
       var pfx = MakeCertificate("localhost");
