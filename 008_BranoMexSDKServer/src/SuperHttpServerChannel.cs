@@ -83,13 +83,13 @@ namespace BranoMex.SDK.Server
       if (data.Length == 4 && data[0] == 'R' && data[1] == 'O' && data[2] == 'D' && data[3] == 'L')
       {
         using (var rodl = RodlResource.GetSystemRodl())
-          SendResponse(channelInfo, Helpers.StreamHelpers.StreamToBuffer(rodl), headers, userData);
+          SendResponse(channelInfo, Helpers.StreamHelpers.StreamToBuffer(rodl), null, userData);
         return;
       }
       if (data.Length < 17 || !SuperHttpPackageKind.IsValidKind(data[16]))
       {
         if (!ProcessUnknownHttpRequest(channelInfo, headers, path, data))
-          SendResponse(channelInfo, new byte[0], headers, null);
+          SendResponse(channelInfo, new byte[0], null, null);
         return;
       }
 
@@ -117,7 +117,7 @@ namespace BranoMex.SDK.Server
       }
       if (connection == null)
       {
-        SendResponse(channelInfo, ErrorPackage(data.Length >= 21 ? ReadInt32(data, 17) : 0, SuperHttpPackageKind.Error_InvalidClientId), headers, userData);
+        SendResponse(channelInfo, ErrorPackage(data.Length >= 21 ? ReadInt32(data, 17) : 0, SuperHttpPackageKind.Error_InvalidClientId), null, userData);
         return;
       }
       connection.LastTalk = DateTime.UtcNow.Ticks;
@@ -128,7 +128,7 @@ namespace BranoMex.SDK.Server
           var hello = new byte[6];
           hello[0] = SuperHttpPackageKind.Hello;
           WriteInt32(hello, 1, MaxPackageSize);
-          SendResponse(channelInfo, hello, headers, userData);
+          SendResponse(channelInfo, hello, null, userData);
           // Events queued while the client was away go out on its next wait.
           var queue = Engine.MessageQueueManager != null ? Engine.MessageQueueManager.FindMessageQueue(clientId) : null;
           if (queue != null && queue.Count > 0)
@@ -139,17 +139,17 @@ namespace BranoMex.SDK.Server
           lock (fConnections)
             fConnections.Remove(clientId);
           UnregisterConnection(connection);
-          SendResponse(channelInfo, new byte[] { SuperHttpPackageKind.Goodbye }, headers, userData);
+          SendResponse(channelInfo, new byte[] { SuperHttpPackageKind.Goodbye }, null, userData);
           break;
 
         case SuperHttpPackageKind.Package:
           var id = ReadInt32(data, 17);
           if (data.Length - 21 > MaxPackageSize)
           {
-            SendResponse(channelInfo, ErrorPackage(id, SuperHttpPackageKind.Error_QueueFull), headers, userData);
+            SendResponse(channelInfo, ErrorPackage(id, SuperHttpPackageKind.Error_QueueFull), null, userData);
             return;
           }
-          SendResponse(channelInfo, new byte[] { SuperHttpPackageKind.AsyncWait }, headers, userData);
+          SendResponse(channelInfo, new byte[] { SuperHttpPackageKind.AsyncWait }, null, userData);
           var request = new MemoryStream(data, 21, data.Length - 21);
           System.Threading.ThreadPool.QueueUserWorkItem(s => DispatchPackage(connection, channelInfo, id, request));
           break;
@@ -159,7 +159,7 @@ namespace BranoMex.SDK.Server
           {
             if (connection.ResponseQueue.Count > 0)
             {
-              SendResponse(channelInfo, TakeResponses(connection), headers, userData);
+              SendResponse(channelInfo, TakeResponses(connection), null, userData);
               return;
             }
             connection.WaitingConnections.Enqueue(new SuperHttpServerConnection.WaitingConnection(channelInfo));
@@ -167,7 +167,7 @@ namespace BranoMex.SDK.Server
           break;
 
         default:
-          SendResponse(channelInfo, ErrorPackage(0, SuperHttpPackageKind.Error_UnknownOption), headers, userData);
+          SendResponse(channelInfo, ErrorPackage(0, SuperHttpPackageKind.Error_UnknownOption), null, userData);
           break;
       }
     }

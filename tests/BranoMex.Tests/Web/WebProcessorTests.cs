@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -12,8 +11,8 @@ namespace BranoMex.Tests.Web
 {
   /// <summary>
   /// The ASP.NET handlers (WebProcessor, SuperHttpWebProcessor) in an ASP.NET application:
-  /// server.ashx and superhttp.ashx hand them the requests, bin/ holds the SDK and the services. The application runs on Mono's ASP.NET
-  /// runtime through AspNetHost.Program.cs, which stands in for xsp4 (see there).
+  /// server.ashx and superhttp.ashx hand them the requests, bin/ holds the SDK and the services. The application runs under
+  /// Debian's fastcgi-mono-server4 (of the xsp family; xsp4 itself no longer starts on Debian's Mono 6.8) behind nginx.
   /// </summary>
   public class WebProcessorTests
   {
@@ -30,22 +29,26 @@ namespace BranoMex.Tests.Web
       foreach (var handler in new[] { "server.ashx", "superhttp.ashx" })
         File.Copy(Path.Combine(ServiceHost.SourceDirectory("Web"), handler), Path.Combine(site, handler));
 
-      var host = Path.Combine(bin, "AspNetHost.exe");
-      var parameters = new CompilerParameters(new[] { "System.dll", "System.Web.dll" }, host) { GenerateExecutable = true, CompilerOptions = "/define:ASPNET_HOST" };
-      using (var compiler = new Microsoft.CSharp.CSharpCodeProvider())
-      {
-        var result = compiler.CompileAssemblyFromFile(parameters, Path.Combine(ServiceHost.SourceDirectory("Web"), "AspNetHost.Program.cs"));
-        Assert.False(result.Errors.HasErrors, String.Join("\n", result.Errors.Cast<CompilerError>().Select(e => e.ToString())));
-      }
-
+      // nginx hands the requests to fastcgi-mono-server4 (both Debian packages), which runs the
+      // application on Mono's ASP.NET runtime.
       var port = ServerTestHelpers.FreePort();
-      var xsp = ServerTestHelpers.Start("mono", "\"" + host + "\" 127.0.0.1 " + port + " \"" + site + "\"");
+      var fastCgiPort = ServerTestHelpers.FreePort();
+      var nginxConfig = Path.Combine(site, "nginx.conf");
+      File.WriteAllText(nginxConfig, "master_process off; daemon off; pid " + site + "/nginx.pid; error_log " + site + "/nginx.log;\n" +
+        "events { worker_connections 64; }\nhttp { access_log off; client_body_temp_path " + site + "; fastcgi_temp_path " + site + ";\n" +
+        " server { listen 127.0.0.1:" + port + "; root " + site + ";\n  location / { include /etc/nginx/fastcgi_params; fastcgi_pass 127.0.0.1:" + fastCgiPort + ";\n" +
+        "   fastcgi_split_path_info ^(.+?\\.ashx)(/.*)$; fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; fastcgi_param PATH_INFO $fastcgi_path_info; } } }\n");
+      var fastCgi = ServerTestHelpers.Start("fastcgi-mono-server4", "/applications=/:" + site + "/ /socket=tcp:127.0.0.1:" + fastCgiPort);
+      var nginx = ServerTestHelpers.Start("nginx", "-c \"" + nginxConfig + "\"");
       try
       {
-        Assert.Contains("Listening", xsp.StandardOutput.ReadLine() ?? xsp.StandardError.ReadToEnd());
         var url = "http://127.0.0.1:" + port + "/server.ashx/";
         HttpStatusCode status;
-        var page = ServerTestHelpers.Get(url, out status, 10);
+        string page;
+        var until = DateTime.UtcNow.AddSeconds(30);
+        do
+          page = ServerTestHelpers.Get(url, out status, 10);
+        while (status == HttpStatusCode.BadGateway && DateTime.UtcNow < until && !fastCgi.HasExited);
         Assert.True(status == HttpStatusCode.OK, page);
         Assert.Contains("ApiCalcService", page);
 
@@ -76,8 +79,8 @@ namespace BranoMex.Tests.Web
       }
       finally
       {
-        ServerTestHelpers.Kill(xsp);
-        xsp.Dispose();
+        ServerTestHelpers.Kill(nginx);
+        ServerTestHelpers.Kill(fastCgi);
         try
         {
           Directory.Delete(site, true);
