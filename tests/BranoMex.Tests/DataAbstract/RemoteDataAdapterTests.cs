@@ -99,6 +99,14 @@ namespace BranoMex.Tests.DataAbstract
     }
 
     [Fact]
+    public void RemoteCommandWithTheStandardRequestRefusesToGiveOutputParameters()
+    {
+      DataParameter[] output;
+      var error = Assert.Throws<DACommunicationException>(() => new RemoteCommand().Execute("CountOrders", new DataParameter[0], out output));
+      Assert.Contains("IncomingParametersParameter", error.Message);
+    }
+
+    [Fact]
     public void LocalAdapterFillsTheSameRowsAsTheChannel()
     {
       LocalAccessTests.LoadProgramInProcess(fProgram);
