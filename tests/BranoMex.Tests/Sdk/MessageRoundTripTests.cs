@@ -25,7 +25,7 @@ namespace BranoMex.Tests.Sdk
     static readonly DateTime When = new DateTime(2024, 5, 6, 7, 8, 9, 123);
     static readonly Guid Id = new Guid("0f8fad5b-d9cb-469f-a165-70867728950e");
 
-    static void WriteAll(IMessage m)
+    internal static void WriteAll(IMessage m)
     {
       m.InitializeRequestMessage(null, "Lib", "OrderService", "Place");
       m.WriteInt32("i", -42);
@@ -52,7 +52,7 @@ namespace BranoMex.Tests.Sdk
       m.FinalizeMessage();
     }
 
-    static void ReadAll(IMessage m)
+    internal static void ReadAll(IMessage m)
     {
       Assert.Equal("OrderService", m.InterfaceName);
       Assert.Equal("Place", m.MessageName);
@@ -80,7 +80,7 @@ namespace BranoMex.Tests.Sdk
       Assert.Equal(When, xs.DateTime); Assert.Equal(60, xs.TimeZoneOffset);
     }
 
-    static T RoundTrip<T>(T sent) where T : IMessage, new()
+    internal static T RoundTrip<T>(T sent) where T : IMessage, new()
     {
       var stream = new MemoryStream();
       sent.WriteToStream(stream);
