@@ -14,7 +14,7 @@ namespace BranoMex.SDK.Server
   public partial class HttpSysServerChannel
   {
     private readonly List<HttpSysBinding> fBindings = new List<HttpSysBinding>();
-    private HttpListener fListener;
+    private HttpSysListener fListener;
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
     public List<HttpSysBinding> Bindings
@@ -30,12 +30,7 @@ namespace BranoMex.SDK.Server
 
     protected override void DoOpen()
     {
-      var listener = new HttpListener();
-      foreach (var binding in fBindings)
-        listener.Prefixes.Add(binding.Prefix);
-      listener.Start();
-      fListener = listener;
-      listener.BeginGetContext(RequestReceived, listener);
+      fListener = new HttpSysListener(fBindings, ProcessContext);
     }
 
     protected override void DoClose()
@@ -46,53 +41,93 @@ namespace BranoMex.SDK.Server
         listener.Close();
     }
 
+    private void ProcessContext(HttpListenerContext context)
+    {
+      var handler = OnHttpRequest;
+      if (handler != null)
+      {
+        var args = new HttpSysRequestEventArgs(context);
+        bool failed = false;
+        try
+        {
+          handler(this, args);
+        }
+        catch (Exception)
+        {
+          failed = true;
+        }
+        if (failed || args.Handled)
+        {
+          HttpSysListener.Answer(context, null);
+          return;
+        }
+      }
+
+      var info = new HttpSysServerChannelInfo(this, context);
+      HttpSysListener.Answer(context, output => ProcessHttpRequest(info, info, info, context.Request.InputStream, output));
+    }
+  }
+
+  /// <summary>
+  /// A System.Net.HttpListener on the bindings' prefixes that hands every request to its handler
+  /// on a pool thread; the next request is awaited at once, so requests are answered side by side.
+  /// </summary>
+  internal sealed class HttpSysListener
+  {
+    private readonly HttpListener fListener = new HttpListener();
+    private readonly Action<HttpListenerContext> fHandler;
+
+    public HttpSysListener(IEnumerable<HttpSysBinding> bindings, Action<HttpListenerContext> handler)
+    {
+      fHandler = handler;
+      foreach (var binding in bindings)
+        fListener.Prefixes.Add(binding.Prefix);
+      fListener.Start();
+      fListener.BeginGetContext(RequestReceived, null);
+    }
+
+    public void Close()
+    {
+      fListener.Close();
+    }
+
     private void RequestReceived(IAsyncResult result)
     {
-      var listener = (HttpListener)result.AsyncState;
       HttpListenerContext context;
       try
       {
-        context = listener.EndGetContext(result);
+        context = fListener.EndGetContext(result);
       }
       catch (Exception)
       {
         // The listener was closed.
         return;
       }
-
-      // The next request is awaited at once, so requests are answered side by side.
       try
       {
-        listener.BeginGetContext(RequestReceived, listener);
+        fListener.BeginGetContext(RequestReceived, null);
       }
       catch (Exception)
       {
       }
-
-      ProcessContext(context);
+      fHandler(context);
     }
 
-    private void ProcessContext(HttpListenerContext context)
+    /// <summary>
+    /// Writes what process puts in the stream (nothing when it is null) as the answer, and closes
+    /// the response whatever happens.
+    /// </summary>
+    public static void Answer(HttpListenerContext context, Action<MemoryStream> process)
     {
       try
       {
-        var handler = OnHttpRequest;
-        if (handler != null)
-        {
-          var args = new HttpSysRequestEventArgs(context);
-          handler(this, args);
-          if (args.Handled)
-            return;
-        }
-
-        var info = new HttpSysServerChannelInfo(this, context);
-        using (var output = new MemoryStream())
-        {
-          ProcessHttpRequest(info, info, info, context.Request.InputStream, output);
-          context.Response.ContentLength64 = output.Length;
-          output.Position = 0;
-          output.WriteTo(context.Response.OutputStream);
-        }
+        if (process != null)
+          using (var output = new MemoryStream())
+          {
+            process(output);
+            context.Response.ContentLength64 = output.Length;
+            output.WriteTo(context.Response.OutputStream);
+          }
       }
       catch (Exception)
       {

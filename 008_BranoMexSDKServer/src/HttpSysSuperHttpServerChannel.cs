@@ -20,7 +20,7 @@ namespace BranoMex.SDK.Server
   public class HttpSysSuperHttpServerChannel : SuperHttpServerChannel
   {
     private readonly System.Collections.Generic.List<HttpSysBinding> fBindings = new System.Collections.Generic.List<HttpSysBinding>();
-    private HttpListener fListener;
+    private HttpSysListener fListener;
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
     public System.Collections.Generic.List<HttpSysBinding> Bindings
@@ -30,12 +30,7 @@ namespace BranoMex.SDK.Server
 
     protected override void OpenHttpChannel()
     {
-      var listener = new HttpListener();
-      foreach (var binding in fBindings)
-        listener.Prefixes.Add(binding.Prefix);
-      listener.Start();
-      fListener = listener;
-      listener.BeginGetContext(RequestReceived, listener);
+      fListener = new HttpSysListener(fBindings, RequestReceived);
     }
 
     protected override void CloseHttpChannel()
@@ -71,55 +66,15 @@ namespace BranoMex.SDK.Server
       }
     }
 
-    private void RequestReceived(IAsyncResult result)
+    private void RequestReceived(HttpListenerContext context)
     {
-      var listener = (HttpListener)result.AsyncState;
-      HttpListenerContext context;
-      try
-      {
-        context = listener.EndGetContext(result);
-      }
-      catch (Exception)
-      {
-        // The listener was closed.
-        return;
-      }
-      try
-      {
-        listener.BeginGetContext(RequestReceived, listener);
-      }
-      catch (Exception)
-      {
-      }
-
       var info = new HttpSysServerChannel.HttpSysServerChannelInfo(this, context);
       if (context.Request.HttpMethod == "POST")
       {
         ProcessRequest(info, null, context.Request.Url.AbsolutePath, StreamHelpers.StreamToBuffer(StreamHelpers.StreamToSeekableStream(context.Request.InputStream)), null);
         return;
       }
-      try
-      {
-        using (var output = new MemoryStream())
-        {
-          ProcessHttpRequest(info, info, info, context.Request.InputStream, output);
-          context.Response.ContentLength64 = output.Length;
-          output.WriteTo(context.Response.OutputStream);
-        }
-      }
-      catch (Exception)
-      {
-      }
-      finally
-      {
-        try
-        {
-          context.Response.Close();
-        }
-        catch (Exception)
-        {
-        }
-      }
+      HttpSysListener.Answer(context, output => ProcessHttpRequest(info, info, info, context.Request.InputStream, output));
     }
   }
 }

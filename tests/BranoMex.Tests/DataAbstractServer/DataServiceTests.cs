@@ -170,15 +170,7 @@ namespace BranoMex.Tests.DataAbstractServer
         using (var writer = new StreamWriter(request.GetRequestStream()))
           writer.Write(body);
       }
-      HttpWebResponse response;
-      try { response = (HttpWebResponse)request.GetResponse(); }
-      catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
-      using (response)
-      using (var reader = new StreamReader(response.GetResponseStream()))
-      {
-        status = response.StatusCode;
-        return reader.ReadToEnd();
-      }
+      return BranoMex.Tests.Server.ServerTestHelpers.Answer(request, out status);
     }
 
     [Fact]

@@ -40,21 +40,7 @@ namespace BranoMex.Tests.HttpApi
         using (var stream = request.GetRequestStream())
           stream.Write(body, 0, body.Length);
       }
-      HttpWebResponse response;
-      try
-      {
-        response = (HttpWebResponse)request.GetResponse();
-      }
-      catch (WebException ex) when (ex.Response != null)
-      {
-        response = (HttpWebResponse)ex.Response;
-      }
-      using (response)
-      using (var reader = new StreamReader(response.GetResponseStream()))
-      {
-        status = response.StatusCode;
-        return reader.ReadToEnd();
-      }
+      return ServerTestHelpers.Answer(request, out status);
     }
 
     [Fact]

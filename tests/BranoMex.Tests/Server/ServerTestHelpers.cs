@@ -86,26 +86,32 @@ namespace BranoMex.Tests.Server
         {
           var request = (HttpWebRequest)WebRequest.Create(url);
           request.Timeout = 10000;
-          HttpWebResponse response;
-          try
-          {
-            response = (HttpWebResponse)request.GetResponse();
-          }
-          catch (WebException ex) when (ex.Response != null)
-          {
-            response = (HttpWebResponse)ex.Response;
-          }
-          using (response)
-          using (var reader = new StreamReader(response.GetResponseStream()))
-          {
-            status = response.StatusCode;
-            return reader.ReadToEnd();
-          }
+          return Answer(request, out status);
         }
         catch (WebException) when (DateTime.UtcNow < until)
         {
           Thread.Sleep(250);
         }
+      }
+    }
+
+    /// <summary>The status code and body of the request's answer, an error status included.</summary>
+    public static string Answer(HttpWebRequest request, out HttpStatusCode status)
+    {
+      HttpWebResponse response;
+      try
+      {
+        response = (HttpWebResponse)request.GetResponse();
+      }
+      catch (WebException ex) when (ex.Response != null)
+      {
+        response = (HttpWebResponse)ex.Response;
+      }
+      using (response)
+      using (var reader = new StreamReader(response.GetResponseStream()))
+      {
+        status = response.StatusCode;
+        return reader.ReadToEnd();
       }
     }
 
