@@ -65,20 +65,11 @@ namespace BranoMex.SDK
       return content.Contains("<methodCall") || content.Contains("<methodResponse");
     }
 
-    private static XmlElement Add(XmlNode parent, string name, string text = null)
-    {
-      var element = (parent as XmlDocument ?? parent.OwnerDocument).CreateElement(name);
-      if (text != null)
-        element.InnerText = text;
-      parent.AppendChild(element);
-      return element;
-    }
-
     private XmlElement NewDocument(string rootName)
     {
       fDocument = new XmlDocument();
       fDocument.AppendChild(fDocument.CreateXmlDeclaration("1.0", null, null));
-      return Add(fDocument, rootName);
+      return XmlRpcSerializer.Add(fDocument, rootName);
     }
 
     private void IntInitializeMessage(string interfaceName, string messageName, MessageType messageType)
@@ -107,9 +98,9 @@ namespace BranoMex.SDK
         // As in JsonMessage, the "Default" interface is not named in the method name.
         root = NewDocument("methodCall");
         bool qualified = !String.IsNullOrEmpty(interfaceName) && interfaceName != "Default";
-        Add(root, "methodName", qualified ? interfaceName + "." + messageName : messageName);
+        XmlRpcSerializer.Add(root, "methodName", qualified ? interfaceName + "." + messageName : messageName);
       }
-      fParams = Add(root, "params");
+      fParams = XmlRpcSerializer.Add(root, "params");
       InterfaceName = interfaceName;
       MessageName = messageName;
       MessageType = messageType;
@@ -142,9 +133,9 @@ namespace BranoMex.SDK
 
     private static void AddMember(XmlElement structElement, string name, string type, string text)
     {
-      var member = Add(structElement, "member");
-      Add(member, "name", name);
-      Add(Add(member, "value"), type, text);
+      var member = XmlRpcSerializer.Add(structElement, "member");
+      XmlRpcSerializer.Add(member, "name", name);
+      XmlRpcSerializer.Add(XmlRpcSerializer.Add(member, "value"), type, text);
     }
 
     /// <summary>
@@ -153,8 +144,8 @@ namespace BranoMex.SDK
     /// </summary>
     public override void WriteException(Exception exception)
     {
-      var fault = NewDocument("methodResponse");
-      var faultStruct = Add(Add(Add(fault, "fault"), "value"), "struct");
+      var fault = XmlRpcSerializer.Add(NewDocument("methodResponse"), "fault");
+      var faultStruct = XmlRpcSerializer.Add(XmlRpcSerializer.Add(fault, "value"), "struct");
       AddMember(faultStruct, "faultCode", "int", FAULT_CODE.ToString(System.Globalization.CultureInfo.InvariantCulture));
       AddMember(faultStruct, "faultString", "string", TypeHelpers.GetTypeName(exception.GetType()) + ": " + GetExceptionMessage(exception));
       fParams = null;

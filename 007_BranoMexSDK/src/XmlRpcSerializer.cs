@@ -56,9 +56,9 @@ namespace BranoMex.SDK
             fIndex = saved.Value;
         }
 
-        private XmlElement Add(XmlElement parent, string name, string text = null)
+        internal static XmlElement Add(XmlNode parent, string name, string text = null)
         {
-            var element = parent.OwnerDocument.CreateElement(name);
+            var element = (parent as XmlDocument ?? parent.OwnerDocument).CreateElement(name);
             if (text != null)
                 element.InnerText = text;
             parent.AppendChild(element);
