@@ -3,6 +3,8 @@ using System.IO;
 using System.Xml;
 using BranoMex.SDK;
 using BranoMex.SDK.Exceptions;
+using BranoMex.SDK.Server;
+using BranoMex.Tests.Server;
 using BranoMex.SDK.Types;
 using Xunit;
 
@@ -78,6 +80,47 @@ namespace BranoMex.Tests.Sdk
       Assert.Equal(new byte[] { 0, 1, 255 }, ((Binary)m.Read("bin", typeof(Binary), StreamingFormat.Default)).ToArray());
       var xs = (XsDateTime)m.Read("xs", typeof(XsDateTime), StreamingFormat.Default);
       Assert.Equal(When, xs.DateTime); Assert.Equal(60, xs.TimeZoneOffset);
+    }
+
+    /// <summary>
+    /// An in-process NetworkServer over HTTP serving the message answers CalcService.Sum called
+    /// through 007's HTTP client channel with a new message, and passes the service's exception on;
+    /// then more gets the message's URL.
+    /// </summary>
+    internal static void ServerAnswersSumAndSendsTheServiceException(ServerMessageConfiguration serverMessage, Func<IMessage> newMessage, Action<string> more = null)
+    {
+      var port = ServerTestHelpers.FreePort();
+      var configuration = new NetworkServerConfiguration();
+      configuration.ServerChannel.ChannelType = ServerChannelType.Http;
+      configuration.ServerChannel.Port = port;
+      configuration.ServerMessages.Add(serverMessage);
+      var server = new NetworkServer();
+      server.SetupServer(configuration);
+      server.Start();
+      try
+      {
+        var url = "http://127.0.0.1:" + port + "/" + newMessage().DefaultDispatcherName;
+        Func<int, IMessage> sum = a =>
+        {
+          var message = newMessage();
+          var channel = new IpHttpClientChannel { TargetUrl = url };
+          message.InitializeRequestMessage(channel, "CalcLibrary", "CalcService", "Sum");
+          message.WriteInt32("A", a);
+          message.WriteInt32("B", 3);
+          message.FinalizeMessage();
+          channel.Dispatch(message);
+          return message;
+        };
+        Assert.Equal(5, sum(2).ReadInt32("Result"));
+        var ex = Assert.ThrowsAny<Exception>(() => sum(-1));
+        Assert.Contains("Only positive numbers are summed.", ex.Message);
+        if (more != null)
+          more(url);
+      }
+      finally
+      {
+        server.Stop();
+      }
     }
 
     internal static T RoundTrip<T>(T sent) where T : IMessage, new()

@@ -36,36 +36,9 @@ namespace BranoMex.Tests.Sdk
     [Fact]
     public void ServerConfiguredForSoapAnswersTheClientAndSendsTheServiceException()
     {
-      var port = ServerTestHelpers.FreePort();
-      var configuration = new NetworkServerConfiguration();
-      configuration.ServerChannel.ChannelType = ServerChannelType.Http;
-      configuration.ServerChannel.Port = port;
       // The server answers document/literal, the client calls in the RPC layout (Auto).
-      configuration.ServerMessages.Add(new ServerMessageConfiguration(ServerMessageType.SOAP, 0, false, SoapMode.DocumentLiteral));
-      var server = new NetworkServer();
-      server.SetupServer(configuration);
-      server.Start();
-      try
-      {
-        Func<int, IMessage> sum = a =>
-        {
-          var message = new SoapMessage();
-          var channel = new IpHttpClientChannel { TargetUrl = "http://127.0.0.1:" + port + "/" + message.DefaultDispatcherName };
-          message.InitializeRequestMessage(channel, "CalcLibrary", "CalcService", "Sum");
-          message.WriteInt32("A", a);
-          message.WriteInt32("B", 3);
-          message.FinalizeMessage();
-          channel.Dispatch(message);
-          return message;
-        };
-        Assert.Equal(5, sum(2).ReadInt32("Result"));
-        var ex = Assert.ThrowsAny<Exception>(() => sum(-1));
-        Assert.Contains("Only positive numbers are summed.", ex.Message);
-      }
-      finally
-      {
-        server.Stop();
-      }
+      MessageRoundTripTests.ServerAnswersSumAndSendsTheServiceException(
+        new ServerMessageConfiguration(ServerMessageType.SOAP, 0, false, SoapMode.DocumentLiteral), () => new SoapMessage());
     }
   }
 }

@@ -43,31 +43,9 @@ namespace BranoMex.Tests.Sdk
     [Fact]
     public void NetworkServerAnswersXmlRpcCallsAndFaults()
     {
-      var port = ServerTestHelpers.FreePort();
-      var configuration = new NetworkServerConfiguration();
-      configuration.ServerChannel.ChannelType = ServerChannelType.Http;
-      configuration.ServerChannel.Port = port;
-      configuration.ServerMessages.Add(new ServerMessageConfiguration(ServerMessageType.XmlRpc, 0, false, SoapMode.Auto));
-      var server = new NetworkServer();
-      server.SetupServer(configuration);
-      server.Start();
-      try
+      MessageRoundTripTests.ServerAnswersSumAndSendsTheServiceException(
+        new ServerMessageConfiguration(ServerMessageType.XmlRpc, 0, false, SoapMode.Auto), () => new XmlRpcMessage(), url =>
       {
-        var url = "http://127.0.0.1:" + port + "/xmlrpc";
-        Func<int, IMessage> sum = a =>
-        {
-          var message = new XmlRpcMessage();
-          message.InitializeRequestMessage(null, "CalcLibrary", "CalcService", "Sum");
-          message.WriteInt32("A", a);
-          message.WriteInt32("B", 3);
-          message.FinalizeMessage();
-          new IpHttpClientChannel { TargetUrl = url }.Dispatch(message);
-          return message;
-        };
-        Assert.Equal(5, sum(2).ReadInt32("Result"));
-        var ex = Assert.ThrowsAny<Exception>(() => sum(-1));
-        Assert.Contains("Only positive numbers are summed.", ex.Message);
-
         var request = (HttpWebRequest)WebRequest.Create(url);
         request.Method = "POST";
         request.ContentType = "text/xml";
@@ -81,11 +59,7 @@ namespace BranoMex.Tests.Sdk
           Assert.StartsWith("text/xml", response.ContentType);
           Assert.Contains("<methodResponse><params><param><value><i4>42</i4></value></param></params></methodResponse>", reader.ReadToEnd());
         }
-      }
-      finally
-      {
-        server.Stop();
-      }
+      });
     }
   }
 }
