@@ -6,6 +6,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
+// The test classes run one after the other: Mono 6.8 was seen to crash once while loading types
+// on several test threads at the same time, and in sequence the run takes a few seconds longer.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BranoMex.Tests.Server
 {
   internal static class ServerTestHelpers
