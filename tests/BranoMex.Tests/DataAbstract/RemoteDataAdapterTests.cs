@@ -60,6 +60,7 @@ namespace BranoMex.Tests.DataAbstract
     public void FillsUpdatesAndReportsTheFailedChange()
     {
       var adapter = Adapter();
+      Assert.NotNull(adapter.Schema.FindDataset("Orders").Fields.FindItem("customer_id"));
       var data = new DataSet();
       adapter.Fill(data, new[] { "Customers", "Orders" });
       Assert.Contains(data.Tables["Customers"].Rows.Cast<DataRow>(), r => (string)r["name"] == "Beta Works");
