@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using BranoMex.DataAbstract.Server;
@@ -22,10 +21,7 @@ namespace BranoMex.Tests.DataAbstractServer
 
     public SampleProgram()
     {
-      var listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
+      Port = BranoMex.Tests.Server.ServerTestHelpers.FreePort();
       fFolder = Path.Combine(Path.GetTempPath(), "bmdaserver-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(fFolder);
       foreach (var file in Directory.GetFiles(ProgramFolder()))
