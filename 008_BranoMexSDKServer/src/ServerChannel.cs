@@ -253,6 +253,10 @@ namespace BranoMex.SDK.Server
       var responseOptions = ResponseOptions.roDefault;
       var serviceName = message.InterfaceName;
       var methodName = message.MessageName;
+      // A request that names no session (JSON without SessionIdAsId, POST, SOAP or XML-RPC without
+      // a client ID) gets a session of its own, not the one of every other such caller.
+      if (message.ClientID == Guid.Empty)
+        message.ClientID = Guid.NewGuid();
       var clientId = message.ClientID;
       ServiceInfo service = null;
       IROService instance = null;

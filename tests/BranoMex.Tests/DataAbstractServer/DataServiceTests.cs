@@ -74,6 +74,18 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.ThrowsAny<Exception>(() => client.Service.GetSchema(""));
     }
 
+    [Fact]
+    public void JsonCallsWithoutClientIdGetNoOtherCallersSession()
+    {
+      using (var web = new WebClient())
+      {
+        Func<string, string, string> call = (method, parameters) =>
+          web.UploadString("http://127.0.0.1:" + fProgram.Port + "/json", "{\"method\":\"" + method + "\",\"params\":" + parameters + ",\"id\":\"1\"}");
+        Assert.Contains("\"result\":true", call("SampleLoginService.LoginEx", "{\"aLoginString\":\"User Id=demo;Password=demo\"}"));
+        Assert.Contains("\"error\"", call("SampleService.GetSchema", "{\"aFilter\":\"\"}"));
+      }
+    }
+
     [Theory]
     [InlineData("PostgreSQL")]
     [InlineData("MariaDB")]

@@ -30,7 +30,7 @@ namespace BranoMex.Tests.DataAbstractServer
         "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><configSections>" +
         "<section name=\"ServerConfiguration\" type=\"BranoMex.SDK.Server.ServerConfigurationSection, BranoMex.SDK.Server\" />" +
         "</configSections><ServerConfiguration><ServerChannel type=\"Http\" port=\"" + Port + "\" />" +
-        "<ServerMessages><ServerMessage type=\"Bin\" /></ServerMessages><SessionManager type=\"Memory\" /></ServerConfiguration></configuration>");
+        "<ServerMessages><ServerMessage type=\"Bin\" /><ServerMessage type=\"JSON\" /></ServerMessages><SessionManager type=\"Memory\" /></ServerConfiguration></configuration>");
       var info = new ProcessStartInfo("mono", "\"" + Path.Combine(fFolder, "BranoMex.Server.exe") + "\" /cli")
       {
         UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = fFolder,
