@@ -111,9 +111,9 @@ namespace BranoMex.Tests.DataAbstractServer
 
       var delta = new Delta(schema.DataTables["Customers"]);
       var insert = delta.Add(1); insert.Type = ChangeType.Insert;
-      insert.NewValues["id"] = -1; insert.NewValues["name"] = name + "3"; insert.NewValues["city"] = "Plzen";
+      insert.NewValues["id"] = -1; insert.NewValues["name"] = name + "3"; insert.NewValues["city"] = "Plzeň";
       var update = delta.Add(2); update.Type = ChangeType.Update;
-      update.OldValues["id"] = ids[0]; update.NewValues["id"] = ids[0]; update.OldValues["name"] = name + "1"; update.NewValues["name"] = name + "1"; update.OldValues["city"] = "Ostrava"; update.NewValues["city"] = "Zlin";
+      update.OldValues["id"] = ids[0]; update.NewValues["id"] = ids[0]; update.OldValues["name"] = name + "1"; update.NewValues["name"] = name + "1"; update.OldValues["city"] = "Ostrava"; update.NewValues["city"] = "Zlín";
       var bad = delta.Add(3); bad.Type = ChangeType.Insert;
       bad.NewValues["id"] = -2; bad.NewValues["name"] = null; bad.NewValues["city"] = "Nowhere";
       var delete = delta.Add(4); delete.Type = ChangeType.Delete;
@@ -125,9 +125,9 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.Contains("name", failed.Message);
       var rows = Read(service.GetData(new[] { "Customers" }, new TableRequestInfo[] { new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1 } }), "Customers")
         .Rows.Cast<DataRow>().Where(r => ((string)r["name"]).StartsWith(name)).ToDictionary(r => (string)r["name"], r => (string)r["city"]);
-      Assert.Equal("Zlin", rows[name + "1"]);
+      Assert.Equal("Zlín", rows[name + "1"]);
       Assert.False(rows.ContainsKey(name + "2"));
-      Assert.Equal("Plzen", rows[name + "3"]);
+      Assert.Equal("Plzeň", rows[name + "3"]);
     }
 
     private static Delta Update(DataAbstractService_Proxy service, ServiceSchema schema, Delta delta)
