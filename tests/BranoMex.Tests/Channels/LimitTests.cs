@@ -53,12 +53,15 @@ namespace BranoMex.Tests.Channels
       return text.ToString();
     }
 
-    [Fact]
-    public void RequestOverTheMaximumSizeIsRefused()
+    [Theory]
+    [InlineData(ServerChannelType.Tcp)]
+    [InlineData(ServerChannelType.Http)]
+    public void RequestOverTheMaximumSizeIsRefused(ServerChannelType channelType)
     {
-      Start(ServerChannelType.Tcp, 1000);
+      Start(channelType, 1000);
       fServer.Start();
-      using (var channel = new IpTcpClientChannel { Hostname = "127.0.0.1", Port = fPort })
+      using (var channel = channelType == ServerChannelType.Tcp ? (ClientChannel)new IpTcpClientChannel { Hostname = "127.0.0.1", Port = fPort }
+        : new IpHttpClientChannel { TargetUrl = "http://127.0.0.1:" + fPort + "/bin" })
       {
         Say(channel, Guid.NewGuid(), "Say", "short");
         var ex = Assert.ThrowsAny<Exception>(() => Say(channel, Guid.NewGuid(), "Say", LongText()));
