@@ -10,6 +10,7 @@ namespace BranoMex.SDK.Server
     {
       ServiceName = serverName;
       fServer = server;
+      CanPauseAndContinue = true;
     }
 
     #endregion

@@ -197,6 +197,14 @@ namespace BranoMex.Tests.Server
           ServerTestHelpers.Get("http://127.0.0.1:" + port + "/", out status, 30);
           Assert.Equal(HttpStatusCode.OK, status);
           pid = int.Parse(File.ReadAllText(lockFile).Trim());
+
+          // SIGUSR1 pauses the service (the server stops serving), SIGUSR2 continues it.
+          ServerTestHelpers.Start("kill", "-USR1 " + pid).WaitForExit();
+          System.Threading.Thread.Sleep(2000);
+          Assert.Throws<WebException>(() => ServerTestHelpers.Get("http://127.0.0.1:" + port + "/", out status));
+          ServerTestHelpers.Start("kill", "-USR2 " + pid).WaitForExit();
+          ServerTestHelpers.Get("http://127.0.0.1:" + port + "/", out status, 30);
+          Assert.Equal(HttpStatusCode.OK, status);
         }
         finally
         {
