@@ -41,13 +41,14 @@ namespace BranoMex.SDK.Server
         }
 
         /// <summary>
-        /// No default is declared. Unlike DefaultSessionManagerConfiguration, which makes a new
-        /// Guid on every read, this value stays the same between reads.
+        /// No default is declared: an absent id reads as the empty Guid. Unlike
+        /// DefaultSessionManagerConfiguration, which makes a new Guid on every read, this value
+        /// stays the same between reads.
         /// </summary>
         [ConfigurationProperty(PROPERTY_NAME_OLYMPIA_ID, IsRequired = false)]
         public Guid OlympiaApplicationId
         {
-            get { return (Guid)this[PROPERTY_NAME_OLYMPIA_ID]; }
+            get { return this[PROPERTY_NAME_OLYMPIA_ID] as Guid? ?? Guid.Empty; }
             set { this[PROPERTY_NAME_OLYMPIA_ID] = value; }
         }
 

@@ -55,6 +55,18 @@ namespace BranoMex.Tests.Server
     }
 
     [Fact]
+    public void OlympiaWithoutAnIdServesTheEmptyApplicationId()
+    {
+      var configuration = Parse("<ServerConfiguration>\n  <ServerChannel type=\"Http\" port=\"8123\" />\n" +
+        "  <SessionManager type=\"Olympia\" olympiaHost=\"127.0.0.1\" olympiaPort=\"8011\" />\n</ServerConfiguration>");
+
+      var server = new NetworkServer();
+      server.SetupServer(configuration);
+
+      Assert.Equal(Guid.Empty, Assert.IsType<OlympiaServerSessionManager>(server.SessionManager).ApplicationId);
+    }
+
+    [Fact]
     public void WithoutTheSectionTheServerTakesTheDefaults()
     {
       // ApplicationServer's choice when app.config has no ServerConfiguration section.
