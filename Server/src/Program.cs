@@ -24,8 +24,7 @@ namespace BranoMex.Server
     }
 
     /// <summary>
-    /// Data Abstract's part of the start (SampleStart.cs); while that file is out of the build,
-    /// this call is left out too.
+    /// Data Abstract's part of the start (SampleStart.cs).
     /// </summary>
     static partial void SetupDataAbstract(ApplicationServer server);
   }
