@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Net;
@@ -9,7 +11,10 @@ using BranoMex.DataAbstract;
 using BranoMex.DataAbstract.Expressions;
 using BranoMex.DataAbstract.Schema;
 using BranoMex.DataAbstract.Server;
+using BranoMex.SDK.Rodl;
+using BranoMex.SDK.Rodl.CodeGen;
 using BranoMex.SDK.Types;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace BranoMex.Tests.DataAbstractServer
@@ -209,6 +214,31 @@ namespace BranoMex.Tests.DataAbstractServer
       var data = service.SimpleGetData(new[] { new SimpleRequestInfo { Table = "Customers", MaxRecords = -1, IncludeSchema = true } }).Single();
       int nameIndex = Array.FindIndex(data.FieldInfo, f => f.Name == "name");
       Assert.Contains(data.Data, row => row[nameIndex] == name);
+    }
+
+    [Fact]
+    public void ServesItsRodlWhichValidatesAndGeneratesCompilingProxies()
+    {
+      HttpStatusCode status;
+      var text = BranoMex.Tests.Server.ServerTestHelpers.Get("http://127.0.0.1:" + fProgram.Port + "/rodl", out status);
+      Assert.True(status == HttpStatusCode.OK, text);
+      var library = new RodlLibrary();
+      library.LoadFromString(text);
+      var errors = new List<ValidationError>();
+      library.Validate(errors, false);
+      Assert.Empty(errors.Select(e => e.ToString()));
+      var service = ((RodlService)library.Services.FindEntity("SampleService")).DefaultInterface;
+      foreach (var operation in new[] { "GetSchema", "GetData", "UpdateData", "ExecuteCommand", "SimpleGetData" })
+        Assert.NotNull(service.FindOperation(operation, true));
+      var login = ((RodlService)library.Services.FindEntity("SampleLoginService")).DefaultInterface;
+      foreach (var operation in new[] { "LoginEx", "Logout", "Login", "GetConnectionNames" })
+        Assert.NotNull(login.FindOperation(operation, true));
+
+      var provider = new CSharpCodeProvider();
+      var code = CodeGen.WriteToString(new CodeGen_Intf().GenerateCompileUnit(library, "Sample.Client", true, false), provider);
+      var options = new CompilerParameters(new[] { "System.dll", "System.Xml.dll", typeof(BranoMex.SDK.IMessage).Assembly.Location }) { OutputAssembly = Path.GetTempFileName() + ".dll" };
+      var results = provider.CompileAssemblyFromSource(options, code);
+      Assert.Empty(results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
     }
   }
 }
