@@ -193,19 +193,8 @@ namespace BranoMex.SDK.Server
         // Every request reads into its own copy of the configured message.
         var message = dispatcher.Message.Clone();
         message.InitializeRead(channelInfo);
-        var read = true;
-        try
-        {
-          message.ReadFromStream(body);
-        }
-        catch (Exception ex)
-        {
-          // A request the message can't take (too large, malformed) is answered with the reason.
-          message.InitializeExceptionMessage(channelInfo, message.InterfaceName, message.MessageName, ex);
-          read = false;
-        }
 
-        if (read && Dispatch(message, channelInfo) == ResponseOptions.roNoResponse)
+        if (ReadRequest(message, body, channelInfo) && Dispatch(message, channelInfo) == ResponseOptions.roNoResponse)
         {
           response.HttpCode = HttpStatusCode.OK;
           return;

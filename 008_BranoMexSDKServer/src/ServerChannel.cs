@@ -220,16 +220,8 @@ namespace BranoMex.SDK.Server
         TriggerAfterReceiveStream(ref body);
       var message = dispatcher.Message.Clone();
       message.InitializeRead(channelInfo);
-      try
-      {
-        message.ReadFromStream(body);
-      }
-      catch (Exception ex)
-      {
-        // A request the message can't take (too large, malformed) is answered with the reason.
-        message.InitializeExceptionMessage(channelInfo, message.InterfaceName, message.MessageName, ex);
+      if (!ReadRequest(message, body, channelInfo))
         return message.GetStream();
-      }
       if (clientId != Guid.Empty)
         message.ClientID = clientId;
       if (Dispatch(message, channelInfo) == ResponseOptions.roNoResponse)
@@ -239,6 +231,24 @@ namespace BranoMex.SDK.Server
         TriggerBeforeSendStream(ref reply);
       reply.Position = 0;
       return reply;
+    }
+
+    /// <summary>
+    /// Reads the request into the message. A request the message can't take (too large,
+    /// malformed) leaves the message answering with the reason, and false is returned.
+    /// </summary>
+    protected static bool ReadRequest(IMessage message, Stream body, IServerChannelInfo channelInfo)
+    {
+      try
+      {
+        message.ReadFromStream(body);
+        return true;
+      }
+      catch (Exception ex)
+      {
+        message.InitializeExceptionMessage(channelInfo, message.InterfaceName, message.MessageName, ex);
+        return false;
+      }
     }
 
     /// <summary>
