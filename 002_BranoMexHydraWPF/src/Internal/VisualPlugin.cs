@@ -172,8 +172,8 @@ namespace BranoMex.Hydra.WPF {
                 // from opacity 0 to 1.
                 var fadeInAnimation = new DoubleAnimation(0, 1, new System.Windows.Duration(new TimeSpan(0, 0, 0, 0, this.fFadeDuration)));
                 this.BeginAnimation(UIElement.OpacityProperty, fadeInAnimation);
-                this.fVisible = true;
             }
+            this.fVisible = true;
             // find out whether the host is FireMonkey
             fFireMonkeyHost = UnsafeNativeMethods.SendMessage(parent, 1029u, 0, 0) == FMX_HOST;
 
@@ -247,6 +247,7 @@ namespace BranoMex.Hydra.WPF {
             // A WPF parent holds the panel directly, so any ElementHost from an earlier parenting
             // is disposed first and the panel is freed to be added as a child.
             if (fWinFormsHost != null) {
+                fWinFormsHost.Child = null;
                 fWinFormsHost.Dispose();
                 fWinFormsHost = null;
             }
