@@ -239,13 +239,12 @@ namespace BranoMex.Hydra.WPF
             // reading Handle forces creation if needed.
             BranoMex.Hydra.Internal.UnsafeNativeMethods.SetParent(WinformHost.Handle, aParentHandle);
 
-            // In this path fVisible becomes true only when fading; without fading it stays false,
-            // so a later Show call would show again and Hide would do nothing.
+            // In this path fVisible becomes true whether or not fading is on.
             if (fFadeQnShow) {
                 var xAni = new DoubleAnimation(0, 1, new Duration(new TimeSpan(0, 0, 0, 0, fFadeDuration)));
                 this.BeginAnimation(System.Windows.UIElement.OpacityProperty, xAni);
-                fVisible = true;
             }
+            fVisible = true;
             // The host is treated as a FireMonkey host only when the parent answers message 1029
             // with FMX_HOST; SetFocus and OnPreviewKeyDown act differently only in that case.
             fFireMonkeyHost = BranoMex.Hydra.Internal.UnsafeNativeMethods.SendMessage(aParentHandle,
@@ -306,6 +305,7 @@ namespace BranoMex.Hydra.WPF
             // A WPF parent takes the control directly, so any earlier ElementHost is disposed
             // first, since a control can't stay the child of two hosts.
             if (fWinformHost != null) {
+                fWinformHost.Child = null;
                 fWinformHost.Dispose();
                 fWinformHost = null;
             }
@@ -369,7 +369,7 @@ namespace BranoMex.Hydra.WPF
         void BranoMex.Hydra.CrossPlatform.IHYCrossPlatformVisualPlugin.SetFocus() {
             // Only a FireMonkey host gets a fallback: if the plug-in can't take focus itself, the
             // first entry control is selected.
-            if ((fFireMonkeyHost) && (!this.Focus()))
+            if ((!this.Focus()) && (fFireMonkeyHost))
                 ((IHYCrossPlatformVisualPlugin)this).SelectEntryControl(true);
         }
 
@@ -404,9 +404,9 @@ namespace BranoMex.Hydra.WPF
         protected virtual bool ChildSelectNextControl(bool aForward) {
             System.Windows.Input.FocusNavigationDirection xDir;
             if (aForward)
-                xDir = System.Windows.Input.FocusNavigationDirection.First;
+                xDir = System.Windows.Input.FocusNavigationDirection.Next;
             else
-                xDir = System.Windows.Input.FocusNavigationDirection.Last;
+                xDir = System.Windows.Input.FocusNavigationDirection.Previous;
 
             TraversalRequest xTr = new TraversalRequest(xDir);
 
