@@ -316,6 +316,7 @@ public partial class VisualPlugin : UserControl, IBasePlugin, IPlugin,
         // the control is added straight to the UI parent.
         if (fWinformHost != null)
         {
+            fWinformHost.Child = null;
             fWinformHost.Dispose();
             fWinformHost = null;
         }
@@ -482,7 +483,7 @@ public partial class VisualPlugin : UserControl, IBasePlugin, IPlugin,
     {
         // Falls back to the entry control only for a FireMonkey host when the control itself
         // cannot take focus.
-        if (fFireMonkeyHost && !Focus())
+        if (!Focus() && fFireMonkeyHost)
             ((IHYCrossPlatformVisualPlugin)this).SelectEntryControl(true);
     }
 
