@@ -68,11 +68,17 @@ namespace BranoMex.SDK.ZeroConf.Internal
 			string    lHostTarget   = null;
 			int       lPort         = 0;
 			byte[]    lText         = null;
+			DNSServiceErrorType lErr = DNSServiceErrorType.kDNSServiceErr_NoError;
 
 			// Writes the reply into the locals above, which are read after BlockWatchSocket
 			// returns.
 			fResolveReplyCallback = delegate(IntPtr dmsdRef, DNSServiceFlags flags, uint interfaceIndex, DNSServiceErrorType errorCode, IntPtr fullname, IntPtr targetHost, ushort targetPort, ushort txtLength, byte[] txt, IntPtr context)
 			{
+				  if (errorCode != DNSServiceErrorType.kDNSServiceErr_NoError)
+				  {
+					  lErr = errorCode;
+					  return;
+				  }
 				  lFullname     = UTF8Marshaler.GetNativeUTF8String(fullname);
 				  lHostTarget   = UTF8Marshaler.GetNativeUTF8String(targetHost);
 				  // Converts the port back from network order; the ushort cast keeps ports above
@@ -102,6 +108,16 @@ namespace BranoMex.SDK.ZeroConf.Internal
 				txtRecord      = null;
 				addresses      = null;
 				return DNSServiceErrorType.kDNSServiceErr_Timeout;
+			}
+			if (lErr != DNSServiceErrorType.kDNSServiceErr_NoError)
+			{
+				base.Stop();
+				fullDomainName = null;
+				hostTarget     = null;
+				port           = 0;
+				txtRecord      = null;
+				addresses      = null;
+				return lErr;
 			}
 
 			base.Stop();
@@ -163,7 +179,7 @@ namespace BranoMex.SDK.ZeroConf.Internal
 				IPHostEntry entry;
 				try
 				{
-					entry = Dns.EndGetHostEntry(res);
+					entry = Dns.EndGetHostEntry(ar);
 				}
 				catch
 				{
@@ -172,7 +188,7 @@ namespace BranoMex.SDK.ZeroConf.Internal
 
 				if (ResolveResult != null)
 				{
-					ResolveResult(this, lFullname, lHostTarget, IPAddress.NetworkToHostOrder((short)port), txtRecord, entry == null ? null : entry.AddressList);
+					ResolveResult(this, lFullname, lHostTarget, (ushort)IPAddress.NetworkToHostOrder((short)port), txtRecord, entry == null ? null : entry.AddressList);
 				}
 			}, null);
 		}
