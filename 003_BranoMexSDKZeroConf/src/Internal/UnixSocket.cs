@@ -46,7 +46,7 @@ namespace BranoMex.SDK.ZeroConf.Internal
 				TimeOut.tv_usec = time.Value.Milliseconds*1000;
 			}
 
-			mDNSImports.Imports.IntSelect(1, readSet, null, null, TimeOut);
+			mDNSImports.Imports.IntSelect(fSocket + 1, readSet, null, null, TimeOut);
 
 			return readSet.FD_ISSET(fSocket);
 		}
