@@ -57,8 +57,8 @@ namespace BranoMex.SDK.ZeroConf
 				for (int j = 0; j < entryLength; j++)
 				{
 					buffer[j] = txtRecord[i + 1 + j];
-					// The last '=' in the entry is the one that splits key from value.
-					if (buffer[j] == separator)
+					// The first '=' in the entry is the one that splits key from value.
+					if (buffer[j] == separator && separatorIndex == 0 && buffer[0] != separator)
 						separatorIndex = (byte)j;
 				}
 				byte[] bytes = null;
