@@ -106,6 +106,7 @@ namespace BranoMex.SDK.ZeroConf
 			string lHostTarget = null;
 			int lPort = 0;
 			byte[] lText = null;
+			DNSServiceErrorType lError = DNSServiceErrorType.kDNSServiceErr_NoError;
 			// Writes into the locals so the blocking caller can read the reply once the socket
 			// wait returns.
 			void LocalResolveReply(IntPtr dmsdRef,
@@ -119,6 +120,7 @@ namespace BranoMex.SDK.ZeroConf
 			  byte[] txt,
 			  IntPtr context)
 			{
+				lError = errorCode;
 				lFullname = UTF8Marshaler.GetNativeUTF8String(fullname);
 				lHostTarget = UTF8Marshaler.GetNativeUTF8String(targetHost);
 				// The port arrives in network byte order and is turned back to host order.
@@ -147,7 +149,7 @@ namespace BranoMex.SDK.ZeroConf
 			// message need not be the resolve reply, so the wait goes on until the reply came.
 			DateTime deadline = DateTime.UtcNow + seconds;
 			TimeSpan currTimeout = seconds;
-			while (lHostTarget == null)
+			while (lHostTarget == null && lError == DNSServiceErrorType.kDNSServiceErr_NoError)
 			{
 				if (currTimeout <= TimeSpan.Zero || !BlockWatchSocket(currTimeout))
 				{
@@ -163,6 +165,15 @@ namespace BranoMex.SDK.ZeroConf
 			}
 			// The native session ends before the host lookup, which can block for a long time.
 			base.Stop();
+			if (lError != DNSServiceErrorType.kDNSServiceErr_NoError)
+			{
+				fullDomainName = null;
+				hostTarget = null;
+				port = 0;
+				txtRecord = null;
+				addresses = null;
+				return lError;
+			}
 			IPHostEntry entry = null;
 			try
 			{
