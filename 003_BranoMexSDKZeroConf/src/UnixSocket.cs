@@ -56,7 +56,7 @@ namespace BranoMex.SDK.ZeroConf
 				timeVal.tv_usec = time.Value.Milliseconds * 1000;
 			}
 			// The return value is ignored; readiness is read from the set afterwards.
-			Imports.IntSelect(1, reads, writes, null, timeVal);
+			Imports.IntSelect(fSocket + 1, reads, writes, null, timeVal);
 			// With neither read nor write mode, no set is built and the result is always false.
 			fd_set polled = reads ?? writes;
 			return polled != null && polled.FD_ISSET(fSocket);
