@@ -71,9 +71,9 @@ namespace BranoMex.Common.Collections
 
     public TItem FindItem(int key)
     {
-      // Dictionary is null until the item count passes the creation threshold, and a missing key
+      // The keyed indexer searches the items while no dictionary exists yet, and a missing key
       // throws KeyNotFoundException.
-      return Dictionary[Convert.ToString(key)];
+      return this[Convert.ToString(key)];
     }
 
     #endregion
