@@ -48,9 +48,8 @@ namespace BranoMex.Common.Pooling
 			fBehavior = aBehavior;
 			InitializePool();
 
-			// With the default max of -1, any initial size of 0 or more is greater than the max.
-			// The max is then raised to the initial size, so a pool built with size 5 and no max
-			// is capped at 5.
+			// If the initial size is greater than a positive max, the max is raised to the
+			// initial size. A pool with no max stays unlimited.
 			Resize(anInitialSize, true);
 		}
 
@@ -137,10 +136,9 @@ namespace BranoMex.Common.Pooling
 		{
 			lock (this)
 			{
-				// Sizes are compared against the raw max, and -1 counts as smaller than any size
-				// of 0 or more. Growing with reset disabled therefore throws even on an unlimited
-				// pool.
-				if (aNewSize > fMaxPoolSize)
+				// Sizes are compared against the max only when it is positive, since zero or less
+				// means unlimited.
+				if (fMaxPoolSize > 0 && aNewSize > fMaxPoolSize)
 					if (!ResetMaxPoolSize)
 						throw new ROException(BranoMex.DataAbstract.Properties.Resources.err_TooManyElementsInPool, fMaxPoolSize);
 					else
@@ -442,11 +440,12 @@ namespace BranoMex.Common.Pooling
 		/// <param name="aMaxSize">A max size.</param>
 		/// <param name="aWaitTimeOut">A wait time out.</param>
 		public CustomObjectPool(CreateInstanceEventHandler<TItem> aCreateInstanceEventHandler, PoolBehavior aBehavior = PoolBehavior.Wait, int anInitialSize = 0, int aMaxSize = -1, int aWaitTimeOut = -1) :
-			base(aBehavior, anInitialSize, aMaxSize, aWaitTimeOut)
+			base(aBehavior, 0, aMaxSize, aWaitTimeOut)
 		{
-			// Set only after the base constructor has run. Any initial size above zero is
-			// therefore filled through OnCreateInstance before this factory exists.
+			// Set only after the base constructor has run, so the initial size is filled here
+			// once this factory exists.
 			fCreateInstance = aCreateInstanceEventHandler;
+			Resize(anInitialSize, true);
 		}
 	}
 }
