@@ -386,7 +386,9 @@ namespace BranoMex.DataAbstract
 
 			public void Callback(IAsyncResult ar)
 			{
-				fCallback(this);
+				FAsyncResult = ar;
+				if (fCallback != null)
+					fCallback(this);
 			}
 
 			public AsyncResultWrapper(AsyncCallback cb)
