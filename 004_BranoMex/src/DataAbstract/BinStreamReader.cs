@@ -255,6 +255,7 @@ internal class BinStreamReader : DataStream
                 return this.ReadInt64();
             
             case BinValueType.Extended:
+            case BinValueType.Double:
                 return this.ReadDouble();
             
             case BinValueType.Single:
