@@ -207,10 +207,13 @@ internal class BinStreamWriter : DataStream
                 case Schema.DataType.ShortInt:
                 case Schema.DataType.Word:
                 case Schema.DataType.SmallInt:
-                case Schema.DataType.Cardinal:
                     // Every small integer type is widened to Int32 and tagged Int32 even when it
                     // would fit in Int8 or Int16.
                     this.WriteInt32(Convert.ToInt32(value), false);
+                    break;
+                
+                case Schema.DataType.Cardinal:
+                    this.WriteInt32(unchecked((int)Convert.ToInt64(value)), false);
                     break;
                 
                 case Schema.DataType.LargeInt:
@@ -238,8 +241,13 @@ internal class BinStreamWriter : DataStream
                     break;
                 }
                 
-                // Any type not listed writes nothing at all, not even a Null tag.
+                case Schema.DataType.SingleFloat:
+                    this.WriteSingle(Convert.ToDouble(value));
+                    break;
+                
+                // Any other type, such as Guid or Xml, is written as its string form.
                 default:
+                    this.WriteString(Convert.ToString(value));
                     break;
             }
         }
