@@ -614,12 +614,12 @@ namespace BranoMex.DataAbstract
 			}
 
 			/// <summary>
-			/// Only a null from the indexer counts as DB null here. A DBNull.Value returned by a
-			/// concrete reader is reported as not null.
+			/// Both a null and a DBNull.Value from the indexer count as DB null here.
 			/// </summary>
 			public bool IsDBNull(int index)
 			{
-				return this[index] == null;
+				object value = this[index];
+				return (value == null) || (value is DBNull);
 			}
 
 			/// <summary>
