@@ -149,7 +149,7 @@ namespace BranoMex.DataAbstract.Delphi {
 					this.WriteInt16(Convert.ToInt16(aValue));
 					break;
 				case DataType.UInt32:
-					this.WriteInt32(Convert.ToInt32(aValue));
+					this.WriteInt32(unchecked((int)Convert.ToInt64(aValue)));
 					break;
 				case DataType.Int64:
 					this.WriteInt64(Convert.ToInt64(aValue));
