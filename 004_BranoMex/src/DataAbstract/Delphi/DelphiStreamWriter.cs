@@ -209,9 +209,9 @@ namespace BranoMex.DataAbstract.Delphi
           case DataType.Byte:
           case DataType.ShortInt:
           case DataType.Word:
-          case DataType.SmallInt:
-          // Cardinal values above Int32.MaxValue make Convert.ToInt32 throw.
-          case DataType.Cardinal: WriteInt32(Convert.ToInt32(aValue)); break;
+          case DataType.SmallInt: WriteInt32(Convert.ToInt32(aValue)); break;
+          // Cardinal values keep their 32-bit pattern, so values above Int32.MaxValue fit the Int32 payload.
+          case DataType.Cardinal: WriteInt32(unchecked((int)Convert.ToInt64(aValue))); break;
           case DataType.LargeInt:
           case DataType.LargeAutoInc:
           case DataType.LargeUInt: WriteInt64(Convert.ToInt64(aValue)); break;
