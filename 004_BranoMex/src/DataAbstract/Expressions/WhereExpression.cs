@@ -258,8 +258,7 @@ namespace BranoMex.DataAbstract.Expressions
         public XmlNode ToXmlNode()
         {
             XmlDocument doc = new XmlDocument();
-            // Whitespace is kept so that FromXmlNode, which takes FirstChild directly, sees the
-            // same layout it was written with.
+            // Whitespace is kept so that FromXmlNode sees the same layout it was written with.
             doc.PreserveWhitespace = true;
 
             //filter node
@@ -282,6 +281,14 @@ namespace BranoMex.DataAbstract.Expressions
             return Filter;
         }
 
+        private static XmlNode FirstElement(XmlNode node)
+        {
+            XmlNode child = node.FirstChild;
+            while (child != null && child.NodeType != XmlNodeType.Element)
+                child = child.NextSibling;
+            return child;
+        }
+
         public static WhereExpression FromXmlNode(XmlNode node)
         {
             if (node == null)
@@ -290,15 +297,15 @@ namespace BranoMex.DataAbstract.Expressions
             if (node.LocalName != "query")
                 throw new DAWhereParseXmlException("Invalid xml node for where queries");
 
-            // The where element must be the very first child; any whitespace or comment before it
-            // fails the name check.
-            node = node.FirstChild;
+            // The where element must be the first element child; whitespace or comments before it
+            // are skipped.
+            node = FirstElement(node);
 
             if (node.LocalName != DYN_WHERE_NODE)
                 throw new DAWhereParseXmlException("No 'where' node found in query");
 
-            // Only the first child of where is parsed; any further siblings are ignored.
-            return ParseExpression(node.FirstChild);
+            // Only the first element child of where is parsed; any further siblings are ignored.
+            return ParseExpression(FirstElement(node));
         }
 
         public static WhereExpression FromString(string value)
