@@ -103,7 +103,7 @@ namespace BranoMex.DataAbstract
         FindTable(tableName);
       }
 
-      using (Stream stream = new FileStream(FileName, FileMode.OpenOrCreate,
+      using (Stream stream = new FileStream(FileName, FileMode.Create,
         FileAccess.Write))
       {
         Bin2StreamWriter writer = new Bin2StreamWriter(stream,
