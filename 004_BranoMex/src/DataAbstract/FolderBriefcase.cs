@@ -150,6 +150,7 @@ namespace BranoMex.DataAbstract
         }
       }
 
+      Directory.CreateDirectory(FileName);
       string filename = Path.Combine(FileName, DEFAULT_PROPERTY_FILENAME);
 
       properties.Save(filename);
