@@ -410,7 +410,8 @@ namespace BranoMex.DataAbstract.Json
                                                 var child = new JsonObject();
 
 
-                                                DoSerialize(enumerator2.Current, child);
+                                                if (enumerator2.Current != null)
+                                                    DoSerialize(enumerator2.Current, child);
                          
                                                 jsonValue.Add(child);
                                             }
