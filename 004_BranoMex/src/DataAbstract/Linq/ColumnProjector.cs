@@ -152,6 +152,7 @@ namespace BranoMex.DataAbstract.Linq
                     // A computed expression has no name of its own, so it gets a generated cN
                     // name.
                     name = this.GetNextColumnName();
+                    this.fColumnNames.Add(name);
 
                     this.fColumns.Add(new ColumnDeclaration(name, value));
 
