@@ -260,6 +260,7 @@ namespace BranoMex.DataAbstract.Linq
               case ChangeType.Update:
                 fModifiedList.Remove(item);
                 fTable.RemoveChange(dChange);
+                fModifiedList.Add(item, fTable.DeleteRow(item));
                 // note: it is generally not a good idea to remove deltachange
                 // from the the DataAdapter.DeltaList if the change is not the latest one.
                 // In our case, however, it IS acceptable to do this, because deltachange
@@ -667,8 +668,8 @@ namespace BranoMex.DataAbstract.Linq
         tthis.IgnoreChange = true;
         this.fIgnoreListChanged = true;
 
-        // Above ResetThreshold, per-item events are suspended and one Reset follows. A batch of
-        // exactly ResetThreshold items (100 by default) still raises per-item events.
+        // Above ResetThreshold, per-item events are also suspended at the source. Every batch,
+        // whatever its size, is followed by one Reset.
         if (items.Length > ResetThreshold)
         {
           tthis.RaiseListChangedEvents = false;
@@ -691,8 +692,8 @@ namespace BranoMex.DataAbstract.Linq
           if (items.Length > ResetThreshold)
           {
             tthis.RaiseListChangedEvents = true;
-            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
           }
+          OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
       }
     }
