@@ -521,10 +521,13 @@ namespace BranoMex.DataAbstract {
               FieldInfo fi = fieldsInfo[fIndex];
               if (fi.FieldDataType == DataType.Unknown)
                 continue;
-              // values is indexed by position in fieldsInfo, so fieldsInfo order must match the
-              // destination column order; MapToFieldIndex is the reader column, and -1 here (no
+              // values is indexed by the destination column whose name matches the field; fields
+              // without such a column are skipped. MapToFieldIndex is the reader column, and -1 here (no
               // matching reader column) makes GetValue fail.
-              values[fIndex] = dataReader.GetValue(fi.MapToFieldIndex);
+              int destIndex = destTable.Columns.IndexOf(fi.FieldName);
+              if (destIndex < 0)
+                continue;
+              values[destIndex] = dataReader.GetValue(fi.MapToFieldIndex);
             }
             if (isUnionSource)
               values[values.Length - 1] = unionSourceIndex;
