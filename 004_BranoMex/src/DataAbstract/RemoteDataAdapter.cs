@@ -540,6 +540,7 @@ namespace BranoMex.DataAbstract
 				tables[i] = table;
 			}
 
+			dataset.EnforceConstraints = false;
 			this.fDataStreamer.InitializeStreamer(_dataResult, StreamerInitialization.ReadFromBeginning);
 			try
 			{
