@@ -158,7 +158,7 @@ namespace BranoMex.DataAbstract.Schema
           xResult.Append(" INNER JOIN");
           break;
         case JoinTypes.LeftOuter:
-          xResult.Append(" OUTER JOIN");
+          xResult.Append(" LEFT OUTER JOIN");
           break;
         case JoinTypes.RightOuter:
           xResult.Append(" RIGHT OUTER JOIN");
