@@ -84,7 +84,7 @@ namespace BranoMex.Common.Xml {
 
     public static Double GetValueAsDouble(XmlNode aNode, Double aDefault = 0) {
       if (aNode != null)
-        return Convert.ToDouble(aNode.Value);
+        return Convert.ToDouble(aNode.Value, System.Globalization.CultureInfo.InvariantCulture);
       else
         return aDefault;
     }
@@ -120,7 +120,7 @@ namespace BranoMex.Common.Xml {
 
     public static Decimal GetValueAsDecimal(XmlNode aNode, Decimal aDefault = 0) {
       if (aNode != null)
-        return Convert.ToDecimal(aNode.Value);
+        return Convert.ToDecimal(aNode.Value, System.Globalization.CultureInfo.InvariantCulture);
       else
         return aDefault;
     }
@@ -134,7 +134,7 @@ namespace BranoMex.Common.Xml {
 
     public static Single GetValueAsSingle(XmlNode aNode, Single aDefault = 0) {
       if (aNode != null)
-        return Convert.ToSingle(aNode.Value);
+        return Convert.ToSingle(aNode.Value, System.Globalization.CultureInfo.InvariantCulture);
       else
         return aDefault;
     }
