@@ -179,17 +179,22 @@ namespace BranoMex.SDK
     public IAsyncResult BeginMakeRequest(AsyncCallback cb, object state)    
     {
       Validate();  
-      fRemoteService.Message.InitializeRequestMessage(fRemoteService.Channel, fRemoteService.ServiceName, fMethodName); 
+      IMessage msg;
+      if (RemoteService.CloneMesage)
+        msg = fRemoteService.Message.Clone();
+      else 
+        msg = fRemoteService.Message;
+      msg.InitializeRequestMessage(fRemoteService.Channel, fRemoteService.ServiceName, fMethodName); 
       if (Parameters != null)
       {      
         foreach(DynamicRequestParameter p in Parameters)
         {
           if ( (p.Direction == ParameterDirection.In) || (p.Direction == ParameterDirection.InOut) )
-            fRemoteService.Message.Write(p.Name, p.Value, p.DataType, p.StreamingFormat);
+            msg.Write(p.Name, p.Value, p.DataType, p.StreamingFormat);
         }  
       }
-      fRemoteService.Message.FinalizeMessage();
-      return fRemoteService.Channel.AsyncDispatch(fRemoteService.Message, cb, state);       
+      msg.FinalizeMessage();
+      return fRemoteService.Channel.AsyncDispatch(msg, cb, state);       
     }
           
     public void EndMakeRequest(IAsyncResult ar)
