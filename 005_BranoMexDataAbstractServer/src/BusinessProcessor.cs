@@ -657,7 +657,7 @@ namespace BranoMex.DataAbstract.Server
         private String GetLastAutoIncSql(IAbstractConnection connection, SchemaDataTable table, SchemaField field) {
             SchemaSQLStatement statement = ServiceSchema.FindSQLStatement(connection, table);
             String tableName = statement.TargetTable;
-            String fieldName = statement.ColumnMappings[field.Name].DataTableField;
+            String fieldName = statement.ColumnMappings[field.Name].TableField;
             return String.Format(connection.DatabaseProfile.GetLastAutoIncSQL, tableName, fieldName);
         }
 
