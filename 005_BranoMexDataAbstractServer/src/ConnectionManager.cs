@@ -133,6 +133,8 @@ namespace BranoMex.DataAbstract.Server
         {
             _enableAdoConnectionPooling = false;
             _connectionPoolTimeout = 600;
+            if (!Designing)
+                SetupTimer(_connectionPoolTimeout);
             _maxPoolSize = 0;
             _poolingBehavior = default(PoolBehavior);
             ConnectionDefinitions = new ConnectionDefinitionCollection();
