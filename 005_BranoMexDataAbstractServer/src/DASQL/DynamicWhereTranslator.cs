@@ -137,10 +137,8 @@ namespace BranoMex.DataAbstract.Server.DASQL {
         case DataType.Float:
         case DataType.SingleFloat: {
           var result = new NumberExpression();
-          // Floats are parsed from their text in the invariant culture; the result depends on the
-          // current culture's ToString output, so a culture that writes a comma as the decimal
-          // separator makes this parse differently.
-          result.Value = decimal.Parse(expression.Value.ToString(), System.Globalization.NumberFormatInfo.InvariantInfo);
+          // Floats are written and parsed as text in the invariant culture, exponent form allowed.
+          result.Value = decimal.Parse(Convert.ToString(expression.Value, System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.NumberFormatInfo.InvariantInfo);
           return result;
         }
 
