@@ -248,7 +248,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
 
    if (item.Value is FunctionExpression)
    {
-    this.VisitExpression(((FunctionExpression)item.Value).Value);
+    this.VisitFunctionExpression((FunctionExpression)item.Value);
     return;
    }
 
