@@ -259,8 +259,8 @@ namespace BranoMex.DataAbstract.Server.DASQL
 
    if (query is UnionSelectExpression)
    {
-    // Already visited
-    ValidateFieldInSubquery(query, fieldInfo);
+    // A union's columns are named by its left query
+    ValidateFieldInSubquery(((UnionSelectExpression)query).Left, fieldInfo);
     return;
    }
   }
@@ -311,6 +311,8 @@ namespace BranoMex.DataAbstract.Server.DASQL
      {
       var tableSubquery = (TableSubqueryReferenceElement) table;
       ValidateFieldInSubquery(tableSubquery.Query, fieldInfo);
+      if ((fieldInfo.SchemaField != null) || fieldInfo.SkipField)
+       break;
      }
     }
    }
