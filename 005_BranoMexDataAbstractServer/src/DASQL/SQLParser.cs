@@ -18,7 +18,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
 
         private decimal ParseFloatString(String value)
         {
-            return decimal.Parse(value, NumberFormatInfo.InvariantInfo);
+            return decimal.Parse(value, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
         }
 
         private decimal ParseIntString(String s)
@@ -33,7 +33,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
         private decimal ParseHexString(String s)
         {
             var str = s.Substring(1, s.Length - 2);
-            return decimal.Parse(str, System.Globalization.NumberStyles.HexNumber);
+            return ulong.Parse(str, System.Globalization.NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo);
         }
 
         /// <summary>
@@ -1017,13 +1017,13 @@ namespace BranoMex.DataAbstract.Server.DASQL
             {
                 var result = new ValueConstructorExpression(_parser);
                 ValueListExpression vle;
-                // On the first pass Next skips VALUES. On later passes it skips the comma between
-                // rows. Every row must be parenthesised, as in "VALUES (1, 2), (3, 4)".
+                // Next is called once past VALUES and once past each comma between rows, so each
+                // pass starts on "(". Every row must be parenthesised, as in "VALUES (1, 2), (3, 4)".
+                _parser.Next();
                 do
                 {
                     vle = new ValueListExpression(_parser);
                     result.Items.Add(vle);
-                    _parser.Next();
                     ExpectToken(TokenKind.ParenthesisLeft);
                     _parser.Next();
                     do
