@@ -5,10 +5,8 @@ namespace BranoMex.DataAbstract.Server.DASQL {
 	public sealed class StringExpression : Expression {
 
 		public override void Reconstruct(SqlQueryBuilder builder) {
-			builder.Append("\'");
 			// Each single quote is doubled, so O'Brien is written as 'O''Brien'.
-			builder.Append(Value.Replace("\'", "\'\'"));
-			builder.Append("\'");
+			builder.Append("\'" + Value.Replace("\'", "\'\'") + "\'");
 		}
 
 		public StringExpression() {
