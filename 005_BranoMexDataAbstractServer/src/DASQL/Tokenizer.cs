@@ -174,6 +174,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
 						s++;
 						stype = 3;
 					}
+					c = data[s];
 				}
 				// Any char above 127 except non-breaking space can start or continue a word, and
 				// such words are never checked against keywords.
