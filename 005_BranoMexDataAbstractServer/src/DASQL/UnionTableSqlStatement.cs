@@ -89,7 +89,8 @@ namespace BranoMex.DataAbstract.Server.DASQL
 
 				// "FROM"
 				result.Append("FROM ");
-				result.AppendLine(quoteIdentifier(this._sourceStatements[i].DbTableName));
+				// A query as data source needs an alias on most databases.
+				result.AppendLine(sourceStatement.GetDataSource(quoteIdentifier) + " " + quoteIdentifier("@Source" + i));
 			}
 
 			result.Append(')');
