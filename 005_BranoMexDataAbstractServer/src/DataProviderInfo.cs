@@ -355,6 +355,8 @@ namespace BranoMex.DataAbstract.Server
 						if (lX != null)
 							foreach (XmlNode lOptionalParamNode in lX)
 							{
+								if (lOptionalParamNode.NodeType != XmlNodeType.Element)
+									continue;
 								// Each optional parameter is stored as "Name=Value"; a missing
 								// attribute gives an empty part, for example "Timeout=".
 								OptionalParams.Add(NodeHelper.GetValueAsString(lOptionalParamNode.Attributes["Name"], "") + "=" + NodeHelper.GetValueAsString(lOptionalParamNode.Attributes["Value"], ""));
