@@ -213,7 +213,7 @@ namespace BranoMex.DataAbstract.Server
       var part2 = parameters[1];
       string part3 = "";
       // Adds a bare number to the date, so each unit is scaled to what that number means:
-      // milliseconds for sec, min and hour, days for the rest.
+      // milliseconds for every unit.
       switch (parameters[2].ToUpperInvariant())
       {
         case "SEC":
@@ -226,18 +226,19 @@ namespace BranoMex.DataAbstract.Server
           // One hour is 3,600,000 ms, so (d, 2, "HOUR") gives (d+(2*3600000)).
           part3 = "*3600000";
           break;
-        // Days need no factor; unit strings not listed are also left unscaled.
+        // One day is 86,400,000 ms; unit strings not listed are left unscaled.
         case "DAY":
+          part3 = "*86400000";
           break;
         case "WEEK":
-          part3 = "*7";
+          part3 = "*604800000";
           break;
         case "MONTH":
           // Months and years are fixed day counts: 30 and 365 days.
-          part3 = "*30";
+          part3 = "*2592000000";
           break;
         case "YEAR":
-          part3 = "*365";
+          part3 = "*31536000000";
           break;
       }
       return string.Format("({0}+({1}{2}))", part1, part2, part3);
