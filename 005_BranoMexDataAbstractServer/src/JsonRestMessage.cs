@@ -55,9 +55,9 @@ namespace BranoMex.DataAbstract.Server
 		{
 			var tokenizer = new JsonTokenizer(new StreamReader(source, Encoding.UTF8, true).ReadToEnd());
 			JsonBaseObject json;
-			// Empty input becomes an empty array, which gives zero rows. Any other input is parsed
-			// as one object, not an array.
-			if (tokenizer.Token == JsonTokenKind.EOF)
+			// Input that starts with an array is parsed as an array of rows. Any other input is
+			// parsed as one object.
+			if (tokenizer.Token == JsonTokenKind.ArrayStart)
 				json = new JsonArray();
 			else
 				json = new JsonObject();
