@@ -38,8 +38,8 @@ namespace BranoMex.DataAbstract.Server
       __Message.FinalizeMessage();
 
 
-      // Logout sends no reply, even though a response message is finalized.
-      __oResponseOptions = ResponseOptions.roNoResponse;
+      // Logout sends an empty reply once its response message is finalized.
+      __oResponseOptions = ResponseOptions.roDefault;
     }
   }	
 }
