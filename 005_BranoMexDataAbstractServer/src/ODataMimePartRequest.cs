@@ -37,7 +37,7 @@ namespace BranoMex.DataAbstract.Server
 				fRequestUrl = head.RequestPath;
 
 				// The query string is parsed only when a URL is present, because QueryString
-				// builds a Uri from it.
+				// reads it from that URL.
 				if (!String.IsNullOrEmpty(fRequestUrl))
 					fQueryString = new QueryString(this.QueryString);
 			}
@@ -72,7 +72,15 @@ namespace BranoMex.DataAbstract.Server
 			set => mRequest.Header.ParseHeader("Content-Type", value);
 		}
 		
-		public string QueryString => new Uri(fRequestUrl).Query?.Trim('?');
+		public string QueryString
+		{
+			get
+			{
+				var lUrl = fRequestUrl.Split('#')[0];
+				var lIndex = lUrl.IndexOf('?');
+				return lIndex < 0 ? String.Empty : lUrl.Substring(lIndex).Trim('?');
+			}
+		}
 
 		
 		/// <summary>
