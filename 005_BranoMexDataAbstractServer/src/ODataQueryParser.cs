@@ -135,7 +135,7 @@ namespace BranoMex.DataAbstract.Server
                     result[i] = new ColumnSorting()
                     {
                         FieldName = subparts[0],
-                        SortDirection = (subparts[1].ToLower() == "desc") ? ColumnSortDirection.Descending : ColumnSortDirection.Ascending,
+                        SortDirection = (subparts.Length > 1 && subparts[1].ToLower() == "desc") ? ColumnSortDirection.Descending : ColumnSortDirection.Ascending,
                     };
                 }
                 else
