@@ -41,7 +41,7 @@ namespace BranoMex.DataAbstract.Server {
 			// The base attribute is left out entirely when no base URL is set, rather than written
 			// empty.
 			if (!string.IsNullOrEmpty(this.fBaseUrl))
-				svc.SetAttribute("xmlns:base", this.fBaseUrl);
+				svc.SetAttribute("base", "http://www.w3.org/XML/1998/namespace", this.fBaseUrl);
 			svc.SetAttribute("xmlns:app", "http://www.w3.org/2007/app");
 			// From here on svc points at the workspace element, so collections nest inside the
 			// workspace and not the service root.
