@@ -5,7 +5,7 @@ namespace BranoMex.DataAbstract.Server
     public class OracleMacroProcessor : SqlMacroProcessor
     {
         public OracleMacroProcessor()
-            : base("MM/DD/YYYY", "MM/DD/YYYY HH24:MM:SS",false, string.Empty)
+            : base("MM/DD/YYYY", "MM/DD/YYYY HH24:MI:SS",false, string.Empty)
         {
         }
 
@@ -62,7 +62,8 @@ namespace BranoMex.DataAbstract.Server
 
         protected override string AddTime(string[] parameters)
         {
-            var dateTime = this.FormatDateTime(new[] {parameters[0]});
+            // A quoted date literal is converted to a date; a column or date expression is used as given.
+            var dateTime = parameters[0].StartsWith("'") ? this.FormatDateTime(new[] {parameters[0]}) : parameters[0];
             var incremental = parameters[1];
             var offSet = string.Empty;
             // Date arithmetic here is in days, so smaller units divide the amount, e.g. 30 MIN
@@ -132,17 +133,17 @@ namespace BranoMex.DataAbstract.Server
         
         protected override string FormatDate(string[] parameters)
         {
-            var result = string.Format("TO_DATE('{0}', 'MM/DD/YYYY')", parameters[0]);
-            // Collapses doubled quotes formed when the argument is already quoted.
-            return result.Replace("''", "'");
+            var result = string.Format("TO_DATE({0}, 'MM/DD/YYYY')", parameters[0]);
+            // The argument is passed through as an expression: a column stays a column.
+            return result;
         }
 
         protected override string FormatDateTime(string[] parameters)
         {
-            var result = string.Format("TO_DATE('{0}', 'MM/DD/YYYY HH24:MI:SS')", parameters[0]);
-            // The time mask uses MI for minutes, unlike the MM in the constructor's datetime
+            var result = string.Format("TO_DATE({0}, 'MM/DD/YYYY HH24:MI:SS')", parameters[0]);
+            // The time mask uses MI for minutes, as in the constructor's datetime
             // format.
-            return result.Replace("''", "'");
+            return result;
         }
 
         public override SqlMacroProcessor GetNewInstance()
