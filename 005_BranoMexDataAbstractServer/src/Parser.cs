@@ -36,10 +36,11 @@ namespace BranoMex.DataAbstract.Server
             char fChar = fText[((int)(causeTokenLength))];
             switch (fChar) {
                 case '(':
-                    // "(*" opens a block comment; line breaks inside are counted so Row and Col
-                    // stay right after it. The terminating "*)" adds 2 to the length only when
-                    // found; reaching NUL reports CommentError.
-                    if ((fText[((int)((causeTokenLength + 1)))] == '*')) {
+                    // "(*" opens a block comment, but "(*)" does not; line breaks inside are
+                    // counted so Row and Col stay right after it. The terminating "*)" adds 2 to
+                    // the length only when found; reaching NUL reports CommentError.
+                    if (((fText[((int)((causeTokenLength + 1)))] == '*') 
+                                && (fText[((int)((causeTokenLength + 2)))] != ')'))) {
                         causeTokenLength = (causeTokenLength + 1);
                         while ((fText[((int)(causeTokenLength))] != '\0')) {
                             // CR LF counts as one line break: the index is moved onto the LF so
@@ -111,11 +112,12 @@ namespace BranoMex.DataAbstract.Server
                                     && (fText[((int)(causeTokenLength))] != '\n')))) {
                             causeTokenLength = (causeTokenLength + 1);
                         }
-                        // A line comment that runs into end of text is reported as CommentError,
-                        // even though no closing mark exists for this comment style.
+                        // A line comment that runs into end of text ends there without error, since
+                        // no closing mark exists for this comment style; the step back keeps the
+                        // +1 below from taking in the NUL.
                         if ((fText[((int)(causeTokenLength))] == '\0')) {
                             fTokenId = Token.Comment;
-                            result = ParserErrorKind.CommentError;
+                            causeTokenLength = (causeTokenLength - 1);
                         }
                         else {
                             if (((fText[((int)(causeTokenLength))] == '\r') 
@@ -201,7 +203,10 @@ namespace BranoMex.DataAbstract.Server
                 case '\n':
                 case '\r':
                 case ' ':
-                    causeTokenLength = (causeTokenLength + 1);
+                    if (((fChar == ' ') 
+                                || (fChar == '\t'))) {
+                        causeTokenLength = (causeTokenLength + 1);
+                    }
                     while (((fText[((int)(causeTokenLength))] == ' ') 
                                 || ((fText[((int)(causeTokenLength))] == '\t') 
                                 || ((fText[((int)(causeTokenLength))] == '\r') 
