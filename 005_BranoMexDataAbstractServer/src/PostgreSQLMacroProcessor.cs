@@ -61,8 +61,9 @@ namespace BranoMex.DataAbstract.Server
 
         protected override string AddTime(string[] parameters)
         {
-            // The date argument is parsed into a timestamp before the interval is added.
-            var dateTime = this.FormatDateTime(new[] {parameters[0]});
+            // A quoted date literal is parsed into a timestamp; a column or date expression is used
+            // as given. The interval is added to it.
+            var dateTime = parameters[0].StartsWith("'") ? this.FormatDateTime(new[] {parameters[0]}) : parameters[0];
             var incremental = parameters[1];
             var type = parameters[2];
             switch (type.ToUpperInvariant())
