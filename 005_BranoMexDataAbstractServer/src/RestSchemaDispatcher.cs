@@ -156,14 +156,14 @@ namespace BranoMex.DataAbstract.Server
         protected void WriteRecordNotFound(string path, IHttpResponse response, Stream responseData)
         {
             response.HttpCode = HttpStatusCode.NotFound;
-            var bytes = System.Text.UTF8Encoding.UTF8.GetBytes($"<font size=\"7\">404 Not Found</font><br />The record specified was not found in \"{path}\".");
+            var bytes = System.Text.UTF8Encoding.UTF8.GetBytes($"<font size=\"7\">404 Not Found</font><br />The record specified was not found in \"{HttpUtility.HtmlEncode(path)}\".");
             responseData.Write(bytes, 0, bytes.Length);
         }
 
         protected void WriteDataTableNotFound(string table, IHttpResponse response, Stream responseData)
         {
             response.HttpCode = HttpStatusCode.NotFound;
-            var bytes = System.Text.UTF8Encoding.UTF8.GetBytes($"<font size=\"7\">404 Not Found</font><br />The datatable \"{table}\" does not exist in the schema.");
+            var bytes = System.Text.UTF8Encoding.UTF8.GetBytes($"<font size=\"7\">404 Not Found</font><br />The datatable \"{HttpUtility.HtmlEncode(table)}\" does not exist in the schema.");
             responseData.Write(bytes, 0, bytes.Length);
         }
 
