@@ -108,16 +108,15 @@ namespace BranoMex.DataAbstract.Server
 
 		protected override string FormatDate(params string[] parameters)
 		{
-			var result = String.Format("DATEFORMAT('{0}', '%Y-%m-%d')", parameters[0]);
-			// Collapses doubled quotes so that an argument that is already quoted is not wrapped
-			// twice: 'abc' becomes DATEFORMAT('abc', ...).
-			return result.Replace("''", "'");
+			var result = String.Format("strftime('%Y-%m-%d', {0})", parameters[0]);
+			// The argument is passed through as an expression: 'abc' becomes strftime(..., 'abc').
+			return result;
 		}
 
 		protected override string FormatDateTime(params string[] parameters)
 		{
-			var result = String.Format("DATEFORMAT('{0}', '%Y-%m-%d %H:%i:%s')", parameters[0]);
-			return result.Replace("''", "'");
+			var result = String.Format("strftime('%Y-%m-%d %H:%M:%S', {0})", parameters[0]);
+			return result;
 		}
 
 		#endregion
@@ -127,7 +126,7 @@ namespace BranoMex.DataAbstract.Server
 		/// <summary>
 		/// Single-quoted string literals and no stored procedure parameter prefix.
 		/// </summary>
-		public SQLiteMacroProcessor() : base("YYYY-MM-DD", "YYYY-MM-DD HH24:MM:SS", false, "")
+		public SQLiteMacroProcessor() : base("YYYY-MM-DD", "YYYY-MM-DD HH24:MI:SS", false, "")
 		{
 		}
 		public override SqlMacroProcessor GetNewInstance()
