@@ -45,11 +45,11 @@ namespace BranoMex.DataAbstract.Server {
 		}
 
 		/// <summary>
-		/// Registration and the resource scan happen only in design mode; at run time the registry
+		/// Registration and the resource scan happen only at run time; in design mode the registry
 		/// stays as built.
 		/// </summary>
 		protected override void InitializeInstance() {
-			if (this.DesignMode) {
+			if (!this.DesignMode) {
 				Engine.RegisterSchemaManager(this);
 				this.ScanForSchemaResources();
 			}
