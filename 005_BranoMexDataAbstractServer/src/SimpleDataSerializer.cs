@@ -279,11 +279,11 @@ namespace BranoMex.DataAbstract.Server
 
         for (int i = 0; i <= (fieldInfo.Length) - (1); i++)
         {
-          // Fields of unknown type are skipped, so their slots stay null.
-          if (fieldInfo[i].FieldDataType == DataType.Unknown)
+          // Fields of unknown type or with no matching reader column are skipped, so their slots stay null.
+          if (fieldInfo[i].FieldDataType == DataType.Unknown || fieldInfo[i].MapToFieldIndex < 0)
             continue;
 
-          row[fieldInfo[i].MapToFieldIndex] = SimpleTypeConverter.ConvertType(reader.GetValue(i), fieldInfo[i].FieldDataType);
+          row[i] = SimpleTypeConverter.ConvertType(reader.GetValue(fieldInfo[i].MapToFieldIndex), fieldInfo[i].FieldDataType);
         }
         resultData.Add(row);
         recordCount = recordCount + 1;
