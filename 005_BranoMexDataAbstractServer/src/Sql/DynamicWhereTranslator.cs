@@ -116,7 +116,7 @@ namespace BranoMex.DataAbstract.Server.Sql
                     // Float values are parsed from their string form with invariant culture. A
                     // value such as 1.5 becomes 1.5m whatever the server locale, but values
                     // outside the decimal range throw.
-                    return new NumberExpression() { Value = Decimal.Parse(expression.Value.ToString(), System.Globalization.NumberFormatInfo.InvariantInfo) };
+                    return new NumberExpression() { Value = Decimal.Parse(Convert.ToString(expression.Value, System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.NumberFormatInfo.InvariantInfo) };
 
                 case BranoMex.DataAbstract.Schema.DataType.Blob:
                     throw new NotSupportedException();
