@@ -408,7 +408,9 @@ namespace BranoMex.DataAbstract.Server.Sql {
       if (fNot)
         output.Append("NOT ");
 
-      output.Append("(BETWEEN ");
+      output.Append("(");
+      fValue.Reconstruct(output);
+      output.Append(" BETWEEN ");
       fLeft.Reconstruct(output);
       output.Append(" AND ");
       fRight.Reconstruct(output);
@@ -1004,8 +1006,10 @@ namespace BranoMex.DataAbstract.Server.Sql {
       output.Append(" UNION");
       if (fAll)
         output.Append(" ALL");
-      if (fCorr != null)
+      if (fCorr != null) {
+        output.Append(" ");
         fCorr.Reconstruct(output);
+      }
       output.Append(" ");
       fRight.Reconstruct(output);
       output.Append(")");
@@ -1071,8 +1075,10 @@ namespace BranoMex.DataAbstract.Server.Sql {
       output.Append(" EXCEPT");
       if (fAll)
         output.Append(" ALL");
-      if (fCorr != null)
+      if (fCorr != null) {
+        output.Append(" ");
         fCorr.Reconstruct(output);
+      }
       output.Append(" ");
       fRight.Reconstruct(output);
       output.Append(")");
