@@ -28,8 +28,12 @@ namespace BranoMex.DataAbstract.Server.Sql {
 			string so = startIndex <= 0 ? string.Empty : " (ROWNUM > " + startIndex.ToString() + ") ";
 			string sc = cnt <= 0 ? string.Empty : " (ROWNUM <= " + cnt.ToString() + ") ";
 			string res = (startIndex > 0) && (cnt > 0) ? '(' + so + " AND " + sc + ')' : startIndex <= 0 ? sc : so;
-			// The ROWNUM condition is appended only when the query has no WHERE clause of its own.
+			// The ROWNUM condition is appended as the WHERE clause, or joined to the query's own WHERE clause with AND.
 			base.VisitWhere(anExpression);
+			if ((anExpression != null) && !string.IsNullOrEmpty(res)) {
+				this.fOutput.Append(" AND ");
+				this.fOutput.Append(res);
+			}
 			if ((anExpression == null) && !string.IsNullOrEmpty(res)) {
 				this.fOutput.Append(" WHERE ");
 				this.fOutput.Append(res);
