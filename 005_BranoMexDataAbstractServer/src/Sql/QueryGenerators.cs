@@ -45,7 +45,7 @@ namespace BranoMex.DataAbstract.Server.Sql {
 			if(table is TableNameReference)
 				return (table as TableNameReference).Statement.DbTableName;
 			if(table is TableJoinReference)
-				return GetTargetTableName(table as TableJoinReference);
+				return GetTargetTableName((table as TableJoinReference).Table);
 			return null;
 		}
 
@@ -53,7 +53,7 @@ namespace BranoMex.DataAbstract.Server.Sql {
 			if(table is TableNameReference)
 				return (table as TableNameReference).TableName;
 			if(table is TableJoinReference)
-				return GetSchemaTableName(table as TableJoinReference);
+				return GetSchemaTableName((table as TableJoinReference).Table);
 			return null;
 		}
 		
