@@ -16,7 +16,7 @@ namespace BranoMex.DataAbstract.Server.Sql
         /// </summary>
         private decimal ParseFloatString(string value)
         {
-            return Decimal.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
+            return Decimal.Parse(value, System.Globalization.NumberStyles.Float, System.Globalization.NumberFormatInfo.InvariantInfo);
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace BranoMex.DataAbstract.Server.Sql
         private decimal ParseHexString(string s)
         {
             string hs = s.Substring(1, s.Length - 2);
-            return Decimal.Parse(hs, System.Globalization.NumberStyles.HexNumber);
+            return UInt64.Parse(hs, System.Globalization.NumberStyles.HexNumber, System.Globalization.NumberFormatInfo.InvariantInfo);
         }
 
         /// <summary>
@@ -1062,14 +1062,14 @@ namespace BranoMex.DataAbstract.Server.Sql
             if (fParser.TokVal == TokenKind.Values)
             {
                 ValueConstructor result = new ValueConstructor(fParser);
-                // Each pass starts on VALUES or on the comma between rows, which is why Next is
-                // called before each "(". "VALUES (1, 2), (3, 4)" gives two ValueLists of two
+                // Next is called once past VALUES and once past each comma between rows, so each
+                // pass starts on "(". "VALUES (1, 2), (3, 4)" gives two ValueLists of two
                 // items each.
+                fParser.Next();
                 for (; ; )
                 {
                     ValueList e = new ValueList(fParser);
                     result.Items.Add(e);
-                    fParser.Next();
                     ExpectToken(TokenKind.LeftParenthesis);
                     fParser.Next();
                     for (; ; )
