@@ -54,9 +54,11 @@ namespace BranoMex.DataAbstract.Server.Sql
 
             #region Field is aggregate
 
-            // Anything that reaches this point is treated as an aggregate. The only COUNT variants
+            // Anything that reaches this point must be an aggregate. The only COUNT variants
             // with a fixed type are COUNT, COUNT(*) and COUNT(DISTINCT), and those yield Integer.
             SetFunctionExpression aggregate = expression.Value as SetFunctionExpression;
+            if (aggregate == null)
+                throw new DAException("DA SQL operation cannot be processed");
             bool isHandledAggregate = aggregate.Kind == SetFunctionKind.Count
                 || aggregate.Kind == SetFunctionKind.CountAll || aggregate.Kind == SetFunctionKind.CountDistinct;
 
@@ -134,6 +136,7 @@ namespace BranoMex.DataAbstract.Server.Sql
 
         public SelectAction(QueryExpression source)
         {
+            this.cp = source;
             fFieldCounter = 0;
         }
 
