@@ -43,8 +43,8 @@ namespace BranoMex.DataAbstract.Server.Sql {
             list.Add(new RTToken(TokenKind.Both, "BOTH"));
             list.Add(new RTToken(TokenKind.By, "BY"));
             list.Add(new RTToken(TokenKind.Cast, "CAST"));
-            list.Add(new RTToken(TokenKind.CharLength, "CHAR_LENGTH"));
             list.Add(new RTToken(TokenKind.CharacterLength, "CHARACTER_LENGTH"));
+            list.Add(new RTToken(TokenKind.CharLength, "CHAR_LENGTH"));
             list.Add(new RTToken(TokenKind.Corresponding, "CORRESPONDING"));
             list.Add(new RTToken(TokenKind.Count, "COUNT"));
             list.Add(new RTToken(TokenKind.CurrentDate, "CURRENT_DATE"));
@@ -216,6 +216,9 @@ namespace BranoMex.DataAbstract.Server.Sql {
                                               }
                         case '\'': { // String type token
                                                   offset = i + 1;
+                                                  while (data[offset] == '\'' && data[offset + 1] == '\'') {
+                                                      offset += 2;
+                                                  }
                                                   while (data[offset] != 0 && data[offset] != '\'') {
                                                       if (data[offset] == '\r') {
                                                           if (data[offset + 1] == '\n')
@@ -500,7 +503,7 @@ namespace BranoMex.DataAbstract.Server.Sql {
                         // not carry it on.
                         case '\u00A0': {
                                                   kind = TokenKind.Whitespace;
-                                                  offset = i + 1;
+                                                  offset = ch == '\u00A0' ? i + 1 : i;
                                                   while (data[offset] == '\t' || data[offset] == '\n' || data[offset] == '\r' || data[offset] == ' ') {
                                                       if (data[offset] == '\r') {
                                                           if (data[offset + 1] == '\n') {
