@@ -124,7 +124,7 @@ namespace BranoMex.DataAbstract.Server
             }
 
             // A bare symbol with nothing valid after it, such as a trailing "@", is not recorded.
-            if (paramEnd >= 0)
+            if (paramEnd > paramStart)
             {
               int paramLen = paramEnd - paramStart + 1;
               // The stored name leaves out the symbol; for "@id " the start is the '@', the length
@@ -133,6 +133,11 @@ namespace BranoMex.DataAbstract.Server
 
               parameters.Add(new ParameterInfo(param, paramStart, paramLen, this.GetParameterDefaultValue(source, paramStart)));
               i = paramEnd + 1;
+            }
+            else if ((i < source.Length) && (source[i] == parameterSymbol))
+            {
+              // A doubled symbol (a system variable) is not a parameter.
+              i++;
             }
           }
 
