@@ -214,7 +214,8 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
             IsOrderByExpressionPresent = true;
             Visit(expression.Query);
 
-            if (_queryNestingLevel == 0)
+            bool isOutermost = _queryNestingLevel == 0;
+            if (isOutermost)
             {
                 // At the top level the ORDER BY text is built in a separate buffer, so it can be
                 // placed inside OVER(...) or appended after TOP.
@@ -236,9 +237,9 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
                 VisitSortSpecification(expression.Items[i]);
             }
             
-            // Level 1 here is the stash made above for the outermost query; nested ORDER BY
+            // Only the stash made above for the outermost query is restored here; nested ORDER BY
             // clauses stay where they were written.
-            if (_queryNestingLevel == 1)
+            if (isOutermost)
             {
                 string orderByClause = SQL.ToString();
                 RestoreStashedOutput();
