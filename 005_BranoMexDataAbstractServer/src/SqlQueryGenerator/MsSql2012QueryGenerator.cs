@@ -74,6 +74,21 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
             _topPosition = _topPositionStash.Pop();
         }
 
+        public override void Visit(QueryExpression query)
+        {
+            // A query nested in FROM or WHERE is written in place and takes TopExpression for its
+            // own TOP, which it clears; the enclosing query's TOP, read before, is put back.
+            var enclosingTop = TopExpression;
+            var enclosingTopPosition = _topPosition;
+            TopExpression = null;
+            base.Visit(query);
+            if (enclosingTop != null)
+            {
+                TopExpression = enclosingTop;
+                _topPosition = enclosingTopPosition;
+            }
+        }
+
 		protected override void VisitTop(Expression expression)
 		{
 		    TopExpression = expression;
