@@ -339,14 +339,14 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
                 if (table is TableNameReferenceElement tne && tne.Statement.StatementType == StatementType.AutoSQL)
                 {
                     // For a plain table statement the FROM clause carries the alias, so the alias
-                    // is used. If that alias is empty, no prefix is written at all.
-                    prefix = table.Alias;
+                    // is used. If that alias is empty, the database table name is used instead.
+                    prefix = string.IsNullOrEmpty(table.Alias) ? qg.GetTargetTableName(table) : table.Alias;
                 }
                 else
                 {
-                    // Otherwise the database table name is used, for example when the statement
-                    // maps to something other than a plain table.
-                    prefix = qg.GetTargetTableName(table);
+                    // Otherwise the alias written after the data source is used, for example when
+                    // the statement maps to something other than a plain table.
+                    prefix = table.Alias;
                 }
             }
 
