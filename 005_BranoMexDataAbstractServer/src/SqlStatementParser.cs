@@ -205,7 +205,7 @@ namespace BranoMex.DataAbstract.Server
 					_tokenLength = 1;
 					break;
 				case '(' :
-					if (_source[pos + 1] == '*')
+					if ((_source[pos + 1] == '*') && (_source[pos + 2] != ')'))
 					{
 						// Find end of comment block
 						for(end = pos + 1; _source[end] != 0; end++)
@@ -303,8 +303,10 @@ namespace BranoMex.DataAbstract.Server
 						}
 						if ( _source[end] == 0 )
 						{
+							// A line comment that runs into end of text ends there without error;
+							// the step back keeps the NUL out of the token.
 							_token = Token.Comment;
-							result = ParserErrorKind.CommentError;
+							end--;
 						}
 						else
 						{
