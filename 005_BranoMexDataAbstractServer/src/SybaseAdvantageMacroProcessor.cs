@@ -101,16 +101,15 @@ namespace BranoMex.DataAbstract.Server
 
 		protected override string FormatDate(params string[] parameters)
 		{
-			var result = String.Format("DATEFORMAT('{0}', '%Y-%m-%d')", parameters[0]);
-			// Collapses doubled quotes so that an argument that is already quoted is not wrapped
-			// twice.
-			return result.Replace("''", "'");
+			var result = String.Format("DATEFORMAT({0}, '%Y-%m-%d')", parameters[0]);
+			// The argument is passed through as an expression: a column stays a column.
+			return result;
 		}
 
 		protected override string FormatDateTime(params string[] parameters)
 		{
-			var result = String.Format("DATEFORMAT('{0}', '%Y-%m-%d %H:%i:%s')", parameters[0]);
-			return result.Replace("''", "'");
+			var result = String.Format("DATEFORMAT({0}, '%Y-%m-%d %H:%i:%s')", parameters[0]);
+			return result;
 		}
 		#endregion
 
@@ -119,7 +118,7 @@ namespace BranoMex.DataAbstract.Server
 		/// <summary>
 		/// Single-quoted string literals and no stored procedure parameter prefix.
 		/// </summary>
-		public SybaseAdvantageMacroProcessor() : base("YYYY-MM-DD", "YYYY-MM-DD HH24:MM:SS", false, "")
+		public SybaseAdvantageMacroProcessor() : base("YYYY-MM-DD", "YYYY-MM-DD HH24:MI:SS", false, "")
 		{
 		}
 		public override SqlMacroProcessor GetNewInstance()
