@@ -24,7 +24,15 @@ namespace AddinManagement
 
             public void RunFunction(object state)
             {
-                AsyncDelegate();
+                lock (this)
+                {
+                    if (AsyncDelegate == null)
+                    {
+                        return;
+                    }
+                    Value = AsyncDelegate();
+                    AsyncDelegate = null;
+                }
             }
 
             private void SetAsync(bool useThreadPool)
