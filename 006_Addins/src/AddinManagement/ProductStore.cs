@@ -342,15 +342,17 @@ namespace AddinManagement
 			int l = 0;
 			if (installedVersion == null || latestVersion == null) return false;
 
-			int i = installedVersion.LastIndexOf('.');
-			if (i > -1) int.TryParse(installedVersion.Substring(i + 1), out v);
-			else int.TryParse(installedVersion, out v);
+			var installedParts = installedVersion.Split('.');
+			var latestParts = latestVersion.Split('.');
+			for (int k = 0; k < Math.Max(installedParts.Length, latestParts.Length); k++) {
+				v = 0;
+				l = 0;
+				if (k < installedParts.Length) int.TryParse(installedParts[k], out v);
+				if (k < latestParts.Length) int.TryParse(latestParts[k], out l);
+				if (l != v) return l > v;
+			}
 
-			int m = latestVersion.LastIndexOf('.');
-			if (m > -1) int.TryParse(latestVersion.Substring(m + 1), out l);
-			else int.TryParse(latestVersion, out l);
-
-			return l > v;
+			return false;
 		}
 
 		/// <summary>
