@@ -387,7 +387,7 @@ namespace AddinManagement
 
         /// <summary>
         /// Falls back to the embedded icon when the wizard gives none. The returned MemoryStream is
-        /// positioned at its end after Save.
+        /// rewound to its start after Save.
         /// </summary>
         private Stream GetWizardIcon()
         {
@@ -399,6 +399,7 @@ namespace AddinManagement
                 var embedIcon = WizardResources.WizardIcon();
                 icon = new MemoryStream();
                 embedIcon.Save(icon);
+                icon.Position = 0;
             }
             return icon;
         }
@@ -422,6 +423,7 @@ namespace AddinManagement
                 var embedPic = WizardResources.WizardSidebar();
                 pic = new MemoryStream();
                 embedPic.Save(pic, System.Drawing.Imaging.ImageFormat.Bmp);
+                pic.Position = 0;
             }
             return pic;
         }
