@@ -224,8 +224,9 @@ namespace Addins
 
                 StringBuilder result = new StringBuilder(1024);
                 
-                string s;
-                fReplacements.TryGetValue(loopArg, out s);
+                string s = null;
+                if (fReplacements != null)
+                    fReplacements.TryGetValue(loopArg, out s);
                 string[] strings = s != null ? s.Split(new[] { TL_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries) : null;
                 for (int iIterator = 0; iIterator != (strings != null ? strings.Length : 0); iIterator++)
                 {
