@@ -80,8 +80,8 @@ namespace BranoMex.Everwood.Controls
 		{
 			base.OnInsertComplete(index, value);
 			// PageIndex equals index only when the inserted page is itself the active one; it is
-			// then activated again to parent and show it.
-			if (fParent.PageIndex == index)
+			// then activated again to parent and show it. With no active page the inserted one is activated.
+			if (fParent.PageIndex == index || fParent.ActivePage == null)
 			{
 				if (index < InnerList.Count)
 					fParent.PageIndex = index;
