@@ -169,7 +169,7 @@ namespace BranoMex.Everwood
       int X = BASE_X;
       int Y = BASE_Y;
       gr.DrawImageUnscaled(fTopImage, new Point(X, Y));
-      gr.DrawImageUnscaled(fWelcomeImage, new Point(X - 120, Y));
+      gr.DrawImageUnscaled(fWelcomeImage, new Point(X, Y));
       Y += fTopImage.Height;
 
       if (fProducts != null)
