@@ -348,6 +348,9 @@ internal sealed class WelcomeProductInfoForm : Form {
                     else if (s4 != null) {
                         this.FillLevelTwo("Island");
                     }
+                    else if (s5 != null) {
+                        this.FillLevelTwo("Cross-Platform");
+                    }
                     else if (s6 != null) {
                         this.FillLevelTwo("javaScript");
                     }
