@@ -123,8 +123,9 @@ namespace BranoMex.SDK
       using (CryptoStream LCrypto = this.GetCryptoStream(LDest, CryptoStreamMode.Write))
       {
         int LNonBlockSize;
+        long LStartPosition = source.Position;
         StreamHelpers.CopyStreamToStream(source, LCrypto);
-        LNonBlockSize = (int)(source.Length - LDest.Length) + header.Length;
+        LNonBlockSize = (int)(source.Length - LStartPosition - LDest.Length) + header.Length;
         if (LNonBlockSize != 0)
         {
           LNonBlockSize = BLOCK_SIZE - LNonBlockSize;
