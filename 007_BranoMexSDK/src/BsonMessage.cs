@@ -443,7 +443,10 @@ namespace BranoMex.SDK
 				this.sId = ClientID.ToString("B");
 
 			if (this.sId != null)
-				RootObject.AddGuid("id", ClientID);
+				if (this.bSessionIdAsId)
+					RootObject.AddGuid("id", ClientID);
+				else
+					RootObject.AddString("id", this.sId);
 
 			BsonUtils.WriteDocumentToStream(this.RootObject, stream);
 		}
