@@ -263,7 +263,10 @@ namespace BranoMex.SDK
           if (!handled)
             throw;
           else
+          {
+            request.Seek(0, SeekOrigin.Begin);
             retry = true;
+          }
         }
       }
       while (retry);
