@@ -182,9 +182,9 @@ namespace BranoMex.SDK {
       if (parameters != null) {
         foreach (DynamicRequestParameter parameter in parameters) {
           if (parameter.Direction == ParameterDirection.Out || parameter.Direction == ParameterDirection.InOut || parameter.Direction == ParameterDirection.Result) {
-            // This reads directly rather than through ReadParameter, so an override of
-            // ReadParameter does not affect responses handled here.
-            parameter.Value = message.Read(parameter.Name, parameter.DataType, parameter.StreamingFormat);
+            // This reads through ReadParameter, so an override of ReadParameter applies to
+            // responses handled here.
+            ReadParameter(message, parameter);
           }
         }
       }
