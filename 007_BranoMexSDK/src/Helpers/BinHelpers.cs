@@ -231,10 +231,10 @@ namespace BranoMex.SDK.Helpers
 			for (var i = 0; i < ( buffer == null ? 0 : buffer.Length ); i++)
 			{
 				var nibble = (uint)buffer[i] >> 4;
-				s.Append( (char)( 55 + nibble + ( ( ( nibble - 10 ) >> 31 ) & 0xFFFFFFF9u ) ) );
+				s.Append( (char)( 55 + nibble + ( (uint)( (int)( nibble - 10 ) >> 31 ) & 0xFFFFFFF9u ) ) );
 
 				nibble = (uint)buffer[i] & 0xf;
-				s.Append( (char)( 55 + nibble + ( ( ( nibble - 10 ) >> 31 ) & 0xFFFFFFF9u ) ) );
+				s.Append( (char)( 55 + nibble + ( (uint)( (int)( nibble - 10 ) >> 31 ) & 0xFFFFFFF9u ) ) );
 			}
 			return s.ToString();
 		}
