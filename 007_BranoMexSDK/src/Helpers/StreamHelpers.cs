@@ -36,11 +36,18 @@ namespace BranoMex.SDK.Helpers {
       // stream must be seekable and report a Length.
       stream.Seek(0, SeekOrigin.Begin);
       byte[] result = new byte[stream.Length];
-      // A single Read call is used, so the buffer is filled only as far as that one call returns.
-      stream.Read(result, 0, result.Length);
+      // Reads are repeated until the buffer is full or the stream reports its end.
+      ReadFully(stream, result);
       if (resetStream)
         stream.Seek(0, SeekOrigin.Begin);
       return result;
+    }
+
+    private static void ReadFully(Stream stream, byte[] buffer) {
+      int offset = 0;
+      int read;
+      while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
+        offset += read;
     }
 
     /// <summary>
@@ -62,7 +69,7 @@ namespace BranoMex.SDK.Helpers {
       // Only the bytes from the current position onward are read; earlier content is ignored and
       // the position is left at the end.
       var buffer = new byte[stream.Length - stream.Position];
-      stream.Read(buffer, 0, buffer.Length);
+      ReadFully(stream, buffer);
       return BinHelpers.Utf8StringFromBuffer(buffer);
     }
 
@@ -73,7 +80,7 @@ namespace BranoMex.SDK.Helpers {
     /// <returns>the created string</returns>
     public static string RestOfStreamToAnsiString(this Stream stream) {
       byte[] buffer = new byte[stream.Length - stream.Position];
-      stream.Read(buffer, 0, buffer.Length);
+      ReadFully(stream, buffer);
       return BinHelpers.AnsiStringFromBuffer( buffer );
     }
 
