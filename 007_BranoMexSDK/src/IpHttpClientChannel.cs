@@ -164,8 +164,8 @@ namespace BranoMex.SDK
 
 
         /// <summary>
-        /// The source must be an IpHttpClientChannel or the cast throws. Bearer is not copied here,
-        /// and custom headers are copied in Clone.
+        /// The source must be an IpHttpClientChannel or the cast throws. Custom headers are copied
+        /// in Clone.
         /// </summary>
         override protected void CopyProperties(ClientChannel source)
         {
@@ -182,6 +182,7 @@ namespace BranoMex.SDK
             TimeoutEnabled = src.TimeoutEnabled;
             UserName = src.UserName;
             Password = src.Password;
+            Bearer = src.Bearer;
             ProxySettings.CopyProperties(src.ProxySettings);
             SslOptions.CopyProperties(src.SslOptions);
         }
