@@ -93,8 +93,8 @@ namespace BranoMex.SDK
 
         /// <summary>
         /// Copies settings and event subscribers but not the connection, worker or waiting
-        /// requests. The clone shares any event pool with the source and also copies its ownership
-        /// flag.
+        /// requests. The clone shares any event pool with the source but does not take ownership
+        /// of it.
         /// </summary>
         protected override void CopyProperties(ClientChannel source)
         {
@@ -109,7 +109,7 @@ namespace BranoMex.SDK
             this.fReconnectTimeout = channel.fReconnectTimeout;
             this.fIdleTimeoutMinutes = channel.fIdleTimeoutMinutes;
             this.fEventThreadPool = channel.fEventThreadPool;
-            this.fOwnsThreadPool = channel.fOwnsThreadPool;
+            this.fOwnsThreadPool = false;
             this.fUseEventThreadPool = channel.fUseEventThreadPool;
             this.fSkipAck = channel.fSkipAck;
             this.fConnectTimeout = channel.fConnectTimeout;
@@ -313,6 +313,9 @@ namespace BranoMex.SDK
             byte[] buffer = new byte[] { 0x52, 0x4f, 0x44, 0x4c };
             Stream input = new MemoryStream(buffer);
             this.TriggerBeforeSendStream(ref input);
+            buffer = new byte[(int) input.Length];
+            input.Position = 0L;
+            input.Read(buffer, 0, buffer.Length);
             WaitingRequest item = null;
             fWaitingRequests = this.fWaitingRequests;
             lock (fWaitingRequests)
@@ -794,14 +797,14 @@ namespace BranoMex.SDK
             {
                 return base.TargetUri;
             }
-            // Host, port and TLS settings follow the URI. A port of 0 falls back to the default
+            // Host, port and TLS settings follow the URI. A port of 0 or less falls back to the default
             // port 8087. TLS is enabled only for the "supertcps" scheme.
             set
             {
                 base.TargetUri = value;
                 this.fHostname = value.Host;
                 int port = value.Port;
-                this.fPort = (port != 0) ? port : 0x1f97;
+                this.fPort = (port > 0) ? port : 0x1f97;
                 this.SslOptions.Enabled = value.Scheme == "supertcps";
                 this.SslOptions.TargetHostName = value.Host;
             }
@@ -910,6 +913,7 @@ namespace BranoMex.SDK
                             this.fRequest.Id = id;
                             this.fOwner.fWaitingRequests.Add(this.fRequest);
                         }
+                        return;
                     }
                 }
                 while (flag);
