@@ -115,7 +115,7 @@ namespace BranoMex.SDK
 
 				fHostname = value.Host;
 				int port = value.Port;
-				fPort = (port == 0 ? DEFAULT_PORT : port);
+				fPort = (port <= 0 ? DEFAULT_PORT : port);
 
 				SslOptions.Enabled = (value.Scheme == "tcps");
 				SslOptions.TargetHostName = value.Host;
