@@ -176,7 +176,7 @@ namespace BranoMex.SDK
     protected override void RemapParameters(string[] parameters)
     {
       JsonBaseObject paramsObject = JsonSerializer.GetJsonNodeByKey<JsonBaseObject>(fRootObject, "params");
-      if (paramsObject.Type == JsonObjectType.Object)
+      if (paramsObject?.Type == JsonObjectType.Object)
       {
         JsonObject p = paramsObject as JsonObject;
         // Positional parameters arrive under keys "0", "1", ...; each is renamed to its declared
