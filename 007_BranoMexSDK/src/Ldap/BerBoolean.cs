@@ -18,8 +18,8 @@ namespace BranoMex.SDK.Ldap
       public new bool Value
       {
         get { return base.Value != 0; }
-        // True is stored as 0xff, so Length and IntWrite encode it the way BerInteger encodes 255.
-        set { base.Value = value ? 0xff : 0; }
+        // True is stored as -1, so Length and IntWrite encode it as the single content byte 0xff.
+        set { base.Value = value ? -1 : 0; }
       }
 
       public override BerType Type
