@@ -111,6 +111,7 @@ namespace BranoMex.SDK
 				}
 				catch (IOException)
 				{
+					throw;
 				}
 
 				Stream st = new Binary();
@@ -124,6 +125,7 @@ namespace BranoMex.SDK
 				}
 				catch (IOException)
 				{
+					throw;
 				}
 
 				st.Position = 0;
