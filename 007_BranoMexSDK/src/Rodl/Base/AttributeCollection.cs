@@ -14,7 +14,7 @@ namespace BranoMex.SDK.Rodl.Base
             foreach (XmlNode entityNode in node.ChildNodes)
             {
                 // Children without a Value attribute are ignored.
-                XmlAttribute valueNode = entityNode.Attributes["Value"];
+                XmlAttribute valueNode = entityNode.Attributes != null ? entityNode.Attributes["Value"] : null;
 
                 if (valueNode != null)
                 {
