@@ -88,6 +88,8 @@ namespace BranoMex.SDK.Rodl.Base
 		{
 			IList<string> list = new List<string>();
 			RodlComplexEntity owner = this;
+			HashSet<string> ownerNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			ownerNames.Add(Name);
 
 			while (owner != null)
 			{
@@ -98,9 +100,8 @@ namespace BranoMex.SDK.Rodl.Base
 
 				owner = owner.AncestorEntity as RodlStructEntity;
 
-				// Only a loop back to this entity is detected; a loop among ancestors that
-				// excludes it is not.
-				if (owner != null && string.Compare(owner.Name, Name, StringComparison.OrdinalIgnoreCase) == 0)
+				// A loop back to this entity or among its ancestors is detected.
+				if (owner != null && !ownerNames.Add(owner.Name))
 				{
 					throw new RodlCircularReferenceException(Name);
 				}
