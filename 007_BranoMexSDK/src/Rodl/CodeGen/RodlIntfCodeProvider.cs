@@ -1225,12 +1225,16 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 lTryStatements = lTryCatchStatemnt.TryStatements;
                 lFinallyStatements = lTryCatchStatemnt.FinallyStatements;
 
+                String lResultName = null;
                 if (lOperation.Result != null)
                 {
+                  lResultName = lOperation.Result.Name;
+                  // Like the sync proxy, the result local gets leading underscores while its name
+                  // matches a parameter name.
+                  while (lOperation.Items.FindEntity(lResultName) != null)
+                    lResultName = "_" + lResultName;
                   TypeReference lParameterTypeRef = lProvider.ResolveDataTypeToTypeReference(lOperation.Result.DataType);
-                  // Unlike the sync proxy, the result local keeps the result's own name, without
-                  // the underscore renaming.
-                  lTryStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lOperation.Result.Name, lProvider.GetMessageReaderMethod(lOperation.Result, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
+                  lTryStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lResultName, lProvider.GetMessageReaderMethod(lOperation.Result, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
                 }
                 {
                   EntityCollection c = lOperation.Items;
@@ -1244,7 +1248,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                   }
                 }
                 if (lOperation.Result != null)
-                  lTryStatements.Add(new CodeMethodReturnStatement(new CodeVariableReferenceExpression(lOperation.Result.Name)));
+                  lTryStatements.Add(new CodeMethodReturnStatement(new CodeVariableReferenceExpression(lResultName)));
 
                 // End always clears attributes and releases the message in finally. This completes
                 // the cleanup that Begin skipped on success.
