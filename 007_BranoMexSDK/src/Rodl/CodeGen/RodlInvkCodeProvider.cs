@@ -104,13 +104,15 @@ namespace BranoMex.SDK.Rodl.CodeGen
 							// Operation roles come first and service roles follow, each prefixed
 							// with "!" when Not is set. For example, operation role Admin plus
 							// negated service role Guest gives {"Admin", "!Guest"}.
-							CodeExpression[] rolesArray = new CodeExpression[rodlOperation.Roles.Count + service.Roles.Count];
+							int operationRoleCount = rodlOperation.Roles != null ? rodlOperation.Roles.Count : 0;
+							int serviceRoleCount = service.Roles != null ? service.Roles.Count : 0;
+							CodeExpression[] rolesArray = new CodeExpression[operationRoleCount + serviceRoleCount];
 							int i = 0;
-							for (; i < rodlOperation.Roles.Count; i++) {
+							for (; i < operationRoleCount; i++) {
 								rolesArray[i] = new CodePrimitiveExpression((rodlOperation.Roles[i].Not ? "!" : "") + rodlOperation.Roles[i].Role);
 							}
-							for (i = 0; i < service.Roles.Count; i++) {
-								rolesArray[i + rodlOperation.Roles.Count] = new CodePrimitiveExpression((service.Roles[i].Not ? "!" : "") + service.Roles[i].Role);
+							for (i = 0; i < serviceRoleCount; i++) {
+								rolesArray[i + operationRoleCount] = new CodePrimitiveExpression((service.Roles[i].Not ? "!" : "") + service.Roles[i].Role);
 							}
 							// The generated cast means a service with declared roles must
 							// implement IRolesAwareService, or the invoker throws
