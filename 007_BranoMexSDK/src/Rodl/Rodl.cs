@@ -253,12 +253,12 @@ namespace BranoMex.SDK.Rodl {
         RodlLibrary fRodlLibrary;
         /// <summary>
         /// Splits a comma list into allow groups and "!"-prefixed deny groups, lower-cased and
-        /// without duplicates. Items are not trimmed here, so "a, b" yields " b". Example: "a,!b"
+        /// without duplicates. Items are trimmed here, so "a, b" yields "b". Example: "a,!b"
         /// gives Allow {a}, Deny {b}.
         /// </summary>
         public static void SplitGroups(String serviceGroups, List<String> Allow, List<String> Deny) {
             if (!String.IsNullOrEmpty(serviceGroups)) {
-                var groups = serviceGroups.ToLower().Split(',');
+                var groups = serviceGroups.ToLower().Split(',').Select(b => b.Trim());
                 foreach (String item in groups) {
                     if (!item.StartsWith("!")) {
                         if (!Allow.Contains(item))
