@@ -607,15 +607,16 @@ namespace BranoMex.SDK.Rodl
 		{
 			IList<string> result = new List<string>();
 			RodlComplexEntity current = this;
+			IList<string> visitedNames = new List<string>();
 
 			do
 			{
 				foreach (RodlEntity item in current.Items) result.Add(item.Name);
 
+				visitedNames.Add((current.Name ?? "").ToLower());
 				current = current.AncestorEntity as RodlStructEntity;
-				// Detects only a chain that leads back to this entity; a loop among its ancestors
-				// that excludes this entity is not caught here.
-				if (current != null && String.Compare(current.Name, Name, StringComparison.OrdinalIgnoreCase) == 0)
+				// Detects a chain that leads back to this entity or to any ancestor already seen.
+				if (current != null && visitedNames.Contains((current.Name ?? "").ToLower()))
 					throw new RodlCircularReferenceException(Name);
 			}
 			while (current != null && includeAncestors);
