@@ -134,14 +134,14 @@ namespace BranoMex.SDK
 			base.TimerCallback(state);
 			if (lOwner.IdleTimeoutMinutes > 0)
 			{
-				// Minutes takes only the minutes part of the span, so after 60 idle minutes it
-				// wraps back to 0.
-				int delay = (DateTime.Now - LastData).Minutes;
+				// TotalMinutes counts the whole span, so idle times of an hour or more are measured
+				// in full.
+				int delay = (int)(DateTime.Now - LastData).TotalMinutes;
 				if (delay >= lOwner.IdleTimeoutMinutes)
 				{
-					DataConnection.Disconnect();
 					// Set so Done, run after the disconnect, skips the reconnect loop.
 					fSkipReconnect = true;
+					DataConnection.Disconnect();
 				}
 			}
 		}
