@@ -143,7 +143,7 @@ namespace BranoMex.SDK {
                         WriteUtf8String(name, (string)value);
                         break;
                     // Any string format other than WideString, UTF8String or Default falls back to
-                    // ANSI. On write this includes Variant, which the reader rejects for strings.
+                    // ANSI. Variant never reaches this switch, as both sides handle it first.
                     default:
                         WriteAnsiString(name, (string)value);
                         break;
@@ -314,6 +314,9 @@ namespace BranoMex.SDK {
         public abstract ICustomEnum ReadCustomEnum(string name);
         
         public object Read(string name, Type type, StreamingFormat format) {
+            if (format == StreamingFormat.Variant && type != typeof(object[])) {
+                return ReadVariant(name);
+            }
             if (type == typeof(Guid)) {
                 return ReadGuid(name);
             }
@@ -513,8 +516,10 @@ namespace BranoMex.SDK {
 
         private static ConstructorInfo GetExceptionConstructor(Type type) {
             ConstructorInfo constructorInfo;
-            if (fExceptionConstructorCache.TryGetValue(type, out constructorInfo)) {
-                return constructorInfo;
+            lock (fExceptionConstructorCache) {
+                if (fExceptionConstructorCache.TryGetValue(type, out constructorInfo)) {
+                    return constructorInfo;
+                }
             }
             // Same double lookup as the property cache. Only a found constructor is cached, so a
             // type without a matching one is searched again on every call.
@@ -611,11 +616,13 @@ namespace BranoMex.SDK {
 
         private static IList<PropertyDefinition> GetSortedPropertiesList(Type type) {
             IList<PropertyDefinition> result;
-            if (fComplexTypePropertiesCache.TryGetValue(type, out result)) {
-                return result;
+            lock (fComplexTypePropertiesCache) {
+                if (fComplexTypePropertiesCache.TryGetValue(type, out result)) {
+                    return result;
+                }
             }
             // Checked again under the lock because another thread may have added the type between
-            // the unlocked lookup and taking the lock. Without the second check, Add would throw
+            // the first lookup and taking the lock. Without the second check, Add would throw
             // on a duplicate key.
             lock (fComplexTypePropertiesCache) {
                 if (fComplexTypePropertiesCache.TryGetValue(type, out result)) {
