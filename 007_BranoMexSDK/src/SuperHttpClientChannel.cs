@@ -206,8 +206,8 @@ namespace BranoMex.SDK
             MaxPackageSize = chan.MaxPackageSize;
             RequestTimeout = chan.RequestTimeout;
             UseEventThreadPool = chan.UseEventThreadPool;
-            EventThreadPool = chan.EventThreadPool;
-			_ownsThreadPool = chan._ownsThreadPool;
+            EventThreadPool = chan._ownsThreadPool ? null : chan.EventThreadPool;
+			_ownsThreadPool = false;
             ConnectTimeout = chan.ConnectTimeout;
         }
 
