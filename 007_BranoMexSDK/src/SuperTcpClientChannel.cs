@@ -274,8 +274,8 @@ namespace BranoMex.SDK
 			{
 				base.TargetUri = value;
 				int aPort = value.Port;
-				// A URI with port 0 falls back to the default port so the field never holds 0.
-				fPort = aPort == 0 ? DEFAULT_PORT : aPort;
+				// A URI with no port (-1) or port 0 falls back to the default port so the field never holds 0.
+				fPort = aPort <= 0 ? DEFAULT_PORT : aPort;
 				fHostname = value.Host;
 			}
 		}
@@ -738,12 +738,20 @@ namespace BranoMex.SDK
 							fRequest.Id = eventId;
 							fOwner.fWaitingRequests.Add(fRequest);
 						}
+						// The resent reply calls Trigger again through HaveData.
+						return;
 					}
 				} while (retry);
 
 				// Clearing fRequest is what makes IsCompleted true, so it must come before the
 				// callback.
 				fRequest = null;
+
+				lock (this)
+				{
+					if (fWaitHandle != null)
+						fWaitHandle.Set();
+				}
 
 				if (fCallback != null)
 					fCallback(this);
