@@ -99,27 +99,27 @@ namespace BranoMex.SDK {
         fFaultDetail = detail;
       }
 
-      private System.Xml.Linq.XNode FaultNode
+      public System.Xml.Linq.XNode FaultNode
       {
         get { return fFaultNode; }
       }
 
-      private string FaultCode
+      public string FaultCode
       {
         get { return fFaultCode; }
       }
 
-      private string FaultActor
+      public string FaultActor
       {
         get { return fFaultActor; }
       }
 
-      private string FaultString
+      public string FaultString
       {
         get { return fFaultString; }
       }
 
-      private string FaultDetail
+      public string FaultDetail
       {
         get { return fFaultDetail; }
       }
