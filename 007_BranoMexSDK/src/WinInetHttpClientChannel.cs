@@ -170,6 +170,9 @@ namespace BranoMex.SDK
             _timeout = s._timeout;
             _timeoutEnabled = s._timeoutEnabled;
             _useConnectionPooling = s._useConnectionPooling;
+            _usesAuthentication = s._usesAuthentication;
+            _authUsername = s._authUsername;
+            _authPassword = s._authPassword;
         }
 
         protected override void CheckChannelStatus()
@@ -224,8 +227,8 @@ namespace BranoMex.SDK
 
             var allHeaders = new List<String>(16);
 
-            // Only header names already on the web request are compared; a header the message sets
-            // that is not yet there is not added here. Names are gathered first because setting
+            // Only header names already on the web request are compared here; a header the message
+            // sets that is not yet there is added below. Names are gathered first because setting
             // headers while enumerating the collection would change it mid-loop.
             var keys = r.Headers.Keys;
             if (keys != null)
@@ -251,6 +254,9 @@ namespace BranoMex.SDK
 
             for (var i = 0; i < allHeaders.Count; i++)
                 r.Headers.Set(allHeaders[i], req[allHeaders[i]]);
+
+            foreach (var header in req)
+                r.Headers.Set(header.Key, header.Value);
 
             // Timeout is in seconds and HttpWebRequest wants milliseconds: 30 becomes 30000. It
             // must stay at or below 2147483 for the product to fit in an int.
