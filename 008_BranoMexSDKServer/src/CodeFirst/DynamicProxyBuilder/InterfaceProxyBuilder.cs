@@ -71,7 +71,7 @@ namespace BranoMex.SDK.Server.CodeFirst.DynamicProxyBuilder
                 generator.Emit(OpCodes.Ldarg_0);
                 // Argument 0 is "this", so the base constructor's parameters start at 1.
                 for(int i = 1; i <= parameters.Length; i++)
-                    generator.Emit(OpCodes.Ldarg, i);
+                    generator.Emit(OpCodes.Ldarg, (short)i);
 
                 generator.Emit(OpCodes.Call, constructorInfo);
                 generator.Emit(OpCodes.Ret);
@@ -173,7 +173,7 @@ namespace BranoMex.SDK.Server.CodeFirst.DynamicProxyBuilder
             {
                 // add parameters in the container. Boxing value types
                 generator.Emit(OpCodes.Ldloc_1);
-                generator.Emit(OpCodes.Ldarg, i + 1);
+                generator.Emit(OpCodes.Ldarg, (short)(i + 1));
                 // Reference types go into the list as they are, and value types must be boxed
                 // first to fit List<object>.
                 if (parameters[i].ParameterType.IsValueType)
@@ -195,9 +195,9 @@ namespace BranoMex.SDK.Server.CodeFirst.DynamicProxyBuilder
             // invoke the method "this"."TryInvoke"(InterfaceType, methodName, params);
             // the return value is stored and not used.
             generator.EmitCall(OpCodes.Callvirt, typeof (InterfaceProxy).GetMethod("TryInvoke", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), null);
-            // TryInvoke's result is stored in local 2 and then ignored, which leaves the stack
+            // TryInvoke's result is stored in local 3 and then ignored, which leaves the stack
             // empty before the void return.
-            generator.Emit(OpCodes.Stloc_2);
+            generator.Emit(OpCodes.Stloc_3);
 
             // close method.
             generator.Emit(OpCodes.Ret);
