@@ -335,7 +335,7 @@ namespace BranoMex.SDK.Server.CodeFirst {
 		private void ExtractExceptions(ICollection<Assembly> assembliesToScan) {
 			// ServerException is seeded as a base, so a chain of exceptions stops there and the
 			// base itself is never emitted.
-			_baseExceptions.Add(typeof(ServerException), typeof(ServerException).Name);
+			_baseExceptions[typeof(ServerException)] = typeof(ServerException).Name;
 			if (assembliesToScan != null) {
 				foreach (Assembly assembly in assembliesToScan) {
 					IEnumerable<Type> exportedTypes = ReflectionHelpers.GetExportedTypes(assembly);
