@@ -74,7 +74,7 @@ namespace BranoMex.SDK.Server.CodeFirst
 					ilgen.Emit(OpCodes.Ldarg_0);
 					for (var i = 1; i <= parameters.Length; i++)
 					{
-						ilgen.Emit(OpCodes.Ldarg, i);
+						ilgen.Emit(OpCodes.Ldarg, (short)i);
 					}
 					ilgen.Emit(OpCodes.Call, c);
 					ilgen.Emit(OpCodes.Ret);
@@ -154,7 +154,7 @@ namespace BranoMex.SDK.Server.CodeFirst
 		{
 			var ilgen = methodBuilder.GetILGenerator();
 
-			// Local 0 holds the declaring type, local 1 the argument list and local 2 the
+			// Local 0 holds the declaring type, local 1 the argument list and local 3 the
 			// TryInvoke result.
 			ilgen.DeclareLocal(typeof(Type), true);
 			ilgen.DeclareLocal(typeof(List<object>), true);
@@ -175,7 +175,7 @@ namespace BranoMex.SDK.Server.CodeFirst
 			for (var i = 0; i < parameters.Length; i++)
 			{
 				ilgen.Emit(OpCodes.Ldloc_1);
-				ilgen.Emit(OpCodes.Ldarg, i + 1);
+				ilgen.Emit(OpCodes.Ldarg, (short)(i + 1));
 				// Value types are boxed for List<object>.Add. Reference types go in as they are.
 				if (parameters[i].ParameterType.IsValueType)
 					ilgen.Emit(OpCodes.Box, parameters[i].ParameterType);
@@ -189,7 +189,7 @@ namespace BranoMex.SDK.Server.CodeFirst
 			ilgen.EmitCall(OpCodes.Callvirt, typeof(List<object>).GetMethod("ToArray"), null);
 			ilgen.EmitCall(OpCodes.Callvirt, typeof(InterfaceProxy).GetMethod("TryInvoke", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance), null);
 			// The result is stored and dropped, and the method returns nothing.
-			ilgen.Emit(OpCodes.Stloc_2);
+			ilgen.Emit(OpCodes.Stloc_3);
 
 			ilgen.Emit(OpCodes.Ret);
 		}
