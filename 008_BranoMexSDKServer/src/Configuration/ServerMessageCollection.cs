@@ -63,11 +63,11 @@ namespace BranoMex.SDK.Server.Configuration {
     }    
 
     /// <summary>
-    /// The key stored is the Type string, so an enum key matches no entry; BaseGet then returns
-    /// null.
+    /// The key stored is the Type string, so the enum is looked up by its name; BaseGet returns
+    /// null when no entry matches.
     /// </summary>
     public ServerMessageElement GetItemByKey(ServerMessageType type) {
-      return (ServerMessageElement) BaseGet(type);
+      return (ServerMessageElement) BaseGet(type.ToString());
     }
     #endregion
   }
