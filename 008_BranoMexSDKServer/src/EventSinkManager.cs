@@ -53,7 +53,7 @@ namespace BranoMex.SDK.Server
         }
 
         /// <summary>
-        /// Lookup is lock-free first, with a second check under the lock. On a miss it scans the
+        /// Lookup checks the cache under the lock. On a miss it scans the
         /// user assemblies, caching every proxy it meets along the way. It stops at the first
         /// match, so later proxies stay uncached until a later miss. Returns null if nothing
         /// matches.
@@ -61,10 +61,6 @@ namespace BranoMex.SDK.Server
         private static Type? FindEventSinkProxy(Type eventSink)
         {
             Type? eventSinkProxy;
-            if (EventSinkProxies.TryGetValue(eventSink, out eventSinkProxy))
-            {
-                return eventSinkProxy;
-            }
             lock(EventSinkProxies)
             {
                 if (EventSinkProxies.TryGetValue(eventSink, out eventSinkProxy))
