@@ -18,8 +18,7 @@ namespace BranoMex.SDK.Server.HttpApi
 		private const string ContentTypeJson = "application/json";
 
         /// <summary>
-        /// Shared across parsers and read without a lock; writes are locked and rechecked inside
-        /// the lock.
+        /// Shared across parsers; reads and writes are locked.
         /// </summary>
         private static IDictionary<string, string> _dashSeparatedParameterNamesCache = new Dictionary<string, string>(256);
 
@@ -208,11 +207,6 @@ namespace BranoMex.SDK.Server.HttpApi
             var lowerInvariant = headerName.ToLowerInvariant();
 
             string dashSeparatedHeaderName;
-            if (_dashSeparatedParameterNamesCache.TryGetValue(lowerInvariant, out dashSeparatedHeaderName))
-            {
-                return dashSeparatedHeaderName;
-            }
-
             lock (_dashSeparatedParameterNamesCache)
             {
                 if (_dashSeparatedParameterNamesCache.TryGetValue(lowerInvariant, out dashSeparatedHeaderName))
