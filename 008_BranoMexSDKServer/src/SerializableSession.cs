@@ -115,6 +115,7 @@ namespace BranoMex.SDK.Server
                     foreach(String key in keys)
                         names.Add(key);
                 }
+                names.AddRange(this._complexObjectsCache.Keys);
 
                 return new ReadOnlyCollection<String>(names);
             }
