@@ -178,7 +178,7 @@ namespace BranoMex.SDK.Server
         #region Properties
 
         [Category("Service")]
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         public bool RequireSession
         {
             get { return fRequireSession; }
