@@ -12,7 +12,7 @@ namespace BranoMex.SDK.Server
     public sealed class SimpleContainer: IDependencyContainer
     {
         /// <summary>
-        /// Guards only the lazy creation path in GetInstance; the Register methods write to the
+        /// Guards only the activator lookup and lazy creation in GetInstance; the Register methods write to the
         /// dictionaries without taking this lock.
         /// </summary>
         readonly object _syncRoot = new object();
@@ -118,7 +118,12 @@ namespace BranoMex.SDK.Server
                 return singleton;
             }
             Func<object> activator;
-            if (_typeActivators.TryGetValue(serviceType, out activator))
+            bool found;
+            lock(_syncRoot)
+            {
+                found = _typeActivators.TryGetValue(serviceType, out activator);
+            }
+            if (found)
             {
                 return activator();
             }
