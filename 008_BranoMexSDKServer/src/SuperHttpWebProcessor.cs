@@ -104,6 +104,13 @@ namespace BranoMex.SDK.Server
                 // another read covers the remainder.
                 int callCount = operation.Context.Request.InputStream.EndRead(ar);
                 operation.CurrentPosition += callCount;
+                if (callCount == 0 && operation.CurrentPosition < operation.Data.Length)
+                {
+                    operation.Complete = true;
+                    operation.Context.Response.Close();
+                    operation.Callback(operation);
+                    return;
+                }
                 if (operation.CurrentPosition < operation.Data.Length)
                     operation.Context.Request.InputStream.BeginRead(operation.Data, operation.CurrentPosition, operation.Data.Length - operation.CurrentPosition, DataCallback, operation); else
                     ProcessRequest(operation, operation.Headers, operation.Headers.RequestPath, operation.Data, null);
