@@ -105,7 +105,7 @@ namespace BranoMex.SDK.Server
           // Remove all packages with Timeout attribute and see,
           // if they now are expired. If they are, remove them from ack queue.
 
-          DateTime now = DateTime.UtcNow.AddMilliseconds(AckWaitTimeout);
+          DateTime now = DateTime.UtcNow.AddMilliseconds(-AckWaitTimeout);
 
           if (_waitingAckPackages != null)
           {
@@ -113,7 +113,7 @@ namespace BranoMex.SDK.Server
             {
               // Matching entries are copied to a separate list, because the dictionary cannot be
               // changed while it is being enumerated.
-              if (de.Value.Time > now)
+              if (de.Value.Time < now)
               {
                 if (removedPackages == null)
                 {
