@@ -164,8 +164,8 @@ namespace BranoMex.SDK.Server.Web {
       }
       set {
         this.fContext.Response.StatusCode = (int)value;
-        // The enum name alone ends up as the whole Status line, for example "NotFound" for 404.
-        this.fContext.Response.Status = value.ToString();
+        // The numeric code followed by the enum name ends up as the Status line, for example "404 NotFound".
+        this.fContext.Response.Status = String.Format("{0} {1}", (int)value, value);
       }
     }
 
