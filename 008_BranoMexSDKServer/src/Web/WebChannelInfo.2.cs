@@ -9,7 +9,7 @@ namespace BranoMex.SDK.Server.Web {
   /// Gives the same view of a request as the listener-based channel, but over an ASP.NET
   /// HttpContext. ServerChannel returns the owning WebProcessor.
   /// </summary>
-  public class WebChannelInfo : IServerChannelInfo, IHttpHeader, IHttpRequest, IHttpResponse {
+  public partial class WebChannelInfo : IServerChannelInfo, IHttpHeader, IHttpRequest, IHttpResponse {
     bool fAreCredentialsDecoded;
     WebProcessor fOwner;
     HttpContext fContext;
