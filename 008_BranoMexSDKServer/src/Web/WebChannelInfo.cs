@@ -176,7 +176,7 @@ namespace BranoMex.SDK.Server.Web
         // The numeric code is written first, then the status text from the enum name, e.g.
         // NotFound gives 404.
         fContext.Response.StatusCode = (int)value;
-        fContext.Response.Status = value.ToString();
+        fContext.Response.StatusDescription = value.ToString();
       }
     }
     
