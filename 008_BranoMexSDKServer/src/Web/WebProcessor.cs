@@ -124,6 +124,7 @@ namespace BranoMex.SDK.Server.Web {
     private static void SendError(System.Web.HttpContext context, HttpStatusCode errorCode, string errorMessage) {
       // Errors are written as plain text, such as "500 No dispatcher configured for 'x'.".
       context.Response.StatusCode = (int)errorCode;
+      context.Response.ContentType = "text/plain";
       context.Response.Write((int)errorCode + " " + errorMessage);
     }
 
