@@ -126,7 +126,7 @@ namespace BranoMex.SDK.Server
             {
                 _context.Response.StatusCode = (int)value;
 
-                _context.Response.Status = value.ToString();
+                _context.Response.StatusDescription = value.ToString();
             }
         }
 
