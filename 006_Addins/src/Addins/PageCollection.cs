@@ -74,8 +74,8 @@ namespace Addins
     {
       base.OnInsertComplete(index, value);
       // Holds only when the inserted page is itself the active page, so inserts elsewhere keep the
-      // selection.
-      if (fParent.ActivePageIndex == index)
+      // selection. With no active page the inserted one is activated.
+      if (fParent.ActivePageIndex == index || fParent.ActivePage == null)
         if (index < InnerList.Count)
           fParent.ActivePageIndex = index;
         else
