@@ -80,8 +80,9 @@ namespace AddinManagement {
 		protected override void OnInsertComplete(int index, object value) {
 			base.OnInsertComplete(index, value);
 			// When a page is inserted at the current index, the index is reassigned so the owner
-			// refreshes to the new page, clamped to the last valid index.
-			if (owner.PageIndex == index) {
+			// refreshes to the new page, clamped to the last valid index. With no current page the
+			// inserted one is shown.
+			if (owner.PageIndex == index || owner.CurrentPage == null) {
 				if (index < InnerList.Count)
 					owner.PageIndex = index;
 				else
