@@ -31,9 +31,10 @@ namespace BranoMex.Tests.ZeroConf
       public string ChannelType { get { return "http"; } }
       public bool IsTlsEnabled { get { return false; } }
       public IEnumerable<string> Messages { get { return new[] { "bin", "json" }; } }
+      public Dictionary<string, string> Parameters = new Dictionary<string, string> { { "region", "north" } };
       public IEnumerable<KeyValuePair<string, string>> CustomParameters
       {
-        get { return new Dictionary<string, string> { { "region", "north" } }; }
+        get { return Parameters; }
       }
     }
 
@@ -101,6 +102,25 @@ namespace BranoMex.Tests.ZeroConf
         Assert.Equal("bin, json", System.Text.Encoding.UTF8.GetString(service.TxtRecord["messages"]));
         Assert.Equal("north", System.Text.Encoding.UTF8.GetString(service.TxtRecord["region"]));
         Assert.Equal("1", System.Text.Encoding.UTF8.GetString(service.TxtRecord["txtvers"]));
+      }
+    }
+
+    [Fact]
+    public void TxtRecordValueHoldingEqualsSignsResolvesWhole()
+    {
+      string serverName = "bm-txt-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+      ManualResetEvent added = new ManualResetEvent(false), removed = new ManualResetEvent(false);
+      List<ZeroConfService> found = new List<ZeroConfService>();
+      using (ZeroConfBrowser browser = Browse(serverName, added, removed, found))
+      using (ZeroConfRegistration registration = new ZeroConfRegistration { ServerName = serverName })
+      {
+        registration.ServerChannel = new OpenChannel { Parameters = { { "key", "c2lnbg==" } } };
+        Assert.True(added.WaitOne(Wait), "browser did not see the service");
+        ZeroConfService service = found[0];
+
+        Assert.True(service.TryResolve(Wait), "resolve failed");
+        Assert.Equal("c2lnbg==", System.Text.Encoding.UTF8.GetString(service.TxtRecord["key"]));
+        Assert.Equal("north", System.Text.Encoding.UTF8.GetString(service.TxtRecord["region"]));
       }
     }
 
