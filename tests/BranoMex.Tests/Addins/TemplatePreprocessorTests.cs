@@ -50,5 +50,12 @@ namespace BranoMex.Tests.Addins
             string source = "a\n{##IF X##}\nb\n";
             Assert.Equal(source, TemplatePreprocessor.Process(source, new HashSet<string> { "X" }, new Dictionary<string, string>()));
         }
+
+        [Fact]
+        public void ALoopWithoutAReplacementMapIsRemoved()
+        {
+            string source = "a\n{##FOREACH Units##}\nuses Units;\n{##ENDFOR##}\nb\n";
+            Assert.Equal("a\nb\n", TemplatePreprocessor.Process(source, new HashSet<string>(), null));
+        }
     }
 }
