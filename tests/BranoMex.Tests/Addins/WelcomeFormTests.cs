@@ -75,6 +75,15 @@ namespace BranoMex.Tests.Addins
         }
 
         [Fact]
+        public void ALatestVersionWithAHigherMajorIsNewerThanTheInstalledOne()
+        {
+            var product = new ProductInfo();
+            product.InstalledVersion("1.9.0.5");
+            product.LatestVersion("2.0.0.1");
+            Assert.True(product.HasNewerVersion());
+        }
+
+        [Fact]
         public void TheWelcomeFormListsTheStoresProductsAndOpensTheSamplePickedInItsInfoForm()
         {
             var ide = IdeFixture.Ide;
