@@ -237,7 +237,9 @@ namespace BranoMex.DataAbstract
         get { return fAsyncResult.AsyncState; }
       }
       public void Callback(IAsyncResult ar) {
-        fCallback.Invoke(this as IAsyncResult);
+        fAsyncResult = ar;
+        if (fCallback != null)
+          fCallback.Invoke(this as IAsyncResult);
       }
 		#endregion
     }
