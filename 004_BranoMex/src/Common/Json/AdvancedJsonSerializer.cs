@@ -315,7 +315,8 @@ namespace BranoMex.Common.Json
                             while (enumerator.MoveNext())
                             {
                                 var item = new JsonObject();
-                                DoSerialize(enumerator.Current, item);
+                                if (enumerator.Current != null)
+                                    DoSerialize(enumerator.Current, item);
                                 array.Add(item);
                             }
                             if (array.Count > 0)
