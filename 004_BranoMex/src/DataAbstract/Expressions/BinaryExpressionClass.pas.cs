@@ -201,8 +201,8 @@ namespace BranoMex.DataAbstract.Expressions {
         }
         
         /// <summary>
-        /// Expects the left operand as child node 0 and the right as child node 1. This is the same
-        /// order WriteToXml appends them in.
+        /// Expects the left operand as child element 0 and the right as child element 1. This is the
+        /// same order WriteToXml appends them in.
         /// </summary>
         public override void ReadFromXml(System.Xml.XmlNode node) {
             // The operator name is parsed case-insensitively. If the attribute is missing, the
@@ -211,8 +211,8 @@ namespace BranoMex.DataAbstract.Expressions {
             if ((attr != null)) {
                 this.dn = ((BinaryOperator)(System.Enum.Parse(typeof(BinaryOperator), attr.Value, true)));
             }
-            this.dl = WhereExpression.ParseExpression(node.ChildNodes[0]);
-            this.dm = WhereExpression.ParseExpression(node.ChildNodes[1]);
+            this.dl = WhereExpression.ParseExpression(node.SelectNodes("*")[0]);
+            this.dm = WhereExpression.ParseExpression(node.SelectNodes("*")[1]);
         }
         
         public override void WriteToXml(System.Xml.XmlNode node) {
