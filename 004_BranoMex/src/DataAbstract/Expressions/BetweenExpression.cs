@@ -57,14 +57,14 @@ namespace BranoMex.DataAbstract.Expressions
     }
 
     /// <summary>
-    /// Expects the tested expression, the lower and the upper bound as child nodes 0, 1 and 2, the
-    /// order WriteToXml appends them in.
+    /// Expects the tested expression, the lower and the upper bound as child elements 0, 1 and 2,
+    /// the order WriteToXml appends them in.
     /// </summary>
     public override void ReadFromXml(XmlNode node)
     {
-      this.fExpression = WhereExpression.ParseExpression(node.ChildNodes[0]);
-      this.fLower = WhereExpression.ParseExpression(node.ChildNodes[1]);
-      this.fUpper = WhereExpression.ParseExpression(node.ChildNodes[2]);
+      this.fExpression = WhereExpression.ParseExpression(node.SelectNodes("*")[0]);
+      this.fLower = WhereExpression.ParseExpression(node.SelectNodes("*")[1]);
+      this.fUpper = WhereExpression.ParseExpression(node.SelectNodes("*")[2]);
     }
 
     public override void WriteToXml(XmlNode node)
