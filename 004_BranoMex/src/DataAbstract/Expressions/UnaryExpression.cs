@@ -69,7 +69,7 @@ namespace BranoMex.DataAbstract.Expressions
       if (attribute != null)
         this.fUnaryOperator = (UnaryOperator) Enum.Parse(typeof (UnaryOperator), attribute.Value, true);
       // As with function calls, only the first child element is taken as the operand.
-      this.fExpression = WhereExpression.ParseExpression(node.FirstChild);
+      this.fExpression = WhereExpression.ParseExpression(node.SelectSingleNode("*"));
     }
 
     public override void WriteToXml(XmlNode node)
