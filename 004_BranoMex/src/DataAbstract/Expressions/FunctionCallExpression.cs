@@ -57,9 +57,9 @@ namespace BranoMex.DataAbstract.Expressions
       XmlAttribute attribute = node.Attributes[DYN_WHERE_KIND];
       if (attribute != null)
         this.fFunctionKind = (FunctionKind) Enum.Parse(typeof (FunctionKind), attribute.Value, true);
-      // Only the first child is read as the argument, matching WriteToXml, which appends at most
-      // one child element.
-      this.fExpression = WhereExpression.ParseExpression(node.FirstChild);
+      // Only the first child element is read as the argument, matching WriteToXml, which appends
+      // at most one child element.
+      this.fExpression = WhereExpression.ParseExpression(node.SelectSingleNode("*"));
     }
 
     public override void WriteToXml(XmlNode node)
