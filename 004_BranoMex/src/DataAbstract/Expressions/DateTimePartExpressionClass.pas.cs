@@ -63,7 +63,7 @@ namespace BranoMex.DataAbstract.Expressions {
         }
         
         /// <summary>
-        /// Only the first child node is read as the operand. A missing part attribute keeps the
+        /// Only the first child element is read as the operand. A missing part attribute keeps the
         /// current part.
         /// </summary>
         public override void ReadFromXml(System.Xml.XmlNode node) {
@@ -71,7 +71,7 @@ namespace BranoMex.DataAbstract.Expressions {
             if ((attr != null)) {
                 this.dr = ((DateTimePart)(System.Enum.Parse(typeof(DateTimePart), attr.Value, true)));
             }
-            this.dq = WhereExpression.ParseExpression(node.FirstChild);
+            this.dq = WhereExpression.ParseExpression(node.SelectSingleNode("*"));
         }
         
         public override void WriteToXml(System.Xml.XmlNode node) {
