@@ -98,8 +98,8 @@ namespace BranoMex.DataAbstract.Expressions
       this.Clear();
       if (!node.HasChildNodes)
         return;
-      for (int i = 0; i < node.ChildNodes.Count; ++i)
-        this.fItems.Add(WhereExpression.ParseExpression(node.ChildNodes[i]));
+      foreach (XmlNode item in node.SelectNodes("*"))
+        this.fItems.Add(WhereExpression.ParseExpression(item));
     }
 
     public override void WriteToXml(XmlNode node)
