@@ -67,8 +67,8 @@ namespace BranoMex.DataAbstract.Expressions
       XmlAttribute attribute = node.Attributes[DYN_WHERE_NAME];
       if (attribute != null)
         this.fName = attribute.Value;
-      for (int i = 0; i < node.ChildNodes.Count; ++i)
-        this.fItems.Add(WhereExpression.ParseExpression(node.ChildNodes[i]));
+      foreach (XmlNode item in node.SelectNodes("*"))
+        this.fItems.Add(WhereExpression.ParseExpression(item));
     }
 
     public override void WriteToXml(XmlNode node)
