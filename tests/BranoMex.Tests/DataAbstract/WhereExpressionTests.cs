@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml;
 using BranoMex.DataAbstract.Expressions;
 using BranoMex.DataAbstract.Schema;
 using Xunit;
@@ -48,6 +50,19 @@ namespace BranoMex.Tests.DataAbstract
       var parameters = new SchemaParameterCollection();
       fromJson.ExtractAllParams(parameters);
       Assert.Equal(DataType.Integer, parameters["MinId"].DataType);
+    }
+
+    [Fact]
+    public void IndentedXmlFilterIsRead()
+    {
+      var filter = BuildFilter();
+      var doc = new XmlDocument();
+      doc.LoadXml(filter.ToXmlString());
+      var indented = new StringWriter();
+      using (var writer = XmlWriter.Create(indented, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
+        doc.Save(writer);
+      Assert.Contains("\n", indented.ToString());
+      Assert.Equal(filter.ToSQLString(), WhereExpression.FromXmlString(indented.ToString()).ToSQLString());
     }
 
     [Fact]
