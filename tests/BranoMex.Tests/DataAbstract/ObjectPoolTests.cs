@@ -50,5 +50,24 @@ namespace BranoMex.Tests.DataAbstract
       Assert.Equal(3, pool.MaxPoolSize);
       Assert.NotNull(pool.AcquireInstance());
     }
+
+    [Fact]
+    public void PoolWithoutMaximumStaysUnlimitedPastItsInitialSize()
+    {
+      var pool = new ObjectPool<Item>(PoolBehavior.RaiseError, 1);
+      Assert.Equal(-1, pool.MaxPoolSize);
+      Assert.NotNull(pool.AcquireInstance());
+      Assert.NotNull(pool.AcquireInstance());
+      Assert.Equal(2, pool.PoolSize);
+    }
+
+    [Fact]
+    public void CustomPoolFillsItsInitialSizeFromTheFactory()
+    {
+      var pool = new CustomObjectPool<Item>(() => new Item(), PoolBehavior.RaiseError, 2, 2);
+      Assert.Equal(2, pool.NonAcquiredInstancesCount);
+      Assert.NotNull(pool.AcquireInstance());
+      Assert.NotNull(pool.AcquireInstance());
+    }
   }
 }
