@@ -84,6 +84,13 @@ namespace BranoMex.Tests.DataAbstract
     }
 
     [Fact]
+    public void LeftOuterJoinConditionNamesItsSide()
+    {
+      var joined = new SchemaJoinSourceTable("Orders") { JoinType = JoinTypes.LeftOuter };
+      Assert.Equal(" LEFT OUTER JOIN ON ()", joined.GetJoinCondition());
+    }
+
+    [Fact]
     public void SchemaFileIsReadBackWithItsTablesCommandsAndStatements()
     {
       var schema = MakeSchema();
