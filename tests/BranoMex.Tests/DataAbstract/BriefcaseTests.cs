@@ -69,5 +69,16 @@ namespace BranoMex.Tests.DataAbstract
       Bin2StreamTests.AssertSameRows(table, loaded.FindTable("Items"));
       Assert.Throws<DAException>(() => new FileBriefcase(Path.Combine(fFolder, "none.daBriefcase"), true));
     }
+
+    [Fact]
+    public void FolderBriefcaseReadFromAMissingFolderIsWritten()
+    {
+      var table = MakeChangedTable();
+      var briefcase = new FolderBriefcase(fFolder, true);
+      briefcase.AddTable(table);
+      briefcase.WriteBriefcase();
+
+      Bin2StreamTests.AssertSameRows(table, new FolderBriefcase(fFolder, true).FindTable("Items"));
+    }
   }
 }
