@@ -51,7 +51,8 @@ namespace BranoMex.DataAbstract.Schema
       foreach (SchemaParameter parameter in parameters)
       {
         IDbDataParameter result = command.CreateParameter();
-        result.ParameterName = connection.DataProviderInfo.ParameterNameSymbol + parameter.Name;
+        // Named as the placeholder in the SQL, where a name such as "Order Id" is written Order_Id.
+        result.ParameterName = connection.DataProviderInfo.ParameterNameSymbol + BranoMex.SDK.Helpers.StringHelpers.ClearIdentifier(parameter.Name, false);
         Type type = FieldUtils.DataTypeToType(parameter.DataType);
         if (type != null && type != typeof(object))
           result.DbType = DbTypeOf(type);
