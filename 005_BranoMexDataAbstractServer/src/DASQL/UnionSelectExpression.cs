@@ -9,8 +9,8 @@ namespace BranoMex.DataAbstract.Server.DASQL {
 			Left.Reconstruct(builder);
 			builder.Append(" UNION");
 			if (All) builder.Append(" ALL");
-			// The corresponding element writes its own text straight after UNION or UNION ALL.
-			if (Corresponding != null) Corresponding.Reconstruct(builder);
+			// The corresponding element is written after a space that follows UNION or UNION ALL.
+			if (Corresponding != null) { builder.Append(" "); Corresponding.Reconstruct(builder); }
 			builder.Append(" ");
 			Right.Reconstruct(builder);
 			builder.Append(")");
