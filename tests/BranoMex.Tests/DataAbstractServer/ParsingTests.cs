@@ -44,5 +44,31 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.Equal(2, error.Row);
       Assert.Equal(6, error.Column);
     }
+
+    [Fact]
+    public void DASqlReadsHexLiterals()
+    {
+      Assert.Contains("= 31", SQLParser.Parse("SELECT name FROM Customers WHERE id = X'1F'").ToString());
+    }
+
+    [Fact]
+    public void DASqlReadsBitLiterals()
+    {
+      Assert.Contains("= 5", SQLParser.Parse("SELECT name FROM Customers WHERE id = B'101'").ToString());
+    }
+
+    [Fact]
+    public void DASqlWritesALongStringLiteralUnchanged()
+    {
+      var text = "A city name long enough to push the written query past its wrap column";
+      Assert.Contains("'" + text + "'", SQLParser.Parse("SELECT name FROM Customers WHERE city = '" + text + "'").ToString());
+    }
+
+    [Fact]
+    public void SqlParametersSkipADoubledSymbol()
+    {
+      var names = new SqlParametersParser().GetParameterNames("SELECT amount::int FROM orders WHERE id = :id", ':', new char[0], '\'', true, true);
+      Assert.Equal(new[] { "id" }, names);
+    }
   }
 }

@@ -80,5 +80,14 @@ namespace BranoMex.Tests.DataAbstractServer
 
       Assert.Equal(macros, connection.DatabaseProfile.MacroProcessor.Eval("SELECT {UpperCase(name)}, {DateTime()} FROM t WHERE {Length(name)} > 3"));
     }
+
+    [Fact]
+    public void FindsAFieldOfADerivedTableBeforeANamedTable()
+    {
+      LoadConfiguration();
+      var connection = new BaseConnection("Other", "NPGSQL.NET?Server=nowhere;Database=sample");
+      var query = (SelectQuery)SQLParser.Parse("SELECT name, amount FROM (SELECT c.name FROM Customers c) x, Orders");
+      new QueryValidator(SampleSchema(), false, connection, null).Visit(query.Select);
+    }
   }
 }
