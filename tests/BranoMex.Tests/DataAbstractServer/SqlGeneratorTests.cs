@@ -82,6 +82,17 @@ namespace BranoMex.Tests.DataAbstractServer
     }
 
     [Fact]
+    public void KeepsTheTopOfAQueryAroundADerivedTableWithItsOwnTop()
+    {
+      LoadConfiguration();
+      var connection = new BaseConnection("Other", "MSSQL.NET?Server=nowhere;Database=sample");
+      var query = (SelectQuery)SQLParser.Parse("SELECT TOP 3 x.name FROM (SELECT TOP 5 c.name FROM Customers c) x");
+      new QueryValidator(SampleSchema(), false, connection, null).Visit(query.Select);
+      Assert.Equal("SELECT TOP 3 \"x\".\"name\" FROM (SELECT TOP 5 \"c\".\"name\" FROM \"customers\" \"c\") \"x\"",
+        Flat(QueryGeneratorFactory.Create(connection.DatabaseProfile).GenerateSql(query.Select)));
+    }
+
+    [Fact]
     public void FindsAFieldOfADerivedTableBeforeANamedTable()
     {
       LoadConfiguration();
