@@ -97,7 +97,7 @@ namespace BranoMex.Tests.DataAbstractServer
     {
       LoadConfiguration();
       var connection = new BaseConnection("Other", "NPGSQL.NET?Server=nowhere;Database=sample");
-      var query = (SelectQuery)SQLParser.Parse("SELECT name, amount FROM (SELECT c.name FROM Customers c) x, Orders");
+      var query = (SelectQuery)SQLParser.Parse("SELECT nm, amount FROM (SELECT c.name AS nm FROM Customers c) x, Orders");
       new QueryValidator(SampleSchema(), false, connection, null).Visit(query.Select);
     }
   }
