@@ -67,7 +67,8 @@ namespace BranoMex.DataAbstract.Server.Sql
                 ds.Append(" AS ");
                 ds.AppendLine(quoteIdentifier("@SourceTable"));
                 ds.Append("FROM ");
-                ds.AppendLine(quoteIdentifier(fSourceStatements[i].DbTableName));
+                // The source's own data source, with an alias that a query as data source needs.
+                ds.AppendLine(stmt.GetDataSource(quoteIdentifier) + " " + quoteIdentifier("@Source" + i));
             }
 
             ds.Append(')');
