@@ -133,8 +133,11 @@ namespace BranoMex.DataAbstract.Server
 		{
 			get
 			{
-				// The Query part keeps its leading question mark, which is trimmed off.
-				return new Uri(fRequestUrl).Query?.Trim('?');
+				// The query follows the question mark and ends at any fragment; a relative path
+				// needs no base URL.
+				var lUrl = fRequestUrl.Split('#')[0];
+				var lIndex = lUrl.IndexOf('?');
+				return lIndex < 0 ? String.Empty : lUrl.Substring(lIndex).Trim('?');
 			}
 		}
 
