@@ -128,16 +128,16 @@ namespace BranoMex.DataAbstract.Server
 
         protected override string FormatDate(string[] parameters)
         {
-            var result = string.Format("DATE_FORMAT('{0}', '%Y-%m-%d')", parameters[0]);
-            // Collapses doubled quotes formed when the argument already carries its own quotes,
-            // e.g. ''2020-01-01'' becomes '2020-01-01'.
-            return result.Replace("''", "'");
+            var result = string.Format("DATE_FORMAT({0}, '%Y-%m-%d')", parameters[0]);
+            // The argument is passed through as an expression: a column stays a column and
+            // '2020-01-01' stays a literal.
+            return result;
         }
 
         protected override string FormatDateTime(string[] parameters)
         {
-            var result = string.Format("DATE_FORMAT('{0}', '%Y-%m-%d %H:%i:%s')", parameters[0]);
-            return result.Replace("''", "'");
+            var result = string.Format("DATE_FORMAT({0}, '%Y-%m-%d %H:%i:%s')", parameters[0]);
+            return result;
         }
         
         public override SqlMacroProcessor GetNewInstance()
