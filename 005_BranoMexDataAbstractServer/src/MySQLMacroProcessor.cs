@@ -5,7 +5,7 @@ namespace BranoMex.DataAbstract.Server
     public class MySQLMacroProcessor : SqlMacroProcessor
     {
         public MySQLMacroProcessor()
-            : base("YYYY-MM-DD", "YYYY-MM-DD HH24:MM:SS", false, string.Empty)
+            : base("YYYY-MM-DD", "YYYY-MM-DD HH24:MI:SS", false, string.Empty)
         {
         }
 
