@@ -60,6 +60,36 @@ namespace BranoMex.Tests.DataAbstractServer
     }
 
     [Theory]
+    [InlineData("NPGSQL.NET")]
+    [InlineData("MYSQL.NET")]
+    public void AddTimeMacroTakesAColumnOrADateLiteral(string driver)
+    {
+      Configuration.LoadFromResource();
+      string driverName;
+      DataProviderInfo provider;
+      DatabaseProfile databaseProfile;
+      IDictionary<string, string> parameters;
+      int timeout = 30;
+      ConnectionStringParser.Parse(driver + "?Server=127.0.0.1;Database=bmsample;UserID=bmsample;Password=bmsample",
+        out driverName, out provider, out databaseProfile, out parameters, ref timeout);
+      using (DbConnection connection = provider.GetFactory().CreateConnection())
+      {
+        connection.ConnectionString = ConnectionStringParser.BuildProviderConnectionString(provider, parameters);
+        connection.Open();
+        using (DbCommand command = connection.CreateCommand())
+        {
+          command.CommandText = databaseProfile.MacroProcessor.Eval("SELECT {AddTime(created, 1, DAY)}, {AddTime('2020-01-01', 1, DAY)}, created FROM customers WHERE id = 2");
+          using (DbDataReader reader = command.ExecuteReader())
+          {
+            Assert.True(reader.Read());
+            Assert.Equal(Convert.ToDateTime(reader.GetValue(2)).AddDays(1).Date, Convert.ToDateTime(reader.GetValue(0)).Date);
+            Assert.Equal(new DateTime(2020, 1, 2), Convert.ToDateTime(reader.GetValue(1)));
+          }
+        }
+      }
+    }
+
+    [Theory]
     [InlineData("PostgreSQL", "SELECT UPPER(NAME), current_timestamp, EXTRACT(year FROM D) FROM t WHERE char_length(NAME) > 3 AND c = 'it\\'s'")]
     [InlineData("MySql", "SELECT UPPER(NAME), CURRENT_TIMESTAMP(6), YEAR(D) FROM t WHERE LENGTH(NAME) > 3 AND c = 'it\\'s'")]
     [InlineData("MSSQL", "SELECT upper(NAME), GetDate(), DATEPART(YEAR, D) FROM t WHERE len(NAME) > 3 AND c = 'it\\'s'")]
