@@ -80,6 +80,15 @@ namespace BranoMex.Tests.DataAbstractServer
     }
 
     [Fact]
+    public void LogsOutWithAReplyAndEndsTheSession()
+    {
+      var client = fProgram.Login("PostgreSQL");
+      Assert.True(client.LoggedIn);
+      new MultiDbLoginServiceV5_Proxy(client.Message, client.Channel, "SampleLoginService").Logout();
+      Assert.ThrowsAny<Exception>(() => client.Service.GetSchema(""));
+    }
+
+    [Fact]
     public void JsonCallsWithoutClientIdGetNoOtherCallersSession()
     {
       using (var web = new WebClient())
@@ -209,6 +218,22 @@ namespace BranoMex.Tests.DataAbstractServer
       Rest("DELETE", "Customers/" + id, null, "demo", out status);
       Assert.Equal(HttpStatusCode.OK, status);
       Assert.DoesNotContain(name, Rest("GET", "Customers", null, "demo", out status));
+    }
+
+    [Fact]
+    public void InsertsTheRowsOfAJsonArrayPostedOverRest()
+    {
+      HttpStatusCode status;
+      string name = "Rest " + Guid.NewGuid().ToString("N").Substring(0, 8);
+      string inserted = Rest("POST", "Customers", "[{\"name\":\"" + name + " 1\",\"city\":\"Jihlava\"},{\"name\":\"" + name + " 2\",\"city\":\"Trebic\"}]", "demo", out status);
+      Assert.Equal(HttpStatusCode.OK, status);
+      var ids = System.Text.RegularExpressions.Regex.Matches(inserted, "\"id\":\"?(\\d+)").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value).ToList();
+      string all = Rest("GET", "Customers", null, "demo", out status);
+      foreach (var id in ids)
+        Rest("DELETE", "Customers/" + id, null, "demo", out status);
+      Assert.Equal(2, ids.Count);
+      Assert.Contains(name + " 1", all);
+      Assert.Contains(name + " 2", all);
     }
 
     [Theory]
