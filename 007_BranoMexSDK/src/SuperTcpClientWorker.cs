@@ -161,9 +161,9 @@ namespace BranoMex.SDK
 
                 if (IdleTimeoutMin >= tempowner.IdleTimeoutMinutes)
                 {
-                    th.DataConnection.Disconnect();
                     // Stops Done from reconnecting after an idle disconnect. Done clears it again.
                     fSkipReconnect = true;
+                    th.DataConnection.Disconnect();
                 }
             }
         }     
