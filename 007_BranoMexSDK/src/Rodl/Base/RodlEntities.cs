@@ -30,8 +30,8 @@ namespace BranoMex.SDK.Rodl.Base
 	}
 
 	/// <summary>
-	/// Thrown by GetItemList when walking ancestors arrives back at the starting entity; Validate
-	/// turns it into an error.
+	/// Thrown by GetItemList when walking ancestors arrives back at the starting entity or at an
+	/// ancestor already passed; Validate turns it into an error.
 	/// </summary>
 	public class RodlCircularReferenceException : Exception
 	{
