@@ -22,5 +22,11 @@ namespace BranoMex.Tests.Sdk
       Assert.Equal(0x01020304, BinHelpers.Int32FromBigEndianBuffer(buffer));
       Assert.ThrowsAny<System.Exception>(() => BinHelpers.Int32FromBigEndianBuffer(new byte[3]));
     }
+
+    [Fact]
+    public void HexStringShowsDigitsAndLettersOfEveryNibble()
+    {
+      Assert.Equal("0019AF7E", BinHelpers.HexStringFromBuffer(new byte[] { 0x00, 0x19, 0xAF, 0x7E }));
+    }
   }
 }
