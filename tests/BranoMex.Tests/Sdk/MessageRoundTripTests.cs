@@ -166,6 +166,34 @@ namespace BranoMex.Tests.Sdk
     }
 
     [Fact]
+    public void VariantStreamingFormatReadsBackWhatItWrote()
+    {
+      var sent = new BinMessage();
+      sent.InitializeRequestMessage(null, "Lib", "OrderService", "Place");
+      sent.Write("s", "text", typeof(string), StreamingFormat.Variant);
+      sent.Write("i", 7, typeof(int), StreamingFormat.Variant);
+      sent.FinalizeMessage();
+      var received = RoundTrip(sent);
+      Assert.Equal("text", received.Read("s", typeof(string), StreamingFormat.Variant));
+      Assert.Equal(7, received.Read("i", typeof(int), StreamingFormat.Variant));
+    }
+
+    [Fact]
+    public void BsonReplyCarriesTheIdOfItsRequest()
+    {
+      var request = new BsonMessage { Id = "7" };
+      request.InitializeRequestMessage(null, "Lib", "OrderService", "Place");
+      request.FinalizeMessage();
+      var received = RoundTrip(request);
+      Assert.Equal("7", received.Id);
+
+      received.InitializeResponseMessage(null, "OrderService", "PlaceResponse");
+      received.WriteInt32("Result", 1);
+      received.FinalizeMessage();
+      Assert.Equal("7", RoundTrip(received).Id);
+    }
+
+    [Fact]
     public void BsonExceptionMessageIsRaisedAsItsExceptionType()
     {
       var sent = new BsonMessage { SendExtendedException = true };
@@ -217,6 +245,15 @@ namespace BranoMex.Tests.Sdk
       sent.InitializeExceptionMessage(null, "OrderService", "Place", new InvalidOperationException("bad"));
       var ex = Assert.Throws<ServerException>(() => RoundTrip(sent));
       Assert.Equal("InvalidOperationException", ex.OriginalExceptionClassName);
+    }
+
+    [Fact]
+    public void JsonRequestWithoutParamsIsAcceptedWithIndexedParameters()
+    {
+      var received = new JsonMessage { IndexedParametersSupport = true };
+      received.ReadFromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes("{\"method\":\"OrderService.Ping\",\"id\":\"1\"}")));
+      Assert.Equal("Ping", received.MessageName);
+      ((IMessage)received).RemapParameters(new[] { "A" });
     }
 
     [Fact]
