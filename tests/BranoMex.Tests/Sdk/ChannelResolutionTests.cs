@@ -22,6 +22,12 @@ namespace BranoMex.Tests.Sdk
     }
 
     [Fact]
+    public void TcpUrlWithoutPortUsesTheDefaultPort()
+    {
+      Assert.Equal(8090, new IpTcpClientChannel { TargetUri = new Uri("tcp://127.0.0.1/bin") }.Port);
+    }
+
+    [Fact]
     public void UnknownProtocolAndPathAreRefused()
     {
       Assert.ThrowsAny<Exception>(() => ClientChannel.ChannelMatchingTargetUri("gopher://127.0.0.1/bin"));
