@@ -1,7 +1,9 @@
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Text;
 using BranoMex.SDK;
+using BranoMex.SDK.Rodl;
 using BranoMex.SDK.Rodl.CodeGen;
 using Microsoft.CSharp;
 using Xunit;
@@ -36,6 +38,21 @@ namespace BranoMex.Tests.Sdk
       // The invoker and skeleton build on the server assembly (008).
       string server = typeof(BranoMex.SDK.Server.ServerMessageType).Assembly.Location;
       results = Compile(new[] { sdk, server }, intf, invk, impl);
+      Assert.Empty(results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
+    }
+
+    [Fact]
+    public void GeneratedProxyCompilesWhenTheResultIsNamedLikeAnOutParameter()
+    {
+      // A JSON RODL keeps a result named like an out parameter.
+      var library = new RodlLibrary(new MemoryStream(Encoding.UTF8.GetBytes(RodlTests.Sample)));
+      ((RodlService)library.FindEntity("OrderService")).DefaultInterface.FindOperation("Place").Result.Name = "Id";
+      var file = Path.GetTempFileName();
+      File.WriteAllText(file, library.ToJsonString());
+      string intf = new CodeGen_Intf().RodlFileToString(file, "Shop.Api", new CSharpCodeProvider(), true, false);
+      Assert.Contains("bool EndPlace", intf);
+
+      var results = Compile(new[] { typeof(IMessage).Assembly.Location }, intf);
       Assert.Empty(results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString()));
     }
   }
