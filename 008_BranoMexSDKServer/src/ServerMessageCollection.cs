@@ -86,7 +86,7 @@ namespace BranoMex.SDK.Server
 
         public ServerMessageElement GetItemByKey(ServerMessageType type)
         {
-            return (ServerMessageElement)BaseGet(type);
+            return (ServerMessageElement)BaseGet(type.ToString());
         }
     }
 }
