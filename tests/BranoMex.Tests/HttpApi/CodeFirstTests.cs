@@ -43,5 +43,26 @@ namespace BranoMex.Tests.HttpApi
         Assert.Equal("42", ServerTestHelpers.Get(url + "api/codefirst/sum?a=40&b=2", out status).Trim());
       }
     }
+
+    /// <summary>
+    /// A code-first service method that fires a code-first event sink through the proxy the
+    /// program emitted for it.
+    /// </summary>
+    [Fact]
+    public void CodeFirstServiceFiresCodeFirstEventSink()
+    {
+      var port = ServerTestHelpers.FreePort();
+      using (new ServiceHost(ServiceHost.Config("Http", port, "")))
+      {
+        var channel = new IpHttpClientChannel { TargetUrl = "http://127.0.0.1:" + port + "/bin" };
+        var message = new BinMessage();
+        message.InitializeRequestMessage(channel, "BranoMex.Server", "CodeFirstCalcService", "SumAndNotify");
+        message.WriteInt32("a", 40);
+        message.WriteInt32("b", 2);
+        message.FinalizeMessage();
+        channel.Dispatch(message);
+        Assert.Equal(42, message.ReadInt32("Result"));
+      }
+    }
   }
 }

@@ -46,6 +46,21 @@ namespace BranoMex.Tests.HttpApi
     {
       return a + b;
     }
+
+    // Fires a code-first event sink, whose proxy the program emits at its start.
+    [ServiceMethod]
+    public int SumAndNotify(int a, int b)
+    {
+      GetEventSink<ICodeFirstCalcEvents>().Summed(a + b);
+      return a + b;
+    }
+  }
+
+  // A code-first event sink: attributes only, no RODL entry and no invoker.
+  [EventSink]
+  public interface ICodeFirstCalcEvents : IROEventSink
+  {
+    void Summed(int result);
   }
 
   [Invoker]
