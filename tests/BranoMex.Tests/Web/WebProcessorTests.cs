@@ -56,6 +56,11 @@ namespace BranoMex.Tests.Web
         Assert.Equal(HttpStatusCode.OK, status);
         Assert.Contains("ApiLibrary", rodl);
 
+        // A file the JavaScript dispatcher does not hold: it answers 404 through the channel
+        // info's HttpCode.
+        ServerTestHelpers.Get(url + "js/missing.js", out status);
+        Assert.Equal(HttpStatusCode.NotFound, status);
+
         var channel = new IpHttpClientChannel { TargetUrl = url + "bin" };
         var message = new BinMessage();
         message.InitializeRequestMessage(channel, "ApiLibrary", "ApiCalcService", "Sum");

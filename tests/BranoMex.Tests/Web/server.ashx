@@ -1,6 +1,7 @@
 <%@ WebHandler Language="C#" Class="ServerHandler" %>
 // The host's part of an ASP.NET application that serves the application server: one WebProcessor
-// with a Bin message dispatcher, handed every request of this handler (/server.ashx/...).
+// with a Bin message dispatcher and a JavaScript file dispatcher (/js/), handed every request
+// of this handler (/server.ashx/...).
 using System.Web;
 using BranoMex.SDK;
 using BranoMex.SDK.Server;
@@ -14,6 +15,7 @@ public class ServerHandler : IHttpHandler
   {
     var processor = new WebProcessor();
     processor.Dispatchers.Add(new MessageDispatcher("bin", new BinMessage()));
+    processor.ExtendedDispatchers.Add(new JavaScriptHttpDispatcher());
     return processor;
   }
 
