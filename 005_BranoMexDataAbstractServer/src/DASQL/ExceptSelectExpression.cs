@@ -32,7 +32,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
         }
 
         /// <summary>
-        /// Example: "(q1 EXCEPT ALLCORRESPONDING BY(a) q2)", because no space is written before the
+        /// Example: "(q1 EXCEPT ALL CORRESPONDING BY(a) q2)"; a space is written before the
         /// corresponding spec.
         /// </summary>
         public override void Reconstruct(SqlQueryBuilder builder)
@@ -49,6 +49,7 @@ namespace BranoMex.DataAbstract.Server.DASQL
 
             if (_corresponding != null)
             {
+                builder.Append(" ");
                 _corresponding.Reconstruct(builder);
             }
 

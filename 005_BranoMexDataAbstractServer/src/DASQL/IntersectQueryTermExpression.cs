@@ -45,7 +45,10 @@ namespace BranoMex.DataAbstract.Server.DASQL
                 builder.Append(" ALL");
 
             if (_corresponding != null)
+            {
+                builder.Append(" ");
                 _corresponding.Reconstruct(builder);
+            }
 
             builder.Append(" ");
             _right.Reconstruct(builder);
