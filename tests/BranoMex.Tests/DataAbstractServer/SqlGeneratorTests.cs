@@ -80,5 +80,25 @@ namespace BranoMex.Tests.DataAbstractServer
 
       Assert.Equal(macros, connection.DatabaseProfile.MacroProcessor.Eval("SELECT {UpperCase(name)}, {DateTime()} FROM t WHERE {Length(name)} > 3"));
     }
+
+    [Fact]
+    public void KeepsTheTopOfAQueryAroundADerivedTableWithItsOwnTop()
+    {
+      LoadConfiguration();
+      var connection = new BaseConnection("Other", "MSSQL.NET?Server=nowhere;Database=sample");
+      var query = (SelectQuery)SQLParser.Parse("SELECT TOP 3 x.name FROM (SELECT TOP 5 c.name FROM Customers c) x");
+      new QueryValidator(SampleSchema(), false, connection, null).Visit(query.Select);
+      Assert.Equal("SELECT TOP 3 \"x\".\"name\" FROM (SELECT TOP 5 \"c\".\"name\" FROM \"customers\" \"c\") \"x\"",
+        Flat(QueryGeneratorFactory.Create(connection.DatabaseProfile).GenerateSql(query.Select)));
+    }
+
+    [Fact]
+    public void FindsAFieldOfADerivedTableBeforeANamedTable()
+    {
+      LoadConfiguration();
+      var connection = new BaseConnection("Other", "NPGSQL.NET?Server=nowhere;Database=sample");
+      var query = (SelectQuery)SQLParser.Parse("SELECT nm, amount FROM (SELECT c.name AS nm FROM Customers c) x, Orders");
+      new QueryValidator(SampleSchema(), false, connection, null).Visit(query.Select);
+    }
   }
 }
