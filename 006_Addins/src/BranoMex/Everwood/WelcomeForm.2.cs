@@ -36,7 +36,7 @@ namespace BranoMex.Everwood {
             this.InitializeComponent();
             this.fShowAll = aShowAll;
             //Set Vars
-            this.eo = aProductInfos;
+            this.fProductCatalog = aProductInfos;
 
             // Invoke in the download callbacks needs a window handle, so the handle is created
             // before the fetch is queued; otherwise a fast reply would hit a form with no handle.
@@ -46,9 +46,9 @@ namespace BranoMex.Everwood {
             // may arrive on another thread and marshal back through Invoke.
             AsyncHelpers.AsyncAction.WrapActionAsync(delegate {
                 // called on queue thread
-                this.eo.AddFailedToGetLatestHandler(VersionInfoDownloadFailed);
-                this.eo.AddGotLatestHandler(VersionInfoDownloadComplete);
-                this.eo.FetchLatestVersions();
+                this.fProductCatalog.AddFailedToGetLatestHandler(VersionInfoDownloadFailed);
+                this.fProductCatalog.AddGotLatestHandler(VersionInfoDownloadComplete);
+                this.fProductCatalog.FetchLatestVersions();
             }, false);
 
 
@@ -109,9 +109,9 @@ namespace BranoMex.Everwood {
 
             //Get a order list of products
             if (this.fShowAll) {
-                this.lProducts = this.eo?.GetHiddenProducts();
+                this.lProducts = this.fProductCatalog?.GetHiddenProducts();
             } else {
-                this.lProducts = this.eo?.GetOrderedProducts()?.ToList();
+                this.lProducts = this.fProductCatalog?.GetOrderedProducts()?.ToList();
             }
 
             if (this.lProducts != null) {
@@ -232,9 +232,9 @@ namespace BranoMex.Everwood {
             }
         }
 
-        public ProductManager GetProductCatalog() => this.eo;
+        public ProductManager GetProductCatalog() => this.fProductCatalog;
 
-        public void SetProductCatalog(ProductManager value) => this.eo = value;
+        public void SetProductCatalog(ProductManager value) => this.fProductCatalog = value;
 
         public Image GetBandImage() => this.ep;
 
@@ -281,7 +281,7 @@ namespace BranoMex.Everwood {
         private void fDontShowAgain_Save() {
             // Versions are dismissed only when the box is ticked; a null catalog is skipped.
             if (cb_DontShowAgain.Checked)  {
-                this.eo?.DismissCurrentVersions();
+                this.fProductCatalog?.DismissCurrentVersions();
             }
         }
 
@@ -290,8 +290,8 @@ namespace BranoMex.Everwood {
         /// </summary>
         private void btn_Close_Click(object sender, EventArgs e) {
             //remove callbacks
-            this.eo.RemoveFailedToGetLatestHandler(this.VersionInfoDownloadFailed);
-            this.eo.RemoveGotLatestHandler(this.VersionInfoDownloadComplete);
+            this.fProductCatalog.RemoveFailedToGetLatestHandler(this.VersionInfoDownloadFailed);
+            this.fProductCatalog.RemoveGotLatestHandler(this.VersionInfoDownloadComplete);
 
             this.fDontShowAgain_Save();
 
@@ -315,7 +315,7 @@ namespace BranoMex.Everwood {
 
 
         private void VersionInfoDownloadComplete(Object sender, EventArgs e) {
-            if (this.eo.HasPendingUpdates()) {
+            if (this.fProductCatalog.HasPendingUpdates()) {
                 this.Invoke(new RefreshHandler(applyVersionInfoGraphic));
             } else {
                 this.Invoke(new RefreshHandler(noUpdateGraphic));
@@ -409,7 +409,7 @@ namespace BranoMex.Everwood {
             this.PerformLayout();
         }
 
-        private ProductManager eo;
+        private ProductManager fProductCatalog;
 
         /// <summary>
         /// The blue band shows until the version check reports back.
