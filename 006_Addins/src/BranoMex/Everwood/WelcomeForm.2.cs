@@ -125,7 +125,7 @@ namespace BranoMex.Everwood {
             // The height must match what OnPaint stacks: top, every icon, band and bottom. With a
             // 100 px top, two 80 px icons, a 60 px bottom and a 40 px band, y is 100 + 160 + 60 +
             // 40 - 9 = 351.
-            y += this.fBottom.Height + (this.ep?.Height ?? 0) - 9;
+            y += this.fBottom.Height + (this.fInfoBand?.Height ?? 0) - 9;
 
             // Places the close button 18 px in from the right edge of the top image, with the same
             // -8 shift used for painting.
@@ -179,10 +179,10 @@ namespace BranoMex.Everwood {
 
             //Draw the info band below the products
             this.lInfoBandY = curTop;
-            e.Graphics.DrawImage(this.ep, new Point(x, curTop));
+            e.Graphics.DrawImage(this.fInfoBand, new Point(x, curTop));
 
             //Update our top position
-            curTop = curTop + this.ep.Height;
+            curTop = curTop + this.fInfoBand.Height;
 
             //Draw some more bottom
             e.Graphics.DrawImage(this.fBottom, new Point(x, curTop));
@@ -194,7 +194,7 @@ namespace BranoMex.Everwood {
             }
 
             //Update our top position
-            curTop = curTop + this.ep.Height;
+            curTop = curTop + this.fInfoBand.Height;
         }
 
         protected override void OnMouseClick(MouseEventArgs e) {
@@ -224,7 +224,7 @@ namespace BranoMex.Everwood {
             }
 
             //Open for Everwood Info
-            if (e.Location.Y > this.lInfoBandY && e.Location.Y < this.lInfoBandY + this.ep.Height) {
+            if (e.Location.Y > this.lInfoBandY && e.Location.Y < this.lInfoBandY + this.fInfoBand.Height) {
                 ProcessStartInfo aPSInfo = new ProcessStartInfo();
                 aPSInfo.UseShellExecute = true;
                 aPSInfo.FileName = @"http://www.vendor.example/everwoodversioncheck";
@@ -236,13 +236,13 @@ namespace BranoMex.Everwood {
 
         public void SetProductCatalog(ProductManager value) => this.fProductCatalog = value;
 
-        public Image GetBandImage() => this.ep;
+        public Image GetBandImage() => this.fInfoBand;
 
         /// <summary>
         /// The form height and band hit area depend on this image, so a new one stays unsized and
         /// unpainted until ResizeToContent and Invalidate run.
         /// </summary>
-        public void SetBandImage(Image value) => this.ep = value;
+        public void SetBandImage(Image value) => this.fInfoBand = value;
 
         /// <summary>
         ///   Triggered when the forms mouse leaves this form
@@ -261,7 +261,7 @@ namespace BranoMex.Everwood {
             // The hand cursor covers everything from the first product's top to the bottom of the
             // info band.
             if (this.lProducts?.Count > 0 && e.Location.Y > this.lProducts[0].Rank() &&
-                e.Location.Y < (lInfoBandY + this.ep.Height)) {
+                e.Location.Y < (lInfoBandY + this.fInfoBand.Height)) {
                 this.Cursor = Cursors.Hand;
             } else {
                 this.Cursor = Cursors.Default;
@@ -306,7 +306,7 @@ namespace BranoMex.Everwood {
 
         private void downloadFailedGraphic() {
             //Update the image and the size
-            this.ep = Resources.Images.InfoBandRed;
+            this.fInfoBand = Resources.Images.InfoBandRed;
             this.ResizeToContent();
 
             //Redraw
@@ -327,7 +327,7 @@ namespace BranoMex.Everwood {
         /// </summary>
         private void applyVersionInfoGraphic() {
             //Update the image and the size
-            this.ep = Resources.Images.InfoBandRed;
+            this.fInfoBand = Resources.Images.InfoBandRed;
             this.ResizeToContent();
 
             //Redraw
@@ -335,7 +335,7 @@ namespace BranoMex.Everwood {
         }
 
         private void noUpdateGraphic() {
-            this.ep = Resources.Images.InfoBandGreen;
+            this.fInfoBand = Resources.Images.InfoBandGreen;
             this.ResizeToContent();
 
             //Redraw
@@ -414,7 +414,7 @@ namespace BranoMex.Everwood {
         /// <summary>
         /// The blue band shows until the version check reports back.
         /// </summary>
-        private Image ep = BranoMex.Everwood.Resources.Images.InfoBandBlue;
+        private Image fInfoBand = BranoMex.Everwood.Resources.Images.InfoBandBlue;
 
         private Image fTop = Resources.Images.Top;
 
