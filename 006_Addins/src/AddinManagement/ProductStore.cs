@@ -154,44 +154,44 @@ namespace AddinManagement
 					var productKey = Registry.CurrentUser.OpenSubKey(@"Software\BranoMex\Everwood\Welcome\Products\" + subKeyNames[index], true);
 					if (productKey == null) continue;
 
-					var temp = new ProductInfo();
-					temp.RegistryKey(productKey);
-					temp.Name(subKeyNames[index]);
+					var product = new ProductInfo();
+					product.RegistryKey(productKey);
+					product.Name(subKeyNames[index]);
 					var image = productKey.GetValue("Image") as string;
 					// File.Exists returns false for a null path, so a missing "Image" value just
 					// leaves no icon.
-					if (System.IO.File.Exists(image)) temp.Icon(new Bitmap(image));
-					temp.WikiUrl2(productKey.GetValue("Wiki URL") as string);
-					temp.DisplayName(productKey.GetValue("Display Name") as string);
-					if (temp.DisplayName() == null) temp.DisplayName(temp.Name());
+					if (System.IO.File.Exists(image)) product.Icon(new Bitmap(image));
+					product.WikiUrl2(productKey.GetValue("Wiki URL") as string);
+					product.DisplayName(productKey.GetValue("Display Name") as string);
+					if (product.DisplayName() == null) product.DisplayName(product.Name());
 
-					temp.InstalledVersion(productKey.GetValue("Installed Version") as string);
-					temp.DismissedVersion(productKey.GetValue("Dismissed Version") as string);
+					product.InstalledVersion(productKey.GetValue("Installed Version") as string);
+					product.DismissedVersion(productKey.GetValue("Dismissed Version") as string);
 					// Any value other than "1", including a missing one, keeps samples shown.
-					temp.ShowSamples(productKey.GetValue("Hide Samples", '0')?.ToString() != "1");
+					product.ShowSamples(productKey.GetValue("Hide Samples", '0')?.ToString() != "1");
 
 					// Two missing versions compare equal, so a product with neither value counts
 					// as dismissed.
-					temp.IsDismissed(temp.InstalledVersion() == temp.DismissedVersion());
-					if (temp.InstalledVersion() != null)
+					product.IsDismissed(product.InstalledVersion() == product.DismissedVersion());
+					if (product.InstalledVersion() != null)
 					{
-						var verionParts = temp.InstalledVersion().Split('.');
-						int tempInt;
-						var isDev = verionParts.Length == 4 && int.TryParse(verionParts[2], out tempInt) && tempInt % 2 == 0;
+						var versionParts = product.InstalledVersion().Split('.');
+						int buildNumber;
+						var isDev = versionParts.Length == 4 && int.TryParse(versionParts[2], out buildNumber) && buildNumber % 2 == 0;
 						if (isDev)
 						{
-							temp.IsPreview(true);
+							product.IsPreview(true);
 						}
-						temp.HideFor(productKey.GetValue("Hide For") as string);
+						product.HideFor(productKey.GetValue("Hide For") as string);
 						// int.Parse throws when a registry value exists but is not a numeric
 						// string, and the cast yields null for a non-string value.
-						if (productKey.GetValue("Order") != null) temp.Order(int.Parse(productKey.GetValue("Order") as string));
+						if (productKey.GetValue("Order") != null) product.Order(int.Parse(productKey.GetValue("Order") as string));
 						// Only products with an installed version are registered, and a later key
 						// with the same name replaces an earlier one.
-						products[temp.Name()] = temp;
+						products[product.Name()] = product;
 					}
 
-					temp.VideoUrl(productKey.GetValue("Video URL") as string);
+					product.VideoUrl(productKey.GetValue("Video URL") as string);
 				}
 			}
 		}
@@ -200,7 +200,7 @@ namespace AddinManagement
 		/// Each Product element is matched first by "Name Edition" and then by Name alone. Elements
 		/// that match no loaded product are ignored.
 		/// </summary>
-		void SetLatestProductVerions(XmlDocument document) {
+		void SetLatestProductVersions(XmlDocument document) {
 			if (document.DocumentElement == null) return;
 			foreach (XmlNode node in document.DocumentElement)
 			{
@@ -216,15 +216,15 @@ namespace AddinManagement
 				var release = productElement.Attributes["Released"].Value;
 				var fullName = name;
 				if (edition != null && edition.Length > 0) fullName += " " + edition;
-				ProductInfo p = null;
-				if (products.ContainsKey(fullName)) p = products[fullName];
-				else if (products.ContainsKey(name)) p = products[name];
-				if (p == null) continue;
+				ProductInfo product = null;
+				if (products.ContainsKey(fullName)) product = products[fullName];
+				else if (products.ContainsKey(name)) product = products[name];
+				if (product == null) continue;
 
-				p.LatestVersion(version);
-				DateTime n;
+				product.LatestVersion(version);
+				DateTime releasedDate;
 				// An unparsable release date leaves the previous date unchanged.
-				if (DateTime.TryParse(release, out n)) p.ReleasedDate(n);
+				if (DateTime.TryParse(release, out releasedDate)) product.ReleasedDate(releasedDate);
 			}
 		}
 
@@ -250,7 +250,7 @@ namespace AddinManagement
 					// A null resolver stops the document from fetching external DTDs or entities.
 					document.XmlResolver = null;
 					document.Load(response.GetResponseStream());
-					SetLatestProductVerions(document);
+					SetLatestProductVersions(document);
 					raise_OnGotLatestproductVersions(this, EventArgs.Empty);
 				} catch (WebException) {
 					raise_OnFailedToGetLatestProductVersions(this, EventArgs.Empty);
@@ -338,18 +338,18 @@ namespace AddinManagement
 
 		public bool HasNewerVersion()
 		{
-			int v = 0;
-			int l = 0;
+			int installed = 0;
+			int latest = 0;
 			if (installedVersion == null || latestVersion == null) return false;
 
 			var installedParts = installedVersion.Split('.');
 			var latestParts = latestVersion.Split('.');
 			for (int k = 0; k < Math.Max(installedParts.Length, latestParts.Length); k++) {
-				v = 0;
-				l = 0;
-				if (k < installedParts.Length) int.TryParse(installedParts[k], out v);
-				if (k < latestParts.Length) int.TryParse(latestParts[k], out l);
-				if (l != v) return l > v;
+				installed = 0;
+				latest = 0;
+				if (k < installedParts.Length) int.TryParse(installedParts[k], out installed);
+				if (k < latestParts.Length) int.TryParse(latestParts[k], out latest);
+				if (latest != installed) return latest > installed;
 			}
 
 			return false;
