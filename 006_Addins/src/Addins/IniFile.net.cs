@@ -229,12 +229,12 @@ namespace Addins
                     // The value stays empty when the line has no '='.
                     string Value = "";
                     //And this should be a Section Value
-                    int a = s.IndexOf('=');
+                    int equalsIndex = s.IndexOf('=');
 
-                    if (a != -1)
+                    if (equalsIndex != -1)
                     {
-                        Value = s.Substring(a + 1).Trim();
-                        s = s.Substring(0, a).Trim();
+                        Value = s.Substring(equalsIndex + 1).Trim();
+                        s = s.Substring(0, equalsIndex).Trim();
                     }
 
                     // Add the Ident/Value pair to the current Section
