@@ -56,9 +56,7 @@ namespace Addins
             try
             {
                 var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName);
-                var result = (T)key.GetValue(defaultValueName);
-
-                return result;
+                return (T)key.GetValue(defaultValueName);
             }
             catch (Exception e)
             {

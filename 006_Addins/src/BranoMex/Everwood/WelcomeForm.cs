@@ -263,8 +263,7 @@ namespace BranoMex.Everwood
         // Set before the form is built so the images load for the UI culture.
         Images.Culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
         var lFrm = new WelcomeForm(ProductCatalog.Shared, aShowAll);
-        var lShowInStore = BranoMex.Everwood.Live.Live.ShowWinformWithParent(lFrm) == DialogResult.OK;
-        return lShowInStore;
+        return BranoMex.Everwood.Live.Live.ShowWinformWithParent(lFrm) == DialogResult.OK;
       }
       return false;
     }
