@@ -65,8 +65,7 @@ namespace BranoMex.SDK.ZeroConf
 		public IAsyncResult BeginPoll(TimeSpan? timeout, SelectMode mode, AsyncCallback callback) {
 			AsyncPollCaller del = Poll;
 			// The delegate rides along as state so EndPoll can finish the same call.
-			IAsyncResult result = del.BeginInvoke(timeout, mode, callback, del);
-			return result;
+			return del.BeginInvoke(timeout, mode, callback, del);
 		}
 
 		public bool EndPoll(IAsyncResult asyncResult) {

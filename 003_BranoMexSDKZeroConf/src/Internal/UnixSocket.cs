@@ -56,8 +56,7 @@ namespace BranoMex.SDK.ZeroConf.Internal
 			AsyncPollCaller poll = new AsyncPollCaller(this.Poll);
 			// The delegate is passed as the async state so EndPoll can recover it to finish the
 			// call.
-			IAsyncResult res = poll.BeginInvoke(timeout, mode, callback, poll);
-			return res;
+			return poll.BeginInvoke(timeout, mode, callback, poll);
 		}
 
 		public bool EndPoll(IAsyncResult asyncResult)
