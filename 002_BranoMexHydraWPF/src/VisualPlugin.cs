@@ -188,8 +188,7 @@ public partial class VisualPlugin : UserControl, IBasePlugin, IPlugin,
     int IHYCrossPlatformVisualPlugin.GetDialogCode()
     {
         // Asks the host to pass character input on to the plugin.
-        int lResult = DLGC_WANTCHARS;
-        return lResult;
+        return DLGC_WANTCHARS;
     }
 
     int IHYCrossPlatformVisualPlugin.GetHandle()
