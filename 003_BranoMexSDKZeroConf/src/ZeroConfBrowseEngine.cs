@@ -21,13 +21,13 @@ namespace BranoMex.SDK.ZeroConf {
         this.StartBrowse(domain, type, browseResultCallback, browseErrorCallback);
       }
       catch (DNSServiceException ex) {
-        this.fZeroConfErrorDelegate((Exception) ex);
+        this.fZeroConfErrorDelegate(ex);
       }
       catch (DllNotFoundException ex) {
-        this.fZeroConfErrorDelegate((Exception) ex);
+        this.fZeroConfErrorDelegate(ex);
       }
       catch (SocketException ex) {
-        this.fZeroConfErrorDelegate((Exception) ex);
+        this.fZeroConfErrorDelegate(ex);
       }
     }
     /// <summary>
@@ -58,11 +58,11 @@ namespace BranoMex.SDK.ZeroConf {
       this.fBrowseService.BrowseError -= this.fBrowseErrorCallback;
       this.fBrowseService.BrowseResult -= this.fBrowseResultCallback;
       this.fBrowseService.Dispose();
-      this.fBrowseService = (BrowseNetService) null;
+      this.fBrowseService = null;
     }
     public void Dispose() {
       this.StopBrowse();
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }

@@ -86,32 +86,32 @@ namespace BranoMex.SDK.ZeroConf {
     }
     public event EventHandler<ZeroConfBrowseErrorEventArgs> Error {
       add {
-        this._error = Delegate.Combine((Delegate) this._error, (Delegate) value) as EventHandler<ZeroConfBrowseErrorEventArgs>;
+        this._error = Delegate.Combine(this._error, value) as EventHandler<ZeroConfBrowseErrorEventArgs>;
       }
       remove {
-        this._error = Delegate.Remove((Delegate) this._error, (Delegate) value) as EventHandler<ZeroConfBrowseErrorEventArgs>;
+        this._error = Delegate.Remove(this._error, value) as EventHandler<ZeroConfBrowseErrorEventArgs>;
       }
     }
     public event EventHandler<ZeroConfBrowseResultEventArgs> ServiceAdded {
       add {
-        this._serviceAdded = Delegate.Combine((Delegate) this._serviceAdded, (Delegate) value) as EventHandler<ZeroConfBrowseResultEventArgs>;
+        this._serviceAdded = Delegate.Combine(this._serviceAdded, value) as EventHandler<ZeroConfBrowseResultEventArgs>;
       }
       remove {
-        this._serviceAdded = Delegate.Remove((Delegate) this._serviceAdded, (Delegate) value) as EventHandler<ZeroConfBrowseResultEventArgs>;
+        this._serviceAdded = Delegate.Remove(this._serviceAdded, value) as EventHandler<ZeroConfBrowseResultEventArgs>;
       }
     }
     public event EventHandler<ZeroConfBrowseResultEventArgs> ServiceRemoved {
       add {
-        this._serviceRemoved = Delegate.Combine((Delegate) this._serviceRemoved, (Delegate) value) as EventHandler<ZeroConfBrowseResultEventArgs>;
+        this._serviceRemoved = Delegate.Combine(this._serviceRemoved, value) as EventHandler<ZeroConfBrowseResultEventArgs>;
       }
       remove {
-        this._serviceRemoved = Delegate.Remove((Delegate) this._serviceRemoved, (Delegate) value) as EventHandler<ZeroConfBrowseResultEventArgs>;
+        this._serviceRemoved = Delegate.Remove(this._serviceRemoved, value) as EventHandler<ZeroConfBrowseResultEventArgs>;
       }
     }
     [Browsable(false)]
     public IList<ZeroConfService> Results {
       get {
-        return (IList<ZeroConfService>) this.fResults;
+        return this.fResults;
       }
     }
     void ISupportInitialize.BeginInit() {
@@ -143,7 +143,7 @@ namespace BranoMex.SDK.ZeroConf {
       if (this.fBrowseEngine == null)
         return;
       this.fBrowseEngine.Stop();
-      this.fBrowseEngine = (ZeroConfBrowseEngine) null;
+      this.fBrowseEngine = null;
     }
     /// <summary>
     /// Browse failures reported by the service are wrapped in a DNSServiceException and raised on
@@ -154,9 +154,9 @@ namespace BranoMex.SDK.ZeroConf {
       if (errorHandler == null)
         return;
       if (this._synchronizeObject != null && this._synchronizeObject.InvokeRequired) {
-        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Browse", error)))), (object[]) null);
+        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler(this, new ZeroConfBrowseErrorEventArgs(new DNSServiceException("Browse", error)))), null);
       } else {
-        errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Browse", error)));
+        errorHandler(this, new ZeroConfBrowseErrorEventArgs(new DNSServiceException("Browse", error)));
       }
     }
     /// <summary>
@@ -175,7 +175,7 @@ namespace BranoMex.SDK.ZeroConf {
           Monitor.Enter(obj, ref lockTaken);
         // Only the lookup is locked; the list is changed later under a separate lock, so two
         // threads reporting the same add can both pass this check.
-        browseResult = this.fResults.Find((Predicate<ZeroConfService>) (arg => arg.Name == compname && arg.Domain == compdomain && arg.Type == comptype));
+        browseResult = this.fResults.Find(arg => arg.Name == compname && arg.Domain == compdomain && arg.Type == comptype);
       }
       finally {
         if (lockTaken)
@@ -195,8 +195,8 @@ namespace BranoMex.SDK.ZeroConf {
             lock (this.fSyncRoot)
               this.fResults.Add(browseResult);
             if (serviceAdded != null)
-              serviceAdded((object) this, new ZeroConfBrowseResultEventArgs(browseResult));
-          }), (object[]) null);
+              serviceAdded(this, new ZeroConfBrowseResultEventArgs(browseResult));
+          }), null);
         } else {
           object syncRoot = this.fSyncRoot;
           bool lockTaken2 = false;
@@ -211,7 +211,7 @@ namespace BranoMex.SDK.ZeroConf {
           }
           if (serviceAdded == null)
             return;
-          serviceAdded((object) this, new ZeroConfBrowseResultEventArgs(browseResult));
+          serviceAdded(this, new ZeroConfBrowseResultEventArgs(browseResult));
         }
       } else {
         if (browseResult == null)
@@ -222,8 +222,8 @@ namespace BranoMex.SDK.ZeroConf {
             lock (this.fSyncRoot)
               this.fResults.Remove(browseResult);
             if (serviceRemoved != null)
-              serviceRemoved((object) this, new ZeroConfBrowseResultEventArgs(browseResult));
-          }), (object[]) null);
+              serviceRemoved(this, new ZeroConfBrowseResultEventArgs(browseResult));
+          }), null);
         } else {
           object syncRoot = this.fSyncRoot;
           bool lockTaken2 = false;
@@ -238,7 +238,7 @@ namespace BranoMex.SDK.ZeroConf {
           }
           if (serviceRemoved == null)
             return;
-          serviceRemoved((object) this, new ZeroConfBrowseResultEventArgs(browseResult));
+          serviceRemoved(this, new ZeroConfBrowseResultEventArgs(browseResult));
         }
       }
     }
@@ -253,9 +253,9 @@ namespace BranoMex.SDK.ZeroConf {
       if (this._synchronizeObject != null && this._synchronizeObject.InvokeRequired) {
         // A local copy is captured for the marshalled delegate.
         Exception error1 = error;
-        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Start error: \r\n" + error1.Message)))), (object[]) null);
+        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler(this, new ZeroConfBrowseErrorEventArgs(new DNSServiceException("Start error: \r\n" + error1.Message)))), null);
       } else {
-        errorHandler((object) this, new ZeroConfBrowseErrorEventArgs((Exception) new DNSServiceException("Start error: \r\n" + error.Message)));
+        errorHandler(this, new ZeroConfBrowseErrorEventArgs(new DNSServiceException("Start error: \r\n" + error.Message)));
       }
     }
     protected override void Dispose(bool disposing) {

@@ -86,7 +86,7 @@ namespace BranoMex.SDK.ZeroConf {
           this._serverChannel.BeforeClose -= new EventHandler(this.BeforeServerChannelClose);
           // Old registrations are withdrawn before switching, as if the previous channel were
           // closing.
-          this.BeforeServerChannelClose((object) (this._serverChannel as object), EventArgs.Empty);
+          this.BeforeServerChannelClose(this._serverChannel, EventArgs.Empty);
         }
         this._serverChannel = value;
         // The text record must be built before registering, since AfterServerChannelOpen reads it
@@ -96,7 +96,7 @@ namespace BranoMex.SDK.ZeroConf {
           // A channel that is already open will not raise AfterOpen again, so its services are
           // registered here.
           if (this._serverChannel.Active)
-            this.AfterServerChannelOpen((object) (this._serverChannel as object), EventArgs.Empty);
+            this.AfterServerChannelOpen(this._serverChannel, EventArgs.Empty);
           this._serverChannel.AfterOpen += new EventHandler(this.AfterServerChannelOpen);
           this._serverChannel.BeforeClose += new EventHandler(this.BeforeServerChannelClose);
         }
@@ -123,7 +123,7 @@ namespace BranoMex.SDK.ZeroConf {
     /// </summary>
     private void BuildServerChannelTxtRecord(IZeroConfServerChannel serverChannel) {
       if (serverChannel == null) {
-        this._txtRecord = (byte[]) null;
+        this._txtRecord = null;
       } else {
         Dictionary<string, string> dictionary = new Dictionary<string, string>(16);
         dictionary["txtvers"] = "1";
@@ -137,7 +137,7 @@ namespace BranoMex.SDK.ZeroConf {
         if (serverChannel.Messages != null) {
           // Message names are joined with ", ", so "Bin" and "Soap" give "Bin, Soap".
           string str = "";
-          foreach (string message in (IEnumerable<string>) serverChannel.Messages) {
+          foreach (string message in serverChannel.Messages) {
             if (str.Length > 0)
               str += ", ";
             str += message;
@@ -145,32 +145,32 @@ namespace BranoMex.SDK.ZeroConf {
           dictionary["messages"] = str;
         }
         if (serverChannel.CustomParameters != null) {
-          foreach (KeyValuePair<string, string> customParameter in (IEnumerable<KeyValuePair<string, string>>) serverChannel.CustomParameters)
+          foreach (KeyValuePair<string, string> customParameter in serverChannel.CustomParameters)
             dictionary[customParameter.Key] = customParameter.Value;
         }
-        this._txtRecord = NetService.DataFromTxtRecordDictionary((IDictionary<string, string>) dictionary);
+        this._txtRecord = NetService.DataFromTxtRecordDictionary(dictionary);
       }
     }
     void IDisposable.Dispose() {
       // Detaching the channel first stops every published registration before the component is
       // disposed.
-      this.ServerChannel = (IServerChannel) null;
+      this.ServerChannel = null;
       this.Dispose();
     }
     public event EventHandler<ZeroConfRegistrationErrorEventArgs> RegistrationFailed {
       add {
-        this._registrationFailed = Delegate.Combine((Delegate) this._registrationFailed, (Delegate) value) as EventHandler<ZeroConfRegistrationErrorEventArgs>;
+        this._registrationFailed = Delegate.Combine(this._registrationFailed, value) as EventHandler<ZeroConfRegistrationErrorEventArgs>;
       }
       remove {
-        this._registrationFailed = Delegate.Remove((Delegate) this._registrationFailed, (Delegate) value) as EventHandler<ZeroConfRegistrationErrorEventArgs>;
+        this._registrationFailed = Delegate.Remove(this._registrationFailed, value) as EventHandler<ZeroConfRegistrationErrorEventArgs>;
       }
     }
     public event EventHandler RegistrationSucceeded {
       add {
-        this._registrationSucceeded = Delegate.Combine((Delegate) this._registrationSucceeded, (Delegate) value) as EventHandler;
+        this._registrationSucceeded = Delegate.Combine(this._registrationSucceeded, value) as EventHandler;
       }
       remove {
-        this._registrationSucceeded = Delegate.Remove((Delegate) this._registrationSucceeded, (Delegate) value) as EventHandler;
+        this._registrationSucceeded = Delegate.Remove(this._registrationSucceeded, value) as EventHandler;
       }
     }
     /// <summary>
@@ -182,14 +182,14 @@ namespace BranoMex.SDK.ZeroConf {
       EventHandler<ZeroConfRegistrationErrorEventArgs> registrationFailed = this._registrationFailed;
       if (registrationFailed == null)
         return;
-      registrationFailed((object) this, new ZeroConfRegistrationErrorEventArgs(ex));
+      registrationFailed(this, new ZeroConfRegistrationErrorEventArgs(ex));
     }
     private void OnRegistrationSucceeded() {
       this._failed = false;
       EventHandler registrationSucceeded = this._registrationSucceeded;
       if (registrationSucceeded == null)
         return;
-      registrationSucceeded((object) this, new EventArgs());
+      registrationSucceeded(this, new EventArgs());
     }
   }
 }

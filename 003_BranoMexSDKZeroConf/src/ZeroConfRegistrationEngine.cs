@@ -21,13 +21,13 @@ namespace BranoMex.SDK.ZeroConf {
         this.InternalRegisterService(domain, serviceType, serviceName, port, txtRecord);
       }
       catch (DllNotFoundException ex) {
-        this.RegistrationFailed((Exception) ex);
+        this.RegistrationFailed(ex);
       }
       catch (DNSServiceException ex) {
-        this.RegistrationFailed((Exception) ex);
+        this.RegistrationFailed(ex);
       }
       catch (SocketException ex) {
-        this.RegistrationFailed((Exception) ex);
+        this.RegistrationFailed(ex);
       }
     }
     public void Stop() {
@@ -52,7 +52,7 @@ namespace BranoMex.SDK.ZeroConf {
       // Added to the list only after Publish returns, so a registration whose Publish throws is
       // never stopped later.
       registerNetService.Publish();
-      this.fRegisteredServices.Add((NetService) registerNetService);
+      this.fRegisteredServices.Add(registerNetService);
     }
     /// <summary>
     /// Each service reports separately, so with several services success and failure callbacks can
@@ -60,7 +60,7 @@ namespace BranoMex.SDK.ZeroConf {
     /// </summary>
     private void RegisterServiceReply(NetService service, DNSServiceErrorType error) {
       if (error != DNSServiceErrorType.kDNSServiceErr_NoError)
-        this.RegistrationFailed((Exception) new DNSServiceException("Service registration failed"));
+        this.RegistrationFailed(new DNSServiceException("Service registration failed"));
       else
         this.RegistrationSucceeded();
     }
@@ -73,7 +73,7 @@ namespace BranoMex.SDK.ZeroConf {
       }
       // After this the list is rebuilt on the next registration.
       this.fRegisteredServices.Clear();
-      this.fRegisteredServices = (List<NetService>) null;
+      this.fRegisteredServices = null;
     }
   }
 }

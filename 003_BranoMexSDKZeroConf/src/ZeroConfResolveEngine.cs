@@ -68,7 +68,7 @@ namespace BranoMex.SDK.ZeroConf {
         this.fService.HostTarget = hostTarget;
         this.fService.Port = port;
         // The string form is cleared so it is not left out of date next to the new parsed record.
-        this.fService.TxtRecordStr = (string) null;
+        this.fService.TxtRecordStr = null;
         this.fService.TxtRecord = NetService.DictionaryFromTxtRecordData(txtRecordData);
         this.fService.Addresses = addresses;
         this.fService.Resolved = true;
