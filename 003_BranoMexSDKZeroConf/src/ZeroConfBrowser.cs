@@ -164,9 +164,6 @@ namespace BranoMex.SDK.ZeroConf {
     /// and a remove for an unknown one does nothing.
     /// </summary>
     private void InternalBrowseResult(NetService service, bool add, string name, string type, string domain) {
-      string compname = name;
-      string compdomain = domain;
-      string comptype = type;
       object obj = this.fSyncRoot;
       bool lockTaken = false;
       ZeroConfService browseResult;
@@ -175,7 +172,7 @@ namespace BranoMex.SDK.ZeroConf {
           Monitor.Enter(obj, ref lockTaken);
         // Only the lookup is locked; the list is changed later under a separate lock, so two
         // threads reporting the same add can both pass this check.
-        browseResult = this.fResults.Find(arg => arg.Name == compname && arg.Domain == compdomain && arg.Type == comptype);
+        browseResult = this.fResults.Find(arg => arg.Name == name && arg.Domain == domain && arg.Type == type);
       }
       finally {
         if (lockTaken)
@@ -251,9 +248,7 @@ namespace BranoMex.SDK.ZeroConf {
       if (errorHandler == null)
         return;
       if (this._synchronizeObject != null && this._synchronizeObject.InvokeRequired) {
-        // A local copy is captured for the marshalled delegate.
-        Exception error1 = error;
-        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler(this, new ZeroConfBrowseErrorEventArgs(new DNSServiceException("Start error: \r\n" + error1.Message)))), null);
+        this._synchronizeObject.Invoke(new SyncAction(() => errorHandler(this, new ZeroConfBrowseErrorEventArgs(new DNSServiceException("Start error: \r\n" + error.Message)))), null);
       } else {
         errorHandler(this, new ZeroConfBrowseErrorEventArgs(new DNSServiceException("Start error: \r\n" + error.Message)));
       }
