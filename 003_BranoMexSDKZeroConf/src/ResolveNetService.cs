@@ -98,7 +98,7 @@ namespace BranoMex.SDK.ZeroConf
 		/// Blocks until one resolve reply arrives or the timeout passes; all out values are null or
 		/// zero on any error or timeout.
 		/// </summary>
-		public DNSServiceErrorType BlockResolve(TimeSpan seconds,
+		public DNSServiceErrorType BlockResolve(TimeSpan timeout,
 			out string fullDomainName, out string hostTarget, out int port,
 			out byte[] txtRecord, out IPAddress[] addresses)
 		{
@@ -109,7 +109,7 @@ namespace BranoMex.SDK.ZeroConf
 			DNSServiceErrorType lError = DNSServiceErrorType.kDNSServiceErr_NoError;
 			// Writes into the locals so the blocking caller can read the reply once the socket
 			// wait returns.
-			void LocalResolveReply(IntPtr dmsdRef,
+			void LocalResolveReply(IntPtr sdRef,
 			  DNSServiceFlags flags,
 			  uint interfaceIndex,
 			  DNSServiceErrorType errorCode,
@@ -147,8 +147,8 @@ namespace BranoMex.SDK.ZeroConf
 			}
 			// Timeout gives kDNSServiceErr_Timeout and leaves the host unresolved. A processed
 			// message need not be the resolve reply, so the wait goes on until the reply came.
-			DateTime deadline = DateTime.UtcNow + seconds;
-			TimeSpan currTimeout = seconds;
+			DateTime deadline = DateTime.UtcNow + timeout;
+			TimeSpan currTimeout = timeout;
 			while (lHostTarget == null && lError == DNSServiceErrorType.kDNSServiceErr_NoError)
 			{
 				if (currTimeout <= TimeSpan.Zero || !BlockWatchSocket(currTimeout))

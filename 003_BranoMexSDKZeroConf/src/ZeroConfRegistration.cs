@@ -35,8 +35,8 @@ namespace BranoMex.SDK.ZeroConf {
         if (TypeHelpers.IsAttributeDefined(exportedType, typeof (ZeroConfServiceTypeAttribute), false)) {
           ZeroConfServiceTypeAttribute customAttribute = TypeHelpers.GetCustomAttribute<ZeroConfServiceTypeAttribute>(exportedType);
           // A channel without zero-conf support gives port 0.
-          int num = serverChannel == null ? 0 : serverChannel.Port;
-          this._engine.RegisterService(this.Domain, customAttribute.Type, this._serverName, num, this._txtRecord);
+          int port = serverChannel == null ? 0 : serverChannel.Port;
+          this._engine.RegisterService(this.Domain, customAttribute.Type, this._serverName, port, this._txtRecord);
         }
       }
     }

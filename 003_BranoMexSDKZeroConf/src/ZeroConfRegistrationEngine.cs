@@ -68,8 +68,8 @@ namespace BranoMex.SDK.ZeroConf {
       if (this.fRegisteredServices == null)
         return;
       if (this.fRegisteredServices != null) {
-        foreach (NetService fRegisteredService in this.fRegisteredServices)
-          fRegisteredService.Stop();
+        foreach (NetService service in this.fRegisteredServices)
+          service.Stop();
       }
       // After this the list is rebuilt on the next registration.
       this.fRegisteredServices.Clear();
