@@ -48,14 +48,14 @@ namespace BranoMex.SDK.ZeroConfClient
             for (; bytesToSkip > 0; bytesToSkip--)
                 rd.ReadBoolean();
             name = Encoding.UTF8.GetString(ReadLengthPrefixed(rd));
-            var P = rd.ReadInt32();
-            var ps = new List<KeyValuePair<string, byte[]>>();
-            for (int i = 0; i < P; i++)
+            var count = rd.ReadInt32();
+            var list = new List<KeyValuePair<string, byte[]>>();
+            for (int i = 0; i < count; i++)
             {
                 var key = Encoding.UTF8.GetString(ReadLengthPrefixed(rd));
-                ps.Add(new KeyValuePair<string, byte[]>(key, ReadLengthPrefixed(rd)));
+                list.Add(new KeyValuePair<string, byte[]>(key, ReadLengthPrefixed(rd)));
             }
-            parameters = ps.ToArray();
+            parameters = list.ToArray();
         }
 
         private static byte[] ReadLengthPrefixed(BinaryReader rd)
@@ -71,11 +71,11 @@ namespace BranoMex.SDK.ZeroConfClient
             using (BinaryWriter wr = new BinaryWriter(new MemoryStream(), Encoding.UTF8))
             {
                 if (length) wr.Write((Int32)0);
-                byte[] si_name = Encoding.UTF8.GetBytes(command);
+                byte[] bytes = Encoding.UTF8.GetBytes(command);
                 if (prefix != null)
                     wr.Write(prefix);
-                wr.Write((Int32)si_name.Length);
-                wr.Write(si_name);
+                wr.Write((Int32)bytes.Length);
+                wr.Write(bytes);
                 if (parameters == null)
                     wr.Write((int)0);
                 else
@@ -83,9 +83,9 @@ namespace BranoMex.SDK.ZeroConfClient
                     wr.Write((int)parameters.Length);
                     for (int i = 0; i < parameters.Length; i++)
                     {
-                        si_name = Encoding.UTF8.GetBytes(parameters[i].Key);
-                        wr.Write((Int32)si_name.Length);
-                        wr.Write(si_name);
+                        bytes = Encoding.UTF8.GetBytes(parameters[i].Key);
+                        wr.Write((Int32)bytes.Length);
+                        wr.Write(bytes);
                         wr.Write((Int32)parameters[i].Value.Length);
                         wr.Write(parameters[i].Value);
                     }
@@ -130,17 +130,17 @@ namespace BranoMex.SDK.ZeroConfClient
         private void ControlPackage(byte[] data)
         {
             string name;
-            KeyValuePair<string, byte[]>[] ps;
-            DecodePackage(data, 4, out name, out ps);
+            KeyValuePair<string, byte[]>[] parameters;
+            DecodePackage(data, 4, out name, out parameters);
             switch (name)
             {
                 case "SetMaxLength":
-                    foreach (var item in ps)
+                    foreach (var item in parameters)
                         if (item.Key == "Length" && item.Value.Length >= 4)
                             fRemoteMaxLength = Int32FromBuffer(item.Value);
                 break;
                 default:
-                    fCallbacks.ControlCommand(this, name, ps);
+                    fCallbacks.ControlCommand(this, name, parameters);
                     break;
             }
         }
@@ -255,17 +255,17 @@ namespace BranoMex.SDK.ZeroConfClient
                 return;
             }
 
-            int l = StreamWorker.Int32FromBuffer(fLength);
-            if (l > fMaxLength)
+            int length = StreamWorker.Int32FromBuffer(fLength);
+            if (length > fMaxLength)
             {
                 fCallbacks.Disconnected(this);
                 return;
             }
-            byte[] dt = new byte[l > 0 ? l : 0];
+            byte[] data = new byte[length > 0 ? length : 0];
 
             try
             {
-                if (l <= 0)
+                if (length <= 0)
                 {
                     fCallbacks.Data(this, new byte[0]);
                     this.fStart = 0;
@@ -274,7 +274,7 @@ namespace BranoMex.SDK.ZeroConfClient
                 else
                 {
                     this.fStart = 0;
-                    fStream.BeginRead(dt, fStart, dt.Length, this.cbRead, dt);
+                    fStream.BeginRead(data, fStart, data.Length, this.cbRead, data);
                 }
             }
             catch (ObjectDisposedException)
@@ -291,7 +291,7 @@ namespace BranoMex.SDK.ZeroConfClient
 
         private void cbRead(IAsyncResult ar)
         {
-            byte[] dt = (byte[])ar.AsyncState;
+            byte[] data = (byte[])ar.AsyncState;
             int read;
             try
             {
@@ -308,18 +308,18 @@ namespace BranoMex.SDK.ZeroConfClient
                 return;
             }
 
-            if (read == 0 && this.fStart < dt.Length)
+            if (read == 0 && this.fStart < data.Length)
             {
                 fCallbacks.Disconnected(this);
                 return;
             }
 
-            if (this.fStart + read < dt.Length)
+            if (this.fStart + read < data.Length)
             {
                 this.fStart += read;
                 try
                 {
-                    fStream.BeginRead(dt, this.fStart, dt.Length - fStart, this.cbRead, dt);
+                    fStream.BeginRead(data, this.fStart, data.Length - fStart, this.cbRead, data);
                 }
                 catch (ObjectDisposedException)
                 {
@@ -332,11 +332,11 @@ namespace BranoMex.SDK.ZeroConfClient
                 return;
             }
 
-            if (dt.Length > 8 && dt[0] == 0 && dt[1] == 0 && dt[2] == 0 && dt[3] == 0)
+            if (data.Length > 8 && data[0] == 0 && data[1] == 0 && data[2] == 0 && data[3] == 0)
             {
                 try
                 {
-                    this.ControlPackage(dt);
+                    this.ControlPackage(data);
                 }
                 catch (InvalidDataException)
                 {
@@ -350,7 +350,7 @@ namespace BranoMex.SDK.ZeroConfClient
                 }
             }
             else
-                fCallbacks.Data(this, dt);
+                fCallbacks.Data(this, data);
 
             try
             {
