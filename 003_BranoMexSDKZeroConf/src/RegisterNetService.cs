@@ -100,7 +100,7 @@ namespace BranoMex.SDK.ZeroConf
 			{
 				fRegisterReplyCallback = InternalRegisterReply;
 			}
-			ushort txtLen = (ushort)((TXTRecordData == null) ? 0 : (ushort)TXTRecordData.Length);
+			ushort txtLen = (ushort)((TXTRecordData == null) ? 0 : TXTRecordData.Length);
 			// The native call expects the port in network byte order, e.g. 8080 (0x1F90) is passed
 			// as 0x901F on a little-endian host.
 			ushort port = (ushort)IPAddress.HostToNetworkOrder((short)fPort);

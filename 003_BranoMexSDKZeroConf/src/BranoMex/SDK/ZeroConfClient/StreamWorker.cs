@@ -70,23 +70,23 @@ namespace BranoMex.SDK.ZeroConfClient
         {
             using (BinaryWriter wr = new BinaryWriter(new MemoryStream(), Encoding.UTF8))
             {
-                if (length) wr.Write((Int32)0);
+                if (length) wr.Write(0);
                 byte[] bytes = Encoding.UTF8.GetBytes(command);
                 if (prefix != null)
                     wr.Write(prefix);
-                wr.Write((Int32)bytes.Length);
+                wr.Write(bytes.Length);
                 wr.Write(bytes);
                 if (parameters == null)
-                    wr.Write((int)0);
+                    wr.Write(0);
                 else
                 {
-                    wr.Write((int)parameters.Length);
+                    wr.Write(parameters.Length);
                     for (int i = 0; i < parameters.Length; i++)
                     {
                         bytes = Encoding.UTF8.GetBytes(parameters[i].Key);
-                        wr.Write((Int32)bytes.Length);
+                        wr.Write(bytes.Length);
                         wr.Write(bytes);
-                        wr.Write((Int32)parameters[i].Value.Length);
+                        wr.Write(parameters[i].Value.Length);
                         wr.Write(parameters[i].Value);
                     }
                 }
