@@ -183,7 +183,7 @@ namespace BranoMex.Hydra.WPF {
             // navigation that runs past the last control reach OnNoMoreTabStops here.
             IKeyboardInputSite site = (IKeyboardInputSite)this.WinFormsHost.HostContainer;
             if (site != null) {
-                site.Sink.KeyboardInputSite = this as IKeyboardInputSite;
+                site.Sink.KeyboardInputSite = this;
 
             }
 
