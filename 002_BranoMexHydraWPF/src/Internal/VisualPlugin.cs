@@ -46,8 +46,7 @@ namespace BranoMex.Hydra.WPF.Internal {
             if ((newValue == 0) && (!AppDomain.CurrentDomain.IsDefaultAppDomain())) {
                 UserControl provider = _plugin as UserControl;
                 if (provider != null) {
-                    Dispatcher disp = provider.Dispatcher;
-                    disp.InvokeShutdown();
+                    provider.Dispatcher.InvokeShutdown();
                 }
             }
             GC.SuppressFinalize(this);
@@ -381,8 +380,6 @@ namespace BranoMex.Hydra.WPF {
             FocusNavigationDirection direction;
             TraversalRequest request;
 
-            bool handled = false;
-
             // The panel takes focus first so that MoveFocus with First or Last starts from inside
             // this control. Shift+Tab enters at the last control and Tab at the first.
             this.Focus();
@@ -393,9 +390,7 @@ namespace BranoMex.Hydra.WPF {
             }
            
             request = new TraversalRequest(direction);
-            handled = base.MoveFocus(request);   
-
-            return handled;
+            return base.MoveFocus(request);
         }
         #endregion
         #region IHYCrossPlatformVisualPluginEx Members
@@ -536,10 +531,9 @@ namespace BranoMex.Hydra.WPF {
             return fInstanceID;
         }
         protected virtual bool ChildSelectNextControl(bool forward) {
-            IInputElement current = Keyboard.FocusedElement;
             // The focused element may lie outside this panel. Null means no element has keyboard
             // focus, and then no tab is sent and no focus move is tried.
-            DependencyObject current2 = (DependencyObject)current;
+            DependencyObject current2 = (DependencyObject)Keyboard.FocusedElement;
             if ((current2 != null) && IsTabAcceptedByControl(current2,
                 Keyboard.IsKeyDown(Key.LeftCtrl),
                 Keyboard.IsKeyDown(Key.RightCtrl),
