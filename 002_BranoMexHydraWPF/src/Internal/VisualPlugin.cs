@@ -44,9 +44,9 @@ namespace BranoMex.Hydra.WPF.Internal {
             // goes away. In the default domain it is left running, because the host's own WPF
             // content may share it.
             if ((newValue == 0) && (!AppDomain.CurrentDomain.IsDefaultAppDomain())) {
-                UserControl provider = _plugin as UserControl;
-                if (provider != null) {
-                    provider.Dispatcher.InvokeShutdown();
+                UserControl pluginControl = _plugin as UserControl;
+                if (pluginControl != null) {
+                    pluginControl.Dispatcher.InvokeShutdown();
                 }
             }
             GC.SuppressFinalize(this);
@@ -201,8 +201,8 @@ namespace BranoMex.Hydra.WPF {
 
                 // The private drop-target counter on each HwndSource is raised by hand so that
                 // WPF's own bookkeeping agrees with the registration made above.
-                FieldInfo sourcesProp = typeof(HwndSource).GetField("_registeredDropTargetCount", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (sourcesProp == null) {
+                FieldInfo dropTargetCountField = typeof(HwndSource).GetField("_registeredDropTargetCount", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (dropTargetCountField == null) {
                     return;
                 }
                 // Every current presentation source is registered, not only this panel's, so each
@@ -210,8 +210,8 @@ namespace BranoMex.Hydra.WPF {
                 // one again.
                 foreach (HwndSource source in PresentationSource.CurrentSources) {
                     registerMethod.Invoke(null, new object[] { source.Handle });
-                    int count = (int)sourcesProp.GetValue(source);
-                    sourcesProp.SetValue(source, count + 1);
+                    int count = (int)dropTargetCountField.GetValue(source);
+                    dropTargetCountField.SetValue(source, count + 1);
                 }
             }
         }
@@ -533,8 +533,8 @@ namespace BranoMex.Hydra.WPF {
         protected virtual bool ChildSelectNextControl(bool forward) {
             // The focused element may lie outside this panel. Null means no element has keyboard
             // focus, and then no tab is sent and no focus move is tried.
-            DependencyObject current2 = (DependencyObject)Keyboard.FocusedElement;
-            if ((current2 != null) && IsTabAcceptedByControl(current2,
+            DependencyObject focused = (DependencyObject)Keyboard.FocusedElement;
+            if ((focused != null) && IsTabAcceptedByControl(focused,
                 Keyboard.IsKeyDown(Key.LeftCtrl),
                 Keyboard.IsKeyDown(Key.RightCtrl),
                 Keyboard.IsKeyDown(Key.LeftShift),
@@ -556,10 +556,10 @@ namespace BranoMex.Hydra.WPF {
             TraversalRequest request = new TraversalRequest(direction);
             this.LastControlReached = false;
 
-            if (current2 is UIElement) {
-                handled = ((UIElement)current2).MoveFocus(request);
-            } else if (current2 is ContentElement) {
-                handled = ((ContentElement)current2).MoveFocus(request);
+            if (focused is UIElement) {
+                handled = ((UIElement)focused).MoveFocus(request);
+            } else if (focused is ContentElement) {
+                handled = ((ContentElement)focused).MoveFocus(request);
             }
             // OnNoMoreTabStops sets this flag when traversal leaves the last or first control. The
             // move is then reported as unhandled so the host can take the focus on.
