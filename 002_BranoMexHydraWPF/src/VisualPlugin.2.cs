@@ -30,7 +30,7 @@ namespace BranoMex.Hydra.WPF
         private HostChangedEventHandler fHostChanged;
         private TabKeyPressedEventHandler fTabKeyPressed;
         private bool fVisible;
-        private bool fFadeQnShow = true;
+        private bool fFadeOnShow = true;
         private int fFadeDuration = 250;
         private bool fUnmanagedHost = true;
         private bool fFireMonkeyHost = false;
@@ -76,11 +76,11 @@ namespace BranoMex.Hydra.WPF
         {
             get
             {
-                return fFadeQnShow;
+                return fFadeOnShow;
             }
             set
             {
-                fFadeQnShow = value;
+                fFadeOnShow = value;
             }
         }
 
@@ -196,7 +196,7 @@ namespace BranoMex.Hydra.WPF
             // parented in WPF, where the host is disposed.
             if ((fWinformHost != null) && (!fVisible)) {
                 fVisible = true;
-                if (fFadeQnShow) {
+                if (fFadeOnShow) {
                     fWinformHost.Show();
                     DoubleAnimation xAni = new DoubleAnimation(0, 1, new Duration(new TimeSpan(0, 0, 0, 0, fFadeDuration)));
                     // By the time the fade ends, fVisible may have changed through a Hide, so the
@@ -215,7 +215,7 @@ namespace BranoMex.Hydra.WPF
                 // Hiding with fade only animates opacity down; the completion handler then sets
                 // the host visibility from fVisible, which is already false, so the host is hidden
                 // after the fade.
-                if (fFadeQnShow) {
+                if (fFadeOnShow) {
                     DoubleAnimation xAni = new DoubleAnimation(1,0 , new Duration(new TimeSpan(0, 0, 0, 0, fFadeDuration)));
                     xAni.Completed += OnFadeInCompleted;
                     BeginAnimation(System.Windows.UIElement.OpacityProperty, xAni );
@@ -229,7 +229,7 @@ namespace BranoMex.Hydra.WPF
             fParentHandle = aParentHandle;
             // Opacity is set to zero before the host is shown, so the first frame is not drawn
             // fully opaque before the fade starts.
-            if (fFadeQnShow)
+            if (fFadeOnShow)
                 this.Opacity = 0;
             this.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
@@ -240,7 +240,7 @@ namespace BranoMex.Hydra.WPF
             BranoMex.Hydra.Internal.UnsafeNativeMethods.SetParent(WinformHost.Handle, aParentHandle);
 
             // In this path fVisible becomes true whether or not fading is on.
-            if (fFadeQnShow) {
+            if (fFadeOnShow) {
                 var xAni = new DoubleAnimation(0, 1, new Duration(new TimeSpan(0, 0, 0, 0, fFadeDuration)));
                 this.BeginAnimation(System.Windows.UIElement.OpacityProperty, xAni);
             }
@@ -253,33 +253,33 @@ namespace BranoMex.Hydra.WPF
 
             // Making this plug-in the keyboard site of the ElementHost sink lets WPF report the
             // end of the tab order to OnNoMoreTabStops.
-            IKeyboardInputSite xisS = (IKeyboardInputSite)WinformHost.HostContainer;
-            if (xisS != null) {
-                xisS.Sink.KeyboardInputSite = this;
+            IKeyboardInputSite xSite = (IKeyboardInputSite)WinformHost.HostContainer;
+            if (xSite != null) {
+                xSite.Sink.KeyboardInputSite = this;
             }
             // Below .NET 4 this registers every current HwndSource as a drop target through
             // private WPF members and bumps its private counter; if either member is not found it
             // returns early and the rest of ShowParented still takes effect, because this
             // reflection step comes last.
             if (System.Environment.Version.Major < 4) { //workaround for broken framework in .NET 3 and 3.5
-                var f2 = typeof(DragDrop).GetMethod("RegisterDropTarget", BindingFlags.NonPublic | BindingFlags.Static);
-                if (f2 == null) return;
-                var f1 = typeof(HwndSource).GetField("_registeredDropTargetCount", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (f1 == null) return;
-                var enum1 = System.Windows.PresentationSource.CurrentSources!=null ? PresentationSource.CurrentSources.GetEnumerator():null;
-                if (enum1 != null) {
-                    while (enum1.MoveNext()) {
-                        HwndSource xSource = (HwndSource)enum1.Current;
-                        object xReturn = f2.Invoke(null, new object[] { xSource.Handle });
-                        int a = (int)f1.GetValue(xSource);
-                        f1.SetValue(xSource, a + 1);
+                var xRegisterMethod = typeof(DragDrop).GetMethod("RegisterDropTarget", BindingFlags.NonPublic | BindingFlags.Static);
+                if (xRegisterMethod == null) return;
+                var xDropTargetCount = typeof(HwndSource).GetField("_registeredDropTargetCount", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (xDropTargetCount == null) return;
+                var xSources = System.Windows.PresentationSource.CurrentSources!=null ? PresentationSource.CurrentSources.GetEnumerator():null;
+                if (xSources != null) {
+                    while (xSources.MoveNext()) {
+                        HwndSource xSource = (HwndSource)xSources.Current;
+                        object xReturn = xRegisterMethod.Invoke(null, new object[] { xSource.Handle });
+                        int xCount = (int)xDropTargetCount.GetValue(xSource);
+                        xDropTargetCount.SetValue(xSource, xCount + 1);
                     }
                 }
             }
         }
         void IWinFormsVisualPlugin.ShowParented(Control aParent) {
             fParentHandle = IntPtr.Zero;
-            if (fFadeQnShow)
+            if (fFadeOnShow)
                 this.Opacity = 0;
             this.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
@@ -291,7 +291,7 @@ namespace BranoMex.Hydra.WPF
             // SetSize.
             WinformHost.SetBounds(0, 0, aParent.Width, aParent.Height);
 
-            if (fFadeQnShow) {
+            if (fFadeOnShow) {
                 var xAni = new DoubleAnimation(0, 1, new Duration(new TimeSpan(0, 0, 0, 0, fFadeDuration)));
                 this.BeginAnimation(System.Windows.UIElement.OpacityProperty, xAni );
             }
@@ -300,7 +300,7 @@ namespace BranoMex.Hydra.WPF
         }
         void IWPFVisualPlugin.ShowParented(System.Windows.UIElement aParent) {
             fParentHandle = IntPtr.Zero;
-            if (fFadeQnShow)
+            if (fFadeOnShow)
                 this.Opacity = 0;
             // A WPF parent takes the control directly, so any earlier ElementHost is disposed
             // first, since a control can't stay the child of two hosts.
@@ -313,7 +313,7 @@ namespace BranoMex.Hydra.WPF
             this.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
 
-            if (fFadeQnShow) {
+            if (fFadeOnShow) {
                 var xAni = new DoubleAnimation(0, 1, new Duration(new TimeSpan(0, 0, 0, 0, fFadeDuration)));
                 this.BeginAnimation(System.Windows.UIElement.OpacityProperty, xAni );
             }

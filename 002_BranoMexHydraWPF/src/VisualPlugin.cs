@@ -380,10 +380,10 @@ public partial class VisualPlugin : UserControl, IBasePlugin, IPlugin,
             if (lRegisteredDropCount == null)
                 return;
 
-            IEnumerable lClosedClasses = PresentationSource.CurrentSources;
-            if (lClosedClasses != null)
+            IEnumerable lSources = PresentationSource.CurrentSources;
+            if (lSources != null)
             {
-                var lEnumerator = lClosedClasses.GetEnumerator();
+                var lEnumerator = lSources.GetEnumerator();
                 if (lEnumerator != null)
                 {
                     try
