@@ -270,7 +270,7 @@ namespace BranoMex.Hydra.WPF
                 if (xSources != null) {
                     while (xSources.MoveNext()) {
                         HwndSource xSource = (HwndSource)xSources.Current;
-                        object xReturn = xRegisterMethod.Invoke(null, new object[] { xSource.Handle });
+                        xRegisterMethod.Invoke(null, new object[] { xSource.Handle });
                         int xCount = (int)xDropTargetCount.GetValue(xSource);
                         xDropTargetCount.SetValue(xSource, xCount + 1);
                     }
