@@ -326,7 +326,7 @@ namespace BranoMex.Hydra.WPF
         }
 
         int BranoMex.Hydra.CrossPlatform.IHYCrossPlatformVisualPlugin.GetDialogCode() {
-            return 128;
+            return BranoMex.Hydra.Internal.UnsafeNativeMethods.DLGC_WANTCHARS;
         }
 
         /// <summary>
