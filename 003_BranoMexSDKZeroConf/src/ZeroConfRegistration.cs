@@ -136,13 +136,13 @@ namespace BranoMex.SDK.ZeroConf {
         dictionary["tls"] = !serverChannel.IsTlsEnabled ? "off" : "on";
         if (serverChannel.Messages != null) {
           // Message names are joined with ", ", so "Bin" and "Soap" give "Bin, Soap".
-          string str = "";
+          string messages = "";
           foreach (string message in serverChannel.Messages) {
-            if (str.Length > 0)
-              str += ", ";
-            str += message;
+            if (messages.Length > 0)
+              messages += ", ";
+            messages += message;
           }
-          dictionary["messages"] = str;
+          dictionary["messages"] = messages;
         }
         if (serverChannel.CustomParameters != null) {
           foreach (KeyValuePair<string, string> customParameter in serverChannel.CustomParameters)

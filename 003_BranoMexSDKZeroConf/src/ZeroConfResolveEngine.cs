@@ -21,20 +21,20 @@ namespace BranoMex.SDK.ZeroConf {
     /// Known Bonjour failures give false instead of throwing.
     /// </summary>
     private bool InternalTryResolve(TimeSpan timeout) {
-      bool flag;
+      bool resolved;
       try {
-        flag = DNSServiceErrorType.kDNSServiceErr_NoError == this.BonjourServiceResolve(timeout);
+        resolved = DNSServiceErrorType.kDNSServiceErr_NoError == this.BonjourServiceResolve(timeout);
       }
       catch (DllNotFoundException) {
-        flag = false;
+        resolved = false;
       }
       catch (DNSServiceException) {
-        flag = false;
+        resolved = false;
       }
       catch (SocketException) {
-        flag = false;
+        resolved = false;
       }
-      return flag;
+      return resolved;
     }
     /// <summary>
     /// Failures of the listed kinds, including a non-success resolve result, are swallowed; callers
