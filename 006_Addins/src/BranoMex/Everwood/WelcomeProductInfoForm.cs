@@ -238,69 +238,69 @@ internal sealed class WelcomeProductInfoForm : Form {
              IdeServices.Instance?.IdeSupportsJava |
              IdeServices.Instance?.IdeSupportsIsland |
              IdeServices.Instance?.IdeSupportsJavaScript) ?? false) {
-            RegistryKey key1 = (IdeServices.Instance?.IdeSupportsDotNet ?? false) ?
+            RegistryKey dotNetKey = (IdeServices.Instance?.IdeSupportsDotNet ?? false) ?
                 product.GetRegistryKey().OpenSubKey(@"Samples for .NET") : null;
-            RegistryKey key2 = (IdeServices.Instance?.IdeSupportsJava ?? false) ?
+            RegistryKey javaKey = (IdeServices.Instance?.IdeSupportsJava ?? false) ?
                 product.GetRegistryKey().OpenSubKey(@"Samples for Java") : null;
-            RegistryKey key3 = (IdeServices.Instance?.IdeSupportsCocoa ?? false) ?
+            RegistryKey cocoaKey = (IdeServices.Instance?.IdeSupportsCocoa ?? false) ?
                 product.GetRegistryKey().OpenSubKey(@"Samples for Cocoa") : null;
-            RegistryKey key4 = (IdeServices.Instance?.IdeSupportsIsland ?? false) ?
+            RegistryKey islandKey = (IdeServices.Instance?.IdeSupportsIsland ?? false) ?
                 product.GetRegistryKey().OpenSubKey(@"Samples for Island") : null;
             // Cross-Platform samples are offered only when the IDE supports all four of these
             // platforms.
-            RegistryKey key5 = ((IdeServices.Instance?.IdeSupportsDotNet &
+            RegistryKey crossPlatformKey = ((IdeServices.Instance?.IdeSupportsDotNet &
                                  IdeServices.Instance?.IdeSupportsCocoa &
                                  IdeServices.Instance?.IdeSupportsJava &
                                  IdeServices.Instance?.IdeSupportsIsland) ?? false) ?
                 product.GetRegistryKey().OpenSubKey(@"Samples for Cross-Platform") : null;
-            RegistryKey key6 = (IdeServices.Instance?.IdeSupportsJavaScript ?? false) ?
+            RegistryKey javaScriptKey = (IdeServices.Instance?.IdeSupportsJavaScript ?? false) ?
                 product.GetRegistryKey().OpenSubKey(@"Samples for JavaScript") : null;
-            if ((key1 != null) || (key2 != null) || (key3 != null) || (key4 != null) || (key5 != null) || (key6 != null)) {
-                var s1 = key1?.GetValue(@"Folder") as string;
-                var s2 = key2?.GetValue(@"Folder") as string;
-                var s3 = key3?.GetValue(@"Folder") as string;
-                var s4 = key4?.GetValue(@"Folder") as string;
-                var s5 = key5?.GetValue(@"Folder") as string;
-                var s6 = key6?.GetValue(@"Folder") as string;
+            if ((dotNetKey != null) || (javaKey != null) || (cocoaKey != null) || (islandKey != null) || (crossPlatformKey != null) || (javaScriptKey != null)) {
+                var dotNetFolder = dotNetKey?.GetValue(@"Folder") as string;
+                var javaFolder = javaKey?.GetValue(@"Folder") as string;
+                var cocoaFolder = cocoaKey?.GetValue(@"Folder") as string;
+                var islandFolder = islandKey?.GetValue(@"Folder") as string;
+                var crossPlatformFolder = crossPlatformKey?.GetValue(@"Folder") as string;
+                var javaScriptFolder = javaScriptKey?.GetValue(@"Folder") as string;
 
                 // Counts platforms whose Folder value names an existing directory. Unusable ones
                 // are reset to null so later checks see only usable folders.
                 var levelCount = 0;
-                if ((s1 != null) && (Directory.Exists(s1))) {
+                if ((dotNetFolder != null) && (Directory.Exists(dotNetFolder))) {
                     levelCount++;
                 }
                 else {
-                    s1 = null;
+                    dotNetFolder = null;
                 }
-                if ((s2 != null) && (Directory.Exists(s2))) {
+                if ((javaFolder != null) && (Directory.Exists(javaFolder))) {
                     levelCount++;
                 }
                 else {
-                    s2 = null;
+                    javaFolder = null;
                 }
-                if ((s3 != null) && (Directory.Exists(s3))) {
+                if ((cocoaFolder != null) && (Directory.Exists(cocoaFolder))) {
                     levelCount++;
                 }
                 else {
-                    s3 = null;
+                    cocoaFolder = null;
                 }
-                if ((s4 != null) && (Directory.Exists(s4))) {
+                if ((islandFolder != null) && (Directory.Exists(islandFolder))) {
                     levelCount++;
                 }
                 else {
-                    s4 = null;
+                    islandFolder = null;
                 }
-                if ((s5 != null) && (Directory.Exists(s5))) {
+                if ((crossPlatformFolder != null) && (Directory.Exists(crossPlatformFolder))) {
                     levelCount++;
                 }
                 else {
-                    s5 = null;
+                    crossPlatformFolder = null;
                 }
-                if ((s6 != null) && (Directory.Exists(s6))) {
+                if ((javaScriptFolder != null) && (Directory.Exists(javaScriptFolder))) {
                     levelCount++;
                 }
                 else {
-                    s6 = null;
+                    javaScriptFolder = null;
                 }
 
                 // With two or more usable platforms, the first combo lists platforms and the
@@ -312,22 +312,22 @@ internal sealed class WelcomeProductInfoForm : Form {
                     cb_Languages.Items.Clear();
                     // Item text is passed back into FillLevelTwo and becomes part of the "Samples
                     // for ..." subkey name, so each string must match its registry subkey.
-                    if ((s1 != null) && (Directory.Exists(s1))) {
+                    if ((dotNetFolder != null) && (Directory.Exists(dotNetFolder))) {
                         cb_Languages.Items.Add(".NET");
                     }
-                    if ((s3 != null) && (Directory.Exists(s3))) {
+                    if ((cocoaFolder != null) && (Directory.Exists(cocoaFolder))) {
                         cb_Languages.Items.Add("Cocoa");
                     }
-                    if ((s2 != null) && (Directory.Exists(s2))) {
+                    if ((javaFolder != null) && (Directory.Exists(javaFolder))) {
                         cb_Languages.Items.Add("Java");
                     }
-                    if ((s4 != null) && (Directory.Exists(s4))) {
+                    if ((islandFolder != null) && (Directory.Exists(islandFolder))) {
                         cb_Languages.Items.Add("Island");
                     }
-                    if ((s5 != null) && (Directory.Exists(s5))) {
+                    if ((crossPlatformFolder != null) && (Directory.Exists(crossPlatformFolder))) {
                         cb_Languages.Items.Add("Cross-Platform");
                     }
-                    if ((s6 != null) && (Directory.Exists(s6))) {
+                    if ((javaScriptFolder != null) && (Directory.Exists(javaScriptFolder))) {
                         cb_Languages.Items.Add("JavaScript");
                     }
                     // Setting SelectedIndex raises cb_Languages_SelectedIndexChanged, which fills
@@ -336,30 +336,30 @@ internal sealed class WelcomeProductInfoForm : Form {
                     cb_Languages.SelectedIndex = 0;
                 }
                 else {
-                    if (s1 != null) {
+                    if (dotNetFolder != null) {
                         this.FillLevelTwo(".NET");
                     }
-                    else if (s2 != null) {
+                    else if (javaFolder != null) {
                         this.FillLevelTwo("Java");
                     }
-                    else if (s3 != null) {
+                    else if (cocoaFolder != null) {
                         this.FillLevelTwo("Cocoa");
                     }
-                    else if (s4 != null) {
+                    else if (islandFolder != null) {
                         this.FillLevelTwo("Island");
                     }
-                    else if (s5 != null) {
+                    else if (crossPlatformFolder != null) {
                         this.FillLevelTwo("Cross-Platform");
                     }
-                    else if (s6 != null) {
+                    else if (javaScriptFolder != null) {
                         this.FillLevelTwo("javaScript");
                     }
                 }
             }
         }
         if (IdeServices.Instance?.IdeSupportsDelphiWin32 ?? false) {
-            using RegistryKey key1 = product.GetRegistryKey().OpenSubKey(@"Samples for Delphi");
-            if (key1 != null) {
+            using RegistryKey delphiKey = product.GetRegistryKey().OpenSubKey(@"Samples for Delphi");
+            if (delphiKey != null) {
                 this.FillLevelTwo("Delphi");
             }
             else {
