@@ -12,11 +12,11 @@ namespace BranoMex.DataAbstract.Expressions {
     /// </summary>
     public class BinaryExpression : WhereExpression {
         
-        private WhereExpression dl;
+        private WhereExpression fLeft;
         
-        private WhereExpression dm;
+        private WhereExpression fRight;
         
-        private BinaryOperator dn;
+        private BinaryOperator fOperator;
         
         /// <summary>
         /// Builds a balanced tree over expressions[startIndex .. startIndex+length-1], so depth
@@ -42,9 +42,9 @@ namespace BranoMex.DataAbstract.Expressions {
         }
         
         public BinaryExpression(WhereExpression left, WhereExpression right, BinaryOperator @operator) {
-            this.dl = left;
-            this.dm = right;
-            this.dn = @operator;
+            this.fLeft = left;
+            this.fRight = right;
+            this.fOperator = @operator;
         }
         
         /// <summary>
@@ -66,44 +66,44 @@ namespace BranoMex.DataAbstract.Expressions {
             // With a single element, this node copies that element's left, right and operator. The
             // operator argument is ignored in this case.
             if ((len == 1)) {
-                this.dl = expressions[0].Left;
-                this.dm = expressions[0].Right;
-                this.dn = expressions[0].Operator;
+                this.fLeft = expressions[0].Left;
+                this.fRight = expressions[0].Right;
+                this.fOperator = expressions[0].Operator;
             }
             else {
                 // For 4 elements, mid is 2 and each side becomes one node. For 3 elements, the
                 // left side is element 0 itself and the right side joins elements 1 and 2.
                 int mid = (len / 2);
-                this.dl = BinaryExpression.CreateExpression(expressions, 0, mid, @operator);
-                this.dm = BinaryExpression.CreateExpression(expressions, mid, (len - mid), @operator);
-                this.dn = @operator;
+                this.fLeft = BinaryExpression.CreateExpression(expressions, 0, mid, @operator);
+                this.fRight = BinaryExpression.CreateExpression(expressions, mid, (len - mid), @operator);
+                this.fOperator = @operator;
             }
         }
         
         public WhereExpression Left {
             get {
-                return this.dl;
+                return this.fLeft;
             }
             set {
-                this.dl = value;
+                this.fLeft = value;
             }
         }
         
         public WhereExpression Right {
             get {
-                return this.dm;
+                return this.fRight;
             }
             set {
-                this.dm = value;
+                this.fRight = value;
             }
         }
         
         public BinaryOperator Operator {
             get {
-                return this.dn;
+                return this.fOperator;
             }
             set {
-                this.dn = value;
+                this.fOperator = value;
             }
         }
         
@@ -118,21 +118,21 @@ namespace BranoMex.DataAbstract.Expressions {
         /// the operators are.
         /// </summary>
         public override void ToSQLString(System.Text.StringBuilder destination) {
-            WhereExpression lvalue = this.dl;
-            WhereExpression rValue = this.dm;
+            WhereExpression lvalue = this.fLeft;
+            WhereExpression rValue = this.fRight;
             // A null on the left is moved to the right so that Equal and NotEqual can render as "x
             // is null" and "x is not null". Because of this swap, non-symmetric operators are also
             // flipped when the left side is null.
             if ((((object)(lvalue)) is NullExpression)) {
-                lvalue = this.dm;
-                rValue = this.dl;
+                lvalue = this.fRight;
+                rValue = this.fLeft;
             }
             // A null child is left out, but the operator and the parentheses are still written.
             destination.Append("(");
             if ((lvalue != null)) {
                 lvalue.ToSQLString(destination);
             }
-            switch (this.dn) {
+            switch (this.fOperator) {
                 case BinaryOperator.And:
                     destination.Append(" and ");
                     break;
@@ -209,81 +209,81 @@ namespace BranoMex.DataAbstract.Expressions {
             // current operator value is kept.
             XmlAttribute attr = node.Attributes[DYN_WHERE_OPERATOR];
             if ((attr != null)) {
-                this.dn = ((BinaryOperator)(System.Enum.Parse(typeof(BinaryOperator), attr.Value, true)));
+                this.fOperator = ((BinaryOperator)(System.Enum.Parse(typeof(BinaryOperator), attr.Value, true)));
             }
-            this.dl = WhereExpression.ParseExpression(node.SelectNodes("*")[0]);
-            this.dm = WhereExpression.ParseExpression(node.SelectNodes("*")[1]);
+            this.fLeft = WhereExpression.ParseExpression(node.SelectNodes("*")[0]);
+            this.fRight = WhereExpression.ParseExpression(node.SelectNodes("*")[1]);
         }
         
         public override void WriteToXml(System.Xml.XmlNode node) {
             XmlElement elExpression = node.OwnerDocument.CreateElement(DYN_WHERE_BINARYOPERATION);
             node.AppendChild(elExpression);
             XmlAttribute attr = elExpression.OwnerDocument.CreateAttribute(DYN_WHERE_OPERATOR);
-            attr.Value = this.dn.ToString();
+            attr.Value = this.fOperator.ToString();
             elExpression.Attributes.Append(attr);
             // A null child writes no element, so the XML it produces has shifted or missing
             // children when read back.
-            if ((this.dl != null)) {
-                this.dl.WriteToXml(elExpression);
+            if ((this.fLeft != null)) {
+                this.fLeft.WriteToXml(elExpression);
             }
-            if ((this.dm != null)) {
-                this.dm.WriteToXml(elExpression);
+            if ((this.fRight != null)) {
+                this.fRight.WriteToXml(elExpression);
             }
         }
         
         public override void ReadFromJson(JsonObject node) {
             // A missing or non-string operator defaults to And.
-            this.dl = WhereExpression.ParseExpression(node.FindTextItem(DYN_WHERE_LEFT));
+            this.fLeft = WhereExpression.ParseExpression(node.FindTextItem(DYN_WHERE_LEFT));
             JsonBaseObject opItem = node.FindTextItem(DYN_WHERE_OPERATOR);
             if (((opItem != null) 
                         && (opItem.Type == JsonObjectType.String))) {
-                this.dn = ((BinaryOperator)(System.Enum.Parse(typeof(BinaryOperator), ((JsonString)(opItem)).Value, true)));
+                this.fOperator = ((BinaryOperator)(System.Enum.Parse(typeof(BinaryOperator), ((JsonString)(opItem)).Value, true)));
             }
             else {
-                this.dn = BinaryOperator.And;
+                this.fOperator = BinaryOperator.And;
             }
-            this.dm = WhereExpression.ParseExpression(node.FindTextItem(DYN_WHERE_RIGHT));
+            this.fRight = WhereExpression.ParseExpression(node.FindTextItem(DYN_WHERE_RIGHT));
         }
         
         public override void WriteToJson(JsonObject node) {
             base.WriteToJson(node);
             node.AddTextItem(DYN_WHERE_TYPE, new JsonString(DYN_WHERE_BINARYOPERATION));
-            WhereExpression.WriteExpression(node, DYN_WHERE_LEFT, this.dl);
-            node.AddTextItem(DYN_WHERE_OPERATOR, new JsonString(this.dn.ToString()));
-            WhereExpression.WriteExpression(node, DYN_WHERE_RIGHT, this.dm);
+            WhereExpression.WriteExpression(node, DYN_WHERE_LEFT, this.fLeft);
+            node.AddTextItem(DYN_WHERE_OPERATOR, new JsonString(this.fOperator.ToString()));
+            WhereExpression.WriteExpression(node, DYN_WHERE_RIGHT, this.fRight);
         }
         
         /// <summary>
         /// The traversals below call both children directly, so both must be non-null.
         /// </summary>
         public override void ExtractAllParams(SchemaParameterCollection parameters) {
-            this.dl.ExtractAllParams(parameters);
-            this.dm.ExtractAllParams(parameters);
+            this.fLeft.ExtractAllParams(parameters);
+            this.fRight.ExtractAllParams(parameters);
         }
         
         public override void ExtractAllFieldNames(System.Collections.Generic.List<string> fieldNames) {
-            this.dl.ExtractAllFieldNames(fieldNames);
-            this.dm.ExtractAllFieldNames(fieldNames);
+            this.fLeft.ExtractAllFieldNames(fieldNames);
+            this.fRight.ExtractAllFieldNames(fieldNames);
         }
         
         public override void ExtractAllConstantExpression(System.Collections.Generic.List<BranoMex.DataAbstract.Expressions.ConstantExpression> expressions) {
-            this.dl.ExtractAllConstantExpression(expressions);
-            this.dm.ExtractAllConstantExpression(expressions);
+            this.fLeft.ExtractAllConstantExpression(expressions);
+            this.fRight.ExtractAllConstantExpression(expressions);
         }
         
         public override void ApplyFieldMapping(SchemaColumnMappingCollection columnMappings) {
-            this.dl.ApplyFieldMapping(columnMappings);
-            this.dm.ApplyFieldMapping(columnMappings);
+            this.fLeft.ApplyFieldMapping(columnMappings);
+            this.fRight.ApplyFieldMapping(columnMappings);
         }
         
         public override void ApplyTableMapping(string schemaTable, string databaseTable) {
-            this.dl.ApplyTableMapping(schemaTable, databaseTable);
-            this.dm.ApplyTableMapping(schemaTable, databaseTable);
+            this.fLeft.ApplyTableMapping(schemaTable, databaseTable);
+            this.fRight.ApplyTableMapping(schemaTable, databaseTable);
         }
         
         public override void ApplyTableNameOrAlias(string name) {
-            this.dl.ApplyTableNameOrAlias(name);
-            this.dm.ApplyTableNameOrAlias(name);
+            this.fLeft.ApplyTableNameOrAlias(name);
+            this.fRight.ApplyTableNameOrAlias(name);
         }
         
         /// <summary>
@@ -291,8 +291,8 @@ namespace BranoMex.DataAbstract.Expressions {
         /// a constant.
         /// </summary>
         public override WhereExpression ApplySourceTableNumber(int number) {
-            this.dl = this.dl.ApplySourceTableNumber(number);
-            this.dm = this.dm.ApplySourceTableNumber(number);
+            this.fLeft = this.fLeft.ApplySourceTableNumber(number);
+            this.fRight = this.fRight.ApplySourceTableNumber(number);
             return this;
         }
     }

@@ -11,7 +11,7 @@ namespace BranoMex.DataAbstract.Expressions {
     /// </summary>
     public class ConstantExpression : ParameterExpression {
         
-        private object dp;
+        private object fValue;
         
         public ConstantExpression() {
         }
@@ -26,7 +26,7 @@ namespace BranoMex.DataAbstract.Expressions {
         }
         
         public ConstantExpression(object value, DataType type) {
-            this.dp = value;
+            this.fValue = value;
             this.Type = type;
         }
         
@@ -38,10 +38,10 @@ namespace BranoMex.DataAbstract.Expressions {
         
         public object Value {
             get {
-                return this.dp;
+                return this.fValue;
             }
             set {
-                this.dp = value;
+                this.fValue = value;
             }
         }
         
@@ -166,11 +166,11 @@ namespace BranoMex.DataAbstract.Expressions {
         /// </summary>
         public override void ToSQLString(System.Text.StringBuilder destination) {
             System.Type t;
-            if ((this.dp == null)) {
+            if ((this.fValue == null)) {
                 destination.Append(DYN_WHERE_NULL);
                 return;
             }
-            t = this.dp.GetType();
+            t = this.fValue.GetType();
             switch (System.Type.GetTypeCode(t)) {
                 case TypeCode.DBNull:
                 case TypeCode.Empty:
@@ -182,29 +182,29 @@ namespace BranoMex.DataAbstract.Expressions {
                 case TypeCode.UInt64:
                 case TypeCode.SByte:
                 case TypeCode.Byte:
-                    destination.Append(this.dp.ToString());
+                    destination.Append(this.fValue.ToString());
                     break;
                 // The "r" pattern does no time-zone conversion and always appends GMT.
                 case TypeCode.DateTime:
                     destination.Append(("\'" 
-                                    + (((DateTime)(this.dp)).ToString("r") + "\'")));
+                                    + (((DateTime)(this.fValue)).ToString("r") + "\'")));
                     break;
                 case TypeCode.Decimal:
-                    destination.Append(((decimal)(this.dp)).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
+                    destination.Append(((decimal)(this.fValue)).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
                     break;
                 case TypeCode.Double:
-                    destination.Append(((double)(this.dp)).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
+                    destination.Append(((double)(this.fValue)).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
                     break;
                 case TypeCode.Single:
-                    destination.Append(((float)(this.dp)).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
+                    destination.Append(((float)(this.fValue)).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
                     break;
                 case TypeCode.Char:
                 case TypeCode.String:
                     destination.Append(("\"" 
-                                    + (this.dp.ToString() + "\"")));
+                                    + (this.fValue.ToString() + "\"")));
                     break;
                 default:
-                    destination.Append(this.dp.ToString());
+                    destination.Append(this.fValue.ToString());
                     break;
             }
         }
@@ -224,10 +224,10 @@ namespace BranoMex.DataAbstract.Expressions {
                 isNull = (attr.Value == "1");
             }
             if (isNull) {
-                this.dp = null;
+                this.fValue = null;
             }
             else {
-                this.dp = ConstantExpression.DeserializeObject(val, this.Type);
+                this.fValue = ConstantExpression.DeserializeObject(val, this.Type);
             }
         }
         
@@ -238,10 +238,10 @@ namespace BranoMex.DataAbstract.Expressions {
             attr.Value = this.Type.ToString();
             elConstant.Attributes.Append(attr);
             attr = node.OwnerDocument.CreateAttribute(DYN_WHERE_NULL);
-            attr.Value = ((this.dp == null) ? "1" : "0");
+            attr.Value = ((this.fValue == null) ? "1" : "0");
             elConstant.Attributes.Append(attr);
-            if ((this.dp != null)) {
-                string val = ConstantExpression.SerializeObject(this.dp, this.Type);
+            if ((this.fValue != null)) {
+                string val = ConstantExpression.SerializeObject(this.fValue, this.Type);
                 // Values that contain a line break are written as CDATA, so the line breaks
                 // survive as they are.
                 if ((val.IndexOf('\n') >= 0)) {
@@ -264,7 +264,7 @@ namespace BranoMex.DataAbstract.Expressions {
             else {
                 this.Type = DataType.Unknown;
             }
-            this.dp = null;
+            this.fValue = null;
             JsonBaseObject nullItem = node.FindTextItem(DYN_WHERE_NULL);
             // A null item that is false ends the read and leaves Value null. Note that WriteToJson
             // writes true for null, which skips this return, so Value still stays null because
@@ -276,7 +276,7 @@ namespace BranoMex.DataAbstract.Expressions {
             JsonBaseObject valueItem = node.FindTextItem(DYN_WHERE_VALUE);
             if (((valueItem != null) 
                         && (valueItem.Type == JsonObjectType.String))) {
-                this.dp = ConstantExpression.DeserializeObject(((JsonString)(valueItem)).Value, this.Type);
+                this.fValue = ConstantExpression.DeserializeObject(((JsonString)(valueItem)).Value, this.Type);
             }
         }
         
@@ -287,8 +287,8 @@ namespace BranoMex.DataAbstract.Expressions {
             if ((this.Type != DataType.Unknown)) {
                 node.AddTextItem(DYN_WHERE_DATATYPE, new JsonString(this.Type.ToString()));
             }
-            if ((this.dp != null)) {
-                node.AddTextItem(DYN_WHERE_VALUE, new JsonString(ConstantExpression.SerializeObject(this.dp, this.Type)));
+            if ((this.fValue != null)) {
+                node.AddTextItem(DYN_WHERE_VALUE, new JsonString(ConstantExpression.SerializeObject(this.fValue, this.Type)));
             }
             else {
                 node.AddTextItem(DYN_WHERE_NULL, new JsonTrue());
@@ -300,7 +300,7 @@ namespace BranoMex.DataAbstract.Expressions {
         /// null ones, are added.
         /// </summary>
         public override void ExtractAllConstantExpression(System.Collections.Generic.List<BranoMex.DataAbstract.Expressions.ConstantExpression> expressions) {
-            if ((this.dp is bool)) {
+            if ((this.fValue is bool)) {
                 return;
             }
             expressions.Add(this);

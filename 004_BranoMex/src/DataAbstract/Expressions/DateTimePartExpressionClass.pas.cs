@@ -12,33 +12,33 @@ namespace BranoMex.DataAbstract.Expressions {
     /// </summary>
     public class DateTimePartExpression : WhereExpression {
         
-        private WhereExpression dq;
+        private WhereExpression fExpression;
         
-        private DateTimePart dr;
+        private DateTimePart fPart;
         
         public DateTimePartExpression() {
         }
         
         public DateTimePartExpression(WhereExpression expression, DateTimePart part) {
-            this.dq = expression;
-            this.dr = part;
+            this.fExpression = expression;
+            this.fPart = part;
         }
         
         public WhereExpression Expression {
             get {
-                return this.dq;
+                return this.fExpression;
             }
             set {
-                this.dq = value;
+                this.fExpression = value;
             }
         }
         
         public DateTimePart Part {
             get {
-                return this.dr;
+                return this.fPart;
             }
             set {
-                this.dr = value;
+                this.fPart = value;
             }
         }
         
@@ -54,11 +54,11 @@ namespace BranoMex.DataAbstract.Expressions {
         /// </summary>
         public override void ToSQLString(System.Text.StringBuilder destination) {
             destination.Append("datepart(");
-            if ((this.dq != null)) {
-                this.dq.ToSQLString(destination);
+            if ((this.fExpression != null)) {
+                this.fExpression.ToSQLString(destination);
             }
             destination.Append(", ");
-            destination.Append(this.dr.ToString().ToLower(CultureInfo.InvariantCulture));
+            destination.Append(this.fPart.ToString().ToLower(CultureInfo.InvariantCulture));
             destination.Append(")");
         }
         
@@ -69,19 +69,19 @@ namespace BranoMex.DataAbstract.Expressions {
         public override void ReadFromXml(System.Xml.XmlNode node) {
             XmlAttribute attr = node.Attributes[DYN_WHERE_PART];
             if ((attr != null)) {
-                this.dr = ((DateTimePart)(System.Enum.Parse(typeof(DateTimePart), attr.Value, true)));
+                this.fPart = ((DateTimePart)(System.Enum.Parse(typeof(DateTimePart), attr.Value, true)));
             }
-            this.dq = WhereExpression.ParseExpression(node.SelectSingleNode("*"));
+            this.fExpression = WhereExpression.ParseExpression(node.SelectSingleNode("*"));
         }
         
         public override void WriteToXml(System.Xml.XmlNode node) {
             XmlElement elExpression = node.OwnerDocument.CreateElement(DYN_WHERE_DATETIMEPART);
             node.AppendChild(elExpression);
             XmlAttribute attr = elExpression.OwnerDocument.CreateAttribute(DYN_WHERE_PART);
-            attr.Value = this.dr.ToString();
+            attr.Value = this.fPart.ToString();
             elExpression.Attributes.Append(attr);
-            if ((this.dq != null)) {
-                this.dq.WriteToXml(elExpression);
+            if ((this.fExpression != null)) {
+                this.fExpression.WriteToXml(elExpression);
             }
         }
         
@@ -92,57 +92,57 @@ namespace BranoMex.DataAbstract.Expressions {
             JsonBaseObject partItem = node.FindTextItem(DYN_WHERE_PART);
             if (((partItem != null) 
                         && (partItem.Type == JsonObjectType.String))) {
-                this.dr = ((DateTimePart)(System.Enum.Parse(typeof(DateTimePart), ((JsonString)(partItem)).Value, true)));
+                this.fPart = ((DateTimePart)(System.Enum.Parse(typeof(DateTimePart), ((JsonString)(partItem)).Value, true)));
             }
             else {
-                this.dr = DateTimePart.Year;
+                this.fPart = DateTimePart.Year;
             }
-            this.dq = WhereExpression.ParseExpression(node.FindTextItem(DYN_WHERE_EXPRESSION));
+            this.fExpression = WhereExpression.ParseExpression(node.FindTextItem(DYN_WHERE_EXPRESSION));
         }
         
         public override void WriteToJson(JsonObject node) {
             base.WriteToJson(node);
             node.AddTextItem(DYN_WHERE_TYPE, new JsonString(DYN_WHERE_DATETIMEPART));
-            node.AddTextItem(DYN_WHERE_PART, new JsonString(this.dr.ToString()));
-            WhereExpression.WriteExpression(node, DYN_WHERE_EXPRESSION, this.dq);
+            node.AddTextItem(DYN_WHERE_PART, new JsonString(this.fPart.ToString()));
+            WhereExpression.WriteExpression(node, DYN_WHERE_EXPRESSION, this.fExpression);
         }
         
         /// <summary>
         /// Each traversal below skips a null operand instead of throwing.
         /// </summary>
         public override void ExtractAllParams(SchemaParameterCollection parameters) {
-            if ((this.dq != null)) {
-                this.dq.ExtractAllParams(parameters);
+            if ((this.fExpression != null)) {
+                this.fExpression.ExtractAllParams(parameters);
             }
         }
         
         public override void ExtractAllFieldNames(System.Collections.Generic.List<string> fieldNames) {
-            if ((this.dq != null)) {
-                this.dq.ExtractAllFieldNames(fieldNames);
+            if ((this.fExpression != null)) {
+                this.fExpression.ExtractAllFieldNames(fieldNames);
             }
         }
         
         public override void ExtractAllConstantExpression(System.Collections.Generic.List<BranoMex.DataAbstract.Expressions.ConstantExpression> expressions) {
-            if ((this.dq != null)) {
-                this.dq.ExtractAllConstantExpression(expressions);
+            if ((this.fExpression != null)) {
+                this.fExpression.ExtractAllConstantExpression(expressions);
             }
         }
         
         public override void ApplyFieldMapping(SchemaColumnMappingCollection columnMappings) {
-            if ((this.dq != null)) {
-                this.dq.ApplyFieldMapping(columnMappings);
+            if ((this.fExpression != null)) {
+                this.fExpression.ApplyFieldMapping(columnMappings);
             }
         }
         
         public override void ApplyTableMapping(string schemaTable, string databaseTable) {
-            if ((this.dq != null)) {
-                this.dq.ApplyTableMapping(schemaTable, databaseTable);
+            if ((this.fExpression != null)) {
+                this.fExpression.ApplyTableMapping(schemaTable, databaseTable);
             }
         }
         
         public override void ApplyTableNameOrAlias(string name) {
-            if ((this.dq != null)) {
-                this.dq.ApplyTableNameOrAlias(name);
+            if ((this.fExpression != null)) {
+                this.fExpression.ApplyTableNameOrAlias(name);
             }
         }
         
@@ -150,8 +150,8 @@ namespace BranoMex.DataAbstract.Expressions {
         /// The operand is reassigned because it can come back as a new node.
         /// </summary>
         public override WhereExpression ApplySourceTableNumber(int number) {
-            if ((this.dq != null)) {
-                this.dq = this.dq.ApplySourceTableNumber(number);
+            if ((this.fExpression != null)) {
+                this.fExpression = this.fExpression.ApplySourceTableNumber(number);
             }
             return this;
         }

@@ -10,16 +10,16 @@ namespace BranoMex.DataAbstract.Expressions {
     /// </summary>
     public class FieldExpression : WhereExpression {
         
-        private string dt;
+        private string fFieldName;
         
-        private string du;
+        private string fTableName;
 
         public FieldExpression() {
         }
         
         public FieldExpression(string tableName, string fieldName) : base() {
-            this.du = tableName;
-            this.dt = fieldName;
+            this.fTableName = tableName;
+            this.fFieldName = fieldName;
         }
         
         public FieldExpression(string fieldName) :
@@ -28,19 +28,19 @@ namespace BranoMex.DataAbstract.Expressions {
         
         public string FieldName {
             get {
-                return this.dt;
+                return this.fFieldName;
             }
             set {
-                this.dt = value;
+                this.fFieldName = value;
             }
         }
         
         public string TableName {
             get {
-                return this.du;
+                return this.fTableName;
             }
             set {
-                this.du = value;
+                this.fTableName = value;
             }
         }
         
@@ -55,29 +55,29 @@ namespace BranoMex.DataAbstract.Expressions {
         /// "table.field".
         /// </summary>
         public override void ToSQLString(System.Text.StringBuilder destination) {
-            if ((string.IsNullOrEmpty(this.du) == false)) {
-                destination.Append(string.Format("{0}.", du));
+            if ((string.IsNullOrEmpty(this.fTableName) == false)) {
+                destination.Append(string.Format("{0}.", fTableName));
             }
-            destination.Append(this.dt);
+            destination.Append(this.fFieldName);
         }
         
         public override void ReadFromXml(System.Xml.XmlNode node) {
-            this.dt = node.InnerText;
+            this.fFieldName = node.InnerText;
             XmlAttribute tableAttr = node.Attributes["tablename"];
             if ((tableAttr != null)) {
-                this.du = tableAttr.Value;
+                this.fTableName = tableAttr.Value;
             }
             else {
-                this.du = null;
+                this.fTableName = null;
             }
         }
         
         public override void WriteToXml(System.Xml.XmlNode node) {
             XmlElement elExpression = node.OwnerDocument.CreateElement(DYN_WHERE_FIELD);
             node.AppendChild(elExpression);
-            elExpression.AppendChild(node.OwnerDocument.CreateTextNode(this.dt));
-            if ((string.IsNullOrEmpty(this.du) == false)) {
-                elExpression.SetAttribute("tablename", this.du);
+            elExpression.AppendChild(node.OwnerDocument.CreateTextNode(this.fFieldName));
+            if ((string.IsNullOrEmpty(this.fTableName) == false)) {
+                elExpression.SetAttribute("tablename", this.fTableName);
             }
         }
         
@@ -89,29 +89,29 @@ namespace BranoMex.DataAbstract.Expressions {
             JsonBaseObject fieldItem = node.FindTextItem(DYN_WHERE_FIELD);
             if (((fieldItem != null) 
                         && (fieldItem.Type == JsonObjectType.String))) {
-                this.dt = ((JsonString)(fieldItem)).Value;
+                this.fFieldName = ((JsonString)(fieldItem)).Value;
             }
             else {
-                this.dt = string.Empty;
+                this.fFieldName = string.Empty;
             }
             fieldItem = node.FindTextItem(DYN_WHERE_TABLE);
             if (((fieldItem != null) 
                         && (fieldItem.Type == JsonObjectType.String))) {
-                this.du = ((JsonString)(fieldItem)).Value;
+                this.fTableName = ((JsonString)(fieldItem)).Value;
             }
             else {
-                this.du = string.Empty;
+                this.fTableName = string.Empty;
             }
         }
         
         public override void WriteToJson(JsonObject node) {
             base.WriteToJson(node);
             node.AddTextItem(DYN_WHERE_TYPE, new JsonString(DYN_WHERE_FIELD));
-            if ((string.IsNullOrEmpty(this.dt) == false)) {
-                node.AddTextItem(DYN_WHERE_FIELD, new JsonString(this.dt));
+            if ((string.IsNullOrEmpty(this.fFieldName) == false)) {
+                node.AddTextItem(DYN_WHERE_FIELD, new JsonString(this.fFieldName));
             }
-            if ((string.IsNullOrEmpty(this.du) == false)) {
-                node.AddTextItem(DYN_WHERE_TABLE, new JsonString(this.du));
+            if ((string.IsNullOrEmpty(this.fTableName) == false)) {
+                node.AddTextItem(DYN_WHERE_TABLE, new JsonString(this.fTableName));
             }
         }
         
@@ -119,23 +119,23 @@ namespace BranoMex.DataAbstract.Expressions {
         /// The name is added without any check, so a duplicate or a null name can be added.
         /// </summary>
         public override void ExtractAllFieldNames(System.Collections.Generic.List<string> fieldNames) {
-            fieldNames.Add(this.dt);
+            fieldNames.Add(this.fFieldName);
         }
         
         /// <summary>
         /// Only the field name is remapped. The table qualifier is left as it is.
         /// </summary>
         public override void ApplyFieldMapping(SchemaColumnMappingCollection columnMappings) {
-            SchemaColumnMapping map = columnMappings.FindItem(this.dt);
+            SchemaColumnMapping map = columnMappings.FindItem(this.fFieldName);
             if ((map != null)) {
-                this.dt = map.SQLOrigin;
+                this.fFieldName = map.SQLOrigin;
             }
         }
         
         public override void ApplyTableMapping(string schemaTable, string databaseTable) {
             // The comparison ignores case. A null table matches only a null schemaTable.
-            if (string.Equals(schemaTable, du, StringComparison.OrdinalIgnoreCase)) {
-                this.du = databaseTable;
+            if (string.Equals(schemaTable, fTableName, StringComparison.OrdinalIgnoreCase)) {
+                this.fTableName = databaseTable;
             }
         }
         
@@ -146,13 +146,13 @@ namespace BranoMex.DataAbstract.Expressions {
             if (string.IsNullOrEmpty(name)) {
                 return;
             }
-            this.du = name;
+            this.fTableName = name;
         }
         
         public override WhereExpression ApplySourceTableNumber(int number) {
             // The special field @SourceTable is replaced by the table number as an Integer
             // constant. The match is exact and case-sensitive.
-            if ((this.dt == "@SourceTable")) {
+            if ((this.fFieldName == "@SourceTable")) {
                 return new ConstantExpression(number, DataType.Integer);
             }
             return this;
