@@ -9,22 +9,22 @@ using System.Runtime.InteropServices;
 namespace BranoMex.DataAbstract.Delphi {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class Bin2DelphiStreamReader : DelphiStreamBase {
-		private readonly BinaryReader bx;
+		private readonly BinaryReader fReader;
 
 		public Bin2DelphiStreamReader(Stream aStream) : base(aStream) {
-			this.bx = new BinaryReader(aStream);
+			this.fReader = new BinaryReader(aStream);
 		}
 
 		public byte ReadByte() {
-			return bx.ReadByte();
+			return fReader.ReadByte();
 		}
 
 		public byte[] ReadBytes(long aCount) {
-			return bx.ReadBytes((int)aCount);
+			return fReader.ReadBytes((int)aCount);
 		}
 
 		public char[] ReadChars(long aCount) {
-			return bx.ReadChars((int)aCount);
+			return fReader.ReadChars((int)aCount);
 		}
 
 		public bool ReadBoolean() {
@@ -34,15 +34,15 @@ namespace BranoMex.DataAbstract.Delphi {
 		}
 
 		public short ReadInt16() {
-			return bx.ReadInt16();
+			return fReader.ReadInt16();
 		}
 
 		public int ReadInt32() {
-			return bx.ReadInt32();
+			return fReader.ReadInt32();
 		}
 
 		public long ReadInt64() {
-			return bx.ReadInt64();
+			return fReader.ReadInt64();
 		}
 
 		public string ReadString() {
@@ -64,7 +64,7 @@ namespace BranoMex.DataAbstract.Delphi {
 		public DateTime ReadDateTime() {
 			// The stored double is an OLE Automation date, days since 30 December 1899 with the
 			// time of day as the fraction.
-			return DateTime.FromOADate(bx.ReadDouble());
+			return DateTime.FromOADate(fReader.ReadDouble());
 		}
 
 		public decimal ReadCurrency() {
@@ -184,15 +184,15 @@ namespace BranoMex.DataAbstract.Delphi {
 		}
 
 		public float ReadSingle() {
-			return this.bx.ReadSingle();
+			return this.fReader.ReadSingle();
 		}
 
 		public sbyte ReadSByte() {
-			return this.bx.ReadSByte();
+			return this.fReader.ReadSByte();
 		}
 
 		public BinaryReader Reader {
-			get { return bx; }
+			get { return fReader; }
 		}
 	}
 }

@@ -9,20 +9,20 @@ using System.Runtime.InteropServices;
 namespace BranoMex.DataAbstract.Delphi {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class Bin2DelphiStreamWriter : DelphiStreamBase {
-		readonly BinaryWriter bz;
+		readonly BinaryWriter fWriter;
 
 		public Bin2DelphiStreamWriter(Stream aStream) : base(aStream) {
 			// This encoding only affects WriteChars; strings go through WriteString and
 			// WriteWideString, which encode explicitly.
-			this.bz = new BinaryWriter(aStream, Encoding.ASCII);
+			this.fWriter = new BinaryWriter(aStream, Encoding.ASCII);
 		}
 
 		public void WriteByte(byte aValue) {
-			bz.Write(aValue);
+			fWriter.Write(aValue);
 		}
 
 		public void WriteBytes(byte[] aValue) {
-			bz.Write(aValue);
+			fWriter.Write(aValue);
 		}
 
 		public void WriteBoolean(bool aValue) {
@@ -34,27 +34,27 @@ namespace BranoMex.DataAbstract.Delphi {
 		}
 
 		public void WriteInt16(short aValue) {
-			bz.Write(aValue);
+			fWriter.Write(aValue);
 		}
 
 		public void WriteInt32(int aValue) {
-			bz.Write(aValue);
+			fWriter.Write(aValue);
 		}
 
 		public void WriteInt64(long aValue) {
-			bz.Write(aValue);
+			fWriter.Write(aValue);
 		}
 
 		public void WriteGuid(Guid aValue) {
-			bz.Write(aValue.ToByteArray());
+			fWriter.Write(aValue.ToByteArray());
 		}
 
 		public void WriteSByte(sbyte aValue) {
-			bz.Write(aValue);
+			fWriter.Write(aValue);
 		}
 
 		public void WriteChars(char[] aValue) {
-			bz.Write(aValue);
+			fWriter.Write(aValue);
 		}
 
 		public void WriteString(String aValue) {
@@ -79,7 +79,7 @@ namespace BranoMex.DataAbstract.Delphi {
 		public void WriteDateTime(DateTime aValue) {
 			// Stored as an 8-byte OLE Automation date, not ticks, to match the reader's
 			// FromOADate.
-			bz.Write(aValue.ToOADate());
+			fWriter.Write(aValue.ToOADate());
 		}
 
 		public void WriteDouble(Double aValue) {
@@ -99,7 +99,7 @@ namespace BranoMex.DataAbstract.Delphi {
 		public void WriteCurrency(Decimal aValue) {
 			// Currency and BCD both go through this 64-bit form, so they share the reader's
 			// ReadCurrency path.
-			bz.Write(DelphiStreamBase.DecimalToCurrency(aValue));
+			fWriter.Write(DelphiStreamBase.DecimalToCurrency(aValue));
 		}
 
 		public void WriteBlob(string aValue) {
@@ -187,7 +187,7 @@ namespace BranoMex.DataAbstract.Delphi {
 		}
 
 		public BinaryWriter Writer {
-			get { return bz; }
+			get { return fWriter; }
 		}
 	}
 }
