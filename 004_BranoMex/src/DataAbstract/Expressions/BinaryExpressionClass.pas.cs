@@ -28,7 +28,7 @@ namespace BranoMex.DataAbstract.Expressions {
                 return expressions[startIndex];
             }
             if ((length == 2)) {
-                return new BinaryExpression(((WhereExpression)(expressions[startIndex])), ((WhereExpression)(expressions[(startIndex + 1)])), @operator);
+                return new BinaryExpression(expressions[startIndex], expressions[(startIndex + 1)], @operator);
             }
             // The left half takes the floor and the right half takes the remainder, so element
             // order is kept from left to right.
@@ -53,7 +53,7 @@ namespace BranoMex.DataAbstract.Expressions {
         public BinaryExpression(BinaryExpression[] expressions, BinaryOperator @operator) {
             int expressionsLen;
             if ((expressions != null)) {
-                expressionsLen = ((int)(expressions.Length));
+                expressionsLen = expressions.Length;
             }
             else {
                 expressionsLen = 0;
@@ -123,7 +123,7 @@ namespace BranoMex.DataAbstract.Expressions {
             // A null on the left is moved to the right so that Equal and NotEqual can render as "x
             // is null" and "x is not null". Because of this swap, non-symmetric operators are also
             // flipped when the left side is null.
-            if ((((object)(lvalue)) is NullExpression)) {
+            if ((lvalue is NullExpression)) {
                 lvalue = this.fRight;
                 rValue = this.fLeft;
             }
@@ -156,11 +156,11 @@ namespace BranoMex.DataAbstract.Expressions {
                     break;
                 case BinaryOperator.NotEqual:
                     // Comparing with null uses "is not", because "<> null" is never true in SQL.
-                    destination.Append(((((object)(rValue)) is NullExpression) 
+                    destination.Append(((rValue is NullExpression) 
                                     ? " is not " : " <> "));
                     break;
                 case BinaryOperator.Equal:
-                    destination.Append(((((object)(rValue)) is NullExpression) 
+                    destination.Append(((rValue is NullExpression) 
                                     ? " is " : " = "));
                     break;
                 case BinaryOperator.Like:

@@ -23,7 +23,7 @@ namespace BranoMex.DataAbstract.Expressions {
         }
         
         public FieldExpression(string fieldName) :
-                this(((string)(null)), fieldName) {
+                this(null, fieldName) {
         }
         
         public string FieldName {

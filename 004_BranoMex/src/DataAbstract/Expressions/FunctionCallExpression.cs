@@ -65,13 +65,13 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToXml(XmlNode node)
     {
       XmlElement element = node.OwnerDocument.CreateElement(DYN_WHERE_FUNCTION);
-      node.AppendChild((XmlNode) element);
+      node.AppendChild(element);
       XmlAttribute attribute = element.OwnerDocument.CreateAttribute(DYN_WHERE_KIND);
       attribute.Value = this.fFunctionKind.ToString();
       element.Attributes.Append(attribute);
       if (this.fExpression == null)
         return;
-      this.fExpression.WriteToXml((XmlNode) element);
+      this.fExpression.WriteToXml(element);
     }
 
     public override void ReadFromJson(BranoMex.SDK.Json.JsonObject node)
@@ -87,8 +87,8 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToJson(BranoMex.SDK.Json.JsonObject node)
     {
       base.WriteToJson(node);
-      node.AddTextItem(DYN_WHERE_TYPE, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(DYN_WHERE_FUNCTION));
-      node.AddTextItem(DYN_WHERE_KIND, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(this.fFunctionKind.ToString()));
+      node.AddTextItem(DYN_WHERE_TYPE, new BranoMex.SDK.Json.JsonString(DYN_WHERE_FUNCTION));
+      node.AddTextItem(DYN_WHERE_KIND, new BranoMex.SDK.Json.JsonString(this.fFunctionKind.ToString()));
       WhereExpression.WriteExpression(node, DYN_WHERE_EXPRESSION, this.fExpression);
     }
 
@@ -139,7 +139,7 @@ namespace BranoMex.DataAbstract.Expressions
       // The child may hand back a different instance, so the result is stored rather than
       // discarded.
       this.fExpression = this.fExpression?.ApplySourceTableNumber(number);
-      return (WhereExpression) this;
+      return this;
     }
   }
 }

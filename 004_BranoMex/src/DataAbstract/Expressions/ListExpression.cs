@@ -22,7 +22,7 @@ namespace BranoMex.DataAbstract.Expressions
     {
     }
 
-    public ListExpression(params WhereExpression[] items) => this.fItems.AddRange((IEnumerable<WhereExpression>) items);
+    public ListExpression(params WhereExpression[] items) => this.fItems.AddRange(items);
 
     /// <summary>
     /// Each raw value is wrapped in a ConstantExpression; the WhereExpression[] overload is chosen
@@ -32,7 +32,7 @@ namespace BranoMex.DataAbstract.Expressions
     {
       this.fItems = new List<WhereExpression>();
       foreach (object obj in items)
-        this.fItems.Add((WhereExpression) new ConstantExpression(obj));
+        this.fItems.Add(new ConstantExpression(obj));
     }
 
     public ListExpression(IEnumerable<object> items)
@@ -48,7 +48,7 @@ namespace BranoMex.DataAbstract.Expressions
         while (enumerator.MoveNext())
         {
           object current = enumerator.Current;
-          this.fItems.Add((WhereExpression) new ConstantExpression(current));
+          this.fItems.Add(new ConstantExpression(current));
         }
       }
       finally
@@ -105,13 +105,13 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToXml(XmlNode node)
     {
       XmlElement element = node.OwnerDocument.CreateElement(DYN_WHERE_LIST);
-      node.AppendChild((XmlNode) element);
+      node.AppendChild(element);
       for (int index = 0; index < this.Count; ++index)
       {
         // Null items are dropped when saving, so a list with nulls reloads shorter and later
         // indexes shift.
         if (this[index] != null)
-          this[index].WriteToXml((XmlNode) element);
+          this[index].WriteToXml(element);
       }
     }
 
@@ -129,9 +129,9 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToJson(BranoMex.SDK.Json.JsonObject node)
     {
       base.WriteToJson(node);
-      node.AddTextItem(DYN_WHERE_TYPE, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(DYN_WHERE_LIST));
+      node.AddTextItem(DYN_WHERE_TYPE, new BranoMex.SDK.Json.JsonString(DYN_WHERE_LIST));
       BranoMex.SDK.Json.JsonArray obj1 = new BranoMex.SDK.Json.JsonArray();
-      node.AddTextItem(DYN_WHERE_ITEMS, (BranoMex.SDK.Json.JsonBaseObject) obj1);
+      node.AddTextItem(DYN_WHERE_ITEMS, obj1);
       for (int index = 0; index < this.Count; ++index)
       {
         // Null items are skipped here too, so the JSON array can hold fewer entries than Count.
@@ -139,7 +139,7 @@ namespace BranoMex.DataAbstract.Expressions
         {
           BranoMex.SDK.Json.JsonObject obj2 = new BranoMex.SDK.Json.JsonObject();
           this[index].WriteToJson(obj2);
-          obj1.Add((BranoMex.SDK.Json.JsonBaseObject) obj2);
+          obj1.Add(obj2);
         }
       }
     }
@@ -184,7 +184,7 @@ namespace BranoMex.DataAbstract.Expressions
     {
       for (int index = 0; index < this.Count; ++index)
         this[index] = this[index].ApplySourceTableNumber(number);
-      return (WhereExpression) this;
+      return this;
     }
   }
 }

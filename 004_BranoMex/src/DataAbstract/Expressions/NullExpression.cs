@@ -22,7 +22,7 @@ namespace BranoMex.DataAbstract.Expressions
     {
     }
 
-    public override void WriteToXml(XmlNode node) => node.AppendChild((XmlNode) node.OwnerDocument.CreateElement(DYN_WHERE_NULL));
+    public override void WriteToXml(XmlNode node) => node.AppendChild(node.OwnerDocument.CreateElement(DYN_WHERE_NULL));
 
     public override void ReadFromJson(BranoMex.SDK.Json.JsonObject node)
     {
@@ -31,7 +31,7 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToJson(BranoMex.SDK.Json.JsonObject node)
     {
       base.WriteToJson(node);
-      node.AddTextItem(DYN_WHERE_TYPE, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(DYN_WHERE_NULL));
+      node.AddTextItem(DYN_WHERE_TYPE, new BranoMex.SDK.Json.JsonString(DYN_WHERE_NULL));
     }
   }
 }

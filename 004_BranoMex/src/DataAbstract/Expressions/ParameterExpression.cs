@@ -80,7 +80,7 @@ namespace BranoMex.DataAbstract.Expressions
       XmlAttribute attribute2 = node.OwnerDocument.CreateAttribute(DYN_WHERE_SIZE);
       attribute2.Value = this.fSize.ToString();
       element.Attributes.Append(attribute2);
-      node.AppendChild((XmlNode) element);
+      node.AppendChild(element);
     }
 
     public override void ReadFromJson(BranoMex.SDK.Json.JsonObject node)
@@ -102,16 +102,16 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToJson(BranoMex.SDK.Json.JsonObject node)
     {
       base.WriteToJson(node);
-      node.AddTextItem(DYN_WHERE_TYPE, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(DYN_WHERE_PARAMETER));
+      node.AddTextItem(DYN_WHERE_TYPE, new BranoMex.SDK.Json.JsonString(DYN_WHERE_PARAMETER));
       // Empty names, Unknown types and zero sizes are left out, so reading such JSON keeps the
       // field defaults: null, Unknown and 0.
       if (!string.IsNullOrEmpty(this.fParameterName))
-        node.AddTextItem(DYN_WHERE_NAME, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(this.fParameterName));
+        node.AddTextItem(DYN_WHERE_NAME, new BranoMex.SDK.Json.JsonString(this.fParameterName));
       if (this.fDataType != DataType.Unknown)
-        node.AddTextItem(DYN_WHERE_DATATYPE, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(this.fDataType.ToString()));
+        node.AddTextItem(DYN_WHERE_DATATYPE, new BranoMex.SDK.Json.JsonString(this.fDataType.ToString()));
       if (this.fSize == 0)
         return;
-      node.AddTextItem(DYN_WHERE_SIZE, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonNumber((object) this.fSize));
+      node.AddTextItem(DYN_WHERE_SIZE, new BranoMex.SDK.Json.JsonNumber((object) this.fSize));
     }
 
     public override void ExtractAllParams(SchemaParameterCollection parameters)

@@ -75,13 +75,13 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToXml(XmlNode node)
     {
       XmlElement element = node.OwnerDocument.CreateElement(DYN_WHERE_UNARYOPERATION);
-      node.AppendChild((XmlNode) element);
+      node.AppendChild(element);
       XmlAttribute attribute = element.OwnerDocument.CreateAttribute(DYN_WHERE_OPERATOR);
       attribute.Value = this.fUnaryOperator.ToString();
       element.Attributes.Append(attribute);
       if (this.fExpression == null)
         return;
-      this.fExpression.WriteToXml((XmlNode) element);
+      this.fExpression.WriteToXml(element);
     }
 
     public override void ReadFromJson(BranoMex.SDK.Json.JsonObject node)
@@ -97,8 +97,8 @@ namespace BranoMex.DataAbstract.Expressions
     public override void WriteToJson(BranoMex.SDK.Json.JsonObject node)
     {
       base.WriteToJson(node);
-      node.AddTextItem(DYN_WHERE_TYPE, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(DYN_WHERE_UNARYOPERATION));
-      node.AddTextItem(DYN_WHERE_OPERATOR, (BranoMex.SDK.Json.JsonBaseObject) new BranoMex.SDK.Json.JsonString(this.fUnaryOperator.ToString()));
+      node.AddTextItem(DYN_WHERE_TYPE, new BranoMex.SDK.Json.JsonString(DYN_WHERE_UNARYOPERATION));
+      node.AddTextItem(DYN_WHERE_OPERATOR, new BranoMex.SDK.Json.JsonString(this.fUnaryOperator.ToString()));
       WhereExpression.WriteExpression(node, DYN_WHERE_EXPRESSION, this.fExpression);
     }
 
@@ -148,7 +148,7 @@ namespace BranoMex.DataAbstract.Expressions
     {
       // The stored operand becomes whatever the child returns, so a null operand stays null.
       this.fExpression = this.fExpression?.ApplySourceTableNumber(number);
-      return (WhereExpression) this;
+      return this;
     }
   }
 }
