@@ -130,16 +130,16 @@ namespace BranoMex.DataAbstract.Expressions
     {
       base.WriteToJson(node);
       node.AddTextItem(DYN_WHERE_TYPE, new BranoMex.SDK.Json.JsonString(DYN_WHERE_LIST));
-      BranoMex.SDK.Json.JsonArray obj1 = new BranoMex.SDK.Json.JsonArray();
-      node.AddTextItem(DYN_WHERE_ITEMS, obj1);
+      BranoMex.SDK.Json.JsonArray itemsJson = new BranoMex.SDK.Json.JsonArray();
+      node.AddTextItem(DYN_WHERE_ITEMS, itemsJson);
       for (int index = 0; index < this.Count; ++index)
       {
         // Null items are skipped here too, so the JSON array can hold fewer entries than Count.
         if (this[index] != null)
         {
-          BranoMex.SDK.Json.JsonObject obj2 = new BranoMex.SDK.Json.JsonObject();
-          this[index].WriteToJson(obj2);
-          obj1.Add(obj2);
+          BranoMex.SDK.Json.JsonObject itemJson = new BranoMex.SDK.Json.JsonObject();
+          this[index].WriteToJson(itemJson);
+          itemsJson.Add(itemJson);
         }
       }
     }

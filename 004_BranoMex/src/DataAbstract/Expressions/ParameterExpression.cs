@@ -74,12 +74,12 @@ namespace BranoMex.DataAbstract.Expressions
     {
       XmlElement element = node.OwnerDocument.CreateElement(DYN_WHERE_PARAMETER);
       element.InnerText = this.fParameterName;
-      XmlAttribute attribute1 = node.OwnerDocument.CreateAttribute(DYN_WHERE_TYPE);
-      attribute1.Value = this.fDataType.ToString();
-      element.Attributes.Append(attribute1);
-      XmlAttribute attribute2 = node.OwnerDocument.CreateAttribute(DYN_WHERE_SIZE);
-      attribute2.Value = this.fSize.ToString();
-      element.Attributes.Append(attribute2);
+      XmlAttribute typeAttribute = node.OwnerDocument.CreateAttribute(DYN_WHERE_TYPE);
+      typeAttribute.Value = this.fDataType.ToString();
+      element.Attributes.Append(typeAttribute);
+      XmlAttribute sizeAttribute = node.OwnerDocument.CreateAttribute(DYN_WHERE_SIZE);
+      sizeAttribute.Value = this.fSize.ToString();
+      element.Attributes.Append(sizeAttribute);
       node.AppendChild(element);
     }
 
