@@ -82,8 +82,7 @@ namespace BranoMex.DataAbstract
             {
                 get
                 {
-                    FieldInfo[] temp = fFieldInfo;
-                    return temp != null ? temp.Length : 0;
+                    return fFieldInfo != null ? fFieldInfo.Length : 0;
                 }
             }
 
@@ -104,7 +103,7 @@ namespace BranoMex.DataAbstract
                 // clear and whose type is not Unknown have a value in the stream, matching how
                 // rows are written.
                 BitArray nullValues = new BitArray(fOwner.fReader.ReadBytes(fBitmaskSize));
-                FieldInfo[] temp = fFieldInfo; int len = temp != null ? temp.Length : 0;
+                int len = fFieldInfo != null ? fFieldInfo.Length : 0;
                 for (int i = 0; i < len; i++)
                     if (nullValues.Get(i))
                         fValues[i] = null;
@@ -132,7 +131,7 @@ namespace BranoMex.DataAbstract
             /// </summary>
             public override Int32 GetOrdinal(String name)
             {
-                FieldInfo[] temp = fFieldInfo; int len = temp != null ? temp.Length : 0;
+                int len = fFieldInfo != null ? fFieldInfo.Length : 0;
                 for (int i = 0; i < len; i++)
                     if (String.Equals(fFieldInfo[i].FieldName, name, StringComparison.OrdinalIgnoreCase))
                         return i;
@@ -380,7 +379,6 @@ namespace BranoMex.DataAbstract
 
             if (data.TableSchema != null)
             {
-                SchemaColumnMappingCollection colmmaping = columnMapping;
                 SchemaColumnMappingCollection colmaping2 = null;
                 bool isUnion = data.TableSchema is SchemaUnionDataTable;
                 if (isUnion)
@@ -415,9 +413,9 @@ namespace BranoMex.DataAbstract
                         }
                     }
 
-                    if (colmmaping != null)
+                    if (columnMapping != null)
                     {
-                        SchemaColumnMapping mapping = colmmaping.FindItem(cname);
+                        SchemaColumnMapping mapping = columnMapping.FindItem(cname);
                         if (mapping != null)
                             cname = mapping.SQLOrigin;
                     }
@@ -444,7 +442,7 @@ namespace BranoMex.DataAbstract
                 // written after it.
                 long offsetNulls = fWriter.Position;
                 fWriter.WriteBytes(BitMaskToByteArray(nullValues));
-                FieldInfo[] temp2 = fields; int len2 = temp2 != null ? temp2.Length : 0;
+                int len2 = fields != null ? fields.Length : 0;
                 for (int i = 0; i < len2; i++)
                 {
                     int ord = fields[i].MapToFieldIndex;
@@ -641,11 +639,9 @@ namespace BranoMex.DataAbstract
 
             fWriter.WriteInt32(delta.Count);
 
-            SchemaField[] temp;
-            int[] temp2;
-            GetLoggedDeltaFields(delta, out temp, out temp2);
-            SchemaField[] fields = temp;
-            int[] allDeltaFieldIndexes = temp2;
+            SchemaField[] fields;
+            int[] allDeltaFieldIndexes;
+            GetLoggedDeltaFields(delta, out fields, out allDeltaFieldIndexes);
             int deltaFieldCount = fields.Length;
             fWriter.WriteInt32(deltaFieldCount);
             bool[] primaryKeys = new bool[deltaFieldCount];
