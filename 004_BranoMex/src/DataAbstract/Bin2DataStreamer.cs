@@ -379,12 +379,12 @@ namespace BranoMex.DataAbstract
 
             if (data.TableSchema != null)
             {
-                SchemaColumnMappingCollection colmaping2 = null;
+                SchemaColumnMappingCollection unionColumnMapping = null;
                 bool isUnion = data.TableSchema is SchemaUnionDataTable;
                 if (isUnion)
                 {
                     SchemaUnionSourceTable source = ((SchemaUnionDataTable)data.TableSchema).SourceTables[unionSource];
-                    colmaping2 = source.ColumnMappings;
+                    unionColumnMapping = source.ColumnMappings;
                 }
 
                 string[] columnNames = new string[reader.FieldCount];
@@ -405,9 +405,9 @@ namespace BranoMex.DataAbstract
                     string cname = fieldName;
                     if (isUnion)
                     {
-                        if (colmaping2 != null)
+                        if (unionColumnMapping != null)
                         {
-                            SchemaColumnMapping mapping = colmaping2.FindItem(cname);
+                            SchemaColumnMapping mapping = unionColumnMapping.FindItem(cname);
                             if (mapping != null)
                                 cname = mapping.TableField;
                         }
