@@ -22,13 +22,13 @@ namespace BranoMex.Common
     [XmlSkip]
     private IXmlSerializable XmlSerialization
     {
-      get { return fXmlSerialization as IXmlSerializable; }
+      get { return fXmlSerialization; }
     }
 
     [XmlSkip]
     private IJsonSerializable JsonSerialization
     {
-      get { return fJsonSerialization as IJsonSerializable; }
+      get { return fJsonSerialization; }
     }
 
     public SerializableComponent()

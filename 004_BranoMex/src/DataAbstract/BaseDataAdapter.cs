@@ -239,7 +239,7 @@ namespace BranoMex.DataAbstract
       public void Callback(IAsyncResult ar) {
         fAsyncResult = ar;
         if (fCallback != null)
-          fCallback.Invoke(this as IAsyncResult);
+          fCallback.Invoke(this);
       }
 		#endregion
     }

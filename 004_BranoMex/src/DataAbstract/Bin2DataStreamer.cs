@@ -320,7 +320,7 @@ namespace BranoMex.DataAbstract
 
             for (int i = 0; i < tableSchema.Fields.Count; i++)
             {
-                SchemaField f = (SchemaField)tableSchema.Fields[i];
+                SchemaField f = tableSchema.Fields[i];
                 // Calculated fields are never streamed. When a fields list is given, only the
                 // listed fields are streamed as well. MapToFieldIndex set here is the schema index
                 // and is replaced by a reader column index when rows are written.

@@ -519,7 +519,7 @@ namespace BranoMex.DataAbstract
 			// A DataTableReader is opened over the table and disposed after writing. maxRecords of
 			// -1 is what the shorter overloads pass.
 			using (DataTableReader reader = table.CreateDataReader())
-				this.WriteDataReader(reader as IDataReader, tableSchema, maxRecords, includeSchema);
+				this.WriteDataReader(reader, tableSchema, maxRecords, includeSchema);
 		}
 
 		public void WriteDataTable(DataTable table, SchemaDataTable tableSchema)

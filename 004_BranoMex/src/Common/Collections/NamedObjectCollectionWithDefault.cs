@@ -33,7 +33,7 @@ namespace BranoMex.Common.Collections
     /// </summary>
     protected override void InsertItem(int index, TItem item)
     {
-      (item as IObjectWithDefault).DefaultChangeNotification = this as IDefaultChangeNotification;
+      item.DefaultChangeNotification = this;
 
       base.InsertItem(index, item);
 
@@ -48,7 +48,7 @@ namespace BranoMex.Common.Collections
     {
       // Detach first so clearing or moving the flag does not call back into this collection for an
       // item leaving it.
-      IObjectWithDefault itemToRemove = this[index] as IObjectWithDefault;
+      IObjectWithDefault itemToRemove = this[index];
       itemToRemove.DefaultChangeNotification = null;
 
       bool wasDefault = this[index].Default;
@@ -58,7 +58,7 @@ namespace BranoMex.Common.Collections
       // Removing the last item leaves no default; otherwise index 0 takes over.
       if (wasDefault && (Count > 0))
       {
-        SetDefaultItem(this[0] as IObjectWithDefault);
+        SetDefaultItem(this[0]);
       }
     }
 
@@ -101,7 +101,7 @@ namespace BranoMex.Common.Collections
         {
           if (this[i].Default)
           {
-            return this[i] as IObjectWithDefault;
+            return this[i];
           }
         }
         return null;

@@ -29,7 +29,7 @@ namespace BranoMex.Common.Collections
         // Only a true value is forwarded; clearing the flag never picks a replacement.
         if (value && DefaultChangeNotification != null && !DefaultChangeNotification.Changing)
         {
-          DefaultChangeNotification.SetDefaultItem(this as IObjectWithDefault);
+          DefaultChangeNotification.SetDefaultItem(this);
         }
         fDefault = value;
       }

@@ -231,7 +231,7 @@ namespace BranoMex.Common.Json
                                     {
                                         // Empty strings are left out just like null ones, so they
                                         // come back unchanged on read.
-                                        var sval = (string)value.ToString();
+                                        var sval = value.ToString();
                                         if (!String.IsNullOrEmpty(sval))
                                             jsonObject.Add(name, new JsonString(sval));
                                         break;
@@ -306,7 +306,7 @@ namespace BranoMex.Common.Json
                         {
                             // Array
                             JsonArray array = new JsonArray();
-                            var enumerable = (IEnumerable)value as IEnumerable;
+                            var enumerable = (IEnumerable)value;
                             var enumerator = enumerable.GetEnumerator();
                             // Reset throws NotSupportedException on some enumerators, for example
                             // those made by iterator methods. Every item is written as an object,

@@ -125,7 +125,7 @@ namespace BranoMex.DataAbstract.Delphi
     /// </summary>
     public bool ReadBoolean()
     {
-      return (DelphiValueType)ReadTypeId() == DelphiValueType.vaTrue;
+      return ReadTypeId() == DelphiValueType.vaTrue;
     }
 
     public decimal ReadCurrency()

@@ -110,7 +110,7 @@ namespace BranoMex.DataAbstract.Delphi
       else
       {
         WriteTypeId(DelphiValueType.vaLString);
-        fWriter.Write((int)aSize);
+        fWriter.Write(aSize);
       }
       fWriter.Write(aValue);
     }
