@@ -437,18 +437,16 @@ namespace BranoMex.DataAbstract {
       }
 
       protected override int InternalWriteDataReaderData(IDataReader dataReader, SchemaColumnMappingCollection columnMappings, DataForAppend data, int unionSourceIndex) {
-        DataForAppend da = data;
-        int recordCount = da.RecordCount;
-        int maxRowCount = da.MaxRowCount;
-        FieldInfo[] fieldsInfo = da.FieldsInfo;
-        bool specialRecordsCountPosition = (0 != da.CountOfRecordsPosition);
+        int recordCount = data.RecordCount;
+        int maxRowCount = data.MaxRowCount;
+        FieldInfo[] fieldsInfo = data.FieldsInfo;
+        bool specialRecordsCountPosition = (0 != data.CountOfRecordsPosition);
 
-        SchemaColumnMappingCollection scma = columnMappings;
         SchemaColumnMappingCollection uscma = null;
-        bool isUnionSource = da.TableSchema is SchemaUnionDataTable;
-        if (da.TableSchema != null) {
+        bool isUnionSource = data.TableSchema is SchemaUnionDataTable;
+        if (data.TableSchema != null) {
           if (isUnionSource) {
-            SchemaUnionSourceTable ust = ((SchemaUnionDataTable)da.TableSchema).SourceTables[unionSourceIndex];
+            SchemaUnionSourceTable ust = ((SchemaUnionDataTable)data.TableSchema).SourceTables[unionSourceIndex];
             uscma = ust.ColumnMappings;
           }
 
@@ -470,8 +468,8 @@ namespace BranoMex.DataAbstract {
                 mappedFieldName = uscm.TableField;
             }
 
-            if (scma != null) {
-              SchemaColumnMapping scm = scma.FindItem(mappedFieldName);
+            if (columnMappings != null) {
+              SchemaColumnMapping scm = columnMappings.FindItem(mappedFieldName);
               if (scm != null)
                 mappedFieldName = scm.SQLOrigin;
             }
@@ -495,17 +493,17 @@ namespace BranoMex.DataAbstract {
             continue;
 
           // Destination is chosen by table name, ignoring case; an unknown name throws.
-          if (string.Equals(dt.TableName, da.TableSchema.Name, StringComparison.OrdinalIgnoreCase)) {
+          if (string.Equals(dt.TableName, data.TableSchema.Name, StringComparison.OrdinalIgnoreCase)) {
             destTable = dt;
             break;
           }
 
         }
         if (destTable == null)
-          throw new DAException("LDA: Destination data table not found: " + da.TableSchema.Name);
+          throw new DAException("LDA: Destination data table not found: " + data.TableSchema.Name);
 
         if (fApplySchema || specialRecordsCountPosition)
-          DataSetUtils.ApplyDataTableSchema(destTable, da.TableSchema);
+          DataSetUtils.ApplyDataTableSchema(destTable, data.TableSchema);
 
         object[] values = new object[destTable.Columns.Count];
 
@@ -540,7 +538,7 @@ namespace BranoMex.DataAbstract {
           destTable.EndLoadData();
         }
 
-        da.RecordCount = recordCount;
+        data.RecordCount = recordCount;
 
         return recordCount;
       }

@@ -612,8 +612,7 @@ namespace BranoMex.DataAbstract
 				{
 					if (currentDynamicRequestParameter.DataType == typeof(TableRequestInfo[]))
 					{
-						var _tableRequests = new[] { tableRequest };
-						currentDynamicRequestParameter.Value = _tableRequests;
+						currentDynamicRequestParameter.Value = new[] { tableRequest };
 
 						// Only the first TableRequestInfo[] parameter is set for a single-table
 						// fill.

@@ -80,8 +80,7 @@ namespace BranoMex.Common.Json
         {
             if (@object is JsonObject)
             {
-                Comparison<KeyValuePair<JsonBaseObject, JsonBaseObject>> test = AlphaSort;
-                ((JsonObject)@object).Sort(test);
+                ((JsonObject)@object).Sort(AlphaSort);
                 for (var i = 0; i < ((JsonObject)@object).Count; i++)
                     DoSort(((JsonObject)@object).GetValue(i));
             }

@@ -144,7 +144,6 @@ namespace BranoMex.Common.Pooling
 					else
 						MaxPoolSize = aNewSize;
 				var oldSize = PoolSize;
-				var newSize = oldSize;
 				// Shrinking removes only idle instances. If enough instances are acquired, the
 				// returned size can stay above the size that was asked for.
 				if (aNewSize != oldSize)
@@ -153,7 +152,7 @@ namespace BranoMex.Common.Pooling
 						if (aNewSize > oldSize)
 						{
 							// if we're increasing pool size, add the needed number of new objects
-							for (int j = oldSize, i = aNewSize - 1, i_max = i + 1; j < i_max; j++)
+							for (int j = oldSize; j < aNewSize; j++)
 								fInstances.AddLast(OnCreateInstance());
 						}
 						else
@@ -161,8 +160,7 @@ namespace BranoMex.Common.Pooling
 							while (PoolSize > aNewSize && fInstances.Count > 0)
 								fInstances.RemoveLast();
 					}
-				newSize = PoolSize;
-				return newSize;
+				return PoolSize;
 			}
 		}
 

@@ -79,8 +79,7 @@ namespace BranoMex.DataAbstract.Delphi {
 			// The four integers are in Decimal.GetBits order: low, middle and high 96-bit mantissa
 			// words, then the sign and scale word.
 			bits[3] = this.ReadInt32();
-			decimal dec = new decimal(bits);
-			return dec;
+			return new decimal(bits);
 		}
 
 		public double ReadDouble() {
