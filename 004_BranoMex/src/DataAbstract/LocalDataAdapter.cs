@@ -442,12 +442,12 @@ namespace BranoMex.DataAbstract {
         FieldInfo[] fieldsInfo = data.FieldsInfo;
         bool specialRecordsCountPosition = (0 != data.CountOfRecordsPosition);
 
-        SchemaColumnMappingCollection uscma = null;
+        SchemaColumnMappingCollection unionColumnMappings = null;
         bool isUnionSource = data.TableSchema is SchemaUnionDataTable;
         if (data.TableSchema != null) {
           if (isUnionSource) {
-            SchemaUnionSourceTable ust = ((SchemaUnionDataTable)data.TableSchema).SourceTables[unionSourceIndex];
-            uscma = ust.ColumnMappings;
+            SchemaUnionSourceTable unionSourceTable = ((SchemaUnionDataTable)data.TableSchema).SourceTables[unionSourceIndex];
+            unionColumnMappings = unionSourceTable.ColumnMappings;
           }
 
           string[] readerFieldsNames = new string[dataReader.FieldCount];
@@ -462,16 +462,16 @@ namespace BranoMex.DataAbstract {
             // Mapping runs in two steps: the union source mapping turns the field into its table
             // field, then the table's column mappings turn that into the SQL origin name matched
             // against the reader.
-            if (isUnionSource && (uscma != null)) {
-              SchemaColumnMapping uscm = uscma.FindItem(mappedFieldName);
-              if (uscm != null)
-                mappedFieldName = uscm.TableField;
+            if (isUnionSource && (unionColumnMappings != null)) {
+              SchemaColumnMapping unionMapping = unionColumnMappings.FindItem(mappedFieldName);
+              if (unionMapping != null)
+                mappedFieldName = unionMapping.TableField;
             }
 
             if (columnMappings != null) {
-              SchemaColumnMapping scm = columnMappings.FindItem(mappedFieldName);
-              if (scm != null)
-                mappedFieldName = scm.SQLOrigin;
+              SchemaColumnMapping mapping = columnMappings.FindItem(mappedFieldName);
+              if (mapping != null)
+                mappedFieldName = mapping.SQLOrigin;
             }
 
             // Reset before searching so a field with no matching reader column ends as -1 rather
