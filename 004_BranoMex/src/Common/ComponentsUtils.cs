@@ -22,11 +22,11 @@ namespace BranoMex.Common
         return;
       }
 
-      FieldInfo containerValue = type.GetField("components", BindingFlags.IgnoreCase | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance);
-      if (containerValue != null)
+      FieldInfo containerField = type.GetField("components", BindingFlags.IgnoreCase | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance);
+      if (containerField != null)
       {
         // The cast throws if the field holds something other than a Container.
-        Container container = (Container)containerValue.GetValue(source);
+        Container container = (Container)containerField.GetValue(source);
         if (container != null)
         {
           // An empty or null filter takes every component; otherwise a component is added once if

@@ -125,10 +125,10 @@ namespace BranoMex.DataAbstract.Schema
 
       // Conditions are deep-copied and appended to this instance's collection in their original
       // order.
-      JoinConditionCollection xSources = source.JoinConditions;
-      if (xSources != null)
-        foreach (JoinCondition iSource in xSources)
-          this.JoinConditions.Add((JoinCondition)iSource.Clone());
+      JoinConditionCollection conditions = source.JoinConditions;
+      if (conditions != null)
+        foreach (JoinCondition condition in conditions)
+          this.JoinConditions.Add((JoinCondition)condition.Clone());
     }
 
     public override object Clone()
