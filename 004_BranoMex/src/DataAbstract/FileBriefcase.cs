@@ -145,7 +145,7 @@ namespace BranoMex.DataAbstract
             DataTable table = FindTable(tableNames[iIndex]);
 
             SchemaDataTable tableSchema =
-              table.ExtendedProperties["Schema"] as SchemaDataTable;
+              table.ExtendedProperties[SchemaConsts.ExtPropertySchemaName] as SchemaDataTable;
 
             if (tableSchema == null)
             {
