@@ -929,9 +929,9 @@ namespace BranoMex.DataAbstract
         {
             // Tables are looked up under the lowercased key "t#" + name, so lookup is
             // case-insensitive; an unknown name throws.
-            string k = ("t#" + tableName).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+            string key = ("t#" + tableName).ToLower(System.Globalization.CultureInfo.InvariantCulture);
             StreamElementInfo elem;
-            if (!Elements.TryGetValue(k, out elem))
+            if (!Elements.TryGetValue(key, out elem))
                 throw new DAException("Table cannot be found in data packet: {0}", tableName);
             fReader.Position = ((Bin2ElementInfo)elem).Offset;
             bool hasSchema = fReader.ReadBoolean();
@@ -945,7 +945,7 @@ namespace BranoMex.DataAbstract
             AdvancedXmlSerializer serializer = new AdvancedXmlSerializer();
 
             XmlDocument doc = new XmlDocument();
-            XmlNode x;
+            XmlNode node;
             int cnt = fReader.ReadInt32();
             int len = fReader.ReadInt32();
 
@@ -959,17 +959,17 @@ namespace BranoMex.DataAbstract
                     for (int i = 0; i < cnt; i++)
                     {
                         doc.RemoveAll();
-                        x = DOMHelper.AddRootNode(doc, "xxx");
+                        node = DOMHelper.AddRootNode(doc, "xxx");
                         // Every entry must contain exactly len name/value pairs, matching the
                         // single property count written for the section.
                         for (int j = 0; j < len; j++)
                         {
                             string prop = fReader.ReadString();
                             string value = fReader.ReadNullableString();
-                            DOMHelper.AddChildNode(x, prop, value);
+                            DOMHelper.AddChildNode(node, prop, value);
                         }
                         SchemaField item = table.Fields.Add(subguid + i.ToString(CultureInfo.InvariantCulture));
-                        serializer.Deserialize(item, x);
+                        serializer.Deserialize(item, node);
                     }
                 }
             }
@@ -981,15 +981,15 @@ namespace BranoMex.DataAbstract
                 for (int i = 0; i < cnt; i++)
                 {
                     doc.RemoveAll();
-                    x = DOMHelper.AddRootNode(doc, "xxx");
+                    node = DOMHelper.AddRootNode(doc, "xxx");
                     for (int j = 0; j < len; j++)
                     {
                         string prop = fReader.ReadString();
                         string value = fReader.ReadNullableString();
-                        DOMHelper.AddChildNode(x, prop, value);
+                        DOMHelper.AddChildNode(node, prop, value);
                     }
                     SchemaParameter p = table.Parameters.Add("Param" + i.ToString(CultureInfo.InvariantCulture));
-                    serializer.Deserialize(p, x);
+                    serializer.Deserialize(p, node);
                 }
             }
             return table;
