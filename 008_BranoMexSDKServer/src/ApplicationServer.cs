@@ -180,7 +180,7 @@ namespace BranoMex.SDK.Server
       var section = ServerConfigurationSection.Instance;
       INetworkServerConfiguration configuration = section != null
         ? new ConfigurationParser().Parse(section)
-        : (INetworkServerConfiguration)new DefaultNetworkServerConfiguration();
+        : new DefaultNetworkServerConfiguration();
       NetworkServer.SetupServer(configuration);
 
       ISslOptionsConfiguration sslOptions = section != null ? (ISslOptionsConfiguration)section.SslOptions : new DefaultSslOptionsConfiguration();

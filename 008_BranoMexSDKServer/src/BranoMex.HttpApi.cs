@@ -154,7 +154,7 @@ namespace BranoMex.SDK.Server
             var metadataAuthenticationContext = _authenticationManager as HttpApi.IApiSecurityDefinition;
             if (metadataAuthenticationContext == null)
             {
-              metadataAuthenticationContext = (HttpApi.IApiSecurityDefinition) new HttpApi.ApiDefaultAuthenticationManager();
+              metadataAuthenticationContext = new HttpApi.ApiDefaultAuthenticationManager();
             }
 
             var converter = new HttpApi.OpenApiRodlConverter(metadataSerializer, ApiName, ApiVersion, ApiHost, this.Path, _rodlProvider.GetRodl(), metadataAuthenticationContext);

@@ -45,7 +45,7 @@ namespace BranoMex.SDK.Server {
 				{
 					if (cx == null)
 					{
-						cx = new LocalServerChannel() as ILocalDispatch;
+						cx = new LocalServerChannel();
 					}
 				}
 			}

@@ -67,7 +67,7 @@ namespace BranoMex.SDK.Server
         {
             fSerializer.WriteInt32(-1);
             fSerializer.WriteByte(1);
-            ((Serializer) fSerializer).WriteComplex(String.Empty, value);
+            fSerializer.WriteComplex(String.Empty, value);
         }
 
         private void SerializeArray(System.Array value)
@@ -116,7 +116,7 @@ namespace BranoMex.SDK.Server
         private object DeserializeComplexType()
         {
             // Read with typeof(object), so the concrete type has to come from the stream itself.
-            return ((Serializer) fSerializer).ReadComplex(String.Empty, typeof (object));
+            return fSerializer.ReadComplex(String.Empty, typeof (object));
         }
 
         private object[] DeserializeArray(int length)

@@ -133,13 +133,12 @@ namespace BranoMex.SDK.Server
                     }
 
                     IServiceInvoker serviceInvoker =
-                        new DynamicServiceInvoker(libraryName, serviceDefinition.Name, methodList) as IServiceInvoker;
+                        new DynamicServiceInvoker(libraryName, serviceDefinition.Name, methodList);
                     // When the walk stopped at a base with an invoker class, that static invoker
                     // serves as the fallback for methods not found dynamically.
                     if (baseServiceDefinition != null && baseServiceDefinition.InvokerClass != null)
                         serviceInvoker = new CompositeServiceInvoker(serviceInvoker,
-                            new StaticServiceInvoker(baseServiceDefinition.InvokerClass) as IServiceInvoker) as
-                                         IServiceInvoker;
+                            new StaticServiceInvoker(baseServiceDefinition.InvokerClass));
 
                     Engine.ServiceManager.RegisterService(serviceDefinition.Name, serviceType, activator, serviceInvoker);
                 }

@@ -32,7 +32,7 @@ namespace BranoMex.SDK.Server
             // At design time the component must not replace the engine's active manager.
             if (!DesignMode)
             {
-                Engine.EventSinkManager = this as IEventSinkManager;
+                Engine.EventSinkManager = this;
                 MessageQueueHandler = null;
             }
         }
@@ -43,7 +43,7 @@ namespace BranoMex.SDK.Server
             {
                 // Clears the engine reference only if it still points to this instance, so
                 // disposing an older manager does not detach a newer one.
-                if (ReferenceEquals(Engine.EventSinkManager, this as IEventSinkManager))
+                if (ReferenceEquals(Engine.EventSinkManager, this))
                 {
                     Engine.EventSinkManager = null;
                 }
@@ -242,9 +242,9 @@ namespace BranoMex.SDK.Server
             if (ev == null) throw new ServerSetupException("EventSinkManager.Message property is not assigned.");
             Type eventSinkProxy = GetEventSinkProxy(eventSink);
             object[] parameters = new object[3];
-            parameters[0] = ev.Clone() as object;
+            parameters[0] = ev.Clone();
             parameters[1] = this;
-            parameters[2] = eventTargets as object;
+            parameters[2] = eventTargets;
             return (IROEventSink)(Activator.CreateInstance(eventSinkProxy, parameters)!);
         }
 
@@ -302,7 +302,7 @@ namespace BranoMex.SDK.Server
               throw new ServerException("Message Queue Manager must be registered.");
             if (MessageQueueHandler == null) MessageQueueHandler = 
                 (Engine.MessageQueueManager as ICustomMessageQueueHandler) ?? 
-                (this as ICustomMessageQueueHandler);
+                this;
             MessageQueueHandler.DispatchEvent(message, eventSink, eventTargets);
         }
 

@@ -94,7 +94,7 @@ namespace BranoMex.SDK.Server
 				MasterServer.TROUserSession dbSession = fSessions.ReadSession(sessionId.ToString("B"));
 				if (dbSession != null)
 				{
-                    ((MemoryStream)dbSession.Data).Position = 0;
+                    dbSession.Data.Position = 0;
 					MasterServerSession session = new MasterServerSession(sessionId);
 					session.Created = dbSession.Created;
 					session.LastAccessed = dbSession.LastAccessed;

@@ -199,8 +199,8 @@ namespace BranoMex.SDK.Server
 
         public event EventHandler<ValidateRolesEventArgs> ValidateRoles
         {
-            add { fOnValidateRoles += value as EventHandler<ValidateRolesEventArgs>; }
-            remove { fOnValidateRoles -= value as EventHandler<ValidateRolesEventArgs>; }
+            add { fOnValidateRoles += value; }
+            remove { fOnValidateRoles -= value; }
         }
 
         protected virtual bool TriggerValidateRoles(string[] roles, bool allowByDefault)
@@ -216,8 +216,8 @@ namespace BranoMex.SDK.Server
 
         public event EventHandler<ServiceActivationEventArgs> BeforeActivate
         {
-            add { fOnBeforeActivate += value as EventHandler<ServiceActivationEventArgs>; }
-            remove { fOnBeforeActivate -= value as EventHandler<ServiceActivationEventArgs>; }
+            add { fOnBeforeActivate += value; }
+            remove { fOnBeforeActivate -= value; }
         }
 
         protected virtual void TriggerBeforeActivate(Guid sessionId)
@@ -228,8 +228,8 @@ namespace BranoMex.SDK.Server
 
         public event EventHandler<ServiceActivationEventArgs> AfterActivate
         {
-            add { fOnAfterActivate += value as EventHandler<ServiceActivationEventArgs>; }
-            remove { fOnAfterActivate -= value as EventHandler<ServiceActivationEventArgs>; }
+            add { fOnAfterActivate += value; }
+            remove { fOnAfterActivate -= value; }
         }
 
         protected virtual void TriggerAfterActivate(Guid sessionId)
@@ -240,8 +240,8 @@ namespace BranoMex.SDK.Server
 
         public event EventHandler<ServiceActivationEventArgs> BeforeDeactivate
         {
-            add { fOnBeforeDeactivate += value as EventHandler<ServiceActivationEventArgs>; }
-            remove { fOnBeforeDeactivate -= value as EventHandler<ServiceActivationEventArgs>; }
+            add { fOnBeforeDeactivate += value; }
+            remove { fOnBeforeDeactivate -= value; }
         }
 
         protected virtual void TriggerBeforeDeactivate(Guid sessionId)
@@ -252,8 +252,8 @@ namespace BranoMex.SDK.Server
 
         public event EventHandler<ServiceActivationEventArgs> AfterDeactivate
         {
-            add { fOnAfterDeactivate += value as EventHandler<ServiceActivationEventArgs>; }
-            remove { fOnAfterDeactivate -= value as EventHandler<ServiceActivationEventArgs>; }
+            add { fOnAfterDeactivate += value; }
+            remove { fOnAfterDeactivate -= value; }
         }
 
         protected virtual void TriggerAfterDeactivate(Guid sessionId)
@@ -264,8 +264,8 @@ namespace BranoMex.SDK.Server
 
         public event EventHandler<ServiceMethodExceptionEventArgs> ServiceMethodException
         {
-            add { fOnServiceMethodException += value as EventHandler<ServiceMethodExceptionEventArgs>; }
-            remove { fOnServiceMethodException -= value as EventHandler<ServiceMethodExceptionEventArgs>; }
+            add { fOnServiceMethodException += value; }
+            remove { fOnServiceMethodException -= value; }
         }
 
         void IServiceEvents.OnServiceMethodException(string serviceName, string methodName, Exception exception)
@@ -327,12 +327,12 @@ namespace BranoMex.SDK.Server
                     {
                         if (role.StartsWith("!"))
                         {
-                            if ((fSession.Roles as System.Collections.Generic.IEnumerable<string>).Contains(role.Substring(1)))
+                            if (fSession.Roles.Contains(role.Substring(1)))
                                 throw new AccessDeniedForRoleException();
                         }
                         else
                         {
-                            if (!(fSession.Roles as System.Collections.Generic.IEnumerable<string>).Contains(role))
+                            if (!fSession.Roles.Contains(role))
                                 throw new AccessRequiresRoleException();
                         }
                     }

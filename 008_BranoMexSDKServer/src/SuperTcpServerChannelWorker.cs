@@ -200,11 +200,11 @@ namespace BranoMex.SDK.Server
         }
 
         _ownerChannel.UnregisterWorker(this);
-        ((AsyncServer)Owner).ClientClosed(this as IAsyncWorker);
+        ((AsyncServer)Owner).ClientClosed(this);
         base.Done();
       }
 
-      if (channelDisconnect) _ownerChannel.TriggerOnDisconnected(this as IServerChannelInfo, ClientId);
+      if (channelDisconnect) _ownerChannel.TriggerOnDisconnected(this, ClientId);
 
       if (manager == null) return;
       var targetQueue = manager.FindMessageQueue(ClientId);

@@ -89,7 +89,7 @@ namespace BranoMex.SDK.Server
     /// </summary>
     public void RegisterServices(IServerChannel channel)
     {
-      fServerChannelProperty.SetValue(fZeroConfManager, channel as Object, null);
+      fServerChannelProperty.SetValue(fZeroConfManager, channel, null);
     }
 
     public void UnregisterServices()

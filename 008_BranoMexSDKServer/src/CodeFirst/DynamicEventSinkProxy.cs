@@ -56,7 +56,7 @@ namespace BranoMex.SDK.Server.CodeFirst
             if (foundMethod == null)
                 return false;
 
-            fMessage.InitializeEventMessage(fServerEventChannel as IChannel, fEventSinkDefinition.Name, foundMethod.Name);
+            fMessage.InitializeEventMessage(fServerEventChannel, fEventSinkDefinition.Name, foundMethod.Name);
             // Arguments are written in declared parameter order; args must hold at least as many
             // items as there are parameters.
             for (var i = 0; i < foundMethod.Parameters.Length; i++)

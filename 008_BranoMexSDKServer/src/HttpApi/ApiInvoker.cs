@@ -70,7 +70,7 @@ namespace BranoMex.SDK.Server.HttpApi
             // tested before the general Exception fallback, which maps everything else to 400.
             try
             {
-                InvokeServiceMethod(serviceInfo, sessionInfo, context, messageAboutToInvoke as IMessage);
+                InvokeServiceMethod(serviceInfo, sessionInfo, context, messageAboutToInvoke);
             }
 			catch (ApiMethodException e)
 			{
