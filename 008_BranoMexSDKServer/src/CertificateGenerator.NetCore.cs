@@ -63,8 +63,7 @@ namespace BranoMex.SDK.Server
                 certificateRequest.CertificateExtensions.Add(keyUseSection);
                 certificateRequest.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(certificateRequest.PublicKey, false));
                 // Throws if the end date is earlier than the start date.
-                var certificate = certificateRequest.CreateSelfSigned(certificateStartDate, certificateEndDate);
-                return certificate;
+                return certificateRequest.CreateSelfSigned(certificateStartDate, certificateEndDate);
             }
         }
 
@@ -84,8 +83,7 @@ namespace BranoMex.SDK.Server
             var certificateStartDate = GetCertificateStartDate();
             var certificateEndDate = GetCertificateEndDate();
             var certificate = EnrollCertificate(certificateDistinguishedName, certificateHashAlgorithm, keyUseSection, certificateStartDate, certificateEndDate);
-            var exportedCertificate = Export(certificate, password);
-            return exportedCertificate;
+            return Export(certificate, password);
         }
     }
 }
