@@ -86,7 +86,7 @@ namespace BranoMex.SDK.Server
                         // FF, FF, FF, then the 10 payload bytes.
                         byte[] data = new byte[(int) (stream.Length + 4 + 1)];
                         // insert byte/int
-                        data[0] = 2;
+                        data[0] = SuperHttpPackageKind.Package;
                         data[1] = (byte) (eventId >>  0);
                         data[2] = (byte) (eventId >>  8);
                         data[3] = (byte) (eventId >> 16);
