@@ -165,7 +165,7 @@ namespace BranoMex.SDK.Server.Web {
       }
 
       // Preflight results may be cached for 86400 seconds, which is 24 hours.
-      response.AppendHeader("Access-Control-Max-Age", "86400");
+      response.AppendHeader("Access-Control-Max-Age", HttpCorsConstants.DEFAULT_MAX_AGE_STRING);
 
       return true;
     }
