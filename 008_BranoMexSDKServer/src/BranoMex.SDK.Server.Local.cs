@@ -7,13 +7,13 @@ namespace BranoMex.SDK.Server {
 	[System.Drawing.ToolboxBitmap(typeof(ClientChannel), "Glyphs.LocalClientChannel.bmp")]
 	public class LocalClientChannel : ClientChannel, IMultiThreadAwareChannel {
 
-		private ILocalDispatch cx;
+		private ILocalDispatch fServer;
 
 		public LocalClientChannel() : base() {
 		}
 
 		[System.ComponentModel.Category("Channel")]
-		public ILocalDispatch Server { get { return cx; } set { cx = value; } }
+		public ILocalDispatch Server { get { return fServer; } set { fServer = value; } }
 		
 		public override object Clone() {
 			LocalClientChannel result = new LocalClientChannel();
@@ -26,7 +26,7 @@ namespace BranoMex.SDK.Server {
 			
 			// The cast throws if the source is another channel type.
 			LocalClientChannel src = (LocalClientChannel)source;
-			this.cx = src.cx;
+			this.fServer = src.fServer;
 		}
 
 		readonly object _syncRoot = new object();
@@ -39,19 +39,19 @@ namespace BranoMex.SDK.Server {
 
 			// Double-checked creation: the unlocked test skips the lock once a server exists, and
 			// the second test under the lock keeps two threads from both creating one.
-			if (cx == null)
+			if (fServer == null)
 			{
 				lock (this._syncRoot)
 				{
-					if (cx == null)
+					if (fServer == null)
 					{
-						cx = new LocalServerChannel();
+						fServer = new LocalServerChannel();
 					}
 				}
 			}
 
 			// The response reads only the stream returned by the server, never the request stream.
-			var rawResponse = cx.Dispatch(request);
+			var rawResponse = fServer.Dispatch(request);
 			response.InitializeRead(this);
 			response.ReadFromStream(rawResponse);
 		}

@@ -193,10 +193,10 @@ namespace BranoMex.SDK.Server
         {
           // The raw URL is used so the query string comes back exactly as sent. The result is
           // null, not empty, when there is no "?".
-          var req = fContext.Request.RawUrl;
-          var x = req.IndexOf("?");
-          if (x > -1)
-            return req.Substring(x + 1);
+          var rawUrl = fContext.Request.RawUrl;
+          var queryStringStart = rawUrl.IndexOf("?");
+          if (queryStringStart > -1)
+            return rawUrl.Substring(queryStringStart + 1);
           return null;
         }
       }

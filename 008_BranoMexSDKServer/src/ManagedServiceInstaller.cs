@@ -35,8 +35,8 @@ namespace BranoMex.SDK.Server
           {
             try
             {
-              Object o = key.GetValue("ImagePath");
-              key.SetValue("ImagePath", o);
+              Object imagePath = key.GetValue("ImagePath");
+              key.SetValue("ImagePath", imagePath);
               // The value is 1 or 0 and is written as a DWORD.
               key.SetValue("DelayedAutostart", delayedStartup ? 1 : 0, RegistryValueKind.DWord);                
             }

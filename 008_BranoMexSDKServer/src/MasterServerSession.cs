@@ -143,16 +143,16 @@ namespace BranoMex.SDK.Server
 			// An empty stream leaves the current values untouched instead of clearing them.
 			if (stream.Length > 0)
 			{
-				object tmpObj = Helpers.VariantHelpers.ReadVariantFromStream(stream);
+				object countValue = Helpers.VariantHelpers.ReadVariantFromStream(stream);
         		int count;
 				// The count may arrive as any integer variant type, and anything else is read as
 				// zero entries.
-				if (tmpObj is int)
-					count = (int)tmpObj;
-				else if (tmpObj is short)
-					count = (short)tmpObj;
-				else if (tmpObj is long)
-					count = (int)(long)tmpObj;
+				if (countValue is int)
+					count = (int)countValue;
+				else if (countValue is short)
+					count = (short)countValue;
+				else if (countValue is long)
+					count = (int)(long)countValue;
 				else
 					count = 0;
         		if (fValues == null)

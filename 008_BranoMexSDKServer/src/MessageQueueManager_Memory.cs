@@ -77,8 +77,8 @@ namespace BranoMex.SDK.Server
     {
       lock (fSyncRoot)
       {
-        fMessageQueues.TryGetValue(clientId, out IMessageQueue tmp);
-        return tmp;
+        fMessageQueues.TryGetValue(clientId, out IMessageQueue queue);
+        return queue;
       }
     }
     public override IMessageQueue GetMessageQueue(Guid clientId)

@@ -320,10 +320,10 @@ namespace BranoMex.SDK.Server
                 if (fSession == null)
                     throw new SessionNotFoundException();
                 // validate roles.
-				var roles2 = Roles;
-                if (roles2 != null && roles2.Length > 0)
+				var requiredRoles = Roles;
+                if (requiredRoles != null && requiredRoles.Length > 0)
                 {
-                    foreach (var role in roles2)
+                    foreach (var role in requiredRoles)
                     {
                         if (role.StartsWith("!"))
                         {

@@ -70,11 +70,11 @@ namespace BranoMex.SDK.Server
             get
             {
                 // Returns the query string as it appears in the raw request URL.
-                var q = _context.Request.RawUrl; 
-                var queryStringStart = q.IndexOf("?", System.StringComparison.Ordinal);
+                var rawUrl = _context.Request.RawUrl; 
+                var queryStringStart = rawUrl.IndexOf("?", System.StringComparison.Ordinal);
                 if (queryStringStart > -1)
                 { 
-                    return q.Substring(queryStringStart+1);
+                    return rawUrl.Substring(queryStringStart+1);
                 }
                 else
                 {

@@ -14,17 +14,17 @@ namespace BranoMex.SDK.Server.HttpApi
 
 			for (int i = 0; i < x.RequestPath.Count; i++)
 			{
-				var s1 = x.RequestPath[i];
-				var s2 = y.RequestPath[i];
+				var xSegment = x.RequestPath[i];
+				var ySegment = y.RequestPath[i];
 
-				if (s1 == s2)
+				if (xSegment == ySegment)
 					continue;
-				if (s1 == "*")
+				if (xSegment == "*")
 					return -1;
-				if (s2 == "*")
+				if (ySegment == "*")
 					return 1;
 
-				return string.Compare(s1, s2, StringComparison.Ordinal);
+				return string.Compare(xSegment, ySegment, StringComparison.Ordinal);
 			}
 			// Equal paths fall back to the request method so GET and POST on one path stay
 			// distinct.

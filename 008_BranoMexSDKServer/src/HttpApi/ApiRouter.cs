@@ -45,13 +45,13 @@ namespace BranoMex.SDK.Server.HttpApi
 
 			for (int i = 0; i < route.Count; i++)
 			{
-				var s1 = route[i];
-				var s2 = path[i];
+				var routeSegment = route[i];
+				var pathSegment = path[i];
 
-				if (s1 == s2)
+				if (routeSegment == pathSegment)
 					continue;
 				// A wildcard matches any single segment. Segment counts must still be equal.
-				if (s1 == "*")
+				if (routeSegment == "*")
 					continue;
 
 				return false;

@@ -19,9 +19,9 @@ namespace BranoMex.SDK.Server.HttpApi
 				return new ApiSimpleSession(Guid.NewGuid());
 			try
 			{
-				var t = new Guid(token);
+				var tokenId = new Guid(token);
 				// An all-zero id is never reused as a session id. A new one is issued instead.
-				var sessionId = t == Guid.Empty ? Guid.NewGuid() : t;
+				var sessionId = tokenId == Guid.Empty ? Guid.NewGuid() : tokenId;
 				return new ApiSimpleSession(sessionId);
 			}
 			catch (FormatException)

@@ -119,10 +119,10 @@ namespace BranoMex.SDK.Server.Web {
     public string QueryString {
       get {
         // The result is null when there is no "?", and an empty string when the "?" comes last.
-        var req = fContext.Request.RawUrl;
-        var x = req.IndexOf("?");
-        if (x > -1)
-          return req.Substring(x + 1);
+        var rawUrl = fContext.Request.RawUrl;
+        var queryStringStart = rawUrl.IndexOf("?");
+        if (queryStringStart > -1)
+          return rawUrl.Substring(queryStringStart + 1);
         return null;
       }
     }

@@ -89,10 +89,10 @@ namespace BranoMex.SDK.Server.Web {
     /// </summary>
     public string QueryString {
       get {
-        var q = fContext.Request.RawUrl;
-        var p = q.IndexOf("?");
-        if (p > -1)
-          return q.Substring(p + 1);
+        var rawUrl = fContext.Request.RawUrl;
+        var queryStringStart = rawUrl.IndexOf("?");
+        if (queryStringStart > -1)
+          return rawUrl.Substring(queryStringStart + 1);
         return null;
       }
     }

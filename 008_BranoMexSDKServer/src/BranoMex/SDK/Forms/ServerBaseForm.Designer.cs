@@ -144,8 +144,8 @@ namespace BranoMex.SDK.Forms
 				if (key == null)
 					return false;
 
-				Int32 i1 = (Int32)key.GetValue("ShowBalloonTip", 1, RegistryValueOptions.None);
-				return i1 == 1;
+				Int32 showBalloonTip = (Int32)key.GetValue("ShowBalloonTip", 1, RegistryValueOptions.None);
+				return showBalloonTip == 1;
 			}
 			catch (Exception)
 			{ }
