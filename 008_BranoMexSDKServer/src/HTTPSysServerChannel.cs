@@ -175,7 +175,7 @@ namespace BranoMex.SDK.Server
       int IHttpResponse.Code
       {
         get{
-          return (int)fContext.Response.StatusCode;
+          return fContext.Response.StatusCode;
         }
         set{
           fContext.Response.StatusCode = value;
