@@ -8,15 +8,15 @@ namespace BranoMex.DataAbstract.Server {
   public class DataAbstractServiceGetCommandSchemaEventArgs : DataAbstractServiceEventArgs {
     #region Public members
     public DataAbstractServiceGetCommandSchemaEventArgs(DataAbstractService service, String[] tableNames) : base(service) {
-      this.dy = tableNames;
+      this.fTableNameArray = tableNames;
     }
     #endregion
     #region Private members
-    private readonly String[] dy;
+    private readonly String[] fTableNameArray;
     #endregion
     #region Public properties
     public String[] TableNameArray {
-      get { return this.dy; }
+      get { return this.fTableNameArray; }
     }
     #endregion
 

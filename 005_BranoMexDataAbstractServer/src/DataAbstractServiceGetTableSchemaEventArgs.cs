@@ -8,8 +8,8 @@ namespace BranoMex.DataAbstract.Server
 	{
 		#region Private members
 
-		private readonly string dw;
-		private readonly DataParameter[] dx;
+		private readonly string fCommandName;
+		private readonly DataParameter[] fParameterArray;
 
 		#endregion
 
@@ -21,16 +21,16 @@ namespace BranoMex.DataAbstract.Server
 			DataParameter[] parameters)
 			: base(service)
 		{
-			this.dw = commandName;
-			this.dx = parameters;
+			this.fCommandName = commandName;
+			this.fParameterArray = parameters;
 		}
 
 		#endregion
 
 		#region Public properties
 
-		public string CommandName { get { return this.dw; } }
-		public DataParameter[] ParameterArray { get { return this.dx; } }
+		public string CommandName { get { return this.fCommandName; } }
+		public DataParameter[] ParameterArray { get { return this.fParameterArray; } }
 
 		#endregion
 	} // branomex.dataabstract.server.DataAbstractServiceGetTableSchemaEventArgs

@@ -15,28 +15,28 @@ namespace BranoMex.DataAbstract.Server {
       Object[] paramValues,
       Boolean isAllowed)
       : base(service) {
-      this.ef = connection;
-      this.eg = sql;
-      this.eh = paramNames;
-      this.ei = paramValues;
-      this.ej = isAllowed;
+      this.fConnection = connection;
+      this.fSQLText = sql;
+      this.fParamNames = paramNames;
+      this.fParamValues = paramValues;
+      this.fAllowed = isAllowed;
     }
     #endregion
 
     #region Private members 
-      private IAbstractConnection ef;
-      private String eg;
-      private String[] eh;
-      private Object[] ei;
-      private Boolean ej;
+      private IAbstractConnection fConnection;
+      private String fSQLText;
+      private String[] fParamNames;
+      private Object[] fParamValues;
+      private Boolean fAllowed;
     #endregion
 
     #region Public properties
-    public IAbstractConnection Connection { get { return this.ef; } set { this.ef = value; } }
-    public String SQLText { get { return this.eg; } set { this.eg = value; } }
-    public String[] ParamNames { get { return this.eh; } set { this.eh = value; } }
-    public Object[] ParamValues { get { return this.ei; } set { this.ei = value; } }
-    public Boolean Allowed { get { return this.ej; } set { this.ej = value; } }
+    public IAbstractConnection Connection { get { return this.fConnection; } set { this.fConnection = value; } }
+    public String SQLText { get { return this.fSQLText; } set { this.fSQLText = value; } }
+    public String[] ParamNames { get { return this.fParamNames; } set { this.fParamNames = value; } }
+    public Object[] ParamValues { get { return this.fParamValues; } set { this.fParamValues = value; } }
+    public Boolean Allowed { get { return this.fAllowed; } set { this.fAllowed = value; } }
     #endregion
   } // branomex.dataabstract.server.DataAbstractServiceSQLValidationEventArgs
 } // branomex.dataabstract.server

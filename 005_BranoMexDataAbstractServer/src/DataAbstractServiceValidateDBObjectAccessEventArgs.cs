@@ -16,35 +16,35 @@ namespace BranoMex.DataAbstract.Server {
       BranoMex.DataAbstract.Schema.ServiceSchema schema,
       Boolean isAllowed)
       : base(service) {
-      this.dz = connection;
-      this.ea = objectName;
-      this.eb = paramNames;
-      this.ec = paramValues;
-      this.ed = schema;
-      this.ee = isAllowed;
+      this.fConnection = connection;
+      this.fDBObjectName = objectName;
+      this.fParamNames = paramNames;
+      this.fParamValues = paramValues;
+      this.fSchema = schema;
+      this.fAllowed = isAllowed;
     }
     #endregion
 
     #region Private members 
-      private IAbstractConnection dz;
-      private String ea;
-      private String[] eb;
-      private Object[] ec;
-      private BranoMex.DataAbstract.Schema.ServiceSchema ed;
-      private Boolean ee;
+      private IAbstractConnection fConnection;
+      private String fDBObjectName;
+      private String[] fParamNames;
+      private Object[] fParamValues;
+      private BranoMex.DataAbstract.Schema.ServiceSchema fSchema;
+      private Boolean fAllowed;
     #endregion
 
     #region Public properties
-    public IAbstractConnection Connection { get { return this.dz; } set { this.dz = value; } }
-    public String DBObjectName { get { return this.ea; } set { this.ea = value; } }
-    public String[] ParamNames { get { return this.eb; } set { this.eb = value; } }
-    public Object[] ParamValues { get { return this.ec; } set { this.ec = value; } }
-    public BranoMex.DataAbstract.Schema.ServiceSchema Schema { get { return this.ed; } set { this.ed = value; } }
+    public IAbstractConnection Connection { get { return this.fConnection; } set { this.fConnection = value; } }
+    public String DBObjectName { get { return this.fDBObjectName; } set { this.fDBObjectName = value; } }
+    public String[] ParamNames { get { return this.fParamNames; } set { this.fParamNames = value; } }
+    public Object[] ParamValues { get { return this.fParamValues; } set { this.fParamValues = value; } }
+    public BranoMex.DataAbstract.Schema.ServiceSchema Schema { get { return this.fSchema; } set { this.fSchema = value; } }
     /// <summary>
     /// The initial value comes from the constructor, and the value a handler leaves here is the
     /// decision the caller reads back.
     /// </summary>
-    public Boolean Allowed { get { return this.ee; } set { this.ee = value; } }
+    public Boolean Allowed { get { return this.fAllowed; } set { this.fAllowed = value; } }
     #endregion
   } // branomex.dataabstract.server.DataAbstractServiceValidateDBObjectAccessEventArgs
 } // branomex.dataabstract.server

@@ -10,9 +10,9 @@ namespace BranoMex.DataAbstract.Server
 	{
 		#region "Private member variables"
 
-		private string ek;
-		private bool em;
-		private string en;
+		private string fIdentifier;
+		private bool fProcessed;
+		private string fValue;
 
 		#endregion
 
@@ -20,22 +20,22 @@ namespace BranoMex.DataAbstract.Server
 
 		public UnknownSqlMacroIdentifierEventArgs(string identifier)
 		{
-			this.ek = identifier;
+			this.fIdentifier = identifier;
 			// Upper-casing uses the invariant culture, so the result does not depend on the server
 			// locale. A null identifier gives a null Value.
-			this.en = identifier?.ToUpperInvariant();
-			this.em = true;
+			this.fValue = identifier?.ToUpperInvariant();
+			this.fProcessed = true;
 		}
 
 		#endregion
 
 		#region "Public properties"
 
-		public string Identifier { get { return ek; } private set { ek = value; } }
+		public string Identifier { get { return fIdentifier; } private set { fIdentifier = value; } }
 
-		public bool Processed { get { return em; } set { em = value; } }
+		public bool Processed { get { return fProcessed; } set { fProcessed = value; } }
 
-		public string Value { get { return en; } set { en = value; } }
+		public string Value { get { return fValue; } set { fValue = value; } }
 
 		#endregion
 	}
