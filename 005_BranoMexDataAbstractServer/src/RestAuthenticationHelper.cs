@@ -15,7 +15,7 @@ namespace BranoMex.DataAbstract.Server
         
         private readonly Dictionary<string,HttpAuthenticationMappingEntry> fData;
         private readonly ReaderWriterLock fLock;
-        private ISessionManager om;
+        private ISessionManager fSessionManager;
 
         /// <summary>
         /// Returns the entry for id and creates it if missing. The reader lock is upgraded for the
@@ -27,26 +27,26 @@ namespace BranoMex.DataAbstract.Server
             this.fLock.AcquireReaderLock(Timeout.Infinite);
             try
             {
-                HttpAuthenticationMappingEntry tPar;
-                if (this.fData.TryGetValue(id, out tPar))
-                    return tPar;
-                LockCookie lo = this.fLock.UpgradeToWriterLock(Timeout.Infinite);
+                HttpAuthenticationMappingEntry entry;
+                if (this.fData.TryGetValue(id, out entry))
+                    return entry;
+                LockCookie cookie = this.fLock.UpgradeToWriterLock(Timeout.Infinite);
 
                 try
                 {
                     //retry ..
-                    if (this.fData.TryGetValue(id, out tPar))
-                        return tPar;
+                    if (this.fData.TryGetValue(id, out entry))
+                        return entry;
 
-                    tPar = new HttpAuthenticationMappingEntry();
-                    this.fData.Add(id, tPar);
-                    return tPar;
+                    entry = new HttpAuthenticationMappingEntry();
+                    this.fData.Add(id, entry);
+                    return entry;
                 }
                 finally
                 {
                     // This must downgrade before the outer finally releases the reader lock. If
                     // the order were swapped, the release would not match the lock actually held.
-                    fLock.DowngradeFromWriterLock(ref lo);
+                    fLock.DowngradeFromWriterLock(ref cookie);
                 }
             }
             finally
@@ -62,19 +62,19 @@ namespace BranoMex.DataAbstract.Server
         private Guid GetSessionId(String id)
         {
             var ParentStruct = this;
-            var tPar = ParentStruct.GetMappingEntry(id);
+            var entry = ParentStruct.GetMappingEntry(id);
             Guid res;
-            var parent1 = tPar;
+            var parent1 = entry;
             bool monitorTaken = false;
             try
             {
                 if (parent1 != null)
                     Monitor.Enter(parent1, ref monitorTaken);
-                tPar.LastUse = DateTime.UtcNow;
-                if (tPar.Count > 0)
+                entry.LastUse = DateTime.UtcNow;
+                if (entry.Count > 0)
                 {
-                    res = tPar[0];
-                    tPar.RemoveAt(0);
+                    res = entry[0];
+                    entry.RemoveAt(0);
                 }
                 else
                     res = Guid.Empty;
@@ -107,8 +107,8 @@ namespace BranoMex.DataAbstract.Server
         /// </summary>
         public ISessionManager SessionManager
         {
-            get { return this.om; }
-            set { this.om = value; }
+            get { return this.fSessionManager; }
+            set { this.fSessionManager = value; }
         }
 
         /// <summary>
@@ -125,13 +125,13 @@ namespace BranoMex.DataAbstract.Server
                     return sid;
                 // The explicitly set manager takes precedence over the engine-wide one. If neither
                 // exists, every pooled id is discarded.
-                var om = this.om ?? BranoMex.SDK.Server.Engine.SessionManager;
-                var s = om?.GetExistingSession(sid, false);
+                var sessionManager = this.fSessionManager ?? BranoMex.SDK.Server.Engine.SessionManager;
+                var s = sessionManager?.GetExistingSession(sid, false);
                 if (s != null)
                 {
                     // The session was only looked up to check it is still alive, so it is released
                     // right away.
-                    om.ReleaseSession(s);
+                    sessionManager.ReleaseSession(s);
                     return sid;
                 }
             }
@@ -143,15 +143,15 @@ namespace BranoMex.DataAbstract.Server
         public void ReleaseGuid(String id, Guid sessionId)
         {
             var ParentStruct = this;
-            var tPar = ParentStruct.GetMappingEntry(id);
-            var parent1 = tPar;
+            var entry = ParentStruct.GetMappingEntry(id);
+            var parent1 = entry;
             bool monitorTaken = false;
             try
             {
                 if (parent1 != null)
                     Monitor.Enter(parent1, ref monitorTaken);
-                tPar.LastUse = DateTime.UtcNow;
-                tPar.Add(sessionId);
+                entry.LastUse = DateTime.UtcNow;
+                entry.Add(sessionId);
             }
             finally
             {
