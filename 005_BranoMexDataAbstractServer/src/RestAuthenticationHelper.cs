@@ -61,15 +61,13 @@ namespace BranoMex.DataAbstract.Server
         /// </summary>
         private Guid GetSessionId(String id)
         {
-            var ParentStruct = this;
-            var entry = ParentStruct.GetMappingEntry(id);
+            var entry = this.GetMappingEntry(id);
             Guid res;
-            var parent1 = entry;
             bool monitorTaken = false;
             try
             {
-                if (parent1 != null)
-                    Monitor.Enter(parent1, ref monitorTaken);
+                if (entry != null)
+                    Monitor.Enter(entry, ref monitorTaken);
                 entry.LastUse = DateTime.UtcNow;
                 if (entry.Count > 0)
                 {
@@ -82,7 +80,7 @@ namespace BranoMex.DataAbstract.Server
             finally
             {
                 if (monitorTaken)
-                    Monitor.Exit(parent1);
+                    Monitor.Exit(entry);
             }
 
             // The counter is not synchronized, so under concurrency Cleanup runs roughly, not
@@ -91,7 +89,7 @@ namespace BranoMex.DataAbstract.Server
             if (this.fCleanupCounter > 100)
             {
                 this.fCleanupCounter = 0;
-                ParentStruct.Cleanup();
+                this.Cleanup();
             }
             return res;
         }
@@ -117,10 +115,9 @@ namespace BranoMex.DataAbstract.Server
         /// </summary>
         public Guid AcquireGuid(String id)
         {
-            var ParentStruct = this;
             while (true)
             {
-                Guid sid = ParentStruct.GetSessionId(id);
+                Guid sid = this.GetSessionId(id);
                 if (sid == Guid.Empty)
                     return sid;
                 // The explicitly set manager takes precedence over the engine-wide one. If neither
@@ -142,21 +139,19 @@ namespace BranoMex.DataAbstract.Server
         /// </summary>
         public void ReleaseGuid(String id, Guid sessionId)
         {
-            var ParentStruct = this;
-            var entry = ParentStruct.GetMappingEntry(id);
-            var parent1 = entry;
+            var entry = this.GetMappingEntry(id);
             bool monitorTaken = false;
             try
             {
-                if (parent1 != null)
-                    Monitor.Enter(parent1, ref monitorTaken);
+                if (entry != null)
+                    Monitor.Enter(entry, ref monitorTaken);
                 entry.LastUse = DateTime.UtcNow;
                 entry.Add(sessionId);
             }
             finally
             {
                 if (monitorTaken)
-                    Monitor.Exit(parent1);
+                    Monitor.Exit(entry);
             }
         }
 
