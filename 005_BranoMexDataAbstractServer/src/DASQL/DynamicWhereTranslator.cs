@@ -10,8 +10,8 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     /// </summary>
     Expression TranslateBinary(Expressions.BinaryExpression expression) {
       var op = TranslateOperator(expression.Operator);
-      var left = this.Translate(expression.Left);
-      var right = this.Translate(expression.Right);
+      var left = this.TranslateExpression(expression.Left);
+      var right = this.TranslateExpression(expression.Right);
 
       // A NULL on the left is swapped to the right so that "NULL = x" and "x = NULL" take the same
       // path.
@@ -42,14 +42,14 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     Expression TranslateUnary(Expressions.UnaryExpression expression) {
       var result = new UnaryExpression();
       result.Operator = TranslateUnaryOperator(expression.Operator);
-      result.Value = this.Translate(expression.Expression);
+      result.Value = this.TranslateExpression(expression.Expression);
       return result;
     }
 
     Expression TranslateList(Expressions.ListExpression expression) {
       var result = new ValueListExpression();
       for (var i = 0; i != expression.Count; i++) {
-        result.Items.Add(this.Translate(expression[i]));
+        result.Items.Add(this.TranslateExpression(expression[i]));
       }
 
       return result;
@@ -60,7 +60,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
       var result = new CustomFunctionExpression(null);
       result.Identifier = expression.Name;
       for (var i = 0; i != expression.Count; i++) {
-        result.Parameters.Add(this.Translate(expression[i]));
+        result.Parameters.Add(this.TranslateExpression(expression[i]));
       }
 
       return result;
@@ -168,9 +168,9 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     Expression TranslateBetween(Expressions.BetweenExpression expression) {
       var result = new BetweenExpression();
       result.Not = false;
-      result.Value = this.Translate(expression.Expression);
-      result.Lower = this.Translate(expression.Lower);
-      result.Upper = this.Translate(expression.Upper);
+      result.Value = this.TranslateExpression(expression.Expression);
+      result.Lower = this.TranslateExpression(expression.Lower);
+      result.Upper = this.TranslateExpression(expression.Upper);
       return result;
     }
 
@@ -178,7 +178,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     /// Null input, or an unknown kind, yields null; Combine then keeps the query's own WHERE
     /// unchanged.
     /// </summary>
-    Expression Translate(Expressions.WhereExpression expression) {
+    Expression TranslateExpression(Expressions.WhereExpression expression) {
       if (expression == null)
         return null;
 
@@ -215,9 +215,9 @@ namespace BranoMex.DataAbstract.Server.DASQL {
       }
     }
 
-    public static Expression sl(Expressions.WhereExpression dynamicWhere) {
+    public static Expression Translate(Expressions.WhereExpression dynamicWhere) {
       var translator = new DynamicWhereTranslator();
-      return translator.Translate(dynamicWhere);
+      return translator.TranslateExpression(dynamicWhere);
     }
 
     static BinaryOperator TranslateOperator(Expressions.BinaryOperator @operator) {
@@ -255,7 +255,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     /// either one is null, the other is returned alone.
     /// </summary>
     public static Expression Combine(Expression queryWhere, Expressions.WhereExpression dynamicWhere) {
-      var dynamicExp = sl(dynamicWhere);
+      var dynamicExp = Translate(dynamicWhere);
       if (dynamicExp == null)
         return queryWhere;
 
