@@ -11,12 +11,12 @@ namespace BranoMex.DataAbstract.Server.DASQL {
   internal sealed class QuerySplitChecker: QueryExpressionVisitor {
     bool fNewActionRequired;
     bool fIsFirst;
-    readonly IAbstractConnection dp;
+    readonly IAbstractConnection fConnection;
 
     internal QuerySplitChecker(IAbstractConnection connection) {
       fNewActionRequired = false;
       fIsFirst = true;
-      dp = connection;
+      fConnection = connection;
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
       if (fNewActionRequired)
         return;
 
-      fNewActionRequired = IsNewActionRequired(tableName.SchemaTable, dp);
+      fNewActionRequired = IsNewActionRequired(tableName.SchemaTable, fConnection);
 
       // The first table that needs its own action is allowed, so the flag is cleared here and set
       // only for a later match.
@@ -37,7 +37,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     }
 
     public IAbstractConnection Connection {
-      get { return dp; }
+      get { return fConnection; }
     }
 
     public bool IsNewActionRequired(QueryExpression query) {
@@ -74,7 +74,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
   /// </summary>
   public class QuerySplitter: QueryExpressionVisitor {
     SelectAction fAction;
-    readonly IAbstractConnection dq;
+    readonly IAbstractConnection fConnection;
 
     protected override void VisitSelect(SelectExpression query) {
       fAction = new SelectAction(query);
@@ -89,11 +89,11 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     }
 
     public QuerySplitter(IAbstractConnection connection) {
-      dq = connection;
+      fConnection = connection;
     }
 
     public IAbstractConnection Connection {
-      get { return dq; }
+      get { return fConnection; }
     }
 
     public SelectAction Split(QueryExpression query) {
