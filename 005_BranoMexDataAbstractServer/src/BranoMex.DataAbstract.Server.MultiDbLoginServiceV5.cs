@@ -60,9 +60,9 @@ namespace BranoMex.DataAbstract.Server {
 		/// Returns an empty string rather than null when no default connection is defined.
 		/// </summary>
 		public virtual string GetDefaultConnectionName() {
-			ConnectionDefinitionCollection tdm2 = Engine.ConnectionManager.ConnectionDefinitions;
-			if ((tdm2.DefaultItem != null)) {
-				return ((ConnectionDefinition)tdm2.DefaultItem).Name;
+			ConnectionDefinitionCollection definitions = Engine.ConnectionManager.ConnectionDefinitions;
+			if ((definitions.DefaultItem != null)) {
+				return ((ConnectionDefinition)definitions.DefaultItem).Name;
 			}
 			else {
 				return String.Empty;

@@ -250,50 +250,50 @@ namespace BranoMex.DataAbstract.Server
 		{
 			fDriverProfiles = new NamedObjectCollection<ProfileMapping>();
 			fOptionalParams = new List<string>();
-			foreach (XmlNode lX in aXmlNode.ChildNodes)
+			foreach (XmlNode lNode in aXmlNode.ChildNodes)
 			{
-				switch (lX.Name)
+				switch (lNode.Name)
 				{
 					case "CorePackageAssemblyName":
-						fAssemblyName = NodeHelper.GetValueOrInnerAsString(lX);
+						fAssemblyName = NodeHelper.GetValueOrInnerAsString(lNode);
 						break;
 
 					case "ProviderName":
-						fProviderName = NodeHelper.GetValueOrInnerAsString(lX);
+						fProviderName = NodeHelper.GetValueOrInnerAsString(lNode);
 						break;
 
 					case "FactoryClassName":
-						fFactoryClassName = NodeHelper.GetValueOrInnerAsString(lX);
+						fFactoryClassName = NodeHelper.GetValueOrInnerAsString(lNode);
 						break;
 
 					case "ConnectionClassName":
-						fConnectionClassName = NodeHelper.GetValueOrInnerAsString(lX);
+						fConnectionClassName = NodeHelper.GetValueOrInnerAsString(lNode);
 						break;
 
 					case "ParameterHandling":
 						// Parameter handling defaults to ByName and is parsed case-insensitively;
 						// an unknown value makes Enum.Parse throw.
-						var lType = NodeHelper.GetValueAsString(lX.Attributes["Type"], ParameterHandling.ByName.ToString());
+						var lType = NodeHelper.GetValueAsString(lNode.Attributes["Type"], ParameterHandling.ByName.ToString());
 						fParameterHandling = (ParameterHandling)Enum.Parse(typeof(ParameterHandling), lType, true);
-						fParameterSQLSymbol = NodeHelper.GetValueAsString(lX.Attributes["SQLSymbol"], "@");
-						fParameterNameSymbol = NodeHelper.GetValueAsString(lX.Attributes["NameSymbol"], "@");
+						fParameterSQLSymbol = NodeHelper.GetValueAsString(lNode.Attributes["SQLSymbol"], "@");
+						fParameterNameSymbol = NodeHelper.GetValueAsString(lNode.Attributes["NameSymbol"], "@");
 						break;
 
 					case "CommandBuilderClassName":
-						fCommandBuilderClassName = NodeHelper.GetValueOrInnerAsString(lX);
+						fCommandBuilderClassName = NodeHelper.GetValueOrInnerAsString(lNode);
 						break;
 
 					case "Description":
-						fDescription = NodeHelper.GetValueOrInnerAsString(lX);
+						fDescription = NodeHelper.GetValueOrInnerAsString(lNode);
 						break;
 
 					case "Profile":
 						if ((this.fIsDriverBased) || (this.DriverProfiles.Count > 0))
-							throw new DAConfigurationException("Unexpected configuration setting " + aXmlNode + "." + lX.Name);
+							throw new DAConfigurationException("Unexpected configuration setting " + aXmlNode + "." + lNode.Name);
 						fIsDriverBased = false;
 						fOriginalDriverParamName = "";
-						lType = NodeHelper.GetValueAsString(lX.Attributes["DefaultAuxParams"], "");
-						var lProfileName = NodeHelper.GetValueOrInnerAsString(lX);
+						lType = NodeHelper.GetValueAsString(lNode.Attributes["DefaultAuxParams"], "");
+						var lProfileName = NodeHelper.GetValueOrInnerAsString(lNode);
 						// Non-driver-based providers keep exactly one mapping under the name "*",
 						// which DefaultProfileMapping looks up.
 						var lMapping = new ProfileMapping("*", "*", lProfileName, lType);
@@ -301,11 +301,11 @@ namespace BranoMex.DataAbstract.Server
 						break;
 
 					case "NewConnectionHelpText":
-						fNewConnectionHelpText = lX.InnerXml == null ? "" : lX.InnerXml;
+						fNewConnectionHelpText = lNode.InnerXml == null ? "" : lNode.InnerXml;
 						break;
 
 					case "CorePackageNotFoundText":
-						fDriverNotFoundText = lX.InnerXml == null ? null : lX.InnerXml.Trim();
+						fDriverNotFoundText = lNode.InnerXml == null ? null : lNode.InnerXml.Trim();
 						break;
 
 					case "ParamMappings":
@@ -313,23 +313,23 @@ namespace BranoMex.DataAbstract.Server
 						// Aliases at this level apply only to the single "*" mapping of a
 						// Profile-based provider.
 						if (this.fIsDriverBased || (this.DriverProfiles.Count == 0))
-							throw new DAConfigurationException("Unexpected configuration setting " + aXmlNode + "." + lX.Name);
+							throw new DAConfigurationException("Unexpected configuration setting " + aXmlNode + "." + lNode.Name);
 						lMapping = this.DefaultProfileMapping;
-						lMapping.MapDatabase = NodeHelper.GetValueAsString(lX.Attributes["Database"], "Database");
-						lMapping.MapServer = NodeHelper.GetValueAsString(lX.Attributes["Server"], "Server");
-						lMapping.MapUserID = NodeHelper.GetValueAsString(lX.Attributes["UserID"], "User ID");
-						lMapping.MapPassword = NodeHelper.GetValueAsString(lX.Attributes["Password"], "Password");
+						lMapping.MapDatabase = NodeHelper.GetValueAsString(lNode.Attributes["Database"], "Database");
+						lMapping.MapServer = NodeHelper.GetValueAsString(lNode.Attributes["Server"], "Server");
+						lMapping.MapUserID = NodeHelper.GetValueAsString(lNode.Attributes["UserID"], "User ID");
+						lMapping.MapPassword = NodeHelper.GetValueAsString(lNode.Attributes["Password"], "Password");
 						break;
 
 					case "ProfileMappings":
 						if (this.DriverProfiles.Count > 0)
-							throw new DAConfigurationException("Unexpected configuration setting " + aXmlNode + "." + lX.Name);
+							throw new DAConfigurationException("Unexpected configuration setting " + aXmlNode + "." + lNode.Name);
 						fIsDriverBased = true;
-						fOriginalDriverParamName = NodeHelper.GetValueAsString(lX.Attributes["Match"], "Driver");
+						fOriginalDriverParamName = NodeHelper.GetValueAsString(lNode.Attributes["Match"], "Driver");
 						// Inside a Mapping, the Value attribute falls back to Name, and
 						// ParamAliases takes precedence over ParamMappings.
-						if (lX != null)
-							foreach (XmlNode lProfileMappingNode in lX)
+						if (lNode != null)
+							foreach (XmlNode lProfileMappingNode in lNode)
 								if (lProfileMappingNode.Name == "Mapping")
 								{
 									lType = NodeHelper.GetValueAsString(lProfileMappingNode.Attributes["Name"]);
@@ -352,8 +352,8 @@ namespace BranoMex.DataAbstract.Server
 						break;
 
 					case "OptionalParameters":
-						if (lX != null)
-							foreach (XmlNode lOptionalParamNode in lX)
+						if (lNode != null)
+							foreach (XmlNode lOptionalParamNode in lNode)
 							{
 								if (lOptionalParamNode.NodeType != XmlNodeType.Element)
 									continue;

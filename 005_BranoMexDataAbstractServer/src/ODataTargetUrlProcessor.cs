@@ -9,7 +9,7 @@ namespace BranoMex.DataAbstract.Server
     /// </summary>
     public class ODataTargetUrlProcessor
 	{
-		private readonly object _dispather;
+		private readonly object _dispatcher;
 		private readonly System.Guid _clientId;
 		private readonly EventHandler<HttpProcessTargetUrlEventArgs> _processMethod;
 		public ODataTargetUrlProcessor(
@@ -17,7 +17,7 @@ namespace BranoMex.DataAbstract.Server
 			Guid clientId,
 			EventHandler<HttpProcessTargetUrlEventArgs> processMethod)
 		{
-			_dispather = dispatcher;
+			_dispatcher = dispatcher;
 			_clientId = clientId;
 			_processMethod = processMethod;
 		}
@@ -39,7 +39,7 @@ namespace BranoMex.DataAbstract.Server
 			var eargs = new HttpProcessTargetUrlEventArgs(this._clientId, targetUrl, tableName, filterValues);
 			// The handler may replace TableName and FilterValues; the result is rebuilt only from
 			// eargs.
-			_processMethod(this._dispather, eargs);
+			_processMethod(this._dispatcher, eargs);
 
 			var res = new string[eargs.FilterValues.Length + 1];
 			//workaround - ask schema url

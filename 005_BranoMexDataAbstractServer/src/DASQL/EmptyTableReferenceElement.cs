@@ -19,9 +19,9 @@ namespace BranoMex.DataAbstract.Server.DASQL
         /// <summary>
         /// The alias is kept for callers but never written out.
         /// </summary>
-        public override void Reconstruct(SqlQueryBuilder builer)
+        public override void Reconstruct(SqlQueryBuilder builder)
         {
-            builer.Append("{{DUAL}}");
+            builder.Append("{{DUAL}}");
         }
 
         public EmptyTableReferenceElement()
