@@ -128,16 +128,14 @@ namespace BranoMex.DataAbstract.Server
 
         protected override string FormatDate(string[] parameters)
         {
-            var result = string.Format("DATE_FORMAT({0}, '%Y-%m-%d')", parameters[0]);
             // The argument is passed through as an expression: a column stays a column and
             // '2020-01-01' stays a literal.
-            return result;
+            return string.Format("DATE_FORMAT({0}, '%Y-%m-%d')", parameters[0]);
         }
 
         protected override string FormatDateTime(string[] parameters)
         {
-            var result = string.Format("DATE_FORMAT({0}, '%Y-%m-%d %H:%i:%s')", parameters[0]);
-            return result;
+            return string.Format("DATE_FORMAT({0}, '%Y-%m-%d %H:%i:%s')", parameters[0]);
         }
         
         public override SqlMacroProcessor GetNewInstance()

@@ -102,8 +102,7 @@ namespace BranoMex.DataAbstract.Server
 		public static ODataMimePartRequest Create(MessagePart aPart)
 		{
 			var m = new MimeMessage(aPart.Body, true);
-			var res = new ODataMimePartRequest(m.MessagePart);
-    		return res;
+			return new ODataMimePartRequest(m.MessagePart);
 		}
 	}
 

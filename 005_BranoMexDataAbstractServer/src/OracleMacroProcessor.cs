@@ -133,17 +133,15 @@ namespace BranoMex.DataAbstract.Server
         
         protected override string FormatDate(string[] parameters)
         {
-            var result = string.Format("TO_DATE({0}, 'MM/DD/YYYY')", parameters[0]);
             // The argument is passed through as an expression: a column stays a column.
-            return result;
+            return string.Format("TO_DATE({0}, 'MM/DD/YYYY')", parameters[0]);
         }
 
         protected override string FormatDateTime(string[] parameters)
         {
-            var result = string.Format("TO_DATE({0}, 'MM/DD/YYYY HH24:MI:SS')", parameters[0]);
             // The time mask uses MI for minutes, as in the constructor's datetime
             // format.
-            return result;
+            return string.Format("TO_DATE({0}, 'MM/DD/YYYY HH24:MI:SS')", parameters[0]);
         }
 
         public override SqlMacroProcessor GetNewInstance()

@@ -108,15 +108,13 @@ namespace BranoMex.DataAbstract.Server
 
 		protected override string FormatDate(params string[] parameters)
 		{
-			var result = String.Format("strftime('%Y-%m-%d', {0})", parameters[0]);
 			// The argument is passed through as an expression: 'abc' becomes strftime(..., 'abc').
-			return result;
+			return String.Format("strftime('%Y-%m-%d', {0})", parameters[0]);
 		}
 
 		protected override string FormatDateTime(params string[] parameters)
 		{
-			var result = String.Format("strftime('%Y-%m-%d %H:%M:%S', {0})", parameters[0]);
-			return result;
+			return String.Format("strftime('%Y-%m-%d %H:%M:%S', {0})", parameters[0]);
 		}
 
 		#endregion

@@ -36,8 +36,7 @@ namespace BranoMex.DataAbstract.Server {
 		}
 
 		public int ScanForSchemaResources() {
-			int ScanForSchemaResourcesRet = default;
-			return ScanForSchemaResourcesRet;
+			return 0;
 		}
 
 		private int GetSchemaCount() {

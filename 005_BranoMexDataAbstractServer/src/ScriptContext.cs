@@ -196,8 +196,7 @@ namespace BranoMex.DataAbstract.Server
 
         public BaseCommand CreateCommandAdapter()
         {
-            LocalCommand command = new LocalCommand((IDataAbstractLocalServiceAccess)fOwner);
-            return command;
+            return new LocalCommand((IDataAbstractLocalServiceAccess)fOwner);
         }
     }
 }

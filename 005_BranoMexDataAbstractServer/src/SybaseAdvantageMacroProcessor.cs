@@ -101,15 +101,13 @@ namespace BranoMex.DataAbstract.Server
 
 		protected override string FormatDate(params string[] parameters)
 		{
-			var result = String.Format("DATEFORMAT({0}, '%Y-%m-%d')", parameters[0]);
 			// The argument is passed through as an expression: a column stays a column.
-			return result;
+			return String.Format("DATEFORMAT({0}, '%Y-%m-%d')", parameters[0]);
 		}
 
 		protected override string FormatDateTime(params string[] parameters)
 		{
-			var result = String.Format("DATEFORMAT({0}, '%Y-%m-%d %H:%i:%s')", parameters[0]);
-			return result;
+			return String.Format("DATEFORMAT({0}, '%Y-%m-%d %H:%i:%s')", parameters[0]);
 		}
 		#endregion
 
