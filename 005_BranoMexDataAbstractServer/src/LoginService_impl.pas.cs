@@ -17,7 +17,7 @@ namespace BranoMex.DataAbstract.Server
       string _aLoginString;
       bool _Result;
 
-      _aLoginString = (string)__Message.ReadUtf8String ("aLoginString");
+      _aLoginString = __Message.ReadUtf8String ("aLoginString");
 
       // The login string is passed as it stands; its format is for the service to interpret.
       _Result = ((IBaseLoginService) __Instance).LoginEx (_aLoginString);

@@ -20,9 +20,9 @@ namespace BranoMex.DataAbstract.Server
         bool _Result;
         UserInfo _aUserInfo;
 
-        _aUserID = (string)__Message.ReadUtf8String ("aUserID");
-        _aPassword = (string)__Message.ReadUtf8String ("aPassword");
-        _aConnectionName = (string)__Message.ReadUtf8String ("aConnectionName");
+        _aUserID = __Message.ReadUtf8String ("aUserID");
+        _aPassword = __Message.ReadUtf8String ("aPassword");
+        _aConnectionName = __Message.ReadUtf8String ("aConnectionName");
 
         // The parameter order must match IMultiDbLoginService.Login: user, password, connection,
         // then the out user info.

@@ -21,7 +21,7 @@ namespace BranoMex.DataAbstract.Server
       string _aFilter;
       string _Result;
 
-      _aFilter = (string)__Message.ReadUtf8String ("aFilter");
+      _aFilter = __Message.ReadUtf8String ("aFilter");
 
       _Result = ((IDataAbstractService) __Instance).GetSchema (_aFilter);
 
@@ -93,7 +93,7 @@ namespace BranoMex.DataAbstract.Server
         DataParameter[] _aParameterArray;
         int _Result;
 
-        _aCommandName = (string)__Message.ReadUtf8String ("aCommandName");
+        _aCommandName = __Message.ReadUtf8String ("aCommandName");
         _aParameterArray = (DataParameter[])__Message.Read ("aParameterArray", typeof(DataParameter[]), StreamingFormat.Default);
       // The scalar int result needs no disposal; only the parameter array is tracked.
       __Disposer.Add(_aParameterArray);
@@ -118,7 +118,7 @@ namespace BranoMex.DataAbstract.Server
         int _Result;
         DataParameter[] _aOutputParameters;
 
-        _aCommandName = (string)__Message.ReadUtf8String ("aCommandName");
+        _aCommandName = __Message.ReadUtf8String ("aCommandName");
         _aInputParameters = (DataParameter[])__Message.Read ("aInputParameters", typeof(DataParameter[]), StreamingFormat.Default);
       __Disposer.Add(_aInputParameters);
       _Result = ((IDataAbstractService) __Instance).ExecuteCommandEx (_aCommandName, _aInputParameters, out _aOutputParameters);
@@ -189,9 +189,9 @@ namespace BranoMex.DataAbstract.Server
         int _aMaxRecords;
         Binary _Result;
 
-        _aSQLText = (string)__Message.ReadUtf8String ("aSQLText");
-        _aIncludeSchema = (bool)__Message.ReadBoolean ("aIncludeSchema");
-        _aMaxRecords = (int)__Message.ReadInt32 ("aMaxRecords");
+        _aSQLText = __Message.ReadUtf8String ("aSQLText");
+        _aIncludeSchema = __Message.ReadBoolean ("aIncludeSchema");
+        _aMaxRecords = __Message.ReadInt32 ("aMaxRecords");
         // aMaxRecords is passed through unchecked; its range is up to the service.
         _Result = ((IDataAbstractService) __Instance).SQLGetData (_aSQLText, _aIncludeSchema, _aMaxRecords);
      __Disposer.Add(_Result);
@@ -215,12 +215,12 @@ namespace BranoMex.DataAbstract.Server
         string _aDynamicWhereXML;
         Binary _Result;
 
-        _aSQLText = (string)__Message.ReadUtf8String ("aSQLText");
-        _aIncludeSchema = (bool)__Message.ReadBoolean ("aIncludeSchema");
-        _aMaxRecords = (int)__Message.ReadInt32 ("aMaxRecords");
+        _aSQLText = __Message.ReadUtf8String ("aSQLText");
+        _aIncludeSchema = __Message.ReadBoolean ("aIncludeSchema");
+        _aMaxRecords = __Message.ReadInt32 ("aMaxRecords");
         // Read as a wide string, while the SQL text is read as UTF-8; the client must encode both
         // the same way.
-        _aDynamicWhereXML = (string)__Message.ReadWideString ("aDynamicWhereXML");
+        _aDynamicWhereXML = __Message.ReadWideString ("aDynamicWhereXML");
 
         _Result = ((IDataAbstractService) __Instance).SQLGetDataEx (_aSQLText, _aIncludeSchema, _aMaxRecords, _aDynamicWhereXML);
      __Disposer.Add(_Result);
@@ -239,7 +239,7 @@ namespace BranoMex.DataAbstract.Server
       string _aSQLText;
       int _Result;
 
-      _aSQLText = (string)__Message.ReadUtf8String ("aSQLText");
+      _aSQLText = __Message.ReadUtf8String ("aSQLText");
 
       _Result = ((IDataAbstractService) __Instance).SQLExecuteCommand (_aSQLText);
 
@@ -256,8 +256,8 @@ namespace BranoMex.DataAbstract.Server
       string _aDynamicWhereXML;
       int _Result;
 
-      _aSQLText = (string)__Message.ReadUtf8String ("aSQLText");
-      _aDynamicWhereXML = (string)__Message.ReadWideString ("aDynamicWhereXML");
+      _aSQLText = __Message.ReadUtf8String ("aSQLText");
+      _aDynamicWhereXML = __Message.ReadWideString ("aDynamicWhereXML");
 
       _Result = ((IDataAbstractService) __Instance).SQLExecuteCommandEx (_aSQLText, _aDynamicWhereXML);
 
@@ -273,7 +273,7 @@ namespace BranoMex.DataAbstract.Server
 			string _DatasetNames;
 			string _Result;
 
-			_DatasetNames = (string)__Message.ReadUtf8String ("DatasetNames");
+			_DatasetNames = __Message.ReadUtf8String ("DatasetNames");
 
 			_Result = ((IDataAbstractService)__Instance).GetDatasetScripts(_DatasetNames);
 
@@ -287,7 +287,7 @@ namespace BranoMex.DataAbstract.Server
     
     public static void Invoke_RegisterForDataChangeNotification(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)	{
       string _aTableName;
-      _aTableName = (string)__Message.ReadUtf8String ("aTableName");
+      _aTableName = __Message.ReadUtf8String ("aTableName");
 
       ((IDataAbstractService) __Instance).RegisterForDataChangeNotification(_aTableName);
 
@@ -304,7 +304,7 @@ namespace BranoMex.DataAbstract.Server
 
     public static void Invoke_UnregisterForDataChangeNotification(IROService __Instance, IMessage __Message, IServerChannelInfo __ServerChannelInfo, out ResponseOptions __oResponseOptions)	{
       string _aTableName;
-      _aTableName = (string)__Message.ReadUtf8String ("aTableName");
+      _aTableName = __Message.ReadUtf8String ("aTableName");
 
       ((IDataAbstractService) __Instance).UnregisterForDataChangeNotification(_aTableName);
 

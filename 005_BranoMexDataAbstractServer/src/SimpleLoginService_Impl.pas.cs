@@ -19,8 +19,8 @@ namespace BranoMex.DataAbstract.Server
         bool _Result;
         UserInfo _aUserInfo;
 
-        _aUserID = (string)__Message.ReadUtf8String ("aUserID");
-        _aPassword = (string)__Message.ReadUtf8String ("aPassword");
+        _aUserID = __Message.ReadUtf8String ("aUserID");
+        _aPassword = __Message.ReadUtf8String ("aPassword");
 
         _Result = ((ISimpleLoginService) __Instance).Login (_aUserID, _aPassword, out _aUserInfo);
       // The user info from the service is disposed after being written into the response.
