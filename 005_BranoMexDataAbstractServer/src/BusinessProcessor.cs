@@ -149,18 +149,18 @@ namespace BranoMex.DataAbstract.Server
         public void ProcessDelta(IAbstractConnection connection, ServiceSchema schema, Delta delta, bool allowInsert, bool allowUpdate, bool allowDelete) {
 
             SchemaDataTable objectSchema = schema.FindDataset(delta.Name);
-            ValidateSchemaObjectAccessEventArgs arg1 = new ValidateSchemaObjectAccessEventArgs(connection, delta.Name, objectSchema, null, null, schema, true);
+            ValidateSchemaObjectAccessEventArgs accessArgs = new ValidateSchemaObjectAccessEventArgs(connection, delta.Name, objectSchema, null, null, schema, true);
             // The handler may substitute both the connection and the schema table. Everything
             // after this line uses the substituted values.
-            this.TriggerValidateDataTableAccess(arg1);
-            connection = arg1.Connection;
-            objectSchema = arg1.ObjectSchema as SchemaDataTable;
+            this.TriggerValidateDataTableAccess(accessArgs);
+            connection = accessArgs.Connection;
+            objectSchema = accessArgs.ObjectSchema as SchemaDataTable;
             if (objectSchema == null)
                 throw new DAException("Schema Table not set");
             if (objectSchema.ReadOnly)
                 throw new DAException("Schema Table is read-only: " + objectSchema.Name);
-            DeltaEventArgs event1 = new DeltaEventArgs(this, delta);
-            this.TriggerBeforeProcessDelta(event1);
+            DeltaEventArgs deltaArgs = new DeltaEventArgs(this, delta);
+            this.TriggerBeforeProcessDelta(deltaArgs);
 
             // Auto-increment support is decided once per delta from the connection's database
             // profile. It picks whether keys are fetched before or after each INSERT.
@@ -413,7 +413,7 @@ namespace BranoMex.DataAbstract.Server
                 else
                     changeIndex++;
             }
-            this.TriggerAfterProcessDelta(event1);
+            this.TriggerAfterProcessDelta(deltaArgs);
         }
 
         private static SchemaUnionSourceTable GetSourceTableForChange(DeltaChange change) {

@@ -585,22 +585,22 @@ namespace BranoMex.DataAbstract.Server.DASQL
 			{
 				int dif = 0;
 				int k = min + max >> 1;
-				RTToken string1 = fKeywords[k];
-				if (string1.ValueChars[0] == c)
+				RTToken keyword = fKeywords[k];
+				if (keyword.ValueChars[0] == c)
 				{
 					int i = index + 1;
 					for (int f = 1; f < length; f++)
 					{
 						// Runs out of keyword chars: the length comparison then decides, so the
 						// longer word sorts after.
-						if (f >= string1.ValueChars.Length) break;
+						if (f >= keyword.ValueChars.Length) break;
 							//if not totally equal string is greater
-						else if (string1.ValueChars[f] > fUpTable[data[i]])
+						else if (keyword.ValueChars[f] > fUpTable[data[i]])
 						{
 							dif = -1;
 							break;
 						}
-						else if (string1.ValueChars[f] < fUpTable[data[i]])
+						else if (keyword.ValueChars[f] < fUpTable[data[i]])
 						{
 							dif = 1;
 							break;
@@ -609,12 +609,12 @@ namespace BranoMex.DataAbstract.Server.DASQL
 					}
 
 					// Same prefix: the shorter text sorts first, e.g. IN before INNER.
-					if (dif == 0) dif = length.CompareTo(string1.ValueChars.Length);
+					if (dif == 0) dif = length.CompareTo(keyword.ValueChars.Length);
 				}
-				else if (string1.ValueChars[0] > c)
+				else if (keyword.ValueChars[0] > c)
 					dif = -1;
 				else dif = 1;
-				if (dif == 0) return string1.TokenKind;
+				if (dif == 0) return keyword.TokenKind;
 				else if (dif > 0) min = k + 1;
 				else max = k - 1;
 			}
