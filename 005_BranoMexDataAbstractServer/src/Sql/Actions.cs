@@ -56,18 +56,18 @@ namespace BranoMex.DataAbstract.Server.Sql
         {
         }
 
-        private DASqlAction sp;
+        private DASqlAction fLeft;
         public DASqlAction Left
         {
-            get { return sp; }
-            set { sp = value; }
+            get { return fLeft; }
+            set { fLeft = value; }
         }
 
-        private DASqlAction sq;
+        private DASqlAction fRight;
         public DASqlAction Right
         {
-            get { return sq; }
-            set { sq = value; }
+            get { return fRight; }
+            set { fRight = value; }
         }
     }
 }

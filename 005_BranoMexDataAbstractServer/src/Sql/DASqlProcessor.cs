@@ -19,61 +19,61 @@ namespace BranoMex.DataAbstract.Server.Sql
     [System.Drawing.ToolboxBitmap(typeof(BusinessProcessor), "Glyphs.BusinessProcessor.bmp")]
     public class DASqlProcessor : BaseComponent
     {
-        private DataAbstractService cq;
-        public DataAbstractService Service { get { return this.cq; } set { this.cq = value; } }
+        private DataAbstractService fService;
+        public DataAbstractService Service { get { return this.fService; } set { this.fService = value; } }
 
         [Category("Schema")]
         public event BeforeGetTableDataEventHandler BeforeGetTableData
         {
             add
             {
-                this.cr = (BeforeGetTableDataEventHandler)Delegate.Combine(this.cr, value);
+                this.fBeforeGetTableData = (BeforeGetTableDataEventHandler)Delegate.Combine(this.fBeforeGetTableData, value);
             }
             remove
             {
-                this.cr = (BeforeGetTableDataEventHandler)Delegate.Remove(this.cr, value);
+                this.fBeforeGetTableData = (BeforeGetTableDataEventHandler)Delegate.Remove(this.fBeforeGetTableData, value);
             }
         }
-        private BeforeGetTableDataEventHandler cr;
+        private BeforeGetTableDataEventHandler fBeforeGetTableData;
         
         public event BeforeExecutingGetDataReaderEventHandler BeforeExecutingGetDataReader
         {
             add
             {
-                this.cs = (BeforeExecutingGetDataReaderEventHandler)Delegate.Combine(this.cs, value);
+                this.fBeforeExecutingGetDataReader = (BeforeExecutingGetDataReaderEventHandler)Delegate.Combine(this.fBeforeExecutingGetDataReader, value);
             }
             remove
             {
-                this.cs = (BeforeExecutingGetDataReaderEventHandler)Delegate.Remove(this.cs, value);
+                this.fBeforeExecutingGetDataReader = (BeforeExecutingGetDataReaderEventHandler)Delegate.Remove(this.fBeforeExecutingGetDataReader, value);
             }
         }
-        private BeforeExecutingGetDataReaderEventHandler cs;
+        private BeforeExecutingGetDataReaderEventHandler fBeforeExecutingGetDataReader;
 
         public event SqlValidatedEventHandler SqlValidated
         {
             add
             {
-                this.ct = (SqlValidatedEventHandler)Delegate.Combine(this.ct, value);
+                this.fSqlValidated = (SqlValidatedEventHandler)Delegate.Combine(this.fSqlValidated, value);
             }
             remove
             {
-                this.ct = (SqlValidatedEventHandler)Delegate.Remove(this.ct, value);
+                this.fSqlValidated = (SqlValidatedEventHandler)Delegate.Remove(this.fSqlValidated, value);
             }
         }
-        private SqlValidatedEventHandler ct;
+        private SqlValidatedEventHandler fSqlValidated;
 
         public event ValidateTableEventHandler ValidateTable
         {
             add
             {
-                this.cu = (ValidateTableEventHandler)Delegate.Combine(this.cu, value);
+                this.fValidateTable = (ValidateTableEventHandler)Delegate.Combine(this.fValidateTable, value);
             }
             remove
             {
-                this.cu = (ValidateTableEventHandler)Delegate.Remove(this.cu, value);
+                this.fValidateTable = (ValidateTableEventHandler)Delegate.Remove(this.fValidateTable, value);
             }
         }
-        private ValidateTableEventHandler cu;
+        private ValidateTableEventHandler fValidateTable;
 
         public DASqlProcessor()
         {
@@ -158,18 +158,18 @@ namespace BranoMex.DataAbstract.Server.Sql
         {
             // These overloads take the connection and schema from the assigned service, so a
             // service must be assigned first.
-            if (this.cq == null)
+            if (this.fService == null)
                 throw new DAException("DataAbstract service should be assigned.");
 
-            this.GetData(tableName, sql, null, parameters, this.cq.Connection, this.cq.ServiceSchema, streamer);
+            this.GetData(tableName, sql, null, parameters, this.fService.Connection, this.fService.ServiceSchema, streamer);
         }
 
         public void GetData(string tableName, string sql, BranoMex.DataAbstract.Expressions.WhereExpression additionalWhere, DataParameter[] parameters, DataStreamer streamer)
         {
-            if (this.cq == null)
+            if (this.fService == null)
                 throw new DAException("DataAbstract service should be assigned.");
 
-            this.GetData(tableName, sql, additionalWhere, parameters, this.cq.Connection, this.cq.ServiceSchema, streamer);
+            this.GetData(tableName, sql, additionalWhere, parameters, this.fService.Connection, this.fService.ServiceSchema, streamer);
         }
 
         public void GetData(string tableName, string sql, DynamicWhere.WhereExpression additionalWhere, 
@@ -214,13 +214,13 @@ namespace BranoMex.DataAbstract.Server.Sql
                     InjectDynWhere(selectRequest.Source, additionalWhere);
 
                 var queryValidator = new QueryValidator(serviceSchema, connection, allowPrivateAccess);
-                queryValidator.Events = this.cq;
+                queryValidator.Events = this.fService;
 
                 // Validation runs before the SqlValidated handlers, so those handlers only ever
                 // see table references that passed validation.
                 queryValidator.Visit(selectRequest.Source);
                 
-                if (this.ct != null)
+                if (this.fSqlValidated != null)
                 {
                     var validationArgs = new SqlValidatedEventArgs();
                     var tableRefs = selectRequest.TableRefs;
@@ -228,20 +228,20 @@ namespace BranoMex.DataAbstract.Server.Sql
                         foreach (var tableRef in tableRefs)
                             validationArgs.TableNames.Add(tableRef.TableName);
  
-                    this.ct(this, validationArgs);
+                    this.fSqlValidated(this, validationArgs);
                 }
 
                 QuerySplitter.Split(selectRequest, connection);
                 var processor = new QueryProcessor(queryValidator.Connection, selectRequest, maxRecords);
                 // The handler is attached only for this run and detached afterwards. It is not
                 // detached if Process throws.
-                if (this.cs != null)
-                    processor.BeforeExecutingGetDataReader += this.cs;
+                if (this.fBeforeExecutingGetDataReader != null)
+                    processor.BeforeExecutingGetDataReader += this.fBeforeExecutingGetDataReader;
                 
                 processor.Process(selectRequest.Action);
 
-                if (this.cs != null)
-                    processor.BeforeExecutingGetDataReader -= this.cs;
+                if (this.fBeforeExecutingGetDataReader != null)
+                    processor.BeforeExecutingGetDataReader -= this.fBeforeExecutingGetDataReader;
                 
                 //Provide final schema for the result
                 using (var reader = selectRequest.ResultTable.CreateDataReader()) 
@@ -284,11 +284,11 @@ namespace BranoMex.DataAbstract.Server.Sql
     /// </summary>
     public class ValidateTableEventArgs : EventArgs
     {
-        private string cv;
-        public string TableName { get { return this.cv; } private set { this.cv = value; } }
+        private string fTableName;
+        public string TableName { get { return this.fTableName; } private set { this.fTableName = value; } }
 
-        private IAbstractConnection cw;
-        public IAbstractConnection Connection { get { return this.cw; } set { this.cw = value; } }
+        private IAbstractConnection fConnection;
+        public IAbstractConnection Connection { get { return this.fConnection; } set { this.fConnection = value; } }
 
         public ValidateTableEventArgs(string tableName) : this(tableName, null)
         {
@@ -296,8 +296,8 @@ namespace BranoMex.DataAbstract.Server.Sql
 
         public ValidateTableEventArgs(string tableName, IAbstractConnection connection)
         {
-            this.cv = tableName;
-            this.cw = connection;
+            this.fTableName = tableName;
+            this.fConnection = connection;
         }
     }
 }

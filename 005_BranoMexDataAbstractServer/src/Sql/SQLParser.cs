@@ -7,7 +7,7 @@ namespace BranoMex.DataAbstract.Server.Sql
     {
         private Tokenizer fParser;
         private Query fQuery;
-        private bool sc;
+        private bool fUnquotedIdentifierInUppercase;
         #region Utilities
 
         /// <summary>
@@ -1028,7 +1028,7 @@ namespace BranoMex.DataAbstract.Server.Sql
                 }
                 else if (fParser.TokVal == TokenKind.Identifier)
                 {
-                    if (sc)
+                    if (fUnquotedIdentifierInUppercase)
                     {
                         result += fParser.TokString.ToUpperInvariant();
                     }
@@ -1472,7 +1472,7 @@ namespace BranoMex.DataAbstract.Server.Sql
         /// </summary>
         public SQLParser()
         {
-            sc = false;
+            fUnquotedIdentifierInUppercase = false;
         }
         public SQLParser(string sql)
             : this()
@@ -1522,7 +1522,7 @@ namespace BranoMex.DataAbstract.Server.Sql
         /// as expression identifiers, function names and cast types. Table and column names in
         /// INSERT, UPDATE and DELETE are read through ParseDottedIdentifier and keep their case.
         /// </summary>
-        public Boolean UnquotedIdentifierInUppercase { get { return sc; } set { sc = value; } }
+        public Boolean UnquotedIdentifierInUppercase { get { return fUnquotedIdentifierInUppercase; } set { fUnquotedIdentifierInUppercase = value; } }
 
         public Query Query { get { return fQuery; } }
         /// <summary>

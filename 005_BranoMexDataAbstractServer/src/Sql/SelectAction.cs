@@ -11,10 +11,10 @@ namespace BranoMex.DataAbstract.Server.Sql
     /// </summary>
     public sealed class SelectAction : DASqlAction
     {
-        public override List<SelectItem> Items { get { return GetFirstLevelItems(this.cp);  } }
+        public override List<SelectItem> Items { get { return GetFirstLevelItems(this.fQuery);  } }
         private int fFieldCounter = 0;
 
-        private QueryExpression cp;
+        private QueryExpression fQuery;
 
         /// <summary>
         /// Returns a schema field describing one select expression. Any field already attached to
@@ -136,7 +136,7 @@ namespace BranoMex.DataAbstract.Server.Sql
 
         public SelectAction(QueryExpression source)
         {
-            this.cp = source;
+            this.fQuery = source;
             fFieldCounter = 0;
         }
 
@@ -148,9 +148,9 @@ namespace BranoMex.DataAbstract.Server.Sql
         {
             this.ResultTable.Columns.Clear();
 
-            bool needRelaxConstraints = CheckNeedRelaxConstraint(cp);
+            bool needRelaxConstraints = CheckNeedRelaxConstraint(fQuery);
 
-            var items = GetFirstLevelItems(cp);
+            var items = GetFirstLevelItems(fQuery);
             if (items == null)
                 return;
 
@@ -215,8 +215,8 @@ namespace BranoMex.DataAbstract.Server.Sql
 
         public QueryExpression Query
         {
-            set { this.cp = value; }
-            get { return this.cp; }
+            set { this.fQuery = value; }
+            get { return this.fQuery; }
         }
     }
 }
