@@ -1020,7 +1020,7 @@ namespace BranoMex.DataAbstract.Server
             // The adapter reads through IDataAbstractLocalServiceAccess, which calls
             // InternalGetData with allowPrivateAccess true. Non-public tables can therefore be
             // re-read here.
-            LocalDataAdapter da = new LocalDataAdapter((IDataAbstractLocalServiceAccess)this);
+            LocalDataAdapter da = new LocalDataAdapter(this);
 
             if (sender.Delta.Schema == null) 
 				return;
@@ -1999,7 +1999,7 @@ namespace BranoMex.DataAbstract.Server
             // it.
             fScriptDebugger = this.GetScriptDebugger();
 
-            fScriptDebugger?.Register(fScriptProvider as IScriptDebugProvider);
+            fScriptDebugger?.Register(fScriptProvider);
         }
 
         /// <summary>
@@ -2227,7 +2227,7 @@ namespace BranoMex.DataAbstract.Server
             // Handlers see the business processor as sender, which may be null. The processor's
             // own handler runs after them.
             BeforeGetTableDataEvent?.Invoke(e.BusinessProcessor, e);
-            (e.BusinessProcessor as BusinessProcessor)?.TriggerBeforeGetTableData(e);
+            e.BusinessProcessor?.TriggerBeforeGetTableData(e);
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace BranoMex.DataAbstract.Server
             get { return fSession.Timeout; }
         }
 
-        public IScriptSession Session { get { return this as IScriptSession; } }
+        public IScriptSession Session { get { return this; } }
 
         public void AddRole(string role)
         {
@@ -189,14 +189,14 @@ namespace BranoMex.DataAbstract.Server
 
         public DataAdapter CreateDataAdapter()
         {
-            LocalDataAdapter adapter = new LocalDataAdapter((IDataAbstractLocalServiceAccess)fOwner);
+            LocalDataAdapter adapter = new LocalDataAdapter(fOwner);
             adapter.DynamicSelect = true;
             return adapter;
         }
 
         public BaseCommand CreateCommandAdapter()
         {
-            return new LocalCommand((IDataAbstractLocalServiceAccess)fOwner);
+            return new LocalCommand(fOwner);
         }
     }
 }

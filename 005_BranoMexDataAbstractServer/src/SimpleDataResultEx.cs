@@ -36,7 +36,7 @@ namespace BranoMex.DataAbstract.Server
 			aSerializer.WriteUtf8String("Table", TableName);
 			// Rows go through the non-generic IList view, which the serializer walks using Count
 			// and the indexer.
-			aSerializer.WriteGenericArray("Rows", (IList)this, StreamingFormat.Utf8String);
+			aSerializer.WriteGenericArray("Rows", this, StreamingFormat.Utf8String);
 		}
 
 		// The rows carry no attributes, like a plain array.

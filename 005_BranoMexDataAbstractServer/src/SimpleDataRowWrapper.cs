@@ -42,7 +42,7 @@ namespace BranoMex.DataAbstract.Server
 			    // sees a null value.
 			    if (this.fOwner.Data[fIndex][i] == null)
 			    {
-			        serializer.WriteUtf8String(this.fOwner.FieldInfo[i].Name, (string) null);
+			        serializer.WriteUtf8String(this.fOwner.FieldInfo[i].Name, null);
 			        continue;
 			    }
 

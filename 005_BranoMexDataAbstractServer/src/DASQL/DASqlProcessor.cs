@@ -35,11 +35,11 @@ namespace BranoMex.DataAbstract.Server.DASQL {
 
       var orderByExpression = expression as OrderByQueryExpression;
       if (orderByExpression != null)
-        return GetSelectQueryFromExpression(orderByExpression.Query) as SelectExpression;
+        return GetSelectQueryFromExpression(orderByExpression.Query);
 
       var unionExpression = expression as UnionSelectExpression;
       if (unionExpression != null)
-        return GetSelectQueryFromExpression(unionExpression.Left) as SelectExpression;
+        return GetSelectQueryFromExpression(unionExpression.Left);
 
       return null;
     }

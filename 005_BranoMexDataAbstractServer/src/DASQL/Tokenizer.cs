@@ -178,16 +178,16 @@ namespace BranoMex.DataAbstract.Server.DASQL
 				}
 				// Any char above 127 except non-breaking space can start or continue a word, and
 				// such words are never checked against keywords.
-				if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c == '_') || (((int) c) > 127 && c != '\u00A0'))
+				if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c == '_') || (c > 127 && c != '\u00A0'))
 				{
 					bool nonAscii = false;
 					// Hyphens are allowed inside words, so a-b scans as one identifier, not a
 					// subtraction.
 					for (ix = s; ((((data[ix] >= 'A' && data[ix] <= 'Z') || (data[ix] >= '0' && data[ix] <= '9')) ||
 								  (data[ix] >= 'a' && data[ix] <= 'z')) || (data[ix] == '-')) || (data[ix] == '_') ||
-						 ((int) data[ix] > 127 && data[ix] != '\u00A0'); ix++)
+						 (data[ix] > 127 && data[ix] != '\u00A0'); ix++)
 					{
-						if ((int) data[ix] > 127) nonAscii = true;
+						if (data[ix] > 127) nonAscii = true;
 					}
 
 					count = ix - s;
