@@ -33,38 +33,38 @@ namespace BranoMex.DataAbstract.Server
     /// </summary>
     protected override string DatePart(string[] parameters)
     {
-      string v1 = parameters[0];
-      string v2 = parameters[1];
+      string date = parameters[0];
+      string unit = parameters[1];
 
-      switch (v2.ToUpperInvariant())
+      switch (unit.ToUpperInvariant())
       {
         case "SEC":
         case "SECOND":
-          v2 = "s";
+          unit = "s";
           break;
         case "MIN":
         case "MINUTE":
-          v2 = "n";
+          unit = "n";
           break;
         case "HOUR":
-          v2 = "h";
+          unit = "h";
           break;
         case "DAY":
-          v2 = "d";
+          unit = "d";
           break;
         case "WEEK":
-          v2 = "ww";
+          unit = "ww";
           break;
         case "MONTH":
-          v2 = "m";
+          unit = "m";
           break;
         case "YEAR":
-          v2 = "yyyy";
+          unit = "yyyy";
           break;
       }
 
       // For example, ("OrderDate", "min") gives DatePart("n", OrderDate).
-      return string.Format("DatePart(\"{0}\", {1})", v2, v1);
+      return string.Format("DatePart(\"{0}\", {1})", unit, date);
     }
 
     /// <summary>
@@ -175,36 +175,36 @@ namespace BranoMex.DataAbstract.Server
 
     protected override string DatePart(string[] parameters)
     {
-      string v1 = parameters[0];
-      string v2 = parameters[1];
+      string date = parameters[0];
+      string unit = parameters[1];
 
-      switch (v2.ToUpperInvariant())
+      switch (unit.ToUpperInvariant())
       {
         case "SEC":
         case "SECOND":
-          v2 = "SECOND";
+          unit = "SECOND";
           break;
         case "MIN":
         case "MINUTE":
-          v2 = "MINUTE";
+          unit = "MINUTE";
           break;
         case "HOUR":
-          v2 = "HOUR";
+          unit = "HOUR";
           break;
         case "DAY":
-          v2 = "DAY";
+          unit = "DAY";
           break;
         case "WEEK":
-          v2 = "WEEK";
+          unit = "WEEK";
           break;
         case "MONTH":
-          v2 = "MONTH";
+          unit = "MONTH";
           break;
         case "YEAR":
-          v2 = "YEAR";
+          unit = "YEAR";
           break;
       }
-      return string.Format("EXTRACT({0}, {1})", v2, v1);
+      return string.Format("EXTRACT({0}, {1})", unit, date);
     }
 
     protected override string AddTime(string[] parameters)
@@ -372,36 +372,36 @@ namespace BranoMex.DataAbstract.Server
 
     protected override string DatePart(string[] parameters)
     {
-      string v1 = parameters[0];
-      string v2 = parameters[1];
+      string date = parameters[0];
+      string unit = parameters[1];
 
-      switch (v2.ToUpperInvariant())
+      switch (unit.ToUpperInvariant())
       {
         case "SEC":
         case "SECOND":
-          v2 = "SECOND";
+          unit = "SECOND";
           break;
         case "MIN":
         case "MINUTE":
-          v2 = "MINUTE";
+          unit = "MINUTE";
           break;
         case "HOUR":
-          v2 = "HOUR";
+          unit = "HOUR";
           break;
         case "DAY":
-          v2 = "DAY";
+          unit = "DAY";
           break;
         case "WEEK":
-          v2 = "WEEK";
+          unit = "WEEK";
           break;
         case "MONTH":
-          v2 = "MONTH";
+          unit = "MONTH";
           break;
         case "YEAR":
-          v2 = "YEAR";
+          unit = "YEAR";
           break;
       }
-      return string.Format("EXTRACT({0}, {1})", v2, v1);
+      return string.Format("EXTRACT({0}, {1})", unit, date);
     }
 
     protected override string AddTime(string[] parameters)
@@ -518,63 +518,63 @@ namespace BranoMex.DataAbstract.Server
 
     protected override string DatePart(string[] parameters)
     {
-      string v1 = parameters[0],
-             v2 = parameters[1];
-      switch (v2.ToUpperInvariant())
+      string date = parameters[0],
+             unit = parameters[1];
+      switch (unit.ToUpperInvariant())
       {
         case "SEC":
         case "SECOND":
-          v2 = "SECOND";
+          unit = "SECOND";
           break;
         case "MIN":
         case "MINUTE":
-          v2 = "MINUTE";
+          unit = "MINUTE";
           break;
         case "HOUR":
-          v2 = "HOUR";
+          unit = "HOUR";
           break;
         case "DAY":
-          v2 = "DAY"; 
+          unit = "DAY"; 
           break;
         case "WEEK":
-          v2 = "WEEK";
+          unit = "WEEK";
           break;
         case "MONTH":
-          v2 = "MONTH";
+          unit = "MONTH";
           break;
         case "YEAR":
-          v2 = "YEAR"; 
+          unit = "YEAR"; 
           break;
       }
-      return string.Format("EXTRACT({0} FROM {1})", v2, v1);
+      return string.Format("EXTRACT({0} FROM {1})", unit, date);
     }
 
     protected override string AddTime(string[] parameters)
     {
       // Only sec, min and week are rewritten; other units are passed through in upper case.
-      string v1 = parameters[1],
-             v2 = parameters[2].ToUpperInvariant();
+      string amount = parameters[1],
+             unit = parameters[2].ToUpperInvariant();
 
       var part1 = FormatDateTime(new string[] { parameters[0] });
 
-      switch (v2)
+      switch (unit)
       {
         case "SEC":
-          v2 = "SECOND";
+          unit = "SECOND";
           break;
         case "MIN":
-          v2 = "MINUTE";
+          unit = "MINUTE";
           break;
         case "WEEK":
-          v2 = "DAY";
+          unit = "DAY";
           // Weeks become days by appending "*7" to the amount expression, so 3 weeks gives
           // DATEADD(3*7 DAY TO ...).
-          v1 += "*7";
+          amount += "*7";
           break;
       }
 
       // Order is amount, unit, then date, which differs from the parameter order.
-      return string.Format("DATEADD({0} {1} TO {2})", v1, v2, part1);
+      return string.Format("DATEADD({0} {1} TO {2})", amount, unit, part1);
     }
 
     protected override string Length(string[] parameters)
