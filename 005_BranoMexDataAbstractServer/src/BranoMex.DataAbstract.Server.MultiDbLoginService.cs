@@ -63,10 +63,10 @@ namespace BranoMex.DataAbstract.Server {
 		/// the result is whatever the new event args held when constructed.
 		/// </summary>
 		public virtual bool Login(string username, string password, string connectionName, out BranoMex.DataAbstract.Server.UserInfo userInfo) {
-			MultiDbLoginEventArgs tmp = new MultiDbLoginEventArgs(this, username, password, connectionName);
-			this.OnExecuteLogin(tmp);
-			userInfo = tmp.UserInfo;
-			return tmp.LoginSuccessful;
+			MultiDbLoginEventArgs loginArgs = new MultiDbLoginEventArgs(this, username, password, connectionName);
+			this.OnExecuteLogin(loginArgs);
+			userInfo = loginArgs.UserInfo;
+			return loginArgs.LoginSuccessful;
 		}
 		
 		/// <summary>

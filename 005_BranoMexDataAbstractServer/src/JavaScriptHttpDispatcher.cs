@@ -19,9 +19,9 @@ namespace BranoMex.DataAbstract.Server
 			{
 				// Copies the base list so the base array is never changed, then appends this
 				// assembly so its embedded scripts can be looked up.
-				var temp = new List<Assembly>(base.ResourceAssemblies);
-				temp.Add(Assembly.GetExecutingAssembly());
-				return temp.ToArray();
+				var assemblies = new List<Assembly>(base.ResourceAssemblies);
+				assemblies.Add(Assembly.GetExecutingAssembly());
+				return assemblies.ToArray();
 			}
 		}
 
