@@ -57,10 +57,10 @@ namespace BranoMex.DataAbstract.Server
 					out commandTimeout);
 			// Keys are case-insensitive, so a repeated key differing only in case makes Add throw.
 			parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			var sm = semParams.GetAllValues();
-			if (sm != null)
+			var values = semParams.GetAllValues();
+			if (values != null)
 			{
-				foreach (var pair in sm)
+				foreach (var pair in values)
 				{
 					parameters.Add(pair.Key, pair.Value);
 				}
