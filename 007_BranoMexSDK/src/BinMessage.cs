@@ -93,7 +93,7 @@ namespace BranoMex.SDK
     {
       BinMessage LResult = new BinMessage();
       LResult.CloneFrom(this);
-      return LResult as IMessage;
+      return LResult;
     }
 
     protected override void CloneFrom(Message message)

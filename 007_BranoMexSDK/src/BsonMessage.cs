@@ -142,7 +142,7 @@ namespace BranoMex.SDK
 			msg.bParamsAsArray = this.bParamsAsArray;
 			msg.bWrapResult = this.bWrapResult;
 
-			return msg as IMessage;
+			return msg;
 		}
 
 		public override Exception ReadException()

@@ -194,7 +194,7 @@ namespace BranoMex.SDK
     {
       ThreadDispatcher dispatcher = new ThreadDispatcher(this, disposeChannel, message, callback, userData);
       System.Threading.ThreadPool.QueueUserWorkItem(dispatcher.Work);
-      return dispatcher as IClientAsyncResult;
+      return dispatcher;
     }
 
     /// <summary>
@@ -325,7 +325,7 @@ namespace BranoMex.SDK
         // The callback runs after completion is visible, so calling EndDispatch from it does not
         // block.
         if (fCallback != null)
-          fCallback(this as IAsyncResult);
+          fCallback(this);
       }
 
       public IMessage Message

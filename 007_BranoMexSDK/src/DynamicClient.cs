@@ -164,9 +164,8 @@ namespace BranoMex.SDK
                 request.ClientID = this.message.ClientID;
 
                 IClientChannel channel = this.channel;
-                // If the channel does not implement IChannel, the cast passes null. A null message
-                // or channel throws before anything is sent.
-                request.InitializeMessage(channel as IChannel, this.serviceName, "", MessageType.QueryServiceInfo);
+                // A null message or channel throws before anything is sent.
+                request.InitializeMessage(channel, this.serviceName, "", MessageType.QueryServiceInfo);
                 request.FinalizeMessage();
                 // The steps must run in order: initialize, finalize, then dispatch. The Result is
                 // read from the same request object after Dispatch returns.

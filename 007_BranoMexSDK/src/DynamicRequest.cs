@@ -151,7 +151,7 @@ namespace BranoMex.SDK {
       }
 
       // Initialize
-      message.InitializeRequestMessage(_remoteService.Channel as IChannel, _remoteService.ServiceName, _methodName);
+      message.InitializeRequestMessage(_remoteService.Channel, _remoteService.ServiceName, _methodName);
 
       // prepare request message
       DynamicRequestParameterCollection parameters = Parameters;
@@ -198,7 +198,7 @@ namespace BranoMex.SDK {
       // Errors from Validate are thrown synchronously from BeginMakeRequest, not reported through
       // the callback.
       IMessage message = PrepareRequestMessage();
-      return _remoteService.Channel.AsyncDispatch( message, cb, state ) as IAsyncResult;
+      return _remoteService.Channel.AsyncDispatch( message, cb, state );
     }
     
     /// <summary>

@@ -34,7 +34,7 @@ namespace BranoMex.SDK
       : this()
     {
       // Added to the container so that disposing the container also stops polling.
-      container.Add(this as IComponent);
+      container.Add(this);
     }
 
     protected override void Dispose(bool disposing)
@@ -312,7 +312,7 @@ namespace BranoMex.SDK
       IActiveEventChannel tempActiveClientChannel = Channel as IActiveEventChannel;
       if (tempActiveClientChannel != null)
       {
-        tempActiveClientChannel.RegisterEventReceiver(this as IEventReceiver);
+        tempActiveClientChannel.RegisterEventReceiver(this);
         fActive = true;
       }
       else
@@ -334,7 +334,7 @@ namespace BranoMex.SDK
       IActiveEventChannel tempActiveClientChannel = Channel as IActiveEventChannel;
       if (tempActiveClientChannel != null)
       {
-        tempActiveClientChannel.UnregisterEventReceiver(this as IEventReceiver);
+        tempActiveClientChannel.UnregisterEventReceiver(this);
       }
 
       if (fTimer != null)
@@ -417,7 +417,7 @@ namespace BranoMex.SDK
           }
 
           IMessage message = Message.Clone();
-          message.InitializeMessageEx(Channel as IChannel, MessageType.Poll);
+          message.InitializeMessageEx(Channel, MessageType.Poll);
 
           message.WriteInt32("MaxMessageCount", fMaximumMessagesPerPoll);
           message.FinalizeMessage();
@@ -474,7 +474,7 @@ namespace BranoMex.SDK
         // Only Event messages can be dispatched; any other type throws.
         case MessageType.Event:
           if (SynchronizeControl != null)
-            SynchronizeControl.Invoke(new SyncEventHandler(SynchronizedDispatchEvent), new object[] { message as object });
+            SynchronizeControl.Invoke(new SyncEventHandler(SynchronizedDispatchEvent), new object[] { message });
           else
             DispatchEvent(message);
           break;
@@ -522,7 +522,7 @@ namespace BranoMex.SDK
         MethodInfo invokeMethod = eventSinkInfo.EventInvokerType.GetMethod("Invoke_" + message.MessageName,
           BindingFlags.Public | BindingFlags.Static);
 
-        invokeMethod.Invoke(null, new object[] { eventSinkInfo.Handlers, message as object });
+        invokeMethod.Invoke(null, new object[] { eventSinkInfo.Handlers, message });
       }
       else if (eventSinkInfo.CustomEventInvoker != null)
       {

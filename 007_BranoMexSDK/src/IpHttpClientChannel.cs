@@ -234,7 +234,7 @@ namespace BranoMex.SDK
             }
 
             // Notify the message that the request is about to be sent/ or intialized
-            response.InitializeRequest(httpRequest as IRequest);
+            response.InitializeRequest(httpRequest);
 
             // These handlers relay the send progress of the request to the channel's own transfer
             // events.
@@ -264,7 +264,7 @@ namespace BranoMex.SDK
                         try
                         {
                             // Let the message know we're reading
-                            response.InitializeRead(this as IChannel);
+                            response.InitializeRead(this);
 
                             // Notify the entire runtime
                             TriggerAfterReceiveStream(ref respStream);
@@ -285,7 +285,7 @@ namespace BranoMex.SDK
                         try
                         {
                             // Let the message know we're reading
-                            response.InitializeRead(this as IChannel);
+                            response.InitializeRead(this);
 
                             // The after-receive handlers may swap the stream, so the body is first
                             // copied into memory up to ContentLength; with no handlers the message
@@ -320,7 +320,7 @@ namespace BranoMex.SDK
                     UnhookConnectionEvents(httpResponse.DataConnection);
 
                     // Notify the message that was sent
-                    response.FinalizeRequest(httpRequest as IRequest);
+                    response.FinalizeRequest(httpRequest);
                 }
             }
         }

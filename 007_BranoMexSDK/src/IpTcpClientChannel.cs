@@ -226,7 +226,7 @@ namespace BranoMex.SDK
 					TriggerOnTransferStart(TransferDirection.Receive, length);
 					try
 					{
-						response.InitializeRead(this as IChannel);
+						response.InitializeRead(this);
 						if (HasAfterReceiveStream)
 						{
 							var ms = st.CopyStreamToStream(length);

@@ -115,7 +115,7 @@ namespace BranoMex.SDK
 				}
 
 				Stream st = new Binary();
-				response.InitializeRead(this as IChannel);
+				response.InitializeRead(this);
 				try
 				{
 					conn.CopyStreamToStream(st,

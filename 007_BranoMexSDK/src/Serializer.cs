@@ -408,14 +408,14 @@ namespace BranoMex.SDK {
             // Relies on ReadGenericArray, which here returns null unless a derived serializer
             // overrides it.
             if (IsGenericArray(type)) {
-                return ReadGenericArray(name, type, format) as object;
+                return ReadGenericArray(name, type, format);
             }
             if (type == typeof(object))
             {
                 return ReadVariant(name);
             }
             if (typeof (ICustomEnum).IsAssignableFrom(type)) {
-                 return ReadCustomEnum(name) as object;
+                 return ReadCustomEnum(name);
             }
             // Reads the supported type first and converts afterwards. Null is returned
             // unconverted, mirroring Write.

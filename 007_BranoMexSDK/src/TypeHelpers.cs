@@ -127,7 +127,7 @@ namespace BranoMex.SDK
 
     public static IEnumerable<PropertyInfo> GetAllProperties(Type type)
     {
-      return type.GetProperties(BindingFlags.Public | BindingFlags.Instance) as IEnumerable<PropertyInfo>;
+      return type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
     }
 
     public static bool IsMethodDefined(Type type, string methodName, bool inherit)

@@ -17,7 +17,7 @@ namespace BranoMex.SDK {
         /// with the form or container.
         /// </summary>
         public WinInetSuperHttpClientChannel(IContainer container) : this() {
-            container.Add(this as IComponent);
+            container.Add(this);
         }
 
         /// <summary>

@@ -297,7 +297,7 @@ namespace BranoMex.SDK.Rodl {
                     // Attribute groups are lower-cased and trimmed, matching the lower-cased
                     // filter lists. Every allow group must be present and no deny group may be.
                     // Example: allow {a,b} against "A, B, C" passes; against "a" fails.
-                    var attributes = (customAttributes.ToLower().Split(',') as IEnumerable<string>).Select(b => b.Trim()).ToList();
+                    var attributes = customAttributes.ToLower().Split(',').Select(b => b.Trim()).ToList();
                     if (fAllowServiceGroups != null) {
                         foreach (var item in fAllowServiceGroups)
                             if (!attributes.Contains(item))

@@ -22,7 +22,7 @@ namespace BranoMex.SDK.Rodl
         /// </summary>
         public override IList<string> GetItemList(bool includeAncestors)
         {
-            IList<string> stringList = new List<string>() as IList<string>;
+            IList<string> stringList = new List<string>();
 
             RodlServiceEntity entity = Owner as RodlServiceEntity;
             // An interface that is not owned by a service yields an empty list.

@@ -500,7 +500,7 @@ namespace BranoMex.SDK.Rodl
 
         public override void LoadFromJson	(JsonObject node)
         {
-            LoadFromJson(node, (RodlUse)null);
+            LoadFromJson(node, null);
         }
 		/// <summary>
 		/// With use null this fills the library's own header (name, ID, namespace, includes); with
