@@ -170,8 +170,7 @@ namespace BranoMex.SDK
                 // The steps must run in order: initialize, finalize, then dispatch. The Result is
                 // read from the same request object after Dispatch returns.
                 channel.Dispatch(request);
-                Binary result = (Binary)request.Read("Result", typeof(Binary), StreamingFormat.Default);
-                return result;
+                return (Binary)request.Read("Result", typeof(Binary), StreamingFormat.Default);
             }
         }
     }

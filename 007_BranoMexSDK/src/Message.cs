@@ -833,8 +833,7 @@ namespace BranoMex.SDK
 
                 // The base Validate always returns false, so this property is true only when a
                 // subclass overrides Validate.
-                bool lValidMessage = Validate(lString);
-                return lValidMessage;
+                return Validate(lString);
             }
         }
 

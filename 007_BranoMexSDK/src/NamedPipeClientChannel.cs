@@ -160,8 +160,7 @@ namespace BranoMex.SDK
 												BinHelpers.Int32FromBigEndianBuffer(buffer) :
 												BinHelpers.Int32FromBuffer(buffer));
 				st.Seek(0, SeekOrigin.Begin);
-				RodlLibrary lib = new RodlLibrary(st);
-				return lib;
+				return new RodlLibrary(st);
 			}
 		}
 	}

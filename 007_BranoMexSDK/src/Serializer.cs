@@ -552,8 +552,7 @@ namespace BranoMex.SDK {
             }
             // Passes the message and the isFromServer flag positionally, matching the signature
             // checked in GetExceptionConstructor.
-            var exc = constructor.Invoke(BindingFlags.Public | BindingFlags.CreateInstance, null, new object[] { message, isFromServer }, CultureInfo.InvariantCulture) as Exception;
-            return exc;
+            return constructor.Invoke(BindingFlags.Public | BindingFlags.CreateInstance, null, new object[] { message, isFromServer }, CultureInfo.InvariantCulture) as Exception;
         }
 
         private void ReadSerializableObjectData(ISerializable value) {

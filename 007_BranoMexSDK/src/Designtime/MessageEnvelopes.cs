@@ -25,9 +25,7 @@ namespace BranoMex.SDK.Designtime
 
         protected override CollectionEditor.CollectionForm CreateCollectionForm()
         {
-            CollectionEditor.CollectionForm result = base.CreateCollectionForm();
-
-            return result;
+            return base.CreateCollectionForm();
         }
     }
 

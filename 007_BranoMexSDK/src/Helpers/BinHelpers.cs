@@ -294,9 +294,7 @@ namespace BranoMex.SDK.Helpers
 		{
 			// There is no clamping or rounding, and Kind is ignored. A DateTime of
 			// 599264352000000000 ticks gives 0.0.
-			double days = (date.Ticks - 599264352000000000.0) / TICKS_PER_DAY;
-
-			return days;
+			return (date.Ticks - 599264352000000000.0) / TICKS_PER_DAY;
 		}
 
 	}
