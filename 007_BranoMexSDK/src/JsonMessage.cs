@@ -632,8 +632,7 @@ namespace BranoMex.SDK
       if (fId != null)
         this.RootObject.AddOrReplaceTextItem("id", new JsonString(fId));
       
-      // The constant serves only as the builder's initial capacity of 128 characters.
-      System.Text.StringBuilder sb = new StringBuilder(MESSAGE_TYPE_POLL);
+      System.Text.StringBuilder sb = new StringBuilder(128);
       JsonWriter writer = new JsonWriter(sb, fIndent);
       this.RootObject.Serialize(writer);
 			
