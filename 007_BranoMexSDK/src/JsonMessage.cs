@@ -643,16 +643,16 @@ namespace BranoMex.SDK
     {
       switch (code)
       {
-        case 2:
+        case MESSAGE_TYPE_EVENT:
           return MessageType.Event;
 
-        case 128:
+        case MESSAGE_TYPE_POLL:
           return MessageType.Poll;
 
-        case 129:
+        case MESSAGE_TYPE_POLLRESPONSE:
           return MessageType.PollResponse;
 
-        case 4:
+        case MESSAGE_TYPE_QUERYSERVICEINFO:
           return MessageType.QueryServiceInfo;
       }
       throw new SerializerException("Unsupported message type: " + code);
@@ -663,13 +663,13 @@ namespace BranoMex.SDK
       switch (type)
       {
         case MessageType.Event:
-          return 2;
+          return MESSAGE_TYPE_EVENT;
         case MessageType.Poll:
-          return 128;
+          return MESSAGE_TYPE_POLL;
         case MessageType.PollResponse:
-          return 129;
+          return MESSAGE_TYPE_POLLRESPONSE;
         case MessageType.QueryServiceInfo:
-          return 4;
+          return MESSAGE_TYPE_QUERYSERVICEINFO;
       }
       throw new SerializerException("Unsupported message type: " + type);
     }
