@@ -51,15 +51,15 @@ namespace BranoMex.SDK
         public IpSuperTcpClientChannel()
         {
             this.fTcpClient = new TcpClient();
-            base.TargetUri = BuildTargetUri("supertcp", "localhost", 0x1f97, "bin");
-            this.fPort = 0x1f97;
-            this.fHostname = "localhost";
+            base.TargetUri = BuildTargetUri("supertcp", DEFAULT_HOSTNAME, DEFAULT_PORT, "bin");
+            this.fPort = DEFAULT_PORT;
+            this.fHostname = DEFAULT_HOSTNAME;
             this.AutoReconnect = true;
             this.ReconnectTimeout = 500;
-            this.RequestTimeout = 0xea60;
+            this.RequestTimeout = DEFAULT_TIMEOUT;
             this.fMaxPackageSize = 0xa00000;
-            this.ConnectTimeout = 0x2710;
-            this.AckWaitTimeout = 0xea60;
+            this.ConnectTimeout = DEFAULT_CONNECT_TIMEOUT;
+            this.AckWaitTimeout = DEFAULT_TIMEOUT;
             this.UseEventThreadPool = true;
             this.fWaitingRequests = new List<WaitingRequest>();
             this.fEventReceiverList = new List<IEventReceiver>();
@@ -587,7 +587,7 @@ namespace BranoMex.SDK
             }
         }
 
-        [Category("Channel"), DefaultValue(0x1f97)]
+        [Category("Channel"), DefaultValue(DEFAULT_PORT)]
         public int Port
         {
             get
@@ -602,7 +602,7 @@ namespace BranoMex.SDK
             }
         }
 
-        [Category("Channel"), DefaultValue("localhost")]
+        [Category("Channel"), DefaultValue(DEFAULT_HOSTNAME)]
         public string Hostname
         {
             get
@@ -616,7 +616,7 @@ namespace BranoMex.SDK
             }
         }
 
-        [Category("Channel"), DefaultValue(0xea60)]
+        [Category("Channel"), DefaultValue(DEFAULT_TIMEOUT)]
         public int RequestTimeout
         {
             get
@@ -709,7 +709,7 @@ namespace BranoMex.SDK
             }
         }
 
-        [DefaultValue(0x2710), Category("Channel")]
+        [DefaultValue(DEFAULT_CONNECT_TIMEOUT), Category("Channel")]
         public int ConnectTimeout
         {
             get
@@ -769,7 +769,7 @@ namespace BranoMex.SDK
             }
         }
 
-        [DefaultValue(0xea60), Category("Channel")]
+        [DefaultValue(DEFAULT_TIMEOUT), Category("Channel")]
         public int AckWaitTimeout
         {
             get
@@ -804,7 +804,7 @@ namespace BranoMex.SDK
                 base.TargetUri = value;
                 this.fHostname = value.Host;
                 int port = value.Port;
-                this.fPort = (port > 0) ? port : 0x1f97;
+                this.fPort = (port > 0) ? port : DEFAULT_PORT;
                 this.SslOptions.Enabled = value.Scheme == "supertcps";
                 this.SslOptions.TargetHostName = value.Host;
             }
