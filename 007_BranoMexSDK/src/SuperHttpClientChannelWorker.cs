@@ -37,7 +37,7 @@ namespace BranoMex.SDK
     private const string DefaultUserAgent = "Remoting SDK for .NET Client";
 
     private const int DefaultConnectTimeout = 10000;
-    private const int DefaultLockTimeout = 10000;
+    private const int DefaultHttpTimeout = 10000;
     private const int DefaultRequestTimeout = 90000;
     private const int DefaultReconnectTimeout = 2000;
 
@@ -80,7 +80,7 @@ namespace BranoMex.SDK
       fConnectTimeout = DefaultConnectTimeout;
       // Requests wait 60000 ms by default rather than DefaultRequestTimeout.
       fRequestTimeout = 60000;
-      fHttpTimeout = DefaultLockTimeout;
+      fHttpTimeout = DefaultHttpTimeout;
       fMaxPackageSize = 10 * 1024 * 1024;
       fUseEventThreadPool = true;
       fUserAgent = DefaultUserAgent;
