@@ -121,8 +121,7 @@ namespace BranoMex.SDK
 
         public override void Setup()
         {
-            var th = this;
-            th.IsServer = false;
+            IsServer = false;
             connected = false;
             // Waiters on ConnectEvent block until SetupMainLoop signals.
             this.fConnectEvent.Reset();
@@ -136,17 +135,15 @@ namespace BranoMex.SDK
 
         protected override void SetupClientConnection()
         {
-            var th = this;
             var tempowner = fOwner;
-            if (tempowner == null || tempowner.ClientID == th.ClientId)
+            if (tempowner == null || tempowner.ClientID == ClientId)
                 return;
                 
-            tempowner.ClientID = th.ClientId;
+            tempowner.ClientID = ClientId;
         }
 
         protected override void TimerCallback(object state)
         {        
-            var th = this;
             var tempowner = fOwner;
             if (tempowner == null)
                 return;
@@ -157,13 +154,13 @@ namespace BranoMex.SDK
             if (tempowner.IdleTimeoutMinutes > 0)
             {
                 // Truncated to whole minutes: 4 min 59 s counts as 4.
-                int IdleTimeoutMin = (int)(DateTime.UtcNow - th.LastData).TotalMinutes;
+                int IdleTimeoutMin = (int)(DateTime.UtcNow - LastData).TotalMinutes;
 
                 if (IdleTimeoutMin >= tempowner.IdleTimeoutMinutes)
                 {
                     // Stops Done from reconnecting after an idle disconnect. Done clears it again.
                     fSkipReconnect = true;
-                    th.DataConnection.Disconnect();
+                    DataConnection.Disconnect();
                 }
             }
         }     
