@@ -31,18 +31,17 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     public override CodeCompileUnit GenerateCompileUnit()
     {
-      RodlIntfCodeProvider lProvider = this;
-      lProvider.AddDefaultClientNamespaces();
-      lProvider.AddUsedNamespaces();
+      AddDefaultClientNamespaces();
+      AddUsedNamespaces();
 
-      lProvider.GenerateArrays();
-      lProvider.GenerateEnums();
-      lProvider.GenerateStructs();
-      lProvider.GenerateExceptions();
+      GenerateArrays();
+      GenerateEnums();
+      GenerateStructs();
+      GenerateExceptions();
 
-      lProvider.GenerateEventSinks();
+      GenerateEventSinks();
 
-      lProvider.GenerateServiceInterfaces();
+      GenerateServiceInterfaces();
 
       return _codeUnit;
 
@@ -81,8 +80,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
     private void GenerateArrays()
     {
-      RodlIntfCodeProvider lProvider = this;
-      EntityCollection c = lProvider._sourceLibrary.Arrays;
+      EntityCollection c = _sourceLibrary.Arrays;
       if (c != null)
       {
         foreach (RodlArray lEntity in c)
@@ -90,44 +88,42 @@ namespace BranoMex.SDK.Rodl.CodeGen
           // An array without custom attributes gets no class of its own here. Only arrays that
           // carry custom attributes produce a partial ArrayType-derived class, which can hold the
           // attribute accessor overrides.
-          if ((!lProvider.IsCodeGenerationRequired(lEntity)) || (lEntity.CustomAttributes.Count == 0))
+          if ((!IsCodeGenerationRequired(lEntity)) || (lEntity.CustomAttributes.Count == 0))
           {
             continue;
           }
-          lProvider.GenerateArray(lEntity);
+          GenerateArray(lEntity);
         }
       }
     }
 
     private void GenerateArray(RodlArray entity)
     {
-      RodlIntfCodeProvider lProvider = this;
 			
       CodeTypeDeclaration lTypeDeclaration = new CodeTypeDeclaration(entity.Name);
-      TypeReference lElemTypeRef = lProvider.ResolveDataTypeToTypeReference(entity.ElementType);
+      TypeReference lElemTypeRef = ResolveDataTypeToTypeReference(entity.ElementType);
       lTypeDeclaration.BaseTypes.Add(new TypeReference("BranoMex.SDK.Types.ArrayType", lElemTypeRef));
       lTypeDeclaration.IsPartial = true;
 
       // Passes false because no activator class is generated for arrays.
-      lProvider.AddTypeSerializationAttributes(lTypeDeclaration, false);
-      lProvider.GenerateCustomAttributeHandlers(lTypeDeclaration, entity.CustomAttributes);
+      AddTypeSerializationAttributes(lTypeDeclaration, false);
+      GenerateCustomAttributeHandlers(lTypeDeclaration, entity.CustomAttributes);
 
       _codeNamespace.Types.Add(lTypeDeclaration);
     }
 
     private void GenerateEnums()
     {
-      RodlIntfCodeProvider lProvider = this;
-      EntityCollection c = lProvider._sourceLibrary.Enums;
+      EntityCollection c = _sourceLibrary.Enums;
       if (c != null)
       {
         foreach (RodlEnum lEntity in c)
         {
-          if (!lProvider.IsCodeGenerationRequired(lEntity))
+          if (!IsCodeGenerationRequired(lEntity))
           {
             continue;
           }
-          lProvider.GenerateEnum(lEntity);
+          GenerateEnum(lEntity);
         }
       }
     }
@@ -139,7 +135,6 @@ namespace BranoMex.SDK.Rodl.CodeGen
     private void GenerateEnum(RodlEnum entity)
     {
       
-      RodlIntfCodeProvider lProvider = this;
       
       CodeTypeDeclaration lTypeDeclaration = new CodeTypeDeclaration(entity.Name);
       
@@ -147,7 +142,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
       lTypeDeclaration.BaseTypes.Add(typeof(Int32));
       if (!_generateDefinitionsOnly)
         lTypeDeclaration.CustomAttributes.Add(new CodeAttributeDeclaration("BranoMex.SDK.Remotable"));
-      lProvider.AddObfuscationExcludeAttribute(lTypeDeclaration, true);
+      AddObfuscationExcludeAttribute(lTypeDeclaration, true);
 
 
       for (var i = 0; i < entity.Count; i++)
@@ -176,23 +171,22 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
     private void GenerateStructs()
     {
-      RodlIntfCodeProvider lProvider = this;
-      EntityCollection c = lProvider._sourceLibrary.Structs;
+      EntityCollection c = _sourceLibrary.Structs;
       if (c != null)
       {
         foreach (RodlStruct lEntity in c)
         {
-          if (!lProvider.IsCodeGenerationRequired(lEntity))
+          if (!IsCodeGenerationRequired(lEntity))
           {
             continue;
           }
           // The activator is generated next to the struct because the Remotable attribute added by
           // AddTypeSerializationAttributes names "<Struct>_Activator" as its ActivatorClass.
-          lProvider.GenerateStruct(lEntity);
+          GenerateStruct(lEntity);
 
           // Struct activator
           if (!_generateDefinitionsOnly)
-            lProvider.GenerateEntityActivator(lEntity);
+            GenerateEntityActivator(lEntity);
         }
       }
 
@@ -206,7 +200,6 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     private void GenerateStruct(RodlStruct entity)
     {
-      RodlIntfCodeProvider lProvider = this;
       
       CodeTypeDeclaration lTypeDeclaration = new CodeTypeDeclaration(entity.Name);
       lTypeDeclaration.IsClass = true;
@@ -214,9 +207,9 @@ namespace BranoMex.SDK.Rodl.CodeGen
       lTypeDeclaration.TypeAttributes = TypeAttributes.Public;
       
       // The base is the struct's ancestor when one is declared, otherwise ComplexType.
-      lTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.Types.ComplexType", "", ""));
-      lProvider.AddTypeSerializationAttributes(lTypeDeclaration, !_generateDefinitionsOnly);
-      lProvider.AddObfuscationExcludeAttribute(lTypeDeclaration, true);
+      lTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.Types.ComplexType", "", ""));
+      AddTypeSerializationAttributes(lTypeDeclaration, !_generateDefinitionsOnly);
+      AddObfuscationExcludeAttribute(lTypeDeclaration, true);
 
       if (entity.Abstract)
       {
@@ -239,7 +232,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
               CodeMemberField lStructField = new CodeMemberField();
               lStructField.Name = FIELD_PREFIX + lField.Name;
-              lStructField.Type = lProvider.ResolveDataTypeToTypeReference(lField.DataType);
+              lStructField.Type = ResolveDataTypeToTypeReference(lField.DataType);
               lStructField.Attributes = MemberAttributes.Private;
               lTypeDeclaration.Members.Add(lStructField);
               
@@ -267,11 +260,11 @@ namespace BranoMex.SDK.Rodl.CodeGen
               PropInfo lProperty = new PropInfo();
               lProperty.Name = lField.Name;
               lProperty.Attributes = System.CodeDom.MemberAttributes.Public;
-              lProperty.Type = lProvider.ResolveDataTypeToTypeReference(lField.DataType);
+              lProperty.Type = ResolveDataTypeToTypeReference(lField.DataType);
               lProperty.HasGet = true;
               lProperty.HasSet = true;
 
-              var lStreamFormat = lProvider.GetStreamingFormat(lField.DataType);
+              var lStreamFormat = GetStreamingFormat(lField.DataType);
               if (lStreamFormat != null)
               {
                 var lCDA = new CodeAttributeDeclaration("BranoMex.SDK.StreamAs");
@@ -299,10 +292,10 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
       if (!_generateDefinitionsOnly)
       {
-        lTypeDeclaration.Members.Add(lProvider.GenerateStructReadMethod(entity));
-        lTypeDeclaration.Members.Add(lProvider.GenerateStructWriteMethod(entity));
+        lTypeDeclaration.Members.Add(GenerateStructReadMethod(entity));
+        lTypeDeclaration.Members.Add(GenerateStructWriteMethod(entity));
       }
-      lProvider.GenerateCustomAttributeHandlers(lTypeDeclaration, entity.CustomAttributes);
+      GenerateCustomAttributeHandlers(lTypeDeclaration, entity.CustomAttributes);
 
       _codeNamespace.Types.Add(lTypeDeclaration);
     }
@@ -316,7 +309,6 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     private CodeMemberMethod GenerateStructWriteMethod(RodlStruct entity)
     {
-      RodlIntfCodeProvider lProvider = this;
 
       CodeMemberMethod lWriteMethod = new CodeMemberMethod();
       lWriteMethod.Name = "WriteComplex";
@@ -378,7 +370,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 continue;
               }
               lProcessedFields.Add(lField.Name, lField);
-              lConditionStatement.TrueStatements.Add(lProvider.GetSerializerWriterMethod(lField));
+              lConditionStatement.TrueStatements.Add(GetSerializerWriterMethod(lField));
             }
           }
           finally
@@ -405,7 +397,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
             {
               object lKey = lFieldsEnumerator.Current;
               RodlField lField = (RodlField) lProcessedFields[lKey];
-              lConditionStatement.FalseStatements.Add(lProvider.GetSerializerWriterMethod(lField));
+              lConditionStatement.FalseStatements.Add(GetSerializerWriterMethod(lField));
             }
           }
           finally
@@ -428,7 +420,6 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     private CodeMemberMethod GenerateStructReadMethod(RodlStruct entity)
     {
-      RodlIntfCodeProvider lProvider = this;
 
       CodeMemberMethod lReadMethod = new CodeMemberMethod();
       lReadMethod.Name = "ReadComplex";
@@ -485,7 +476,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
               lProcessedFields.Add(lField.Name, lField);
               // Assigns through the property, which raises TriggerPropertyChanged for each field
               // as it is read.
-              lConditionStatement.TrueStatements.Add(new CodeAssignStatement(lProvider.GetPropertyReference(lField.Name), lProvider.GetSerializerReaderMethod(lField)));
+              lConditionStatement.TrueStatements.Add(new CodeAssignStatement(GetPropertyReference(lField.Name), GetSerializerReaderMethod(lField)));
             }
           }
           finally
@@ -510,7 +501,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
             {
               object lKey = lFieldsEnumerator.Current;
               RodlField lField = (RodlField) lProcessedFields[lKey];
-              lConditionStatement.FalseStatements.Add(new CodeAssignStatement(lProvider.GetPropertyReference(lField.Name), lProvider.GetSerializerReaderMethod(lField)));
+              lConditionStatement.FalseStatements.Add(new CodeAssignStatement(GetPropertyReference(lField.Name), GetSerializerReaderMethod(lField)));
             }
           }
           finally
@@ -530,17 +521,16 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
     private void GenerateExceptions()
     {
-      RodlIntfCodeProvider lProvider = this;
-      EntityCollection c = lProvider._sourceLibrary.Exceptions;
+      EntityCollection c = _sourceLibrary.Exceptions;
       if (c != null)
       {
         foreach (RodlException lEntity in c)
         {
-          if (!lProvider.IsCodeGenerationRequired(lEntity))
+          if (!IsCodeGenerationRequired(lEntity))
           {
             continue;
           }
-          lProvider.GenerateException(lEntity);
+          GenerateException(lEntity);
         }
       }
 
@@ -553,16 +543,15 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     private void GenerateException(RodlException entity)
     {
-      RodlIntfCodeProvider lProvider = this;
 
       CodeTypeDeclaration lTypeDeclaration = new CodeTypeDeclaration(entity.Name);
       lTypeDeclaration.IsClass = true;
       lTypeDeclaration.IsPartial = true;
-      lTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.Types.ServerException", "", ""));
+      lTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.Types.ServerException", "", ""));
       if (!_generateDefinitionsOnly)
         lTypeDeclaration.CustomAttributes.Add(new CodeAttributeDeclaration("BranoMex.SDK.Remotable"));
 
-      lProvider.AddObfuscationExcludeAttribute(lTypeDeclaration, true);
+      AddObfuscationExcludeAttribute(lTypeDeclaration, true);
 
       CodeConstructor lBaseConstruct = new CodeConstructor();
       lBaseConstruct.Attributes = MemberAttributes.Public;
@@ -607,17 +596,17 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
               CodeMemberField lExceptionField = new CodeMemberField();
               lExceptionField.Name = FIELD_PREFIX + lParameter.Name;
-              lExceptionField.Type = lProvider.ResolveDataTypeToTypeReference(lParameter.DataType);
+              lExceptionField.Type = ResolveDataTypeToTypeReference(lParameter.DataType);
               lTypeDeclaration.Members.Add(lExceptionField);
 
               PropInfo lProperty = new PropInfo();
               lProperty .Name = lParameter.Name;
               lProperty .Attributes = MemberAttributes.Public;
-              lProperty .Type = lProvider.ResolveDataTypeToTypeReference(lParameter.DataType);
+              lProperty .Type = ResolveDataTypeToTypeReference(lParameter.DataType);
               lProperty .HasGet = true;
               lProperty .HasSet = true;
 
-              var lStreamFormat = lProvider.GetStreamingFormat(lParameter.DataType);
+              var lStreamFormat = GetStreamingFormat(lParameter.DataType);
               if (lStreamFormat != null)
               {
                 var lCDA = new CodeAttributeDeclaration("BranoMex.SDK.StreamAs");
@@ -647,24 +636,23 @@ namespace BranoMex.SDK.Rodl.CodeGen
           }
         }
       }
-      lProvider.GenerateCustomAttributeHandlers(lTypeDeclaration, entity.CustomAttributes);
+      GenerateCustomAttributeHandlers(lTypeDeclaration, entity.CustomAttributes);
       _codeNamespace.Types.Add(lTypeDeclaration);
 
     }
 
     private void GenerateEventSinks()
     {
-      RodlIntfCodeProvider lProvider = this;
-      EntityCollection c = lProvider._sourceLibrary.EventSinks;
+      EntityCollection c = _sourceLibrary.EventSinks;
       if (c != null)
       {
         foreach (RodlEventSink lEntity in c)
         {
-          if (!lProvider.IsCodeGenerationRequired(lEntity))
+          if (!IsCodeGenerationRequired(lEntity))
           {
             continue;
           }
-          lProvider.GenerateEventSink(lEntity);
+          GenerateEventSink(lEntity);
         }
       }
     }
@@ -677,13 +665,12 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     void GenerateEventSink(RodlEventSink entity)
     {
-      RodlIntfCodeProvider lProvider = this;
 
       CodeTypeDeclaration lInterfaceTypeDeclaration = new CodeTypeDeclaration("I" + entity.Name);
       lInterfaceTypeDeclaration.IsInterface = true;
-      lInterfaceTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.IROEventSink", "I", ""));
+      lInterfaceTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.IROEventSink", "I", ""));
 
-      lProvider.AddObfuscationExcludeAttribute(lInterfaceTypeDeclaration, true);
+      AddObfuscationExcludeAttribute(lInterfaceTypeDeclaration, true);
 
       CodeAttributeDeclaration lEventSinkAttribute = new CodeAttributeDeclaration("BranoMex.SDK.EventSink");
       lEventSinkAttribute.Arguments.Add(new CodeAttributeArgument("Name", new CodePrimitiveExpression(entity.Name)));
@@ -693,9 +680,9 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
       CodeTypeDeclaration lHandlersTypeDeclaration = new CodeTypeDeclaration(entity.Name + "_EventSinkInvoker");
       lHandlersTypeDeclaration.IsClass = true;
-      lHandlersTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.EventSinkInvoker", "", "_EventSinkInvoker"));
+      lHandlersTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.EventSinkInvoker", "", "_EventSinkInvoker"));
 
-      lProvider.AddObfuscationExcludeAttribute(lHandlersTypeDeclaration, true);
+      AddObfuscationExcludeAttribute(lHandlersTypeDeclaration, true);
 
       RodlInterface lInterface = entity.DefaultInterface;
       if (lInterface != null)
@@ -719,7 +706,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 {
                   foreach (RodlParameter lParameter in c)
                   {
-                    TypeReference lParameterTypeRef = lProvider.ResolveDataTypeToTypeReference(lParameter.DataType);
+                    TypeReference lParameterTypeRef = ResolveDataTypeToTypeReference(lParameter.DataType);
                     CodeParameterDeclarationExpression lParam;
                     lParam = new CodeParameterDeclarationExpression(lParameterTypeRef, lParameter.Name);
                     // Event sinks support only input parameters. Any other direction, including a
@@ -745,7 +732,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
               lMethodDeclaration.Attributes = MemberAttributes.Public| MemberAttributes.Static;
               lMethodDeclaration.Parameters.Add(new CodeParameterDeclarationExpression(typeof(RO.IROEventSinkHandlers), EVENT_HANDLERS_PARAMETER));
               lMethodDeclaration.Parameters.Add(new CodeParameterDeclarationExpression(typeof(RO.IMessage), MESSAGE_PARAMETER));
-              lProvider.AddObfuscationExcludeAttribute(lMethodDeclaration, true);
+              AddObfuscationExcludeAttribute(lMethodDeclaration, true);
 
               // Counts the parameters that need disposal so the ObjectDisposer is created with
               // exactly that capacity.
@@ -756,7 +743,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 {
                   foreach (RodlParameter lParameter in c)
                   {
-                    if (lProvider.IsParameterDisposerNeeded(lParameter))
+                    if (IsParameterDisposerNeeded(lParameter))
                       disposersNeeded++;
                   }
                 }
@@ -786,8 +773,8 @@ namespace BranoMex.SDK.Rodl.CodeGen
                   // receives the same instances.
                   foreach (RodlParameter lParameter in c)
                   {   
-                    TypeReference lParameterTypeRef = lProvider.ResolveDataTypeToTypeReference(lParameter.DataType);
-                    lMethodStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lParameter.Name, lProvider.GetMessageReaderMethod(lParameter, new CodeVariableReferenceExpression(MESSAGE_PARAMETER))));
+                    TypeReference lParameterTypeRef = ResolveDataTypeToTypeReference(lParameter.DataType);
+                    lMethodStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lParameter.Name, GetMessageReaderMethod(lParameter, new CodeVariableReferenceExpression(MESSAGE_PARAMETER))));
                   }
                 }
               }
@@ -798,7 +785,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 {
                   foreach (RodlParameter lParameter in c)
                   {
-                    lProvider.AddParameterDisposer(lMethodStatements, lParameter);
+                    AddParameterDisposer(lMethodStatements, lParameter);
                   }
                 }
               }
@@ -847,21 +834,20 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
     private void GenerateServiceInterfaces()
     {
-      RodlIntfCodeProvider lProvider = this;
       // Library attributes are read once and shared by every service's proxies.
-      IDictionary<string, string> lLibraryAttributes = lProvider.GetCustomLibraryAttributes();
-      EntityCollection c = lProvider._sourceLibrary.Services;
+      IDictionary<string, string> lLibraryAttributes = GetCustomLibraryAttributes();
+      EntityCollection c = _sourceLibrary.Services;
       if (c != null)
       {
 
         foreach (RodlService lEntity in c)
         {
-          if (!lProvider.IsCodeGenerationRequired(lEntity))
+          if (!IsCodeGenerationRequired(lEntity))
           {
             continue;
           }
-          lProvider.GenerateServiceSyncInterface(lEntity, lLibraryAttributes);
-          lProvider.GenerateServiceAsyncInterface(lEntity, lLibraryAttributes);
+          GenerateServiceSyncInterface(lEntity, lLibraryAttributes);
+          GenerateServiceAsyncInterface(lEntity, lLibraryAttributes);
         }
       }
     }
@@ -875,21 +861,20 @@ namespace BranoMex.SDK.Rodl.CodeGen
     void GenerateServiceSyncInterface(RodlService entity, IDictionary<string, string> libraryAttributes)
     {
       
-      RodlIntfCodeProvider lProvider = this;
 
       CodeTypeDeclaration lInterfaceTypeDeclaration = new CodeTypeDeclaration("I" + entity.Name);
       lInterfaceTypeDeclaration.IsInterface = true;
-      lInterfaceTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.IROService", "I", ""));
+      lInterfaceTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.IROService", "I", ""));
       CodeTypeDeclaration lProxyTypeDeclaration = new CodeTypeDeclaration(entity.Name + "_Proxy");
       lProxyTypeDeclaration.IsClass = true;
       lProxyTypeDeclaration.IsPartial = true;
-      lProxyTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.Proxy", "", "_Proxy"));
+      lProxyTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.Proxy", "", "_Proxy"));
       lProxyTypeDeclaration.BaseTypes.Add(lInterfaceTypeDeclaration.Name);
 
       GenerateInterfaceNameProperty(entity, lProxyTypeDeclaration);
       GenerateServiceProxyConstructors(lProxyTypeDeclaration);
 
-      IDictionary<string, string> lServiceAttributes = lProvider.GetServiceCustomAttributes(entity);
+      IDictionary<string, string> lServiceAttributes = GetServiceCustomAttributes(entity);
 
       RodlInterface lInterface = entity.DefaultInterface;
       if (lInterface != null)
@@ -924,7 +909,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 {
                   foreach (RodlParameter lParameter in c)
                   {
-                    TypeReference lParameterTypeRef = lProvider.ResolveDataTypeToTypeReference(lParameter.DataType);
+                    TypeReference lParameterTypeRef = ResolveDataTypeToTypeReference(lParameter.DataType);
                     
                     
                     
@@ -971,8 +956,8 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
               // Attributes are set before InitializeRequestMessage. The matching ClearAttributes
               // runs in finally, so it runs even when dispatch throws.
-              lProvider.SetOperationAttributes(lTryStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
-              lTryStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(LOCAL_MESSAGE), "InitializeRequestMessage", lProvider.GetPropertyReference("ClientChannel"), new CodePrimitiveExpression(lOperation.OwnerLibrary.Name), lProvider.GetPropertyReference("ActiveInterfaceName"), new CodePrimitiveExpression(lOperation.Name)));
+              SetOperationAttributes(lTryStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
+              lTryStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(LOCAL_MESSAGE), "InitializeRequestMessage", GetPropertyReference("ClientChannel"), new CodePrimitiveExpression(lOperation.OwnerLibrary.Name), GetPropertyReference("ActiveInterfaceName"), new CodePrimitiveExpression(lOperation.Name)));
 
               {
                 EntityCollection c = lOperation.Items;
@@ -983,14 +968,14 @@ namespace BranoMex.SDK.Rodl.CodeGen
                     // Only in and in-out parameters are written, in the order they are declared in
                     // the definition.
                     if (lParameter.ParamFlag == ParamFlags.In || lParameter.ParamFlag == ParamFlags.InOut)
-                      lTryStatements.Add(lProvider.GetMessageWriterMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
+                      lTryStatements.Add(GetMessageWriterMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
                   }
                 }
               }
 
 
               lTryStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(LOCAL_MESSAGE), "FinalizeMessage"));
-              lTryStatements.Add(new CodeMethodInvokeExpression(lProvider.GetPropertyReference("ClientChannel"), "Dispatch", new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
+              lTryStatements.Add(new CodeMethodInvokeExpression(GetPropertyReference("ClientChannel"), "Dispatch", new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
 
               // Return value
               String lResultName = null;
@@ -1002,8 +987,8 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 // This is to avoid conflicts with parameters that have the same name.
                 while (lOperation.Items.FindEntity(lResultName) != null)
                   lResultName = "_" + lResultName;
-                TypeReference lParameterTypeRef = lProvider.ResolveDataTypeToTypeReference(lOperation.Result.DataType);
-                lTryStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lResultName, lProvider.GetMessageReaderMethod(lOperation.Result, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
+                TypeReference lParameterTypeRef = ResolveDataTypeToTypeReference(lOperation.Result.DataType);
+                lTryStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lResultName, GetMessageReaderMethod(lOperation.Result, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
               }
 
               // Parameters
@@ -1014,7 +999,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                   foreach (RodlParameter lParameter in c)
                   {
                     if (lParameter.ParamFlag == ParamFlags.Out || lParameter.ParamFlag == ParamFlags.InOut)
-                      lTryStatements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression(lParameter.Name), lProvider.GetMessageReaderMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
+                      lTryStatements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression(lParameter.Name), GetMessageReaderMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
                   }
                 }
               }
@@ -1024,7 +1009,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
               // ClearAttributes is emitted only when SetAttributes was, because both use the same
               // count test.
-              lProvider.ClearOperationAttributes(lFinallyStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
+              ClearOperationAttributes(lFinallyStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
               lFinallyStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeThisReferenceExpression(), CLEAR_MESSAGE), new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
 
 
@@ -1044,7 +1029,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
       if (!_generateDefinitionsOnly)
       {
         _codeNamespace.Types.Add(lProxyTypeDeclaration);
-        lProvider.GenerateServiceCoClass("Co" + entity.Name, lProxyTypeDeclaration.Name, lInterfaceTypeDeclaration.Name);
+        GenerateServiceCoClass("Co" + entity.Name, lProxyTypeDeclaration.Name, lInterfaceTypeDeclaration.Name);
       }
     }
 
@@ -1054,23 +1039,22 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     void GenerateServiceAsyncInterface(RodlService entity, IDictionary<string, string> libraryAttributes)
     {
-      RodlIntfCodeProvider lProvider = this;
 
       CodeTypeDeclaration lInterfaceTypeDeclaration = new CodeTypeDeclaration("I" + entity.Name + "_Async");
       lInterfaceTypeDeclaration.IsInterface = true;
       // The base is the sync base interface name with "_Async" appended, so a service ancestor
       // must also have an async interface.
-      lInterfaceTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.IROService", "I", "") + "_Async");
+      lInterfaceTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.IROService", "I", "") + "_Async");
       CodeTypeDeclaration lProxyTypeDeclaration = new CodeTypeDeclaration(entity.Name + "_AsyncProxy");
       lProxyTypeDeclaration.IsClass = true;
       lProxyTypeDeclaration.IsPartial = true;
-      lProxyTypeDeclaration.BaseTypes.Add(lProvider.FindEntityAncestor(entity, "BranoMex.SDK.AsyncProxy", "", "_AsyncProxy"));
+      lProxyTypeDeclaration.BaseTypes.Add(FindEntityAncestor(entity, "BranoMex.SDK.AsyncProxy", "", "_AsyncProxy"));
       lProxyTypeDeclaration.BaseTypes.Add(lInterfaceTypeDeclaration.Name);
 
       GenerateInterfaceNameProperty(entity, lProxyTypeDeclaration);
       GenerateServiceProxyConstructors(lProxyTypeDeclaration);
 
-      IDictionary<string, string>  lServiceAttributes = lProvider.GetServiceCustomAttributes(entity);
+      IDictionary<string, string>  lServiceAttributes = GetServiceCustomAttributes(entity);
 
       RodlInterface lInterface = entity.DefaultInterface;
       if (lInterface != null)
@@ -1127,7 +1111,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                 {
                   foreach (RodlParameter lParameter in c)
                   {
-                    TypeReference lParameterTypeRef = lProvider.ResolveDataTypeToTypeReference(lParameter.DataType);
+                    TypeReference lParameterTypeRef = ResolveDataTypeToTypeReference(lParameter.DataType);
                     lParam = new CodeParameterDeclarationExpression(lParameterTypeRef, lParameter.Name);
                     switch (lParameter.ParamFlag)
                     {
@@ -1193,8 +1177,8 @@ namespace BranoMex.SDK.Rodl.CodeGen
               var lTryStatements = lTryCatchStatemnt.TryStatements;
               var lCatchStatements = lCatchClause.Statements;
 
-              lProvider.SetOperationAttributes(lTryStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
-              lTryStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(LOCAL_MESSAGE), "InitializeRequestMessage", lProvider.GetPropertyReference("ClientChannel"), new CodePrimitiveExpression(lOperation.OwnerLibrary.Name), lProvider.GetPropertyReference("ActiveInterfaceName"), new CodePrimitiveExpression(lOperation.Name)));
+              SetOperationAttributes(lTryStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
+              lTryStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(LOCAL_MESSAGE), "InitializeRequestMessage", GetPropertyReference("ClientChannel"), new CodePrimitiveExpression(lOperation.OwnerLibrary.Name), GetPropertyReference("ActiveInterfaceName"), new CodePrimitiveExpression(lOperation.Name)));
 
               {
                 EntityCollection c = lOperation.Items;
@@ -1203,15 +1187,15 @@ namespace BranoMex.SDK.Rodl.CodeGen
                   foreach (RodlParameter lParameter in c)
                   {
                     if (lParameter.ParamFlag == ParamFlags .In || lParameter.ParamFlag == ParamFlags.InOut)
-                      lTryStatements.Add(lProvider.GetMessageWriterMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
+                      lTryStatements.Add(GetMessageWriterMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
                   }
                 }
               }
               
               lTryStatements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression(LOCAL_MESSAGE), "FinalizeMessage"));
-              lTryStatements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(lProvider.GetPropertyReference("ClientChannel"), "AsyncDispatch", new CodeVariableReferenceExpression(LOCAL_MESSAGE), new CodeArgumentReferenceExpression(CALLBACK), new CodeArgumentReferenceExpression(USER_DATA))));
+              lTryStatements.Add(new CodeMethodReturnStatement(new CodeMethodInvokeExpression(GetPropertyReference("ClientChannel"), "AsyncDispatch", new CodeVariableReferenceExpression(LOCAL_MESSAGE), new CodeArgumentReferenceExpression(CALLBACK), new CodeArgumentReferenceExpression(USER_DATA))));
 
-              lProvider.ClearOperationAttributes(lCatchStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
+              ClearOperationAttributes(lCatchStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
               lCatchStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeThisReferenceExpression(), CLEAR_MESSAGE), new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
               lCatchStatements.Add(new CodeThrowExceptionStatement(new CodeVariableReferenceExpression("ex")));
 
@@ -1233,8 +1217,8 @@ namespace BranoMex.SDK.Rodl.CodeGen
                   // matches a parameter name.
                   while (lOperation.Items.FindEntity(lResultName) != null)
                     lResultName = "_" + lResultName;
-                  TypeReference lParameterTypeRef = lProvider.ResolveDataTypeToTypeReference(lOperation.Result.DataType);
-                  lTryStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lResultName, lProvider.GetMessageReaderMethod(lOperation.Result, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
+                  TypeReference lParameterTypeRef = ResolveDataTypeToTypeReference(lOperation.Result.DataType);
+                  lTryStatements.Add(new CodeVariableDeclarationStatement(lParameterTypeRef, lResultName, GetMessageReaderMethod(lOperation.Result, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
                 }
                 {
                   EntityCollection c = lOperation.Items;
@@ -1243,7 +1227,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
                     foreach (RodlParameter lParameter in c)
                     {
                       if (lParameter.ParamFlag == ParamFlags.Out || lParameter.ParamFlag == ParamFlags.InOut)
-                        lTryStatements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression(lParameter.Name), lProvider.GetMessageReaderMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
+                        lTryStatements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression(lParameter.Name), GetMessageReaderMethod(lParameter, new CodeVariableReferenceExpression(LOCAL_MESSAGE))));
                     }
                   }
                 }
@@ -1252,7 +1236,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
 
                 // End always clears attributes and releases the message in finally. This completes
                 // the cleanup that Begin skipped on success.
-                lProvider.ClearOperationAttributes(lFinallyStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
+                ClearOperationAttributes(lFinallyStatements, libraryAttributes, lServiceAttributes, lOperationAttributes);
                 lFinallyStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeThisReferenceExpression(), CLEAR_MESSAGE), new CodeVariableReferenceExpression(LOCAL_MESSAGE)));
               }
 
@@ -1305,7 +1289,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
       {
         _codeNamespace.Types.Add(lProxyTypeDeclaration);
 
-        lProvider.GenerateServiceCoClass("Co" + entity.Name + "Async", lProxyTypeDeclaration.Name, lInterfaceTypeDeclaration.Name);
+        GenerateServiceCoClass("Co" + entity.Name + "Async", lProxyTypeDeclaration.Name, lInterfaceTypeDeclaration.Name);
       }
     }
 
@@ -1487,7 +1471,6 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     private void SetOperationAttributes(CodeStatementCollection initializationStatements, IDictionary<string, string> libraryAttributes, IDictionary<string, string> serviceAttributes, IDictionary<string, string> operationAttributes)
     {
-      RodlIntfCodeProvider lProvider = this;
       Int32 lCount = libraryAttributes.Count + serviceAttributes.Count + operationAttributes.Count;
       if (lCount <= 0) { return; }
 
@@ -1524,7 +1507,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
       var invoke = new CodeMethodInvokeExpression(
         new CodeVariableReferenceExpression(LOCAL_MESSAGE),
         "SetAttributes",
-        lProvider.GetPropertyReference("ClientChannel"),
+        GetPropertyReference("ClientChannel"),
 	new CodeArrayCreateExpression(typeof(System.String), names),
 	new CodeArrayCreateExpression(typeof(System.String), values));
       
@@ -1537,14 +1520,13 @@ namespace BranoMex.SDK.Rodl.CodeGen
     /// </summary>
     private void ClearOperationAttributes(CodeStatementCollection finalizationStatements, IDictionary<string, string> libraryAttributes, IDictionary<string, string> serviceAttributes, IDictionary<string, string> operationAttributes)
     {
-      RodlIntfCodeProvider lProvider = this;
       Int32 lCount = libraryAttributes.Count + serviceAttributes.Count + operationAttributes.Count;
       if (lCount <= 0) { return; }
 
       finalizationStatements.Add(new CodeMethodInvokeExpression(
         new CodeVariableReferenceExpression(LOCAL_MESSAGE),
         "ClearAttributes",
-        lProvider.GetPropertyReference("ClientChannel")));
+        GetPropertyReference("ClientChannel")));
     }
 
     private IDictionary<string, string> GetCustomLibraryAttributes()
