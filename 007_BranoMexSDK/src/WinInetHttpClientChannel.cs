@@ -183,11 +183,10 @@ namespace BranoMex.SDK
 
         private void CopyStreamToStream(Stream source, Stream destination, TransferDirection direction, long length)
         {
-            var me = this;
-            me.TriggerOnTransferStart(direction, length);
+            TriggerOnTransferStart(direction, length);
             StreamHelpers.CopyStreamToStream(source, destination, (int)length);
-            me.TriggerOnTransferProgress(direction, length);
-            me.TriggerOnTransferEnd(direction);
+            TriggerOnTransferProgress(direction, length);
+            TriggerOnTransferEnd(direction);
         }
 
 
@@ -197,15 +196,14 @@ namespace BranoMex.SDK
         /// </summary>
         protected override void IntDispatch(Stream request, IMessage response)
         {
-            var me = this;
-            me.TriggerBeforeSendStream(ref request);
+            TriggerBeforeSendStream(ref request);
 
             // The message may change these credentials and add headers in InitializeRequest, so
             // the request below reads them from the wrapper rather than from the channel fields.
-            var req = new RequestWrapper(me.TargetUrl) { UsesAuthentication = _usesAuthentication, AuthUsername = _authUsername, AuthPassword = _authPassword };
+            var req = new RequestWrapper(TargetUrl) { UsesAuthentication = _usesAuthentication, AuthUsername = _authUsername, AuthPassword = _authPassword };
             response.InitializeRequest(req);
 
-            var r = (HttpWebRequest)WebRequest.Create(me.TargetUrl);
+            var r = (HttpWebRequest)WebRequest.Create(TargetUrl);
 
             r.UserAgent = _userAgent;
             r.Method = "POST";
@@ -262,14 +260,14 @@ namespace BranoMex.SDK
             // must stay at or below 2147483 for the product to fit in an int.
             if (_timeoutEnabled) r.Timeout = _timeout * 1000;
 
-            me.OnHaveRequest(r);
+            OnHaveRequest(r);
 
             // ContentLength was taken from the whole stream, so it is rewound to send every byte
             // whatever position earlier steps left it at.
             request.Seek(0, SeekOrigin.Begin);
             using (Stream reqStream = r.GetRequestStream())
             {
-                me.CopyStreamToStream(request, reqStream, TransferDirection.Send, request.Length);
+                CopyStreamToStream(request, reqStream, TransferDirection.Send, request.Length);
             }
 
             WebResponse response2;
@@ -286,7 +284,7 @@ namespace BranoMex.SDK
                 if (response2 == null) throw;
             }
 
-            me.OnHaveResponse(r, response2);
+            OnHaveResponse(r, response2);
 
             try
             {
@@ -294,10 +292,10 @@ namespace BranoMex.SDK
                 // and reading starts at position 0.
                 Stream data = new MemoryStream();
                 using (Stream respStream = response2.GetResponseStream())
-                    me.CopyStreamToStream(respStream, data, TransferDirection.Receive, response2.ContentLength);
+                    CopyStreamToStream(respStream, data, TransferDirection.Receive, response2.ContentLength);
                 data.Seek(0, SeekOrigin.Begin);
 
-                me.TriggerAfterReceiveStream(ref data);
+                TriggerAfterReceiveStream(ref data);
 
                 response.InitializeRead(this);
                 try
@@ -320,7 +318,6 @@ namespace BranoMex.SDK
 
         RodlLibrary IRodlAccess.RetrieveRodl()
         {
-            var me = this;
             var r = (HttpWebRequest)HttpWebRequest.Create(new Uri(TargetUri, "rodl"));
 
             r.UserAgent = _userAgent;
@@ -328,11 +325,11 @@ namespace BranoMex.SDK
             r.KeepAlive = false;
             if (_timeoutEnabled) r.Timeout = _timeout * 1000;
 
-            me.OnHaveRequest(r);
+            OnHaveRequest(r);
 
             var response = r.GetResponse();
 
-            me.OnHaveResponse(r, response);
+            OnHaveResponse(r, response);
 
             return new RodlLibrary(response.GetResponseStream());
         }
