@@ -847,14 +847,14 @@ namespace BranoMex.SDK
             /// </summary>
             public void Trigger(object sender, EventArgs e)
             {
-                bool flag = false;
+                bool retry = false;
                 do
                 {
-                    List<IpSuperTcpClientChannel.WaitingRequest> fWaitingRequests;
+                    List<IpSuperTcpClientChannel.WaitingRequest> waitingRequests;
                     try
                     {
-                        fWaitingRequests = this.fOwner.fWaitingRequests;
-                        lock (fWaitingRequests)
+                        waitingRequests = this.fOwner.fWaitingRequests;
+                        lock (waitingRequests)
                         {
                             this.fOwner.fWaitingRequests.Remove(this.fRequest);
                         }
@@ -878,11 +878,11 @@ namespace BranoMex.SDK
                     }
                     catch (SessionNotFoundException exception)
                     {
-                        bool flag2;
-                        this.fOwner.TriggerOnLoginNeeded(exception, out flag2);
-                        if (flag2)
+                        bool loginSuccessful;
+                        this.fOwner.TriggerOnLoginNeeded(exception, out loginSuccessful);
+                        if (loginSuccessful)
                         {
-                            flag = true;
+                            retry = true;
                         }
                         else
                         {
@@ -891,16 +891,16 @@ namespace BranoMex.SDK
                     }
                     catch (Exception exception2)
                     {
-                        this.fOwner.TriggerOnException(exception2, out flag);
-                        if (!flag)
+                        this.fOwner.TriggerOnException(exception2, out retry);
+                        if (!retry)
                         {
                             this.fException = exception2;
                         }
                     }
-                    if (flag)
+                    if (retry)
                     {
-                        fWaitingRequests = this.fOwner.fWaitingRequests;
-                        lock (fWaitingRequests)
+                        waitingRequests = this.fOwner.fWaitingRequests;
+                        lock (waitingRequests)
                         {
                             SuperTcpClientWorker worker = this.fOwner.fWorker;
                             if (worker == null)
@@ -916,7 +916,7 @@ namespace BranoMex.SDK
                         return;
                     }
                 }
-                while (flag);
+                while (retry);
                 // Clearing the request is what makes IsCompleted true. It must happen before the
                 // wait handle is set, so a waiter woken by the handle sees a completed result.
                 this.fRequest = null;
