@@ -224,11 +224,10 @@ namespace BranoMex.SDK
             {
                 throw new SuperChannelException("No connection available");
             }
-            List<WaitingRequest> fWaitingRequests = this.fWaitingRequests;
             // Sending and adding to the list happen under one lock. A reply that arrives before
             // the request is listed would otherwise find no entry in IncomingData and fail with
             // "Unknown target".
-            lock (fWaitingRequests)
+            lock (this.fWaitingRequests)
             {
                 // Package id 0 is passed to SendPackage, and the id it returns is the one the
                 // reply is matched on.
@@ -249,7 +248,6 @@ namespace BranoMex.SDK
 
         protected internal virtual void IncomingData(SuperTcpPackage package)
         {
-            List<WaitingRequest> fWaitingRequests;
             // A negative id marks a package the server pushed as an event. A non-negative id is a
             // reply to one of our requests.
             if (package.Id < 0)
@@ -259,8 +257,7 @@ namespace BranoMex.SDK
             else
             {
                 WaitingRequest request = null;
-                fWaitingRequests = this.fWaitingRequests;
-                lock (fWaitingRequests)
+                lock (this.fWaitingRequests)
                 {
                     // The search runs from newest to oldest and stops at the first matching id.
                     for (int i = this.fWaitingRequests.Count - 1; i >= 0; i--)
@@ -298,7 +295,6 @@ namespace BranoMex.SDK
 
         RodlLibrary IRodlAccess.RetrieveRodl()
         {
-            List<WaitingRequest> fWaitingRequests;
             this.Active = true;
             SuperTcpClientWorker worker = this.fWorker;
             if (worker == null)
@@ -317,8 +313,7 @@ namespace BranoMex.SDK
             input.Position = 0L;
             input.Read(buffer, 0, buffer.Length);
             WaitingRequest item = null;
-            fWaitingRequests = this.fWaitingRequests;
-            lock (fWaitingRequests)
+            lock (this.fWaitingRequests)
             {
                 int id = worker.SendPackage(0, buffer);
                 item = new WaitingRequest(id);
@@ -332,8 +327,7 @@ namespace BranoMex.SDK
             }
             finally
             {
-                fWaitingRequests = this.fWaitingRequests;
-                lock (fWaitingRequests)
+                lock (this.fWaitingRequests)
                 {
                     // The entry is removed even if the wait throws, so a reply arriving afterwards
                     // cannot match a request that was given up.
@@ -377,7 +371,6 @@ namespace BranoMex.SDK
 
         protected override void IntDispatch(Stream request, IMessage response)
         {
-            List<WaitingRequest> fWaitingRequests;
             this.TriggerBeforeSendStream(ref request);
             byte[] buffer = new byte[(int) request.Length];
             request.Position = 0L;
@@ -388,8 +381,7 @@ namespace BranoMex.SDK
             {
                 throw new SuperChannelException("No connection available");
             }
-            fWaitingRequests = this.fWaitingRequests;
-            lock (fWaitingRequests)
+            lock (this.fWaitingRequests)
             {
                 int id = worker.SendPackage(0, buffer);
                 item = new WaitingRequest(id);
@@ -401,8 +393,7 @@ namespace BranoMex.SDK
             }
             finally
             {
-                fWaitingRequests = this.fWaitingRequests;
-                lock (fWaitingRequests)
+                lock (this.fWaitingRequests)
                 {
                     this.fWaitingRequests.Remove(item);
                 }
@@ -491,8 +482,7 @@ namespace BranoMex.SDK
         /// </summary>
         internal void UnknownNoAck(int id, byte errorCode)
         {
-            List<WaitingRequest> fWaitingRequests = this.fWaitingRequests;
-            lock (fWaitingRequests)
+            lock (this.fWaitingRequests)
             {
                 WaitingRequest request = null;
                 for (int i = this.fWaitingRequests.Count - 1; i >= 0; i--)
@@ -850,11 +840,9 @@ namespace BranoMex.SDK
                 bool retry = false;
                 do
                 {
-                    List<IpSuperTcpClientChannel.WaitingRequest> waitingRequests;
                     try
                     {
-                        waitingRequests = this.fOwner.fWaitingRequests;
-                        lock (waitingRequests)
+                        lock (this.fOwner.fWaitingRequests)
                         {
                             this.fOwner.fWaitingRequests.Remove(this.fRequest);
                         }
@@ -899,8 +887,7 @@ namespace BranoMex.SDK
                     }
                     if (retry)
                     {
-                        waitingRequests = this.fOwner.fWaitingRequests;
-                        lock (waitingRequests)
+                        lock (this.fOwner.fWaitingRequests)
                         {
                             SuperTcpClientWorker worker = this.fOwner.fWorker;
                             if (worker == null)
