@@ -211,11 +211,11 @@ namespace BranoMex.SDK
             {
                 message.ClientID = Guid.NewGuid();
             }
-            Stream stream2 = message.GetStream();
-            this.TriggerBeforeSendStream(ref stream2);
-            byte[] buffer = new byte[(int) stream2.Length];
-            stream2.Position = 0L;
-            stream2.Read(buffer, 0, buffer.Length);
+            Stream stream = message.GetStream();
+            this.TriggerBeforeSendStream(ref stream);
+            byte[] buffer = new byte[(int) stream.Length];
+            stream.Position = 0L;
+            stream.Read(buffer, 0, buffer.Length);
             // The request bytes are copied once and kept, so a retry can resend exactly what was
             // first sent without rebuilding the message.
             AsyncDispatcher result = new AsyncDispatcher(this, message, callback, userData, buffer);
@@ -342,10 +342,10 @@ namespace BranoMex.SDK
             {
                 throw new SuperChannelTimeoutException();
             }
-            Stream stream2 = new MemoryStream(item.ResultData);
-            this.TriggerAfterReceiveStream(ref stream2);
-            stream2.Position = 0L;
-            return new RodlLibrary(stream2);
+            Stream stream = new MemoryStream(item.ResultData);
+            this.TriggerAfterReceiveStream(ref stream);
+            stream.Position = 0L;
+            return new RodlLibrary(stream);
         }
 
         protected virtual void Deactivate()
@@ -416,11 +416,11 @@ namespace BranoMex.SDK
             // The event is closed only on success. The error paths throw before reaching this
             // line.
             item.Event.Close();
-            Stream stream2 = new MemoryStream(item.ResultData);
-            this.TriggerAfterReceiveStream(ref stream2);
-            stream2.Position = 0L;
+            Stream stream = new MemoryStream(item.ResultData);
+            this.TriggerAfterReceiveStream(ref stream);
+            stream.Position = 0L;
             response.InitializeRead(this);
-            response.ReadFromStream(stream2);
+            response.ReadFromStream(stream);
         }
 
         public void RegisterEventReceiver(IEventReceiver receiver)
@@ -745,16 +745,16 @@ namespace BranoMex.SDK
         {
             get
             {
-                SuperTcpClientWorker fWorker = this.fWorker;
-                if (fWorker == null)
+                SuperTcpClientWorker worker = this.fWorker;
+                if (worker == null)
                 {
                     return false;
                 }
                 // Reads the worker's state under the worker's own lock. It returns false when no
                 // worker exists.
-                lock (fWorker)
+                lock (worker)
                 {
-                    return fWorker.Connected;
+                    return worker.Connected;
                 }
             }
         }
@@ -969,13 +969,13 @@ namespace BranoMex.SDK
                         // The handle is created lazily under a lock. If the dispatch has already
                         // completed by then, it is created already signalled, so a caller who asks
                         // for it late does not block forever.
-                        ManualResetEvent event2 = new ManualResetEvent(false);
-                        this.fWaitHandle = event2;
+                        ManualResetEvent waitHandle = new ManualResetEvent(false);
+                        this.fWaitHandle = waitHandle;
                         if (this.IsCompleted)
                         {
-                            event2.Set();
+                            waitHandle.Set();
                         }
-                        return event2;
+                        return waitHandle;
                     }
                 }
             }

@@ -272,10 +272,10 @@ namespace BranoMex.SDK
         {
             // Rewound so callers read the message from its first byte, including any envelope
             // headers.
-            Stream fStream = new MemoryStream();
-            WriteToStream(fStream);
-            fStream.Seek(0, SeekOrigin.Begin);
-            return fStream;
+            Stream stream = new MemoryStream();
+            WriteToStream(stream);
+            stream.Seek(0, SeekOrigin.Begin);
+            return stream;
 		}
 
 		/// <summary>

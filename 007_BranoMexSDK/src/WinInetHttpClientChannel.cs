@@ -270,29 +270,29 @@ namespace BranoMex.SDK
                 CopyStreamToStream(request, reqStream, TransferDirection.Send, request.Length);
             }
 
-            WebResponse response2;
+            WebResponse webResponse;
             try
             {
                 // HTTP error statuses raise WebException but still carry a response whose body the
                 // message must read. The exception is rethrown only when there is no response,
                 // such as a connection failure or a timeout.
-                response2 = r.GetResponse();
+                webResponse = r.GetResponse();
             }
             catch (WebException e)
             {
-                response2 = e.Response;
-                if (response2 == null) throw;
+                webResponse = e.Response;
+                if (webResponse == null) throw;
             }
 
-            OnHaveResponse(r, response2);
+            OnHaveResponse(r, webResponse);
 
             try
             {
                 // The reply is buffered in memory so TriggerAfterReceiveStream can swap the stream
                 // and reading starts at position 0.
                 Stream data = new MemoryStream();
-                using (Stream respStream = response2.GetResponseStream())
-                    CopyStreamToStream(respStream, data, TransferDirection.Receive, response2.ContentLength);
+                using (Stream respStream = webResponse.GetResponseStream())
+                    CopyStreamToStream(respStream, data, TransferDirection.Receive, webResponse.ContentLength);
                 data.Seek(0, SeekOrigin.Begin);
 
                 TriggerAfterReceiveStream(ref data);
@@ -312,7 +312,7 @@ namespace BranoMex.SDK
             finally
             {
                 // Always closed, even on failure, so the connection is freed for reuse.
-                response2.Close();
+                webResponse.Close();
             }
         }
 
