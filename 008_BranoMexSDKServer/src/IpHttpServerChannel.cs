@@ -24,7 +24,7 @@ namespace BranoMex.SDK.Server
     private const int DEFAULT_PORT = 8099;
     private readonly SslConnectionFactory fSslOptions = new SslConnectionFactory();
     private readonly System.Collections.Generic.List<Connection> fConnections = new System.Collections.Generic.List<Connection>();
-    private HttpServer fServer;
+    private ConnectionServer fServer;
 
     public IpHttpServerChannel()
     {
@@ -42,7 +42,7 @@ namespace BranoMex.SDK.Server
 
     protected override void DoOpen()
     {
-      var server = new HttpServer(this);
+      var server = new ConnectionServer(ServeConnection);
       server.Port = Port;
       server.Open();
       fServer = server;
@@ -106,21 +106,6 @@ namespace BranoMex.SDK.Server
         lock (fConnections)
           fConnections.Remove(connection);
         connection.Close();
-      }
-    }
-
-    private class HttpServer : BranoMex.InternetPack.Server
-    {
-      private readonly IpHttpServerChannel fOwner;
-
-      public HttpServer(IpHttpServerChannel owner)
-      {
-        fOwner = owner;
-      }
-
-      protected override void HandleConnection(Connection connection)
-      {
-        fOwner.ServeConnection(connection);
       }
     }
 

@@ -21,7 +21,7 @@ namespace BranoMex.SDK.Server
   [DefaultProperty("Port")]
   public class IpSuperHttpServerChannel : SuperHttpServerChannel
   {
-    private HttpServer fServer;
+    private ConnectionServer fServer;
 
     [DefaultValue(8099)]
     public int Port { get; set; } = 8099;
@@ -31,7 +31,7 @@ namespace BranoMex.SDK.Server
 
     protected override void OpenHttpChannel()
     {
-      var server = new HttpServer(this);
+      var server = new ConnectionServer(ServeConnection, "SuperHttp channel");
       server.Port = Port;
       server.Open();
       fServer = server;
@@ -144,22 +144,6 @@ namespace BranoMex.SDK.Server
 
       public readonly ManualResetEvent Answered = new ManualResetEvent(false);
       public byte[] Reply;
-    }
-
-    private class HttpServer : BranoMex.InternetPack.Server
-    {
-      private readonly IpSuperHttpServerChannel fOwner;
-
-      public HttpServer(IpSuperHttpServerChannel owner)
-      {
-        fOwner = owner;
-      }
-
-      protected override void HandleConnection(Connection connection)
-      {
-        var thread = new Thread(() => fOwner.ServeConnection(connection)) { IsBackground = true, Name = "SuperHttp channel" };
-        thread.Start();
-      }
     }
   }
 }

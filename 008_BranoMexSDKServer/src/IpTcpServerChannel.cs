@@ -19,7 +19,7 @@ namespace BranoMex.SDK.Server
   public class IpTcpServerChannel : ServerChannel, ISecureConnectionChannel
   {
     private readonly SslConnectionFactory fSslOptions = new SslConnectionFactory();
-    private TcpServer fServer;
+    private ConnectionServer fServer;
 
     [DefaultValue(8090)]
     public int Port { get; set; } = 8090;
@@ -32,7 +32,7 @@ namespace BranoMex.SDK.Server
 
     protected override void DoOpen()
     {
-      var server = new TcpServer(this);
+      var server = new ConnectionServer(ServeConnection, "Tcp channel");
       server.Port = Port;
       server.Open();
       fServer = server;
@@ -77,22 +77,6 @@ namespace BranoMex.SDK.Server
       finally
       {
         connection.Close();
-      }
-    }
-
-    private class TcpServer : BranoMex.InternetPack.Server
-    {
-      private readonly IpTcpServerChannel fOwner;
-
-      public TcpServer(IpTcpServerChannel owner)
-      {
-        fOwner = owner;
-      }
-
-      protected override void HandleConnection(Connection connection)
-      {
-        var thread = new System.Threading.Thread(() => fOwner.ServeConnection(connection)) { IsBackground = true, Name = "Tcp channel" };
-        thread.Start();
       }
     }
   }
