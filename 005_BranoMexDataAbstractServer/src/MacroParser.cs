@@ -190,11 +190,14 @@ namespace BranoMex.DataAbstract.Server
         private string ExecuteMacro(MacroProcedure macro)
         {
             // Moves past the macro name so that an opening parenthesis can be detected.
+            var namePosition = this._parser.CurrentTokenPosition;
             this._parser.Next();
 
-            // A macro with no parenthesis is called with an empty argument list.
+            // A macro with no parenthesis is called with an empty argument list; the parser goes
+            // back to the macro name, which the caller then moves past.
             if (this._parser.CurrentToken != Token.OpenRound)
             {
+                this._parser.CurrentTokenPosition = namePosition;
                 this.CheckParameters(macro, 0);
                 return macro.Callback(EmptyStringArray);
             }
@@ -223,9 +226,7 @@ namespace BranoMex.DataAbstract.Server
                 this._parser.Next();
             }
 
-            // Consumes the closing parenthesis so the caller resumes after the call.
-            this._parser.Next();
-
+            // The closing parenthesis stays the current token; the caller moves past it.
             this.CheckParameters(macro, paramList.Count);
 
             return macro.Callback(paramList.ToArray());
@@ -239,8 +240,8 @@ namespace BranoMex.DataAbstract.Server
             MacroProcedure macro;
             if (this._macros.TryGetValue(name, out macro))
             {
-                // ExecuteMacro has already advanced past the call, unlike the variable branch,
-                // which advances here.
+                // Like every branch here, ExecuteMacro leaves the last token of the call current,
+                // and the caller moves past it.
                 identifier += this.ExecuteMacro(macro);
                 return true;
             }
@@ -248,7 +249,6 @@ namespace BranoMex.DataAbstract.Server
             MacroVariable variable;
             if (this._variables.TryGetValue(name, out variable))
             {
-                this._parser.Next();
                 identifier += variable.Value;
                 return true;
             }

@@ -90,6 +90,39 @@ namespace BranoMex.Tests.DataAbstractServer
     }
 
     [Theory]
+    [InlineData("NPGSQL.NET")]
+    [InlineData("MYSQL.NET")]
+    public void MacroTakesAMacroCallOrAVariableAsItsArgument(string driver)
+    {
+      Configuration.LoadFromResource();
+      string driverName;
+      DataProviderInfo provider;
+      DatabaseProfile databaseProfile;
+      IDictionary<string, string> parameters;
+      int timeout = 30;
+      ConnectionStringParser.Parse(driver + "?Server=127.0.0.1;Database=bmsample;UserID=bmsample;Password=bmsample",
+        out driverName, out provider, out databaseProfile, out parameters, ref timeout);
+      var macroProcessor = databaseProfile.MacroProcessor;
+      macroProcessor.AddVariable("column").Value = "name";
+      using (DbConnection connection = provider.GetFactory().CreateConnection())
+      {
+        connection.ConnectionString = ConnectionStringParser.BuildProviderConnectionString(provider, parameters);
+        connection.Open();
+        using (DbCommand command = connection.CreateCommand())
+        {
+          command.CommandText = macroProcessor.Eval("SELECT {UpperCase(Trim(name))}, {UpperCase(column)}, {DatePart(Date, YEAR)}, UPPER(name) FROM customers WHERE id = 2");
+          using (DbDataReader reader = command.ExecuteReader())
+          {
+            Assert.True(reader.Read());
+            Assert.Equal(reader.GetString(3), reader.GetString(0));
+            Assert.Equal(reader.GetString(3), reader.GetString(1));
+            Assert.Equal(DateTime.Today.Year, Convert.ToInt32(reader.GetValue(2)));
+          }
+        }
+      }
+    }
+
+    [Theory]
     [InlineData("PostgreSQL", "SELECT UPPER(NAME), current_timestamp, EXTRACT(year FROM D) FROM t WHERE char_length(NAME) > 3 AND c = 'it\\'s'")]
     [InlineData("MySql", "SELECT UPPER(NAME), CURRENT_TIMESTAMP(6), YEAR(D) FROM t WHERE LENGTH(NAME) > 3 AND c = 'it\\'s'")]
     [InlineData("MSSQL", "SELECT upper(NAME), GetDate(), DATEPART(YEAR, D) FROM t WHERE len(NAME) > 3 AND c = 'it\\'s'")]
