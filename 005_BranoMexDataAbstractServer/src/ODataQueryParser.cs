@@ -183,9 +183,9 @@ namespace BranoMex.DataAbstract.Server
         #region ODataFilterParser stuff
 
         /// <summary>
-        /// Precedence from lowest to highest is and/or, then comparisons, then + and -, then *, /
-        /// and mod. All binary levels are left-associative, and "and" and "or" share one level, so
-        /// "a or b and c" groups as "(a or b) and c".
+        /// Precedence from lowest to highest is or, and, then comparisons, then + and -, then *, /
+        /// and mod. The right side of "or" is parsed as a whole expression, so "a or b and c"
+        /// groups as "a or (b and c)"; the other binary levels are left-associative.
         /// </summary>
         static ODataFilter ParseFilterExpression(ODataFilterParser p)
         {
@@ -199,7 +199,7 @@ namespace BranoMex.DataAbstract.Server
                     case ODataToken.OperatorAnd:
                         ODataBinaryOperator op = p.Curr == ODataToken.OperatorOr ? ODataBinaryOperator.Or : ODataBinaryOperator.And;
                         p.Next();
-                        ODataFilter rhs = ParseFilterCompareExpression(p);
+                        ODataFilter rhs = op == ODataBinaryOperator.Or ? ParseFilterExpression(p) : ParseFilterCompareExpression(p);
                         lhs = new ODataBinary(lhs, rhs, op);
                         break;
 
