@@ -16,8 +16,9 @@ namespace BranoMex.SDK.Server
     #region Construction
 
     /// <summary>
-    /// The owner must be an AsyncTcpServer, or the cast throws InvalidCastException. Its Owner
-    /// becomes the channel that all settings and registration go through.
+    /// The owner must be a SuperTcpServer or an AsyncTcpServer, or the cast throws
+    /// InvalidCastException. Its Owner becomes the channel that all settings and registration go
+    /// through.
     /// </summary>
     public SuperTcpServerChannelWorker(object owner)
       : base(owner)
@@ -25,7 +26,7 @@ namespace BranoMex.SDK.Server
       _waitingAckPackages = new Dictionary<int, SuperTcpEventPackage>(16);
       _isInEventQueue = false;
       _queueSyncRoot = new object();
-      _ownerChannel = ((AsyncTcpServer)owner).Owner;
+      _ownerChannel = owner is SuperTcpServer ? ((SuperTcpServer)owner).Owner : ((AsyncTcpServer)owner).Owner;
     }
 
     #endregion

@@ -83,6 +83,26 @@ namespace BranoMex.Tests.Channels
     {
       return new IpSuperTcpClientChannel { Hostname = "127.0.0.1", Port = Port };
     }
+
+    /// <summary>The channel's SuperTcpServer, opened on a port of its own, answers the call too.</summary>
+    [Fact]
+    public void SuperTcpServerOfTheChannelAnswersTheCall()
+    {
+      var port = ServerTestHelpers.FreePort();
+      using (var server = new SuperTcpServer((SuperTcpServerChannel)Server.ServerChannel) { Port = port })
+      {
+        server.Open();
+        var channel = new IpSuperTcpClientChannel { Hostname = "127.0.0.1", Port = port };
+        try
+        {
+          Assert.Equal(5, Sum(channel, 2));
+        }
+        finally
+        {
+          channel.Dispose();
+        }
+      }
+    }
   }
 
   [Collection("Network server")]
