@@ -1220,20 +1220,18 @@ namespace BranoMex.DataAbstract.Server.DASQL
             var result = ParseSelectPrimary();
             while (_parser.Token == TokenKind.Intersect)
             {
-                // INTERSECT is represented as a UnionSelectExpression node placed at this level of
-                // precedence.
-                UnionSelectExpression union = new UnionSelectExpression(result.Position);
-                union.Left = result;
+                IntersectQueryTermExpression intersect = new IntersectQueryTermExpression(result.Position);
+                intersect.Left = result;
                 _parser.Next();
                 if (_parser.Token == TokenKind.All)
                 {
-                    union.All = true;
+                    intersect.All = true;
                     _parser.Next();
                 }
                 if (_parser.Token == TokenKind.Corresponding)
-                    union.Corresponding = ParseCorresponding();
-                union.Right = ParseSelectPrimary();
-                result = union;
+                    intersect.Corresponding = ParseCorresponding();
+                intersect.Right = ParseSelectPrimary();
+                result = intersect;
             }
             return result;
         }

@@ -1243,26 +1243,26 @@ namespace BranoMex.DataAbstract.Server.Sql
         }
 
         /// <summary>
-        /// INTERSECT binds tighter than UNION and EXCEPT and groups to the left. Its node is a
-        /// UnionSelect placed at the position of the left operand.
+        /// INTERSECT binds tighter than UNION and EXCEPT and groups to the left. Its node is an
+        /// IntersectQueryTerm placed at the position of the left operand.
         /// </summary>
         private QueryExpression ParseSelectTerm()
         {
             QueryExpression result = ParseSelectPrimary();
             while (fParser.TokVal == TokenKind.Intersect)
             {
-                UnionSelect uni = new UnionSelect(result.Position);
-                uni.Left = result;
+                IntersectQueryTerm inter = new IntersectQueryTerm(result.Position);
+                inter.Left = result;
                 fParser.Next();
                 if (fParser.TokVal == TokenKind.All)
                 {
-                    uni.All = true;
+                    inter.All = true;
                     fParser.Next();
                 }
                 if (fParser.TokVal == TokenKind.Corresponding)
-                    uni.Corresponding = ParseCorresponding();
-                uni.Right = ParseSelectPrimary();
-                result = uni;
+                    inter.Corresponding = ParseCorresponding();
+                inter.Right = ParseSelectPrimary();
+                result = inter;
             }
             return result;
         }

@@ -46,6 +46,12 @@ namespace BranoMex.Tests.DataAbstractServer
     }
 
     [Fact]
+    public void DASqlKeepsIntersectApartFromUnion()
+    {
+      Assert.Contains(" INTERSECT ", SQLParser.Parse("SELECT city FROM Customers WHERE id = 1 INTERSECT SELECT city FROM Customers WHERE id = 3").ToString());
+    }
+
+    [Fact]
     public void DASqlReadsHexLiterals()
     {
       Assert.Contains("= 31", SQLParser.Parse("SELECT name FROM Customers WHERE id = X'1F'").ToString());
