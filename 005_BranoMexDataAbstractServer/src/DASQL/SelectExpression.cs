@@ -50,11 +50,11 @@ namespace BranoMex.DataAbstract.Server.DASQL {
 				}
 			}
 
-			// The clauses are appended in the order where, having, group by; each element writes
+			// The clauses are appended in the order where, group by, having; each element writes
 			// its own keyword.
 			if (WhereClause != null) WhereClause.Reconstruct(builder);
-			if (HavingClause != null) HavingClause.Reconstruct(builder);
 			if (GroupByClause != null) GroupByClause.Reconstruct(builder);
+			if (HavingClause != null) HavingClause.Reconstruct(builder);
 		}
 
 		public SelectExpression() {

@@ -52,6 +52,12 @@ namespace BranoMex.Tests.DataAbstractServer
     }
 
     [Fact]
+    public void DASqlWritesGroupByBeforeHaving()
+    {
+      Assert.Contains("GROUP BY city HAVING", SQLParser.Parse("SELECT city, COUNT(*) FROM Customers GROUP BY city HAVING COUNT(*) > 1").ToString());
+    }
+
+    [Fact]
     public void DASqlReadsHexLiterals()
     {
       Assert.Contains("= 31", SQLParser.Parse("SELECT name FROM Customers WHERE id = X'1F'").ToString());
