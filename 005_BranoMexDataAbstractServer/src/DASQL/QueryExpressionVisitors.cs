@@ -26,8 +26,9 @@ namespace BranoMex.DataAbstract.Server.DASQL {
   }
 
   /// <summary>
-  /// Base walker over a parsed query. Subclasses override the hooks they need; most leaf hooks do
-  /// nothing and do not descend further.
+  /// Base walker over a parsed query. Subclasses override the hooks they need; the select item,
+  /// CASE, binary, unary, between, function and list hooks descend into their children, and most
+  /// other expression hooks do nothing.
   /// </summary>
   public class QueryExpressionVisitor {
     #region declarations
@@ -147,7 +148,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     }
 
     protected virtual void VisitExpressionSelectItem(ExpressionSelectItemElement item) {
-
+      VisitExpression(item.Value);
     }
 
     protected virtual void VisitAsteriskSelectItem(AsteriskSelectItemElement item) {
@@ -216,12 +217,18 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     }
 
     protected virtual void VisitCaseConditionalExpression(CaseConditionalExpression expression) {
+      if (expression.Conditions != null)
+        foreach (var condition in expression.Conditions) {
+          VisitExpression(condition.Condition);
+          VisitExpression(condition.Value);
+        }
 
+      VisitExpression(expression.DefaultValue);
     }
 
     /// <summary>
-    /// Both operands are visited; unary, between, function and list hooks do not descend into their
-    /// children.
+    /// Both operands are visited, as are the children of the unary, between, function and list
+    /// hooks.
     /// </summary>
     protected virtual void VisitBinaryExpression(BinaryExpression expression) {
       VisitExpression(expression.Left);
@@ -229,7 +236,7 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     }
 
     protected virtual void VisitUnaryExpression(UnaryExpression expression) {
-
+      VisitExpression(expression.Value);
     }
 
     protected virtual void VisitValueExpression(ValueExpression expression) {
@@ -257,7 +264,15 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     }
 
     protected virtual void VisitFunctionExpression(FunctionExpression expression) {
+      VisitExpression(expression.Value);
 
+      if (expression is SubstringFunctionExpression substring) {
+        VisitExpression(substring.StartPos);
+        VisitExpression(substring.Length);
+      }
+
+      if (expression is CoalesceFunctionExpression coalesce)
+        VisitExpression(coalesce.ReplacementValue);
     }
 
     protected virtual void VisitCoalesceExpression(CoalesceFunctionExpression expression) {
@@ -273,11 +288,15 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     }
 
     protected virtual void VisitBetweenExpression(BetweenExpression expression) {
-
+      VisitExpression(expression.Value);
+      VisitExpression(expression.Lower);
+      VisitExpression(expression.Upper);
     }
 
     protected virtual void VisitValueListExpression(ValueListExpression expression) {
-
+      if (expression.Items != null)
+        foreach (var item in expression.Items)
+          VisitExpression(item);
     }
 
     #endregion

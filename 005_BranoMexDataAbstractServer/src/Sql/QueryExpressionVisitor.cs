@@ -127,7 +127,7 @@ namespace BranoMex.DataAbstract.Server.Sql
 
         protected virtual void VisitExpressionSelectItem(ExpressionSelectItem item)
         {
-
+            VisitExpression(item.Value);
         }
 
         protected virtual void VisitAsteriskSelectItem(AsteriskSelectItem item)
@@ -190,13 +190,13 @@ namespace BranoMex.DataAbstract.Server.Sql
         }
 
         /// <summary>
-        /// Unary, between, function, cast and value-list hooks do nothing by default and do not
-        /// descend, so parameters and tables inside them are not reached unless a subclass
-        /// overrides them.
+        /// The unary and value-list hooks descend into their children. Between, function and cast
+        /// hooks do nothing by default and do not descend, so parameters and tables inside them
+        /// are not reached unless a subclass overrides them.
         /// </summary>
         protected virtual void VisitUnaryExpression(UnaryExpression expression)
         {
-
+            VisitExpression(expression.Value);
         }
 
         protected virtual void VisitValueExpression(ValueExpression expression)
@@ -251,7 +251,8 @@ namespace BranoMex.DataAbstract.Server.Sql
 
 		protected virtual void VisitValueListExpression(ValueList expression)
 		{
-
+			foreach (var item in expression.Items)
+				VisitExpression(item);
 		}
 
 		protected virtual void VisitSortSpecification(SortSpecification expression)

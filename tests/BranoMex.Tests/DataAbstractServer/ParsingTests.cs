@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using BranoMex.DataAbstract;
 using BranoMex.DataAbstract.Expressions;
 using BranoMex.DataAbstract.Server;
@@ -55,6 +57,15 @@ namespace BranoMex.Tests.DataAbstractServer
     public void DASqlWritesGroupByBeforeHaving()
     {
       Assert.Contains("GROUP BY city HAVING", SQLParser.Parse("SELECT city, COUNT(*) FROM Customers GROUP BY city HAVING COUNT(*) > 1").ToString());
+    }
+
+    [Fact]
+    public void DASqlParametersAreFoundInsideEveryExpression()
+    {
+      var query = (SelectQuery)SQLParser.Parse("SELECT UPPER(:a), CASE WHEN id = :b THEN 1 END FROM Customers WHERE id BETWEEN :c AND :d AND NOT city IN (:e, :f)");
+      var extract = typeof(SQLParser).Assembly.GetType("BranoMex.DataAbstract.Server.DASQL.ParameterExtractor").GetMethod("ExtractParams");
+      var found = ((IEnumerable<BranoMex.DataAbstract.Server.DASQL.ParameterExpression>)extract.Invoke(null, new object[] { query.Select })).Select(p => p.Identifier);
+      Assert.Equal(new[] { "a", "b", "c", "d", "e", "f" }, found);
     }
 
     [Fact]
