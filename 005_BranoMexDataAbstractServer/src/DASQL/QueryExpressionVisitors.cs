@@ -43,8 +43,8 @@ namespace BranoMex.DataAbstract.Server.DASQL {
     #region select visitors
 
     /// <summary>
-    /// Visit order is FROM, select items, WHERE, GROUP BY. The select stays on the stack until all
-    /// its parts are visited.
+    /// Visit order is FROM, select items, WHERE, GROUP BY, HAVING. The select stays on the stack
+    /// until all its parts are visited.
     /// </summary>
     protected virtual void VisitSelect(SelectExpression query) {
       _queryStack.Push(query);
@@ -61,6 +61,9 @@ namespace BranoMex.DataAbstract.Server.DASQL {
 
       if (query.GroupByClause != null)
         VisitGroupBy(query.GroupByClause);
+
+      if (query.HavingClause != null)
+        VisitExpression(query.HavingClause.Condition);
 
       _queryStack.Pop();
     }

@@ -66,6 +66,11 @@ namespace BranoMex.DataAbstract.Server.DASQL
     VisitGroupBy(query.GroupByClause);
    }
 
+   if (query.HavingClause != null)
+   {
+    VisitExpression(query.HavingClause.Condition);
+   }
+
    _dynamicWhereStack.Pop();
    _queryStack.Pop();
    var removeSelectList = new List<SelectItemElement>();

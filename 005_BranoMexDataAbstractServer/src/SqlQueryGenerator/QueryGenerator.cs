@@ -446,8 +446,8 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
         #region QueryExpressionVisitor members
 
         /// <summary>
-        /// Writes SELECT through WHERE and GROUP BY. ORDER BY is written by VisitOrderBy, which
-        /// wraps this query.
+        /// Writes SELECT through WHERE, GROUP BY and HAVING. ORDER BY is written by VisitOrderBy,
+        /// which wraps this query.
         /// </summary>
         protected override void VisitSelect(SelectExpression expression)
         {
@@ -533,6 +533,13 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
             {
                 VisitGroupBy(expression.GroupByClause);
             }
+
+            // visit HAVING
+            if (expression.HavingClause != null)
+            {
+                qg.SQL.Append(" HAVING ");
+                VisitExpression(expression.HavingClause.Condition);
+            }
         }
 
         protected override void VisitOrderBy(OrderByQueryExpression expression)
@@ -540,8 +547,8 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
             // visit statememnt
             QueryGenerator qg = this;
 
-            // The wrapped query is written first, so ORDER BY ends up after WHERE, GROUP BY, or
-            // the last UNION branch.
+            // The wrapped query is written first, so ORDER BY ends up after WHERE, GROUP BY,
+            // HAVING, or the last UNION branch.
             Visit(expression.Query);
 
             // visit order expression
@@ -1064,6 +1071,9 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
                     break;
                 case CoalesceFunctionExpression coalesceFunctionExpression:
                     qg.VisitCoalesceFunctionExpression(coalesceFunctionExpression);
+                    break;
+                case SetFunctionExpression setFunctionExpression:
+                    VisitSetFunctionExpression(setFunctionExpression);
                     break;
                 default:
                     throw new DAException("Unsupported function call in DA SQL expression: " + expression);

@@ -185,6 +185,17 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.ThrowsAny<Exception>(() => query("SELECT c.password FROM Customers c"));
     }
 
+    [Theory]
+    [InlineData("PostgreSQL")]
+    [InlineData("MariaDB")]
+    public void RunsDASqlWithGroupByAndHaving(string connection)
+    {
+      var service = fProgram.Login(connection).Service;
+      var data = service.GetData(new[] { "Cities" }, new TableRequestInfo[] { new TableRequestInfoV6 { IncludeSchema = true, MaxRecords = -1,
+        Sql = "SELECT c.city, COUNT(*) AS n FROM Customers c WHERE c.id <= 3 GROUP BY c.city HAVING COUNT(*) > 1" } });
+      Assert.Equal(new[] { "Brno" }, Read(data, "Cities").Rows.Cast<DataRow>().Select(r => (string)r["city"]));
+    }
+
     private string Rest(string method, string path, string body, string password, out HttpStatusCode status)
     {
       var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + fProgram.Port + "/rest/" + path);
