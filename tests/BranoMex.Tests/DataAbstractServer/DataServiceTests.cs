@@ -72,6 +72,18 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.All(Read(data, "CityOrders").Rows.Cast<DataRow>(), r => Assert.Equal("Beta Works", r["name"]));
     }
 
+    [Theory]
+    [InlineData("PostgreSQL")]
+    [InlineData("MariaDB")]
+    public void FiltersWithXorAndNotEqualToNotNull(string connection)
+    {
+      var service = fProgram.Login(connection).Service;
+      Func<WhereExpression, string[]> names = where => Read(service.GetData(new[] { "Customers" }, new TableRequestInfo[] {
+        new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1, WhereClause = where.ToXmlNode() } }), "Customers")
+        .Rows.Cast<DataRow>().Select(r => (string)r["name"]).ToArray();
+      Assert.Equal(new[] { "Gamma Foods" }, names(new BinaryExpression(Equal("city", "Brno", DataType.String), Equal("name", "Alpha Trading", DataType.String), BinaryOperator.Xor)));
+    }
+
     [Fact]
     public void RefusesDataWithoutLogin()
     {

@@ -109,8 +109,8 @@ namespace BranoMex.DataAbstract.Schema
             switch (expression.Operator)
             {
                 // SQL has no XOR, so A xor B is expanded to (A AND NOT B) OR (NOT A AND B); each
-                // operand is visited twice, so each constant in it gets two separate parameter
-                // names.
+                // operand is visited twice, and the second visit writes the parameter names its
+                // constants got in the first.
                 case BinaryOperator.Xor:
                     _buffer.Append("((");
                     Visit(expression.Left);
@@ -254,7 +254,8 @@ namespace BranoMex.DataAbstract.Schema
             }
 
             // A null value is written as the NULL literal; any other value gets a generated name
-            // stored back on the expression so the caller can bind the value under that name.
+            // stored back on the expression so the caller can bind the value under that name, and
+            // keeps that name when the expression is written again.
             if (expression.Value == null)
             {
                 VisitNull(null);
@@ -263,7 +264,7 @@ namespace BranoMex.DataAbstract.Schema
             {
                 // The name is written with its ':' prefix, matching the ':' VisitParameter puts
                 // before named parameters.
-                expression.ParameterName = GenerateParameterName();
+                expression.ParameterName = expression.ParameterName ?? GenerateParameterName();
                 _buffer.Append(expression.ParameterName);
             }
 
