@@ -82,6 +82,9 @@ namespace BranoMex.Tests.DataAbstractServer
         new TableRequestInfoV5 { IncludeSchema = true, MaxRecords = -1, WhereClause = where.ToXmlNode() } }), "Customers")
         .Rows.Cast<DataRow>().Select(r => (string)r["name"]).ToArray();
       Assert.Equal(new[] { "Gamma Foods" }, names(new BinaryExpression(Equal("city", "Brno", DataType.String), Equal("name", "Alpha Trading", DataType.String), BinaryOperator.Xor)));
+      // city <> NOT NULL keeps the rows whose city is null
+      var noCity = new BinaryExpression(new FieldExpression("city"), new UnaryExpression(new NullExpression(), UnaryOperator.Not), BinaryOperator.NotEqual);
+      Assert.Equal(new[] { "Beta Works" }, names(new BinaryExpression(noCity, Equal("name", "Beta Works", DataType.String), BinaryOperator.Or)));
     }
 
     [Fact]

@@ -62,7 +62,7 @@ namespace BranoMex.DataAbstract.Schema
 
         /// <summary>
         /// Treats both NULL and NOT NULL as null operands, which routes "x = NOT NULL" through the
-        /// IS / IS NOT branches in VisitBinary.
+        /// IS / IS NOT branches in VisitBinary; there "x &lt;&gt; NOT NULL" becomes "x IS NULL".
         /// </summary>
         static bool IsNullExpression(WhereExpression innerExpression)
         {
@@ -154,8 +154,8 @@ namespace BranoMex.DataAbstract.Schema
                     {
                         _buffer.Append('(');
                         Visit(expression.Right);
-                        _buffer.Append(" IS NOT ");
-                        Visit(expression.Left);
+                        _buffer.Append(expression.Left is NullExpression ? " IS NOT " : " IS ");
+                        Visit((expression.Left as UnaryExpression)?.Expression ?? expression.Left);
                         _buffer.Append(')');
                         return expression;
                     }
@@ -174,8 +174,8 @@ namespace BranoMex.DataAbstract.Schema
                     {
                         _buffer.Append('(');
                         Visit(expression.Left);
-                        _buffer.Append(" IS NOT ");
-                        Visit(expression.Right);
+                        _buffer.Append(expression.Right is NullExpression ? " IS NOT " : " IS ");
+                        Visit((expression.Right as UnaryExpression)?.Expression ?? expression.Right);
                         _buffer.Append(')');
                         return expression;
                     }
