@@ -12,6 +12,11 @@ namespace BranoMex.DataAbstract.Server.Sql
     /// </summary>
     private Expression fTop;
 
+    /// <summary>
+    /// Set by VisitOrderBy, which then limits the sorted rows instead of VisitWhere.
+    /// </summary>
+    private bool fIsOrderByExpression;
+
     private static int GetExpressionValue(Expression expression)
     {
       if (expression == null) return 0;
@@ -29,7 +34,7 @@ namespace BranoMex.DataAbstract.Server.Sql
         VisitExpression(expression.Condition);
       }
       
-      if (fTop != null)
+      if (fTop != null && !fIsOrderByExpression)
       {
         // A top that is missing or does not parse as an integer becomes 0, so the filter then
         // returns no rows.
@@ -42,6 +47,20 @@ namespace BranoMex.DataAbstract.Server.Sql
       }
 
 
+    }
+
+    protected override void VisitOrderBy(OrderByQuery aQuery)
+    {
+      fIsOrderByExpression = true;
+      int start = fOutput.Length;
+      base.VisitOrderBy(aQuery);
+      // ROWNUM is tested before the sort, so the sorted query becomes an inline view whose first
+      // rows are kept.
+      if (fTop != null)
+      {
+        fOutput.Insert(start, "SELECT * FROM (");
+        fOutput.Append(string.Format(") WHERE (ROWNUM <= {0})", GetExpressionValue(fTop)));
+      }
     }
 
     protected override void VisitTop(Expression expression)

@@ -88,9 +88,9 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
                 VisitExpression(expression.Condition);
             }
 
-            // ROWNUM is tested in WHERE, before any ORDER BY, so the limit takes the first rows
-            // found rather than the first rows after sorting.
-            if (TopExpression != null)
+            // ROWNUM is tested in WHERE, before any ORDER BY, so a sorted query gets its limit
+            // from VisitOrderBy, around the sorted rows.
+            if (TopExpression != null && !IsOrderByExpressionPresent)
             {
                 int top = GetExpressionValue(TopExpression);
                 string topCondition = $"(ROWNUM <= {top})";
@@ -99,6 +99,19 @@ namespace BranoMex.DataAbstract.Server.SqlQueryGenerator
                 // row limit.
                 SQL.Append(isWhereClausePresent ? " AND " : " WHERE ");
                 SQL.Append(topCondition);
+            }
+        }
+
+        protected override void VisitOrderBy(OrderByQueryExpression expression)
+        {
+            IsOrderByExpressionPresent = true;
+            var start = SQL.Length;
+            base.VisitOrderBy(expression);
+            // The sorted query becomes an inline view whose first rows are kept.
+            if (TopExpression != null)
+            {
+                SQL.Insert(start, "SELECT * FROM (");
+                SQL.Append($") WHERE (ROWNUM <= {GetExpressionValue(TopExpression)})");
             }
         }
 

@@ -52,7 +52,7 @@ namespace BranoMex.Tests.DataAbstractServer
     [Theory]
     [InlineData("MSSQL.NET", "SELECT TOP 3 \"c\".\"name\", \"o\".\"amount\" FROM \"customers\" \"c\" INNER JOIN \"orders\" \"o\" ON (\"o\".\"customer_id\" = \"c\".\"id\") WHERE (\"c\".\"city\" = 'Brno') ORDER BY \"o\".\"amount\" DESC",
       "SELECT upper(NAME), GetDate() FROM t WHERE len(NAME) > 3")]
-    [InlineData("ORACLE.NET", "SELECT \"c\".\"name\", \"o\".\"amount\" FROM \"customers\" \"c\" INNER JOIN \"orders\" \"o\" ON (\"o\".\"customer_id\" = \"c\".\"id\") WHERE (\"c\".\"city\" = 'Brno') AND (ROWNUM <= 3) ORDER BY \"o\".\"amount\" DESC",
+    [InlineData("ORACLE.NET", "SELECT * FROM (SELECT \"c\".\"name\", \"o\".\"amount\" FROM \"customers\" \"c\" INNER JOIN \"orders\" \"o\" ON (\"o\".\"customer_id\" = \"c\".\"id\") WHERE (\"c\".\"city\" = 'Brno') ORDER BY \"o\".\"amount\" DESC) WHERE (ROWNUM <= 3)",
       "SELECT UPPER(NAME), SYSDATE FROM t WHERE LENGTH(NAME) > 3")]
     [InlineData("FB.NET", "SELECT FIRST 3 \"c\".\"name\", \"o\".\"amount\" FROM \"customers\" \"c\" INNER JOIN \"orders\" \"o\" ON (\"o\".\"customer_id\" = \"c\".\"id\") WHERE (\"c\".\"city\" = 'Brno') ORDER BY \"o\".\"amount\" DESC",
       "SELECT UPPER(NAME), TIMESTAMP 'NOW' FROM t WHERE CHAR_LENGTH(NAME) > 3")]
