@@ -425,16 +425,18 @@ namespace BranoMex.DataAbstract.Server
           break;
         case "WEEK":
           part3 = "DAY";
-          // Weeks become days; the amount must parse as an integer here or Convert.ToInt32 throws.
-          // For example, 3 weeks gives INTERVAL '21' DAY.
-          part2 = (Convert.ToInt32(part2) * 7).ToString();
+          // Weeks become days; for example, 3 weeks gives INTERVAL '21' DAY. A column or
+          // expression amount is multiplied by 7 as given.
+          part2 = int.TryParse(part2, out var weeks) ? (weeks * 7).ToString() : "(" + part2 + ")*7";
           break;
         case "MONTH":
           break;
         case "YEAR":
           break;
       }
-      return string.Format("({0}+INTERVAL '{1}' {2})", part1, part2, part3);
+      // An integer amount is written into the interval literal; a column or expression
+      // multiplies a one-unit interval.
+      return string.Format(int.TryParse(part2, out _) ? "({0}+INTERVAL '{1}' {2})" : "({0}+({1})*INTERVAL '1' {2})", part1, part2, part3);
     }
 
     protected override string Length(string[] parameters)
@@ -567,9 +569,9 @@ namespace BranoMex.DataAbstract.Server
           break;
         case "WEEK":
           unit = "DAY";
-          // Weeks become days by appending "*7" to the amount expression, so 3 weeks gives
-          // DATEADD(3*7 DAY TO ...).
-          amount += "*7";
+          // Weeks become days by appending "*7" to the amount, so 3 weeks gives
+          // DATEADD(3*7 DAY TO ...); a column or expression is bracketed first.
+          amount = int.TryParse(amount, out _) ? amount + "*7" : "(" + amount + ")*7";
           break;
       }
 

@@ -60,10 +60,10 @@ namespace BranoMex.DataAbstract.Server
                 case "DAY":
                     break;
                 case "WEEK":
-                    // Weeks become days, e.g. 2 WEEK becomes INTERVAL '14' DAY; the amount must
-                    // parse as an integer or Convert throws.
+                    // Weeks become days, e.g. 2 WEEK becomes INTERVAL '14' DAY; a column or
+                    // expression amount is multiplied by 7 as given.
                     sType = "DAY";
-                    iValue = (Convert.ToInt32(iValue) * 7).ToString();
+                    iValue = int.TryParse(iValue, out var weeks) ? (weeks * 7).ToString() : "(" + iValue + ")*7";
                     break;
                 case "MONTH":
                     break;
@@ -71,8 +71,9 @@ namespace BranoMex.DataAbstract.Server
                     break;
             }
 
-            // The amount is quoted, as the interval syntax here expects.
-            return string.Format("{0} + INTERVAL '{1}' {2}", sDate, iValue, sType);
+            // An integer amount is quoted, as the interval syntax here expects; a column or
+            // expression multiplies a one-unit interval.
+            return string.Format(int.TryParse(iValue, out _) ? "{0} + INTERVAL '{1}' {2}" : "{0} + ({1}) * INTERVAL '1' {2}", sDate, iValue, sType);
         }
 
 

@@ -83,9 +83,9 @@ namespace BranoMex.DataAbstract.Server
                     type = "day";
                     break;
                 case "WEEK":
-                    // Weeks are converted to days, e.g. 3 gives '21' day; int.Parse throws if the
-                    // amount is not a plain integer.
-                    incremental = (int.Parse(incremental) * 7).ToString();
+                    // Weeks are converted to days, e.g. 3 gives '21' day; a column or expression
+                    // amount is multiplied by 7 as given.
+                    incremental = int.TryParse(incremental, out var weeks) ? (weeks * 7).ToString() : "(" + incremental + ")*7";
                     type = "day";
                     break;
                 case "MONTH":
@@ -96,7 +96,9 @@ namespace BranoMex.DataAbstract.Server
                     break;
             }
 
-            return string.Format("({0} + interval '{1}' {2})", dateTime, incremental, type);
+            // An integer amount is written into the interval literal; a column or expression
+            // multiplies a one-unit interval.
+            return string.Format(int.TryParse(incremental, out _) ? "({0} + interval '{1}' {2})" : "({0} + ({1}) * interval '1' {2})", dateTime, incremental, type);
         }
 
         protected override string Length(string[] parameters)

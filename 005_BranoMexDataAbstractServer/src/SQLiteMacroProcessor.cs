@@ -57,15 +57,16 @@ namespace BranoMex.DataAbstract.Server
 			var period = parameters[2].ToUpperInvariant();
 
 			// DATETIME has no week modifier, so weeks are converted to days: AddTime(d, 2, 'week')
-			// gives DATETIME(d, '14 DAY'). Here the count must be integer text, or Convert.ToInt32
-			// throws.
+			// gives DATETIME(d, '14 DAY'). A column or expression count is multiplied by 7 as given.
 			if (period == "WEEK")
 			{
 				period = "DAY";
-				count = (Convert.ToInt32(count) * 7).ToString(CultureInfo.InvariantCulture);
+				count = Int32.TryParse(count, out var weeks) ? (weeks * 7).ToString(CultureInfo.InvariantCulture) : "(" + count + ")*7";
 			}
 
-			return String.Format("DATETIME({0}, '{1} {2}')", number, count, period);
+			// An integer count is written into the modifier text; a column or expression is joined
+			// to the unit.
+			return String.Format(Int32.TryParse(count, out _) ? "DATETIME({0}, '{1} {2}')" : "DATETIME({0}, ({1}) || ' {2}')", number, count, period);
 		}
 
 		protected override String Length(params String[] parameters)

@@ -81,6 +81,15 @@ namespace BranoMex.Tests.DataAbstractServer
       Assert.Equal(macros, connection.DatabaseProfile.MacroProcessor.Eval("SELECT {UpperCase(name)}, {DateTime()} FROM t WHERE {Length(name)} > 3"));
     }
 
+    [Theory]
+    [InlineData(typeof(PostgreSQLMacroProcessor), "(CREATED + ((N + 1)*7) * interval '1' day), (CREATED + interval '21' day)")]
+    [InlineData(typeof(SQLiteMacroProcessor), "DATETIME(CREATED, ((N + 1)*7) || ' DAY'), DATETIME(CREATED, '21 DAY')")]
+    [InlineData(typeof(ElevateDBMacroProcessor), "(CREATED+((N + 1)*7)*INTERVAL '1' DAY), (CREATED+INTERVAL '21' DAY)")]
+    public void AddsWeeksGivenAsAnExpressionOrANumber(Type processor, string sql)
+    {
+      Assert.Equal(sql, ((SqlMacroProcessor)Activator.CreateInstance(processor)).Eval("{AddTime(created, n + 1, WEEK)}, {AddTime(created, 3, WEEK)}"));
+    }
+
     [Fact]
     public void KeepsTheTopOfAQueryAroundADerivedTableWithItsOwnTop()
     {
