@@ -557,7 +557,8 @@ namespace BranoMex.DataAbstract.Server
       string amount = parameters[1],
              unit = parameters[2].ToUpperInvariant();
 
-      var part1 = FormatDateTime(new string[] { parameters[0] });
+      // A quoted date literal becomes a TIMESTAMP literal; a column or date expression is used as given.
+      var part1 = parameters[0].StartsWith("'") ? FormatDateTime(new string[] { parameters[0] }) : parameters[0];
 
       switch (unit)
       {

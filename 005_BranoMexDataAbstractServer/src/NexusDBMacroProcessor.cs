@@ -43,8 +43,9 @@ namespace BranoMex.DataAbstract.Server
 
         protected override string AddTime(string[] parameters)
         {
-            // The date argument is turned into a TIMESTAMP literal before the interval is added.
-            var sDate = this.FormatDateTime(new[] {parameters[0]});
+            // A quoted date argument is turned into a TIMESTAMP literal before the interval is
+            // added; a column or date expression is used as given.
+            var sDate = parameters[0].StartsWith("'") ? this.FormatDateTime(new[] {parameters[0]}) : parameters[0];
             var iValue = parameters[1];
             var sType = parameters[2].ToUpperInvariant();
             switch (parameters[2].ToUpperInvariant())

@@ -85,7 +85,9 @@ namespace BranoMex.Tests.DataAbstractServer
     [InlineData(typeof(PostgreSQLMacroProcessor), "(CREATED + ((N + 1)*7) * interval '1' day), (CREATED + interval '21' day)")]
     [InlineData(typeof(SQLiteMacroProcessor), "DATETIME(CREATED, ((N + 1)*7) || ' DAY'), DATETIME(CREATED, '21 DAY')")]
     [InlineData(typeof(ElevateDBMacroProcessor), "(CREATED+((N + 1)*7)*INTERVAL '1' DAY), (CREATED+INTERVAL '21' DAY)")]
-    public void AddsWeeksGivenAsAnExpressionOrANumber(Type processor, string sql)
+    [InlineData(typeof(NexusDBMacroProcessor), "CREATED + ((N + 1)*7) * INTERVAL '1' DAY, CREATED + INTERVAL '21' DAY")]
+    [InlineData(typeof(FirebirdMacroProcessor), "DATEADD((N + 1)*7 DAY TO CREATED), DATEADD(3*7 DAY TO CREATED)")]
+    public void AddsWeeksToAColumnGivenAsAnExpressionOrANumber(Type processor, string sql)
     {
       Assert.Equal(sql, ((SqlMacroProcessor)Activator.CreateInstance(processor)).Eval("{AddTime(created, n + 1, WEEK)}, {AddTime(created, 3, WEEK)}"));
     }
