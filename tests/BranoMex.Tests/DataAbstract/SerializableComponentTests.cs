@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using BranoMex.Common;
+using BranoMex.Common.Json;
 using BranoMex.Common.Xml;
 using Xunit;
 
@@ -70,6 +71,35 @@ namespace BranoMex.Tests.DataAbstract
       loaded.LoadFromString(text);
       Assert.Equal(format, loaded.FileFormat);
       AssertLoaded(loaded);
+    }
+
+    public class Typed : SerializableComponent
+    {
+      [JsonValueMap("low=L,high=H")]
+      public string Level { get; set; }
+      [JsonValueMap("1=one,2=two")]
+      public int Count { get; set; }
+      [JsonValueMap("True=yes,False=no")]
+      public bool Flag { get; set; }
+    }
+
+    static T SaveAndLoad<T>(T saved, string expected) where T : SerializableComponent, new()
+    {
+      saved.FileFormat = SerializableFormat.Json;
+      string text = saved.SaveToString();
+      Assert.Contains(expected, text);
+      var loaded = new T();
+      loaded.LoadFromString(text);
+      return loaded;
+    }
+
+    [Fact]
+    public void MappedValuesAreMappedBackOnLoad()
+    {
+      var loaded = SaveAndLoad(new Typed { Level = "high", Count = 2, Flag = true }, "\"two\"");
+      Assert.Equal("high", loaded.Level);
+      Assert.Equal(2, loaded.Count);
+      Assert.True(loaded.Flag);
     }
 
     [Fact]

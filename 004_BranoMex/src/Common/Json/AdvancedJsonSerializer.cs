@@ -366,6 +366,16 @@ namespace BranoMex.Common.Json
                     var valueToken = jsonObject.GetValue(idx);
                     
                     object propertyValue = null;
+                    var valueMap = GetValueMap(propertyAttributes);
+                    // A mapped value is written as the mapped text of value.ToString() whatever its
+                    // type, so the text is mapped back and then read as the property's type.
+                    if ((valueMap != null) && (valueToken.Type == JsonObjectType.String) && !property.PropertyType.IsEnum)
+                    {
+                        var text = valueMap.MapFromJson(((JsonString)valueToken).Value);
+                        if (text != null)
+                            propertyValue = Convert.ChangeType(text, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+                    }
+                    else
                     switch (property.PropertyType)
                     {
                         case Type _ when property.PropertyType == typeof(string):
@@ -402,7 +412,6 @@ namespace BranoMex.Common.Json
                                     if (valueToken.Type == JsonObjectType.String)
                                     {
                                         string val = ((JsonString)valueToken).Value;
-                                        var valueMap  = GetValueMap(propertyAttributes);
                                         if (valueMap != null)
                                             val = valueMap.MapFromJson(val);
                                         if (!String.IsNullOrEmpty(val))

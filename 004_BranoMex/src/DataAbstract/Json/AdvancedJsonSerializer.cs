@@ -501,7 +501,18 @@ namespace BranoMex.DataAbstract.Json
 
                             JsonBaseObject token = jsonObject.GetValue(tokenindex);
                             object value = null;
+                            var map = GetValueMap(attributes);
 
+                            // A mapped value is written as the mapped text of value.ToString()
+                            // whatever its type, so the text is mapped back and then read as the
+                            // property's type.
+                            if (map != null && token.Type == JsonObjectType.String && !property.PropertyType.IsEnum)
+                            {
+                                string text = map.MapFromJson((token as JsonString).Value);
+                                if (text != null)
+                                    value = System.Convert.ChangeType(text, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+                            }
+                            else
                             switch (property.PropertyType)
                             {
                                 case Type _ when property.PropertyType == typeof(string):
@@ -537,7 +548,6 @@ namespace BranoMex.DataAbstract.Json
                                     if (token.Type == JsonObjectType.String)
                                     {
                                         string valueStr = (token as JsonString).Value;
-                                        var map = GetValueMap(attributes);
 
                                         if (map != null)
                                             valueStr = map.MapFromJson(valueStr);
