@@ -81,6 +81,10 @@ namespace BranoMex.Tests.DataAbstract
       public int Count { get; set; }
       [JsonValueMap("True=yes,False=no")]
       public bool Flag { get; set; }
+      public double Ratio { get; set; }
+      public long Big { get; set; }
+      public decimal Price { get; set; }
+      public int? Limit { get; set; }
     }
 
     static T SaveAndLoad<T>(T saved, string expected) where T : SerializableComponent, new()
@@ -100,6 +104,16 @@ namespace BranoMex.Tests.DataAbstract
       Assert.Equal("high", loaded.Level);
       Assert.Equal(2, loaded.Count);
       Assert.True(loaded.Flag);
+    }
+
+    [Fact]
+    public void WrittenNumbersAreReadBack()
+    {
+      var loaded = SaveAndLoad(new Typed { Ratio = 2.5, Big = 5000000000L, Price = 12.34m, Limit = 7 }, "5000000000");
+      Assert.Equal(2.5, loaded.Ratio);
+      Assert.Equal(5000000000L, loaded.Big);
+      Assert.Equal(12.34m, loaded.Price);
+      Assert.Equal(7, loaded.Limit);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 using BranoMex.Common;
@@ -344,8 +345,8 @@ namespace BranoMex.Common.Json
 
         /// <summary>
         /// Fills only the properties whose key is present. Unlike the write side, class-level skip
-        /// attributes are not checked here. Only string, int, uint, bool, enum and class types are
-        /// handled, and any other value type throws.
+        /// attributes are not checked here. Only string, int, uint, bool, enum and class types and
+        /// numbers are handled, and any other value type throws.
         /// </summary>
         protected void DoDeserialize(object @object, JsonObject jsonObject)
         {
@@ -462,6 +463,12 @@ namespace BranoMex.Common.Json
                                     }
 
                                 }
+                                else
+                                if (valueToken.Type == JsonObjectType.Number)
+                                    // The write side puts out every other number type, nullable
+                                    // ones included, as a number.
+                                    propertyValue = Convert.ChangeType(((JsonNumber)valueToken).Value, 
+                                        Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType, CultureInfo.InvariantCulture);
                                 else
                                     throw new Exception(String.Format("Unexpected property of type {0} in property {1}.", 
                                         property.PropertyType.Name, name));

@@ -558,8 +558,8 @@ namespace BranoMex.DataAbstract.Json
                                 }
                                 else
                                 {
-                                    // Value types other than string, int, uint, bool and enum
-                                    // throw here. That includes long, double and DateTime, which
+                                    // Value types other than string, int, uint, bool, enum and
+                                    // numbers throw here. That includes DateTime, which
                                     // serialization can write.
                                     if (property.PropertyType.IsClass)
                                     {
@@ -610,6 +610,10 @@ namespace BranoMex.DataAbstract.Json
                                                 break;
                                         }
                                     }
+                                    else if (token.Type == JsonObjectType.Number)
+                                       // The write side puts out every other number type, nullable
+                                       // ones included, as a number.
+                                       value = System.Convert.ChangeType((token as JsonNumber).Value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
                                     else
                                        throw new Exception(String.Format("Unexpected property of type {0} in property {1}.", property.PropertyType.Name, name));
                                 }
