@@ -87,6 +87,14 @@ namespace BranoMex.Tests.DataAbstract
       public int? Limit { get; set; }
     }
 
+    public class Ring : SerializableComponent
+    {
+      public IEnumerable<Endpoint> Nodes
+      {
+        get { yield return new Endpoint { Host = "n1", Port = 1 }; }
+      }
+    }
+
     static T SaveAndLoad<T>(T saved, string expected) where T : SerializableComponent, new()
     {
       saved.FileFormat = SerializableFormat.Json;
@@ -114,6 +122,12 @@ namespace BranoMex.Tests.DataAbstract
       Assert.Equal(5000000000L, loaded.Big);
       Assert.Equal(12.34m, loaded.Price);
       Assert.Equal(7, loaded.Limit);
+    }
+
+    [Fact]
+    public void IteratorCollectionsAreWritten()
+    {
+      SaveAndLoad(new Ring(), "\"n1\"");
     }
 
     [Fact]

@@ -307,11 +307,11 @@ namespace BranoMex.Common.Json
                             // Array
                             JsonArray array = new JsonArray();
                             var enumerable = (IEnumerable)value;
+                            // A fresh enumerator starts before the first item, so it needs no
+                            // Reset, which enumerators made by iterator methods refuse. Every item
+                            // is written as an object, so scalar items such as strings lose their
+                            // value.
                             var enumerator = enumerable.GetEnumerator();
-                            // Reset throws NotSupportedException on some enumerators, for example
-                            // those made by iterator methods. Every item is written as an object,
-                            // so scalar items such as strings lose their value.
-                            enumerator.Reset();
                             while (enumerator.MoveNext())
                             {
                                 var item = new JsonObject();
@@ -345,8 +345,8 @@ namespace BranoMex.Common.Json
 
         /// <summary>
         /// Fills only the properties whose key is present. Unlike the write side, class-level skip
-        /// attributes are not checked here. Only string, int, uint, bool, enum and class types and
-        /// numbers are handled, and any other value type throws.
+        /// attributes are not checked here. Only string, int, uint, bool, enum, class and interface
+        /// types and numbers are handled, and any other value type throws.
         /// </summary>
         protected void DoDeserialize(object @object, JsonObject jsonObject)
         {
@@ -420,10 +420,10 @@ namespace BranoMex.Common.Json
                                     }
                                 }
                                 else 
-                                if (property.PropertyType.IsClass)
+                                if (property.PropertyType.IsClass || property.PropertyType.IsInterface)
                                 {
-                                    // A class-typed property given a scalar in the JSON is
-                                    // skipped, and the object it already holds is kept.
+                                    // A class- or interface-typed property given a scalar in the
+                                    // JSON is skipped, and the object it already holds is kept.
                                     if (!(valueToken.Type == JsonObjectType.Object) && !(valueToken.Type == JsonObjectType.Array))
                                         continue;
                                     // An existing child object is filled in place. A new one is

@@ -400,10 +400,10 @@ namespace BranoMex.DataAbstract.Json
                                         {
                                             var jsonValue = new JsonArray();
 
+                                            // A fresh enumerator starts before the first item,
+                                            // so it needs no Reset, which compiler-generated
+                                            // iterators refuse.
                                             var enumerator2 = (value as IEnumerable).GetEnumerator();
-                                            // This Reset throws for enumerators that do not
-                                            // support it, such as compiler-generated iterators.
-                                            enumerator2.Reset();
 
                                             while (enumerator2.MoveNext())
                                             {
@@ -561,7 +561,7 @@ namespace BranoMex.DataAbstract.Json
                                     // Value types other than string, int, uint, bool, enum and
                                     // numbers throw here. That includes DateTime, which
                                     // serialization can write.
-                                    if (property.PropertyType.IsClass)
+                                    if (property.PropertyType.IsClass || property.PropertyType.IsInterface)
                                     {
                                         if (token.Type != JsonObjectType.Object && token.Type != JsonObjectType.Array)
                                             continue;
