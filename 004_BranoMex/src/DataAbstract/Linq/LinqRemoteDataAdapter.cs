@@ -697,16 +697,16 @@ namespace BranoMex.DataAbstract.Linq
     internal protected override void EndFetchData(IAsyncResult ar)
     {
       
-      // The Filling status is entered before the request is ended, and the try that exits it only
-      // begins afterwards.
+      // The request is ended inside the try, so the Filling status is left even when ending it
+      // throws.
       EnterCriticalSection(DataAdapterStatus.Filling);
-
-      var fetchResult = ar as FetchDataAsyncResult;
-
-      DataRequestCall.EndMakeRequest(fetchResult.AsyncResult);
 
       try
       {
+        var fetchResult = ar as FetchDataAsyncResult;
+
+        DataRequestCall.EndMakeRequest(fetchResult.AsyncResult);
+
         TableRequestInfo[] tableRequest = null;
 
         string tablesRequestParamName = typeof(TableRequestInfo[]).Name;
