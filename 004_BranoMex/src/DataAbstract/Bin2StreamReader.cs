@@ -189,11 +189,11 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.SingleFloat:
                         return ReadSingle();
                     case BranoMex.DataAbstract.Schema.DataType.Integer:
-                    case BranoMex.DataAbstract.Schema.DataType.UInt32:
-                    case BranoMex.DataAbstract.Schema.DataType.UInt64:
                     case BranoMex.DataAbstract.Schema.DataType.AutoInc:
                     case BranoMex.DataAbstract.Schema.DataType.Word:
                         return ReadInt32();
+                    case BranoMex.DataAbstract.Schema.DataType.UInt32:
+                        return unchecked((uint)ReadInt32());
                     case BranoMex.DataAbstract.Schema.DataType.Byte:
                         return ReadByte();
                     case BranoMex.DataAbstract.Schema.DataType.SByte:
@@ -209,6 +209,7 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.LargeAutoInc:
                     case BranoMex.DataAbstract.Schema.DataType.Cardinal:
                     case BranoMex.DataAbstract.Schema.DataType.LargeUInt:
+                    case BranoMex.DataAbstract.Schema.DataType.UInt64:
                         return ReadInt64();
                     case BranoMex.DataAbstract.Schema.DataType.Guid:
                         return ReadGuid();

@@ -177,13 +177,14 @@ using System.Xml;
                         this.WriteSingle(Convert.ToSingle(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Integer:
-                    case BranoMex.DataAbstract.Schema.DataType.UInt32:
-                    case BranoMex.DataAbstract.Schema.DataType.UInt64:
                     case BranoMex.DataAbstract.Schema.DataType.AutoInc:
                     case BranoMex.DataAbstract.Schema.DataType.Word:
-                        // Every type in this group is written as 32 bits, so UInt32 and UInt64
-                        // values above Int32.MaxValue make Convert throw OverflowException.
                         this.WriteInt32(Convert.ToInt32(value));
+                        break;
+                    case BranoMex.DataAbstract.Schema.DataType.UInt32:
+                        // UInt32 keeps its 32-bit pattern, so values above Int32.MaxValue fit the
+                        // Int32 payload.
+                        this.WriteInt32(unchecked((int)Convert.ToUInt32(value)));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Byte:
                         this.WriteByte(Convert.ToByte(value));
@@ -204,6 +205,7 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.LargeAutoInc:
                     case BranoMex.DataAbstract.Schema.DataType.Cardinal:
                     case BranoMex.DataAbstract.Schema.DataType.LargeUInt:
+                    case BranoMex.DataAbstract.Schema.DataType.UInt64:
                         // Int32 is written as 8 bytes here. ReadVariant reads it back with
                         // ReadInt64 to stay aligned.
                         this.WriteInt64(Convert.ToInt64(value));

@@ -160,6 +160,26 @@ namespace BranoMex.Tests.DataAbstract
     }
 
     [Fact]
+    public void UnsignedValuesAboveTheInt32RangeTravelThroughABin2Packet()
+    {
+      var schema = new SchemaDataTable("Items");
+      schema.Fields.Add(new SchemaField("FUInt32", DataType.UInt32, 0));
+      schema.Fields.Add(new SchemaField("FUInt64", DataType.UInt64, 0));
+      var table = new DataTable("Items");
+      DataSetUtils.ApplyDataTableSchema(table, schema);
+      table.Rows.Add(3000000000u, 9000000000000UL);
+      table.AcceptChanges();
+      var stream = new MemoryStream();
+      var writer = new Bin2DataStreamer(stream, StreamerInitialization.Write);
+      writer.WriteDataTable(table, schema, -1, true);
+      writer.FinalizeStreamer();
+
+      var loaded = new DataTable("Items");
+      new Bin2DataStreamer(new MemoryStream(stream.ToArray()), StreamerInitialization.Read).ReadDataTable("Items", loaded, true, true);
+      AssertSameRows(table, loaded);
+    }
+
+    [Fact]
     public void PacketsWithAWrongSignatureOrTableAreRefused()
     {
       Assert.Throws<DAException>(() => new Bin2DataStreamer(new MemoryStream(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 0, 0, 0, 0 }), StreamerInitialization.Read));
