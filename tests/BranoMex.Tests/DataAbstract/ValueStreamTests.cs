@@ -61,5 +61,14 @@ namespace BranoMex.Tests.DataAbstract
       Assert.Equal("wide \u00e9", reader.ReadVariant(DataType.WideString));
       Assert.Equal(Guid.Empty, reader.ReadVariant(DataType.Guid));
     }
+
+    [Fact]
+    public void Bin2UInt32AboveInt32MaxValueIsReadBackUnsigned()
+    {
+      var stream = new MemoryStream();
+      new Bin2DelphiStreamWriter(stream).WriteVariant(3000000000u, DataType.UInt32);
+      stream.Position = 0;
+      Assert.Equal(3000000000u, new Bin2DelphiStreamReader(stream).ReadVariant(DataType.UInt32));
+    }
   }
 }

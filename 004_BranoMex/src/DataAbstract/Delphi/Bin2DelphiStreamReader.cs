@@ -145,7 +145,7 @@ namespace BranoMex.DataAbstract.Delphi {
 					lret = this.ReadInt16();
 					break;
 				case DataType.UInt32:
-					lret = this.ReadInt32();
+					lret = unchecked((uint)this.ReadInt32());
 					break;
 				case DataType.Int64:
 					lret = this.ReadInt64();
