@@ -249,7 +249,8 @@ internal class BinStreamReader : DataStream
             case BinValueType.Int8:
             case BinValueType.Int16:
             case BinValueType.Int32:
-                return this.ReadInteger(false);
+                // The writer keeps a Cardinal's 32-bit pattern in an Int32.
+                return dataType == Schema.DataType.Cardinal ? (object)unchecked((uint)this.ReadInteger(false)) : this.ReadInteger(false);
             
             case BinValueType.Int64:
                 return this.ReadInt64();

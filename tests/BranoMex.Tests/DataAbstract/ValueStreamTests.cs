@@ -63,12 +63,21 @@ namespace BranoMex.Tests.DataAbstract
     }
 
     [Fact]
-    public void Bin2UInt32AboveInt32MaxValueIsReadBackUnsigned()
+    public void UnsignedValuesAboveInt32MaxValueAreReadBackUnsigned()
     {
       var stream = new MemoryStream();
       new Bin2DelphiStreamWriter(stream).WriteVariant(3000000000u, DataType.UInt32);
       stream.Position = 0;
       Assert.Equal(3000000000u, new Bin2DelphiStreamReader(stream).ReadVariant(DataType.UInt32));
+
+      stream = new MemoryStream();
+      var writer = new DelphiStreamWriter(stream);
+      writer.WriteVariant(3000000000u, DataType.Cardinal);
+      writer.WriteVariant(null, DataType.Cardinal);
+      stream.Position = 0;
+      var reader = new DelphiStreamReader(stream);
+      Assert.Equal(3000000000u, reader.ReadVariant(DataType.Cardinal));
+      Assert.Null(reader.ReadVariant(DataType.Cardinal));
     }
   }
 }

@@ -200,12 +200,13 @@ namespace BranoMex.DataAbstract.Delphi
           b = ReadValue();
           Position = Position - 1;
           // Dispatch is on the stored tag, not on aDataType, so the returned type follows the
-          // stream.
+          // stream; only a Cardinal's vaInt32 comes back as uint.
           switch ((DelphiValueType)b)
           {
             case DelphiValueType.vaInt8: return ReadInteger();
             case DelphiValueType.vaInt16: return ReadInteger();
-            case DelphiValueType.vaInt32: return ReadInteger();
+            // The writer keeps a Cardinal's 32-bit pattern in a vaInt32.
+            case DelphiValueType.vaInt32: return aDataType == DataType.Cardinal ? (object)unchecked((uint)ReadInteger()) : ReadInteger();
             case DelphiValueType.vaInt64: return ReadInt64();
             case DelphiValueType.vaString: return ReadString();
             case DelphiValueType.vaLString: return ReadString();
