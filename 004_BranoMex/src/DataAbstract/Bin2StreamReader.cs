@@ -200,8 +200,9 @@ using System.Xml;
                     case BranoMex.DataAbstract.Schema.DataType.ShortInt:
                         return ReadSByte();
                     case BranoMex.DataAbstract.Schema.DataType.SmallInt:
-                    case BranoMex.DataAbstract.Schema.DataType.UInt16:
                         return ReadInt16();
+                    case BranoMex.DataAbstract.Schema.DataType.UInt16:
+                        return unchecked((ushort)ReadInt16());
                     case BranoMex.DataAbstract.Schema.DataType.Int64:
                     case BranoMex.DataAbstract.Schema.DataType.Int32:
                     case BranoMex.DataAbstract.Schema.DataType.BigInt:

@@ -194,9 +194,12 @@ using System.Xml;
                         this.WriteSByte(Convert.ToSByte(value));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.SmallInt:
-                    case BranoMex.DataAbstract.Schema.DataType.UInt16:
-                        // UInt16 values above 32767 make Convert.ToInt16 throw.
                         this.WriteInt16(Convert.ToInt16(value));
+                        break;
+                    case BranoMex.DataAbstract.Schema.DataType.UInt16:
+                        // UInt16 keeps its 16-bit pattern, so values above 32767 fit the Int16
+                        // payload.
+                        this.WriteInt16(unchecked((short)Convert.ToUInt16(value)));
                         break;
                     case BranoMex.DataAbstract.Schema.DataType.Int64:
                     case BranoMex.DataAbstract.Schema.DataType.Int32:

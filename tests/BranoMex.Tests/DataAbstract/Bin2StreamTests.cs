@@ -160,14 +160,15 @@ namespace BranoMex.Tests.DataAbstract
     }
 
     [Fact]
-    public void UnsignedValuesAboveTheInt32RangeTravelThroughABin2Packet()
+    public void UnsignedValuesAboveTheSignedRangeTravelThroughABin2Packet()
     {
       var schema = new SchemaDataTable("Items");
       schema.Fields.Add(new SchemaField("FUInt32", DataType.UInt32, 0));
       schema.Fields.Add(new SchemaField("FUInt64", DataType.UInt64, 0));
+      schema.Fields.Add(new SchemaField("FUInt16", DataType.UInt16, 0));
       var table = new DataTable("Items");
       DataSetUtils.ApplyDataTableSchema(table, schema);
-      table.Rows.Add(3000000000u, 9000000000000UL);
+      table.Rows.Add(3000000000u, 9000000000000UL, (ushort)40000);
       table.AcceptChanges();
       var stream = new MemoryStream();
       var writer = new Bin2DataStreamer(stream, StreamerInitialization.Write);
