@@ -62,37 +62,7 @@ namespace BranoMex.Tests.DataAbstractServer
     [Theory]
     [InlineData("NPGSQL.NET")]
     [InlineData("MYSQL.NET")]
-    public void AddTimeMacroTakesAColumnOrADateLiteral(string driver)
-    {
-      Configuration.LoadFromResource();
-      string driverName;
-      DataProviderInfo provider;
-      DatabaseProfile databaseProfile;
-      IDictionary<string, string> parameters;
-      int timeout = 30;
-      ConnectionStringParser.Parse(driver + "?Server=127.0.0.1;Database=bmsample;UserID=bmsample;Password=bmsample",
-        out driverName, out provider, out databaseProfile, out parameters, ref timeout);
-      using (DbConnection connection = provider.GetFactory().CreateConnection())
-      {
-        connection.ConnectionString = ConnectionStringParser.BuildProviderConnectionString(provider, parameters);
-        connection.Open();
-        using (DbCommand command = connection.CreateCommand())
-        {
-          command.CommandText = databaseProfile.MacroProcessor.Eval("SELECT {AddTime(created, 1, DAY)}, {AddTime('2020-01-01', 1, DAY)}, created FROM customers WHERE id = 2");
-          using (DbDataReader reader = command.ExecuteReader())
-          {
-            Assert.True(reader.Read());
-            Assert.Equal(Convert.ToDateTime(reader.GetValue(2)).AddDays(1).Date, Convert.ToDateTime(reader.GetValue(0)).Date);
-            Assert.Equal(new DateTime(2020, 1, 2), Convert.ToDateTime(reader.GetValue(1)));
-          }
-        }
-      }
-    }
-
-    [Theory]
-    [InlineData("NPGSQL.NET")]
-    [InlineData("MYSQL.NET")]
-    public void MacroTakesAMacroCallOrAVariableAsItsArgument(string driver)
+    public void MacroTakesAColumnADateLiteralAMacroCallOrAVariableAsItsArgument(string driver)
     {
       Configuration.LoadFromResource();
       string driverName;
@@ -110,13 +80,16 @@ namespace BranoMex.Tests.DataAbstractServer
         connection.Open();
         using (DbCommand command = connection.CreateCommand())
         {
-          command.CommandText = macroProcessor.Eval("SELECT {UpperCase(Trim(name))}, {UpperCase(column)}, {DatePart(Date, YEAR)}, UPPER(name) FROM customers WHERE id = 2");
+          command.CommandText = macroProcessor.Eval("SELECT {AddTime(created, 1, DAY)}, {AddTime('2020-01-01', 1, DAY)}, created, " +
+            "{UpperCase(Trim(name))}, {UpperCase(column)}, {DatePart(Date, YEAR)}, UPPER(name) FROM customers WHERE id = 2");
           using (DbDataReader reader = command.ExecuteReader())
           {
             Assert.True(reader.Read());
-            Assert.Equal(reader.GetString(3), reader.GetString(0));
-            Assert.Equal(reader.GetString(3), reader.GetString(1));
-            Assert.Equal(DateTime.Today.Year, Convert.ToInt32(reader.GetValue(2)));
+            Assert.Equal(Convert.ToDateTime(reader.GetValue(2)).AddDays(1).Date, Convert.ToDateTime(reader.GetValue(0)).Date);
+            Assert.Equal(new DateTime(2020, 1, 2), Convert.ToDateTime(reader.GetValue(1)));
+            Assert.Equal(reader.GetString(6), reader.GetString(3));
+            Assert.Equal(reader.GetString(6), reader.GetString(4));
+            Assert.Equal(DateTime.Today.Year, Convert.ToInt32(reader.GetValue(5)));
           }
         }
       }
