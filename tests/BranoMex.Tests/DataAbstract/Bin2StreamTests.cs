@@ -15,7 +15,7 @@ namespace BranoMex.Tests.DataAbstract
       DataType.String, DataType.WideString, DataType.Memo, DataType.WideMemo, DataType.FixedChar, DataType.FixedWideChar,
       DataType.DateTime, DataType.Float, DataType.SingleFloat, DataType.Currency, DataType.Decimal,
       DataType.Integer, DataType.LargeInt, DataType.SmallInt, DataType.ShortInt, DataType.Byte, DataType.Word,
-      DataType.Cardinal, DataType.LargeUInt, DataType.Boolean, DataType.Guid, DataType.Blob, DataType.Xml
+      DataType.Cardinal, DataType.LargeUInt, DataType.UInt16, DataType.UInt32, DataType.UInt64, DataType.Boolean, DataType.Guid, DataType.Blob, DataType.Xml
     };
 
     internal static SchemaDataTable MakeSchema()
@@ -47,6 +47,9 @@ namespace BranoMex.Tests.DataAbstract
         case DataType.Word: return (ushort)(60000 + seed);
         case DataType.Cardinal: return 3000000000u + (uint)seed;
         case DataType.LargeUInt: return 9000000000000UL + (ulong)seed;
+        case DataType.UInt16: return (ushort)(40000 + seed);
+        case DataType.UInt32: return 3000000000u + (uint)seed;
+        case DataType.UInt64: return 9000000000000UL + (ulong)seed;
         case DataType.Boolean: return seed % 2 == 0;
         case DataType.Guid: return new Guid(seed, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11);
         case DataType.Blob: return new byte[] { 1, 2, (byte)seed, 0 };
@@ -156,27 +159,6 @@ namespace BranoMex.Tests.DataAbstract
       Assert.Equal(ValueFor(DataType.Decimal, 10), delta[2].NewValues["FDecimal"]);
 
       DataAdapter.MergeTableDelta(loaded, delta, false, true);
-      AssertSameRows(table, loaded);
-    }
-
-    [Fact]
-    public void UnsignedValuesAboveTheSignedRangeTravelThroughABin2Packet()
-    {
-      var schema = new SchemaDataTable("Items");
-      schema.Fields.Add(new SchemaField("FUInt32", DataType.UInt32, 0));
-      schema.Fields.Add(new SchemaField("FUInt64", DataType.UInt64, 0));
-      schema.Fields.Add(new SchemaField("FUInt16", DataType.UInt16, 0));
-      var table = new DataTable("Items");
-      DataSetUtils.ApplyDataTableSchema(table, schema);
-      table.Rows.Add(3000000000u, 9000000000000UL, (ushort)40000);
-      table.AcceptChanges();
-      var stream = new MemoryStream();
-      var writer = new Bin2DataStreamer(stream, StreamerInitialization.Write);
-      writer.WriteDataTable(table, schema, -1, true);
-      writer.FinalizeStreamer();
-
-      var loaded = new DataTable("Items");
-      new Bin2DataStreamer(new MemoryStream(stream.ToArray()), StreamerInitialization.Read).ReadDataTable("Items", loaded, true, true);
       AssertSameRows(table, loaded);
     }
 
