@@ -32,6 +32,7 @@ namespace BranoMex.Tests.DataAbstract
       public string Secret { get; set; }
       public Endpoint Primary { get; } = new Endpoint();
       public EndpointList Backups { get; } = new EndpointList();
+      public List<Endpoint> Peers { get; } = new List<Endpoint>();
     }
 
     static Settings Make()
@@ -41,6 +42,7 @@ namespace BranoMex.Tests.DataAbstract
       settings.Primary.Port = 8099;
       settings.Backups.Add(new Endpoint { Host = "b1", Port = 1 });
       settings.Backups.Add(new Endpoint { Host = "b2", Port = 2 });
+      settings.Peers.Add(new Endpoint { Host = "p1", Port = 3 });
       return settings;
     }
 
@@ -54,6 +56,7 @@ namespace BranoMex.Tests.DataAbstract
       Assert.Equal(8099, loaded.Primary.Port);
       Assert.Equal(new[] { "b1", "b2" }, loaded.Backups.ConvertAll(b => b.Host).ToArray());
       Assert.Equal(2, loaded.Backups[1].Port);
+      Assert.Equal("p1", Assert.Single(loaded.Peers).Host);
     }
 
     [Theory]
@@ -85,13 +88,15 @@ namespace BranoMex.Tests.DataAbstract
       public long Big { get; set; }
       public decimal Price { get; set; }
       public int? Limit { get; set; }
+      [DefaultValue(5)]
+      public int Tries { get; set; } = 5;
     }
 
     public class Ring : SerializableComponent
     {
       public IEnumerable<Endpoint> Nodes
       {
-        get { yield return new Endpoint { Host = "n1", Port = 1 }; }
+        get { yield return new Endpoint { Host = "n1", Port = 1 }; yield return null; }
       }
     }
 
@@ -117,11 +122,12 @@ namespace BranoMex.Tests.DataAbstract
     [Fact]
     public void WrittenNumbersAreReadBack()
     {
-      var loaded = SaveAndLoad(new Typed { Ratio = 2.5, Big = 5000000000L, Price = 12.34m, Limit = 7 }, "5000000000");
+      var loaded = SaveAndLoad(new Typed { Ratio = 2.5, Big = 5000000000L, Price = 12.34m, Limit = 7, Tries = 0 }, "5000000000");
       Assert.Equal(2.5, loaded.Ratio);
       Assert.Equal(5000000000L, loaded.Big);
       Assert.Equal(12.34m, loaded.Price);
       Assert.Equal(7, loaded.Limit);
+      Assert.Equal(0, loaded.Tries);
     }
 
     [Fact]

@@ -17,7 +17,7 @@ namespace BranoMex.Common.Json
 {
     /// <summary>
     /// Writes an object's readable properties as JSON with keys sorted, and fills an existing
-    /// object back from JSON. Default, zero, empty and null values are left out on write, so a
+    /// object back from JSON. Default, empty and null values are left out on write, so a
     /// missing key on read leaves the property as it was.
     /// </summary>
     public class AdvancedJsonSerializer
@@ -262,15 +262,11 @@ namespace BranoMex.Common.Json
                                         }
                                         else
                                         {
-                                            // A zero is left out even when the declared default is
-                                            // not zero. With [DefaultValue(5)], a value of 0 is
-                                            // dropped, and on read the property keeps whatever the
-                                            // object held before.
+                                            // A number equal to its declared default is left out;
+                                            // any other, zero included, is written.
                                             if (IsFloat(defaultValue) && IsFloat(value))
                                             {
                                                 if (Convert.ToDouble(defaultValue) == Convert.ToDouble(value))
-                                                    continue;
-                                                if (Convert.ToDouble(value) == 0)
                                                     continue;
                                             }
                                             else
@@ -278,15 +274,11 @@ namespace BranoMex.Common.Json
                                             {
                                                 if (Convert.ToInt64(defaultValue) == Convert.ToInt64(value))
                                                     continue;
-                                                if (Convert.ToInt64(value) == 0)
-                                                    continue;
                                             }
                                             else
                                             if (IsUInt(defaultValue) && IsUInt(value))
                                             {
                                                 if (Convert.ToUInt64(defaultValue) == Convert.ToUInt64(value))
-                                                    continue;
-                                                if (Convert.ToUInt64(value) == 0)
                                                     continue;
                                             }
                                             // Types outside the int, uint and float groups, and
@@ -445,15 +437,14 @@ namespace BranoMex.Common.Json
                                             // Array items are added to whatever the list already
                                             // holds, so loading twice into the same object doubles
                                             // them. The item type comes from the list's options
-                                            // attribute, and Activator throws when that attribute
-                                            // is missing, because the fallback type is null.
+                                            // attribute, or else from the list's IList<T>.
                                             if (propertyValue is IList list)
                                             {
                                                 var collectionAttributes = BranoMex.SDK.TypeHelpers.GetCustomAttributes<BaseXmlAttribute>(propertyValue.GetType(), true);
                                                 var listAttribute = GetlistOptionsAttribute(collectionAttributes);
                                                 for (var i = 0; i < ((JsonArray)valueToken).Count; i++)
                                                 {
-                                                    var item = Activator.CreateInstance(listAttribute.ItemType);
+                                                    var item = Activator.CreateInstance(listAttribute.ItemType ?? list.GetType().GetInterface("IList`1").GetGenericArguments()[0]);
                                                     if (((JsonArray)valueToken)[i] is JsonObject)
                                                         DoDeserialize(item, (JsonObject)((JsonArray)valueToken)[i]);
                                                     list.Add(item);

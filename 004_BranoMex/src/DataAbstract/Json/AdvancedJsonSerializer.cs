@@ -12,7 +12,7 @@ using BranoMex.DataAbstract.Xml;
 namespace BranoMex.DataAbstract.Json
 {
     /// <summary>
-    /// Reflection-based JSON serializer. Output leaves out default, zero and empty values, and keys
+    /// Reflection-based JSON serializer. Output leaves out default and empty values, and keys
     /// are sorted. Input only assigns properties whose key is present, so absent keys keep the
     /// target's current values.
     /// </summary>
@@ -343,41 +343,24 @@ namespace BranoMex.DataAbstract.Json
                                             }
                                             else
                                             {
-                                                // Numbers are left out when equal to their default,
-                                                // and also when they are zero. With a DefaultValue
-                                                // of 5, a value of 0 is not written, and reading
-                                                // back leaves 5.
+                                                // Numbers are left out when equal to their default;
+                                                // any other, zero included, is written.
                                                 if (IsFloat(defaultValue) && IsFloat(value))
                                                 {
                                                     if (System.Convert.ToDouble(defaultValue) == System.Convert.ToDouble(value))
                                                         continue;
-                                                    else
-                                                    {
-                                                        if (System.Convert.ToDouble(value) == 0)
-                                                            continue;
-                                                    }
                                                 }
 
                                                 if (IsInt(defaultValue) && IsInt(value))
                                                 {
                                                     if (System.Convert.ToInt64(defaultValue) == System.Convert.ToInt64(value))
                                                         continue;
-                                                    else
-                                                    {
-                                                        if (System.Convert.ToInt64(value) == 0)
-                                                            continue;
-                                                    }
                                                 }
 
                                                 if (IsUInt(defaultValue) && IsUInt(value))
                                                 {
                                                     if (System.Convert.ToUInt64(defaultValue) == System.Convert.ToUInt64(value))
                                                         continue;
-                                                    else
-                                                    {
-                                                        if (System.Convert.ToUInt64(value) == 0)
-                                                            continue;
-                                                    }
                                                 }
 
                                       
@@ -597,7 +580,7 @@ namespace BranoMex.DataAbstract.Json
                       
                                                     for (int i = 0; i <= jsonArray.Count - 1; i++)
                                                     {
-                                                          var item = Activator.CreateInstance(fieldList.ItemType);
+                                                          var item = Activator.CreateInstance(fieldList.ItemType ?? value.GetType().GetInterface("IList`1").GetGenericArguments()[0]);
                                                           // Array elements that are not objects still add a
                                                           // default-constructed item, so the list length
                                                           // matches the JSON array.
