@@ -155,10 +155,10 @@ namespace BranoMex.SDK.Server.Web
     string IHttpResponse.Status
     {
       get {
-        return fContext.Response.Status;
+        return fContext.Response.StatusDescription;
       }
       set {
-        fContext.Response.Status = value;
+        fContext.Response.StatusDescription = value;
       }
     }
 

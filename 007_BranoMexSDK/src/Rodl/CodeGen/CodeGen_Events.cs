@@ -14,7 +14,7 @@ namespace BranoMex.SDK.Rodl.CodeGen
         /// An empty or null target namespace falls back to the library's own namespace, so
         /// generated types always land in some namespace.
         /// </summary>
-        public override CodeCompileUnit GenerateCompileUnit(RodlLibrary library, string targetNamespace, bool fullFramework)
+        public override CodeCompileUnit GenerateCompileUnit(RodlLibrary library, string targetNamespace, bool fullFramework, bool awaitSupport)
         {
             CodeCompileUnit unit = new CodeCompileUnit();
             if (String.IsNullOrEmpty(targetNamespace))
