@@ -442,9 +442,10 @@ namespace BranoMex.Common.Json
                                             {
                                                 var collectionAttributes = BranoMex.SDK.TypeHelpers.GetCustomAttributes<BaseXmlAttribute>(propertyValue.GetType(), true);
                                                 var listAttribute = GetlistOptionsAttribute(collectionAttributes);
+                                                var itemType = listAttribute.ItemType ?? list.GetType().GetInterface("IList`1")?.GetGenericArguments()[0];
                                                 for (var i = 0; i < ((JsonArray)valueToken).Count; i++)
                                                 {
-                                                    var item = Activator.CreateInstance(listAttribute.ItemType ?? list.GetType().GetInterface("IList`1").GetGenericArguments()[0]);
+                                                    var item = Activator.CreateInstance(itemType);
                                                     if (((JsonArray)valueToken)[i] is JsonObject)
                                                         DoDeserialize(item, (JsonObject)((JsonArray)valueToken)[i]);
                                                     list.Add(item);

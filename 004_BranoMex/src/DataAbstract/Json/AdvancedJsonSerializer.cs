@@ -576,11 +576,12 @@ namespace BranoMex.DataAbstract.Json
                                                     var fli = TypeHelpers.GetCustomAttributes<BaseXmlAttribute>(value.GetType(), true);     
 
                                                     var fieldList = GetlistOptionsAttribute(fli);
+                                                    var itemType = fieldList.ItemType ?? value.GetType().GetInterface("IList`1")?.GetGenericArguments()[0];
                                                     var jsonArray = (token as JsonArray);
                       
                                                     for (int i = 0; i <= jsonArray.Count - 1; i++)
                                                     {
-                                                          var item = Activator.CreateInstance(fieldList.ItemType ?? value.GetType().GetInterface("IList`1").GetGenericArguments()[0]);
+                                                          var item = Activator.CreateInstance(itemType);
                                                           // Array elements that are not objects still add a
                                                           // default-constructed item, so the list length
                                                           // matches the JSON array.
